@@ -1,0 +1,13 @@
+namespace A
+{
+	/// <summary>
+	/// Returns null when the value is not TXF.
+	/// </summary>
+	internal sealed class AJG
+	{
+		internal static TXF I( object value )
+		{
+			return ( value as TXF );
+		}
+	}
+}

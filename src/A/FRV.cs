@@ -1,0 +1,8 @@
+namespace A
+{
+     enum FRV
+    {
+         I = 0,
+         Z = 1
+	}
+}

@@ -1,0 +1,10 @@
+namespace A
+{
+     sealed class GEV
+    {
+        /// <summary>
+        /// A static MOV reference, null until assigned.
+        /// </summary>
+        internal static MOV I;
+    }
+}

@@ -1,0 +1,47 @@
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+
+namespace A
+{
+    internal partial class HQF : OYE.JYE
+    {
+        private VVF owner;
+
+        private BWF track;
+
+        private System.Drawing.Size size;
+
+        private YIL target;
+
+        public HQF(VVF owner, BWF track, YIL target, System.Drawing.Size size, ZALRELIN.Device.SyncCompletedHandler completed, object state)
+            : base(owner.PS.VC.I, completed, state)
+        {
+            this.owner = owner;
+            this.track = track;
+            this.size = size;
+            this.target = target;
+        }
+
+        protected override bool I(object state)
+        {
+            bool result;
+            using (System.IO.Stream stream = this.target.FF(FileOptions.SequentialScan))
+            {
+                result = this.VF(this.track, this.size, stream);
+            }
+            return result;
+        }
+
+        private static Bitmap CropBitmap(Bitmap source, System.Drawing.Rectangle area)
+        {
+            // The new bitmap shares the locked pixel memory and does not copy it, so its pixels
+            // depend on source's buffer after UnlockBits. Callers must keep source alive while
+            // result is in use.
+            BitmapData bitmapData = source.LockBits(area, ImageLockMode.ReadOnly, source.PixelFormat);
+            Bitmap result = new Bitmap(area.Width, area.Height, bitmapData.Stride, bitmapData.PixelFormat, bitmapData.Scan0);
+            source.UnlockBits(bitmapData);
+            return result;
+        }
+    }
+}

@@ -1,0 +1,16 @@
+namespace A {
+  /// <summary>
+  /// Contiguous codes from 0 to 8.
+  /// </summary>
+  internal enum IWF {
+    I = 0,
+    Z = 1,
+    AB = 2,
+    BB = 3,
+    CB = 4,
+    DB = 5,
+    EB = 6,
+    FB = 7,
+		GB = 8,
+	}
+}

@@ -1,0 +1,8 @@
+namespace A {
+    /// <summary>
+    /// Holds its default until assigned; concurrent writers overwrite each other.
+    /// </summary>
+    internal sealed class IkfHolder {
+        internal static IKF Value;
+    }
+}

@@ -1,0 +1,10 @@
+namespace A
+{
+     sealed class NFV
+    {
+        /// <summary>
+        /// A static ZIV reference.
+        /// </summary>
+        internal static ZIV I;
+    }
+}

@@ -1,0 +1,8 @@
+namespace A {
+  internal static class PGG {
+    /// <summary>
+    /// Shared static slot that holds its default until assigned.
+    /// </summary>
+    public static EZM I;
+  }
+}

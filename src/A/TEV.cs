@@ -1,0 +1,10 @@
+namespace A
+{
+     sealed class TEV
+    {
+        /// <summary>
+        /// A static LMV reference.
+        /// </summary>
+        internal static LMV I;
+    }
+}

@@ -1,0 +1,8 @@
+namespace A
+{
+     enum WRV
+    {
+         I = 0,
+         Z
+	}
+}

@@ -1,0 +1,10 @@
+namespace A
+{
+     sealed class XFV
+    {
+        /// <summary>
+        /// A static JMV reference.
+        /// </summary>
+        internal static JMV I;
+    }
+}

@@ -1,0 +1,10 @@
+namespace A
+{
+     sealed class XYV
+    {
+        /// <summary>
+        /// A static XJR reference.
+        /// </summary>
+        internal static XJR I;
+    }
+}

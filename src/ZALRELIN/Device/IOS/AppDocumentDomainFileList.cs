@@ -1,0 +1,61 @@
+using System;
+using System.Drawing.Imaging;
+using System.IO;
+using ZALRELIN.Common;
+using ZALRELIN.Configuration;
+using ZALRELIN.Data.SQLite;
+using ZALRELIN.Device.IOS.Medias;
+using ZALRELIN.Device.IOS.PlayableMedia;
+using ZALRELIN.Device.IOS.Protocols;
+using ZALRELIN.Multimedia.Apples;
+using ZALRELIN.Serialization;
+using ZALRELIN.Tasks;
+using ZALRELIN.Utilities;
+using MediaInf = ZALRELIN.Data.SQLite.MediaInf;
+using System.Management;
+using ZALRELIN.Multimedia.Codecs.VOP;
+using ZALRELIN.Device.Apps;
+using ZALRELIN.Device.Apps.WeChat;
+using ZALRELIN.Device.Base;
+
+namespace ZALRELIN.Device.IOS
+{
+    /// <summary>
+    /// Files of one domain; AddFile starts each with an empty local path, so it is derived later
+    /// from Path.
+    /// </summary>
+    internal class AppDocumentDomainFileList : DataItemList<AppDocumentDomainFile, IAppDocumentFile>,
+        IAppDocumentFileList
+    {
+        #region property
+        WeChatAppDocDomain owner;
+
+        #endregion
+
+        public AppDocumentDomainFileList(WeChatAppDocDomain owner)
+        {
+            this.owner = owner;
+        }
+        public IAppDocumentFile AddFile(string fileName)
+        {
+            AppDocumentDomainFile ret = new AppDocumentDomainFile(owner, fileName, "");
+            Add(ret);
+            return ret;
+        }
+        /// <summary>
+        /// Ordinal, case-sensitive match on the full path; returns null when nothing matches.
+        /// </summary>
+        public IAppDocumentFile Find(string path)
+        {
+            foreach (IAppDocumentFile item in this)
+            {
+                if (String.Equals(item.Path, path))
+                {
+                    return item;
+                }
+            }
+            return null;
+        }
+    }
+
+}

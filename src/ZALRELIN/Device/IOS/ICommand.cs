@@ -1,0 +1,10 @@
+namespace ZALRELIN.Device.IOS
+{
+    public interface ICommand
+    {
+        /// <summary>
+        /// Single entry point, which ICmdAsyncTask inherits.
+        /// </summary>
+        void Execute();
+    }
+}

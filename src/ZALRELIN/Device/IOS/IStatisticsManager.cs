@@ -1,0 +1,12 @@
+namespace ZALRELIN.Device.IOS {
+  #region IStatisticsManager
+  /// <summary>
+  /// StatItem holds the current counts. LoadCount refreshes them asynchronously and reports back
+  /// through the callback.
+  /// </summary>
+  public interface IStatisticsManager {
+    StatItem StatItem { get; }
+    IAsyncTask LoadCount(SyncCompletedHandler callback);
+  }
+  #endregion
+}

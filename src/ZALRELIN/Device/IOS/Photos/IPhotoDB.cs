@@ -1,0 +1,31 @@
+namespace ZALRELIN.Device.IOS.Photos
+{
+    using System;
+    using System.Collections.Generic;
+
+    /// <summary>
+    /// Defines Photo database interface.
+    /// </summary>
+    internal interface IPhotoDB : IDisposable
+    {
+        /// <summary>
+        /// If the applicable photo database exists.
+        /// Note that ipod has no photo database.
+        /// </summary>
+        bool Exists { get; }
+
+        /// <summary>
+        /// An ipod has no photo database, so callers should check Exists before these queries.
+        /// </summary>
+        int GetPhotoCount();
+
+        IList<PhotoFolder.FolderRecord> GetAlbums();
+        IList<FavoriteFolder.FolderRecord> GetFavoriteAlbums();
+        IList<Photo.PhotoRecord> GetPhotos(PhotoFolder folder);
+        /// <summary>
+        /// This overload returns FavoriteItem records, not Photo records, for favorite folders.
+        /// </summary>
+        IList<FavoriteItem.ItemRecord> GetPhotos(FavoriteFolder folder);
+        Photo.PhotoRecord GetPhoto(string uid);
+    }
+}

@@ -1,0 +1,36 @@
+using System;
+
+using ZALRELIN.Common;
+using ZALRELIN.Device.IOS.Protocols;
+using ZALRELIN.Device.Base;
+
+namespace ZALRELIN.Device.IOS.Wallpapers
+{
+    class SaveWallpaperItemTask : SyncWallpaperAsyncTask, ITransactionAsyncTask
+    {
+        public SaveWallpaperItemTask(Wallpaper item, SyncItemCompletedHandler itemCompleted, object userState)
+            : base(item, itemCompleted, userState)
+        {
+        }
+
+        public new Wallpaper DataItem
+        {
+            get { return (Wallpaper)base.DataItem; }
+        }
+        /// <summary>
+        /// Only an Add action counts toward the transaction count.
+        /// </summary>
+        public bool WithCount
+        {
+            get { return this.Action == SyncItemAction.Add; }
+        }
+
+        public override bool Prepare(IWallpaperDB calldb)
+        {
+            Wallpaper item = this.DataItem;
+            // Success requires at least one updated row.
+            this.IsSuccess = calldb.UpdateItem(item) > 0;
+            return this.IsSuccess;
+        }
+    }
+}
