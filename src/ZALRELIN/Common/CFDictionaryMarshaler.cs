@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
 using ZALRELIN.Common.Interop;
-using WUL.Core.Common;
 
 namespace ZALRELIN.Common
 {

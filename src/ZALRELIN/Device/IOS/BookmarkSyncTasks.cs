@@ -7,7 +7,6 @@ using ZALRELIN.Serialization;
 using System.Collections;
 using ZALRELIN.Device.IOS.Contacts;
 using System.Xml.Serialization;
-using ZALRELIN.Serialization.Changeset;
 using ZALRELIN.Configuration;
 using ZALRELIN.Device.Recovery;
 

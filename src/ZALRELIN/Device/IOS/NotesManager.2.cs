@@ -462,11 +462,11 @@ namespace ZALRELIN.Device.IOS
             return task;
         }
 
-        public ZALRELIN.Device.MobileSyncMethods SupportSyncMethods
+        public MobileSyncMethods SupportSyncMethods
         {
             get
             {
-                return ZALRELIN.Device.MobileSyncMethods.All;
+                return MobileSyncMethods.All;
             }
         }
 
@@ -479,11 +479,11 @@ namespace ZALRELIN.Device.IOS
             internal set { this.syncState = value; }
         }
 
-        public ZALRELIN.Device.MobileSyncSupports SyncSupports
+        public MobileSyncSupports SyncSupports
         {
             get
             {
-                return ZALRELIN.Device.MobileSyncSupports.LargeFile | ZALRELIN.Device.MobileSyncSupports.SmallFile;
+                return MobileSyncSupports.LargeFile | MobileSyncSupports.SmallFile;
             }
         }
 

@@ -62,7 +62,7 @@ namespace ZALRELIN.Device.IOS
 
         public MobileSyncSupports SyncSupports
         {
-            get { return ZALRELIN.Device.MobileSyncSupports.Unidirectional; }
+            get { return MobileSyncSupports.Unidirectional; }
         }
         #endregion
 

@@ -1,9 +1,6 @@
 using System.Data.SQLite;
 
 using ZALRELIN.Device.Base;
-using ZALRELIN.VirtualFS;
-using ZALRELIN.Data;
-using ZALRELIN.Device.IOS.Base;
 using ZALRELIN.Common;
 
 namespace ZALRELIN.Device.IOS.Calendars

@@ -2,7 +2,7 @@ using System;
 using System.Xml.Serialization;
 using System.Globalization;
 using ZALRELIN.Device.IOS.Contacts;
-namespace ZALRELIN.Device.IOS.Contacts
+namespace ZALRELIN.Device.IOS
 {
     [global::System.Reflection.Obfuscation]
     class NoteEntityRecord : EntityRecord

@@ -15,8 +15,8 @@ namespace ZALRELIN.Device.IOS.Interop
 			string text = managedObj as string;
 			if (!string.IsNullOrEmpty(text))
 			{
-				// The length passed is the string's char count.
-				return NativeMethods.CFStringCreateWithCString(IntPtr.Zero, text, text.Length);
+				// The text goes over as a UTF-8 C string.
+				return NativeMethods.CFStringCreateWithCString(IntPtr.Zero, text, NativeMethods.kCFStringEncodingUTF8);
 			}
 			return IntPtr.Zero;
 		}

@@ -150,6 +150,28 @@ namespace ZALRELIN.Device.IOS.Protocols
             }
         }
 
+        /// <summary>
+        /// Starts (or resumes) the sync session of Safari's bookmarks.
+        /// </summary>
+        public MobileSyncSession NewBookmarksSession
+        {
+            get
+            {
+                return NewSession("com.apple.Bookmarks");
+            }
+        }
+
+        /// <summary>
+        /// Starts (or resumes) the sync session of the Notes app.
+        /// </summary>
+        public MobileSyncSession NewNotesSession
+        {
+            get
+            {
+                return NewSession("com.apple.Notes");
+            }
+        }
+
         public MobileSyncSession NewCalendarSession
         {
             get

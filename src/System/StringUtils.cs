@@ -1,0 +1,34 @@
+using System.Collections.Generic;
+
+namespace System
+{
+    /// <summary>
+    /// String helpers that accept null.
+    /// </summary>
+    public static class StringUtils
+    {
+        /// <summary>The values' text joined with the separator ("2048,2056").</summary>
+        public static string Join<T>(string separator, IEnumerable<T> values)
+        {
+            return values == null ? string.Empty : string.Join(separator, values);
+        }
+
+        /// <summary>The text in lower case (invariant culture); null stays null.</summary>
+        public static string SafeToLower(string value)
+        {
+            return value == null ? null : value.ToLowerInvariant();
+        }
+
+        /// <summary>
+        /// The text after the first <paramref name="c"/> ("E:me@mail.com" and ':' give
+        /// "me@mail.com"); the text itself when it has no <paramref name="c"/>.
+        /// </summary>
+        public static string TrimBefore(string value, char c)
+        {
+            if (value == null)
+                return null;
+            int i = value.IndexOf(c);
+            return i < 0 ? value : value.Substring(i + 1);
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace ZALRELIN.Device.Base
+{
+    /// <summary>
+    /// Kik chat row.
+    /// </summary>
+    public class BaseKikChatRecord : BaseMsgThreadRecord
+    {
+        public int id;
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace ZALRELIN.Device.Base
+{
+    /// <summary>
+    /// Kik attachment of one message.
+    /// </summary>
+    public class BaseKikMsgAttachmentRecord : BaseAttachmentRecord
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace ZALRELIN.Device.Base
+{
+    /// <summary>
+    /// Viber attachment of one message.
+    /// </summary>
+    public class BaseViberAttachmentRecord : BaseAttachmentRecord
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace ZALRELIN.Device
+{
+    /// <summary>
+    /// Manages the alarms of the device.
+    /// </summary>
+    public interface IAlarmClockManager
+    {
+        IAlarmClockList Alarms { get; }
+    }
+}

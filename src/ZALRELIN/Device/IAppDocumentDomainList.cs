@@ -1,0 +1,11 @@
+using System;
+
+namespace ZALRELIN.Device
+{
+    /// <summary>
+    /// Document domains of an app.
+    /// </summary>
+    public interface IAppDocumentDomainList
+    {
+    }
+}

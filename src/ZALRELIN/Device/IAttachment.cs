@@ -1,0 +1,9 @@
+namespace ZALRELIN.Device
+{
+    /// <summary>
+    /// A file attached to a message.
+    /// </summary>
+    public interface IAttachment
+    {
+    }
+}

@@ -1,0 +1,12 @@
+namespace ZALRELIN.Device
+{
+    /// <summary>
+    /// The device's calendars.
+    /// </summary>
+    public interface ICalendarList
+    {
+        int Count { get; }
+        ICalendar Add();
+        ICalendar Find(int id);
+    }
+}

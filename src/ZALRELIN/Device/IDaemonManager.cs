@@ -1,0 +1,9 @@
+namespace ZALRELIN.Device
+{
+    /// <summary>
+    /// Manages the helper processes of a device.
+    /// </summary>
+    public interface IDaemonManager
+    {
+    }
+}

@@ -1,0 +1,56 @@
+using System;
+using System.IO;
+
+namespace ZALRELIN.Device
+{
+    public static class IFileProviderHelper
+    {
+        /// <summary>
+        /// The extension of the provider's file name, without the dot; empty when it has none.
+        /// </summary>
+        public static string GetFileExtension(IFileProvider provider)
+        {
+            string fileName = provider.GetFileName();
+            if (String.IsNullOrEmpty(fileName))
+            {
+                return String.Empty;
+            }
+            int dot = fileName.LastIndexOf('.');
+            return dot < 0 ? String.Empty : fileName.Substring(dot + 1);
+        }
+
+        /// <summary>
+        /// Copies the content into the destination file, then gives it the source's times when the
+        /// source is a file. An existing destination is replaced only with overwrite.
+        /// </summary>
+        public static void CopyTo(this IFileProvider source, IMutableFileInfo destination, bool overwrite)
+        {
+            if (!overwrite && destination.Exists)
+            {
+                throw new IOException("The file '" + destination.FullName + "' already exists.");
+            }
+
+            IMutableDirectoryInfo parent = destination.Parent;
+            if (parent != null && !parent.Exists)
+            {
+                parent.Create();
+            }
+
+            using (Stream input = source.OpenRead(FileOptions.SequentialScan))
+            using (Stream output = destination.Create(FileOptions.SequentialScan))
+            {
+                input.CopyTo(output);
+            }
+
+            IFileSystemInfoTime times = source as IFileSystemInfoTime;
+            if (times != null)
+            {
+                destination.CreationTime = times.CreationTime;
+                destination.LastWriteTime = times.LastWriteTime;
+                destination.LastAccessTime = times.LastAccessTime;
+            }
+
+            destination.Refresh();
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace ZALRELIN.Device
+{
+    /// <summary>
+    /// Kik account signed in on the device.
+    /// </summary>
+    public interface IKikAccount
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace ZALRELIN.Device
+{
+    /// <summary>
+    /// Kik message.
+    /// </summary>
+    public interface IKikMsgItem : IMsgItem2
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace ZALRELIN.Device
+{
+    /// <summary>
+    /// Messages of a Kik conversation.
+    /// </summary>
+    public interface IKikMsgItemList : IMsgItemList, IMobileList<IMsgItem>
+    {
+    }
+}

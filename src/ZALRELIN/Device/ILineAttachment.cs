@@ -1,0 +1,11 @@
+using System;
+
+namespace ZALRELIN.Device
+{
+    /// <summary>
+    /// Line message attachment.
+    /// </summary>
+    public interface ILineAttachment : IAttachment
+    {
+    }
+}

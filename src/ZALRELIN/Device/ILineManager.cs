@@ -1,0 +1,9 @@
+namespace ZALRELIN.Device
+{
+    /// <summary>
+    /// Reads the LINE chats of the device.
+    /// </summary>
+    public interface ILineManager : IMsgResManager
+    {
+    }
+}

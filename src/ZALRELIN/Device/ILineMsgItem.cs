@@ -1,0 +1,11 @@
+using System;
+
+namespace ZALRELIN.Device
+{
+    /// <summary>
+    /// Line message.
+    /// </summary>
+    public interface ILineMsgItem : IMsgItem2
+    {
+    }
+}

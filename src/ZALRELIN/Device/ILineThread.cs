@@ -1,0 +1,11 @@
+using System;
+
+namespace ZALRELIN.Device
+{
+    /// <summary>
+    /// Line conversation.
+    /// </summary>
+    public interface ILineThread : IMsgThread
+    {
+    }
+}

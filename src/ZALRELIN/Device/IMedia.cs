@@ -1,0 +1,10 @@
+namespace ZALRELIN.Device
+{
+    /// <summary>
+    /// A media file of the device (music, video, ringtone, recording, ...).
+    /// </summary>
+    public interface IMedia
+    {
+        MediaCategoryType Category { get; }
+    }
+}

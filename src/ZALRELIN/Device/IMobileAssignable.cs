@@ -1,0 +1,10 @@
+namespace ZALRELIN.Device
+{
+    /// <summary>
+    /// An object that can take over the values of another object of its kind.
+    /// </summary>
+    public interface IMobileAssignable
+    {
+        void Assign(object source);
+    }
+}

@@ -1,0 +1,9 @@
+namespace ZALRELIN.Device
+{
+    /// <summary>
+    /// Backs the device up.
+    /// </summary>
+    public interface IMobileBackupManager
+    {
+    }
+}

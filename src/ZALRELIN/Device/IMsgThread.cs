@@ -1,0 +1,10 @@
+namespace ZALRELIN.Device
+{
+    /// <summary>
+    /// A chat or SMS thread.
+    /// </summary>
+    public interface IMsgThread
+    {
+        IMsgItemList Items { get; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace ZALRELIN.Device
+{
+    /// <summary>
+    /// Manages the music of the device.
+    /// </summary>
+    public interface IMusicManager
+    {
+    }
+}

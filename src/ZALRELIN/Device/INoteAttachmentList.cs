@@ -1,0 +1,12 @@
+namespace ZALRELIN.Device
+{
+    /// <summary>
+    /// The attachments of one note.
+    /// </summary>
+    public interface INoteAttachmentList
+    {
+        int Count { get; }
+        INoteAttachment Add(string fileName);
+        INoteAttachment Find(int id);
+    }
+}

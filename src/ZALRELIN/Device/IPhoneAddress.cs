@@ -1,0 +1,9 @@
+namespace ZALRELIN.Device
+{
+    /// <summary>
+    /// A phone number taking part in a message thread.
+    /// </summary>
+    public interface IPhoneAddress
+    {
+    }
+}

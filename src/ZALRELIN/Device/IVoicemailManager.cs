@@ -1,0 +1,10 @@
+namespace ZALRELIN.Device
+{
+    /// <summary>
+    /// Reads the voicemails of the device.
+    /// </summary>
+    public interface IVoicemailManager
+    {
+        IVoicemailList Voicemails { get; }
+    }
+}

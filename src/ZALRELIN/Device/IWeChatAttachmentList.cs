@@ -1,0 +1,11 @@
+using System;
+
+namespace ZALRELIN.Device
+{
+    /// <summary>
+    /// Attachments of a WeChat message.
+    /// </summary>
+    public interface IWeChatAttachmentList : IAttachmentList, IMobileList<IAttachment>
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace ZALRELIN.Device
+{
+    /// <summary>
+    /// Reads the WhatsApp chats of the device.
+    /// </summary>
+    public interface IWhatsappManager : IMsgResManager
+    {
+    }
+}

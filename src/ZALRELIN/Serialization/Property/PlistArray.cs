@@ -1,0 +1,9 @@
+namespace ZALRELIN.Serialization.Property
+{
+    /// <summary>
+    /// A plist array built for PlistWriter; it is an NSArray.
+    /// </summary>
+    public class PlistArray : NSArray
+    {
+    }
+}
