@@ -8,7 +8,7 @@ namespace ZALRELIN.Common
         [DllImport("/System/Library/Frameworks/CoreFoundation.framework/CoreFoundation", CallingConvention = CallingConvention.Cdecl, EntryPoint = "CFStringGetLength")]
         private static extern IntPtr CFStringGetLength(IntPtr theString);
 
-        [DllImport("/System/Library/Frameworks/CoreFoundation.framework/CoreFoundation", CallingConvention = CallingConvention.Cdecl, EntryPoint = "CFStringGetCharacters")]
+        [DllImport("/System/Library/Frameworks/CoreFoundation.framework/CoreFoundation", CallingConvention = CallingConvention.Cdecl, EntryPoint = "CFStringGetCharacters", CharSet = CharSet.Unicode)]
         private static extern void CFStringGetCharacters(IntPtr theString, IntPtr location, IntPtr length, [Out] char[] buffer);
 
         /// <summary>

@@ -100,7 +100,7 @@ namespace ZALRELIN.Common
                         string folder = BaseConfig.LogPath;
                         Directory.CreateDirectory(folder);
                         string file = Path.Combine(folder, DateTime.Now.ToString("yyyyMMdd", CultureInfo.InvariantCulture) + ".log");
-                        File.AppendAllText(file, line + Environment.NewLine, Encoding.UTF8);
+                        File.AppendAllText(file, line + Environment.NewLine, new UTF8Encoding(false));
                     }
                     catch (IOException)
                     {

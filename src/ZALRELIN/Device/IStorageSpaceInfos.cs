@@ -1,9 +1,9 @@
 namespace ZALRELIN.Device
 {
     /// <summary>
-    /// The storage spaces of the device.
+    /// The storages of the device; Load reads their sizes.
     /// </summary>
-    public interface IStorageSpaceInfos
+    public interface IStorageSpaceInfos : IMobileReadSync
     {
         IStorageSpaceInfo Memory { get; }
 

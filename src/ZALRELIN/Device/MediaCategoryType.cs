@@ -5,9 +5,9 @@ namespace ZALRELIN.Device
     /// <summary>
     /// Category of a media item in the device's media library, one bit a category so that a
     /// request names a set of them. Names that mean the same category share its value (Audio and
-    /// Music, Video and Movie, Audiobook and AudioBook, Voice and VoiceMemo, Software and
-    /// Application). iTunesU covers both its bits, of which ITunesUCourse is one; VideoAudio (the
-    /// same as PlayableMask) is every category the media library database holds.
+    /// Music, Video and Movie, Audiobook and AudioBook, Voice and VoiceMemo). iTunesU covers both
+    /// its bits, of which ITunesUCourse is one; VideoAudio (the same as PlayableMask) is every
+    /// category the media library database holds.
     /// </summary>
     [Flags]
     public enum MediaCategoryType
@@ -26,18 +26,18 @@ namespace ZALRELIN.Device
         Recording = 0x20,
         Image = 0x40,
         Photo = Image,
-        Application = 0x80,
-        Software = Application,
+        Software = 0x80,
         Movie = 0x100,
         Video = Movie,
         ITunesUCourse = 0x200,
         iTunesU = 0x400 | ITunesUCourse,
         Book = 0x800,
-        MusicVideo = 0x1000,
-        TVShow = 0x2000,
-        HomeVideo = 0x4000,
-        TVShowRental = 0x8000,
-        Custom = 0x10000,
+        Application = 0x1000,
+        MusicVideo = 0x2000,
+        TVShow = 0x4000,
+        HomeVideo = 0x8000,
+        TVShowRental = 0x10000,
+        Custom = 0x20000,
         VideoAudio = Music | Podcast | AudioBook | Movie | iTunesU | MusicVideo | TVShow | HomeVideo,
         PlayableMask = VideoAudio,
     }

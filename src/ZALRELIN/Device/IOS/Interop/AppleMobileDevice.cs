@@ -388,6 +388,7 @@ namespace ZALRELIN.Device.IOS.Interop
         public enum AFCErrorCode
         {
             NoError = 0,
+            Success = 0,
             InvalidArgument = 7,
             FileNotFound = 8,
             TooManyHandles = 3,

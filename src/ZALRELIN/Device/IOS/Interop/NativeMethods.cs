@@ -42,7 +42,7 @@ namespace ZALRELIN.Device.IOS.Interop
         [DllImport(CORE_FOUNDATION_DLL_PATH, CallingConvention = CallingConvention.Cdecl)]
         public static extern IntPtr CFStringGetLength(IntPtr theString);
 
-        [DllImport(CORE_FOUNDATION_DLL_PATH, CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(CORE_FOUNDATION_DLL_PATH, CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
         public static extern void CFStringGetCharacters(IntPtr theString, CFRange range, [Out] char[] buffer);
 
         [DllImport(CORE_FOUNDATION_DLL_PATH, CallingConvention = CallingConvention.Cdecl)]

@@ -14,7 +14,7 @@ namespace ZALRELIN.Device.IOS.Protocols
     /// <summary>
     /// This is raised both when the device arrives and when it leaves.
     /// </summary>
-    public delegate void DeviceArriveEventHandler(object sender, DeviceArriveEventArgs e);
+    internal delegate void DeviceArriveEventHandler(object sender, DeviceArriveEventArgs e);
 
 
     /// <summary>
@@ -63,6 +63,8 @@ namespace ZALRELIN.Device.IOS.Protocols
         private AFCFileService fileSystem;
         private AirTraff airTraff;
         private Session currentSession;
+        private AMDeviceInfo info;
+        private bool sessionStarted;
         private Dictionary<AMDeviceSchedulerKey, IAsyncTaskScheduler> schedulers;
         private Dictionary<AMDeviceResKey, object> resLocks;
         #endregion
@@ -1140,6 +1142,121 @@ namespace ZALRELIN.Device.IOS.Protocols
                 }
                 return tempService;
             }
+        }
+
+        /// <summary>
+        /// What the device tells about itself (created on first use).
+        /// </summary>
+        public AMDeviceInfo Info
+        {
+            get
+            {
+                lock (syncObject)
+                {
+                    if (info == null)
+                    {
+                        info = new AMDeviceInfo(this);
+                    }
+                    return info;
+                }
+            }
+        }
+
+        /// <summary>
+        /// The device id services are opened with (the UDID).
+        /// </summary>
+        public string Id
+        {
+            get { return udid; }
+        }
+
+        /// <summary>
+        /// Connects, pairs when needed and starts a lockdown session; the result says why a
+        /// session could not start (for example a locked or untrusted device). StopSession ends it.
+        /// </summary>
+        public LockdownErrorCode StartSession()
+        {
+            lock (sessionSyncObject)
+            {
+                if (sessionStarted)
+                {
+                    return LockdownErrorCode.Success;
+                }
+                if (!Connect())
+                {
+                    return LockdownErrorCode.SessionInvalid;
+                }
+                int ret = AppleMobileDevice.AMDeviceStartSession(handle);
+                if (ret != 0 && !IsPaired())
+                {
+                    AppleMobileDevice.ErrorCodes pair = PairWithError();
+                    if (pair != AppleMobileDevice.ErrorCodes.Success)
+                    {
+                        return (LockdownErrorCode)unchecked((int)pair);
+                    }
+                    ret = AppleMobileDevice.AMDeviceStartSession(handle);
+                }
+                sessionStarted = ret == 0;
+                return (LockdownErrorCode)ret;
+            }
+        }
+
+        public void StopSession()
+        {
+            lock (sessionSyncObject)
+            {
+                if (sessionStarted)
+                {
+                    sessionStarted = false;
+                    if (isConnected && handle != IntPtr.Zero)
+                    {
+                        AppleMobileDevice.AMDeviceStopSession(handle);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// The values of one lockdown domain, read in a session of their own; null when there are
+        /// none.
+        /// </summary>
+        public NSDictionary GetDictValueWithSession(string domain)
+        {
+            using (Session session = NewSession)
+            {
+                return session.GetDictValue(domain);
+            }
+        }
+
+        /// <summary>
+        /// Where a file with this backup file id sits inside a backup folder of this device: from
+        /// iOS 10 on under a folder named by the id's first two characters, before that directly.
+        /// </summary>
+        public string GetBackupFilePath(string fileId)
+        {
+            if (OSVersion.Major >= 10 && fileId.Length > 2)
+            {
+                return Path.Combine(fileId.Substring(0, 2), fileId);
+            }
+            return fileId;
+        }
+
+        /// <summary>
+        /// Where the backup copy of a domain's file (relative path) sits inside a backup folder.
+        /// </summary>
+        public string GetBackupFilePath(string domain, string relativePath)
+        {
+            return GetBackupFilePath(BackupService.GetBackupFileId(domain, relativePath));
+        }
+
+        public string GetFullBackupFilePath(string backupPath, string fileId)
+        {
+            return Path.Combine(backupPath, GetBackupFilePath(fileId));
+        }
+
+        public string GetFullBackupFilePath(string backupPath, string domain, string relativePath)
+        {
+            return Path.Combine(backupPath, GetBackupFilePath(domain, relativePath));
         }
 
         public AirTraff AirTraff

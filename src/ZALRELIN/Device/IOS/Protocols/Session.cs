@@ -222,6 +222,47 @@ namespace ZALRELIN.Device.IOS.Protocols
 
         #endregion
 
+        #region #Service
+
+        /// <summary>
+        /// Starts a lockdown service in this session and hands back its connected socket (null
+        /// when the start failed). With secure set the start goes through the secure call and the
+        /// socket is taken from the service connection; otherwise the start returns the socket.
+        /// </summary>
+        internal LockdownErrorCode StartService(string name, bool secure, out AppleSocket socket)
+        {
+            socket = null;
+            IntPtr devicePtr = device.Handle;
+            if (!started || devicePtr == IntPtr.Zero)
+            {
+                return LockdownErrorCode.SessionInvalid;
+            }
+
+            int ret;
+            IntPtr socketHandle = IntPtr.Zero;
+            if (secure)
+            {
+                IntPtr connection;
+                ret = AppleMobileDevice.AMDeviceSecureStartService(devicePtr, name, IntPtr.Zero, out connection);
+                if (ret == 0)
+                {
+                    socketHandle = AppleMobileDevice.AMDServiceConnectionGetSocket(connection);
+                }
+            }
+            else
+            {
+                ret = AppleMobileDevice.AMDeviceStartService(devicePtr, name, out socketHandle, IntPtr.Zero);
+            }
+
+            if (ret == 0)
+            {
+                socket = new AppleSocket(socketHandle);
+            }
+            return (LockdownErrorCode)ret;
+        }
+
+        #endregion
+
         #region Properties
 
         public bool Started

@@ -1,0 +1,13 @@
+namespace ZALRELIN.Device
+{
+    /// <summary>
+    /// The path rules of a file system.
+    /// </summary>
+    public interface IFileSystemPathUtils
+    {
+        /// <summary>
+        /// True when both paths name the same item under this file system's rules.
+        /// </summary>
+        bool PathEqual(string path1, string path2);
+    }
+}
