@@ -113,6 +113,40 @@ namespace ZALRELIN.Device.IOS.Protocols
             base.OnPreExecute();
         }
 
+        private readonly System.Threading.ManualResetEvent handledEvent = new System.Threading.ManualResetEvent(false);
+        private bool handledResult;
+
+        /// <summary>
+        /// Called by the backup task once this handler has the files it needs, or when the backup
+        /// ends; the handler's work then completes with that result.
+        /// </summary>
+        internal void SetHandled(bool success)
+        {
+            handledResult = success;
+            handledEvent.Set();
+        }
+
+        internal bool IsHandled
+        {
+            get { return handledEvent.WaitOne(0); }
+        }
+
+        /// <summary>
+        /// The handler runs as long as the backup feeding it: it completes when SetHandled is
+        /// called, or as cancelled.
+        /// </summary>
+        protected override bool OnWork(object workUserState)
+        {
+            while (!handledEvent.WaitOne(200))
+            {
+                if (IsCancelled)
+                {
+                    return false;
+                }
+            }
+            return handledResult;
+        }
+
         internal void OnBackupStepChanged(IAsyncTaskStepEventArgs e)
         {
             base.OnStepChanged(e);
@@ -166,7 +200,7 @@ namespace ZALRELIN.Device.IOS.Protocols
         /// </summary>
         /// <param name="fileRecord">记录</param>
         /// <returns>是否包括(True包括，False不包括)</returns>
-        public virtual bool OnCheckIncBackupFile(MBFileRecord fileRecord)
+        public virtual bool OnCheckIncBackupFile(ZALRELIN.Device.IOS.MBFileRecord fileRecord)
         {
             return OnCheckIncBackupFile(fileRecord.Domain, fileRecord.Path, fileRecord.FileId, fileRecord.Type);
         }

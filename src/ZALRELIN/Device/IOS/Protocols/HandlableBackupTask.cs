@@ -1,0 +1,127 @@
+using System;
+using System.Collections.Generic;
+
+namespace ZALRELIN.Device.IOS.Protocols
+{
+    /// <summary>
+    /// A backup whose received files are offered to backup handlers: each handler decides for
+    /// itself whether it uses a file and where its copy goes, is told once the file is stored, and
+    /// is finished when it reports that it has the files it needs or when the backup ends.
+    /// </summary>
+    internal class HandlableBackupTask : BackupTask
+    {
+        private readonly List<BackupHandler> handlers;
+        private readonly Dictionary<BackupHandler, BackupFileEventArgs> current = new Dictionary<BackupHandler, BackupFileEventArgs>();
+
+        public HandlableBackupTask(AMDevice device, IDirectoryInfoSource source, IDirectoryStorage storage,
+            IEnumerable<BackupHandler> handlers, SyncCompletedHandler completed, object userState)
+            : base(device, source, storage, AppleBackupOptions.None, completed, userState)
+        {
+            this.handlers = new List<BackupHandler>(handlers);
+        }
+
+        public IList<BackupHandler> Handlers
+        {
+            get { return handlers; }
+        }
+
+        protected override void OnPreExecute()
+        {
+            base.OnPreExecute();
+            foreach (BackupHandler handler in handlers)
+            {
+                handler.SetBackupTask(this);
+                handler.NeedFilesFinished += OnHandlerNeedFilesFinished;
+            }
+        }
+
+        private void OnHandlerNeedFilesFinished(object sender, BackupedFilesEventArgs e)
+        {
+            BackupHandler handler = (BackupHandler)sender;
+            handler.SetHandled(true);
+            // Once every handler has what it needs, the rest of the backup is not waited for.
+            if (handlers.TrueForAll(h => h.IsHandled))
+            {
+                Cancel();
+            }
+        }
+
+        protected override bool OnCheckBackupFile(string fileName, string hashFileName, ref string outFileName)
+        {
+            current.Clear();
+            bool used = false;
+            foreach (BackupHandler handler in handlers)
+            {
+                BackupFileEventArgs e = new BackupFileEventArgs(hashFileName, fileName, BackupFileType.File);
+                handler.LastUseFileID = hashFileName;
+                handler.OnCheckBackupFile(e);
+                current[handler] = e;
+                used |= e.UseFile;
+            }
+            return used;
+        }
+
+        protected override bool OnCheckIncBackupFile(string domain, string fileName, string hashFileName)
+        {
+            foreach (BackupHandler handler in handlers)
+            {
+                if (handler.OnCheckIncBackupFile(domain, fileName, hashFileName, FileSystemType.File))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Each handler that uses the file gets its own copy in the storage folder under its
+        /// OutFileName (the backup file itself when it gave none), then OnAfterBackupFile.
+        /// </summary>
+        protected override void OnAfterBackupFile(string fileName, string hashFileName, string outFileName, IMutableFileInfo backupFile)
+        {
+            foreach (KeyValuePair<BackupHandler, BackupFileEventArgs> pair in current)
+            {
+                BackupFileEventArgs e = pair.Value;
+                if (!e.UseFile)
+                {
+                    continue;
+                }
+                IFileInfo fileInfo = backupFile;
+                if (!string.IsNullOrEmpty(e.OutFileName))
+                {
+                    IMutableFileInfo outFile = Storage.GetFile(e.OutFileName);
+                    if (!string.Equals(outFile.FullName, backupFile.FullName))
+                    {
+                        System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(outFile.FullName));
+                        System.IO.File.Copy(backupFile.FullName, outFile.FullName, true);
+                    }
+                    fileInfo = outFile;
+                }
+                e.FileInfo = fileInfo;
+                e.BackupFileInfo = new BackupedFileInfo(hashFileName, fileName, e.OutFileName, fileInfo);
+                pair.Key.OnAfterBackupFile(e);
+            }
+            current.Clear();
+        }
+
+        protected override void OnCompleted(SyncCompletedEventArgs e)
+        {
+            // Handlers still waiting end with the backup: with success when it succeeded, or when
+            // it was stopped because all of them had their files.
+            bool allHandled = handlers.TrueForAll(h => h.IsHandled);
+            foreach (BackupHandler handler in handlers)
+            {
+                handler.NeedFilesFinished -= OnHandlerNeedFilesFinished;
+                if (!handler.IsHandled)
+                {
+                    handler.SetHandled(IsSuccess);
+                }
+            }
+            if (allHandled && IsCancelled)
+            {
+                IsSuccess = true;
+            }
+            base.OnCompleted(e);
+        }
+    }
+}
