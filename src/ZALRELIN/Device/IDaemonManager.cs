@@ -1,7 +1,7 @@
 namespace ZALRELIN.Device
 {
     /// <summary>
-    /// Manages the helper processes of a device.
+    /// The helper program a device may run for the manager; devices without one give null.
     /// </summary>
     public interface IDaemonManager
     {

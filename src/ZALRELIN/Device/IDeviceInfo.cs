@@ -1,12 +1,12 @@
 namespace ZALRELIN.Device
 {
     /// <summary>
-    /// The device's identity and state.
+    /// What is known about a connected phone.
     /// </summary>
     public interface IDeviceInfo
     {
         /// <summary>
-        /// The subscriber identity of the SIM card; empty without one.
+        /// The subscriber identity of the SIM; empty when the phone reports none.
         /// </summary>
         string IMSI { get; }
     }

@@ -1,10 +1,16 @@
 namespace ZALRELIN.Device
 {
     /// <summary>
-    /// The device's settings.
+    /// The settings of the phone, one object per kind.
     /// </summary>
     public interface IDeviceSettings
     {
+        IWallpaperSetting WallpapaperSetting { get; }
+
         ISoundSetting SoundSetting { get; }
+
+        IBrightnessSetting BrightnessSetting { get; }
+
+        IDatetimeSetting DatetimeSetting { get; }
     }
 }

@@ -1,0 +1,9 @@
+namespace ZALRELIN.Device
+{
+    /// <summary>
+    /// The screen brightness of the phone.
+    /// </summary>
+    public interface IBrightnessSetting
+    {
+    }
+}

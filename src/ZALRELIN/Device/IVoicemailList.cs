@@ -1,0 +1,9 @@
+namespace ZALRELIN.Device
+{
+    /// <summary>
+    /// The voicemails of the device.
+    /// </summary>
+    public interface IVoicemailList
+    {
+    }
+}
