@@ -2,13 +2,8 @@ using System;
 using System.Collections.Generic;
 using ZALRELIN.Configuration;
 using ZALRELIN.Common;
-using ZALRELIN.Data.SQLite;
 using ZALRELIN.Device.IOS.Protocols;
-using ZALRELIN.Multimedia;
 using ZALRELIN.Serialization;
-using ZALRELIN.Tasks;
-using ZALRELIN.Utilities;
-using MediaInf = ZALRELIN.Data.SQLite.MediaInf;
 using ZALRELIN.Device.Base;
 
 namespace ZALRELIN.Device.IOS

@@ -2,13 +2,8 @@ using System.Collections.Generic;
 using System.Drawing.Imaging;
 using ZALRELIN.Configuration;
 using ZALRELIN.Common;
-using ZALRELIN.Data.SQLite;
 using ZALRELIN.Device.IOS.Protocols;
-using ZALRELIN.Tasks;
-using ZALRELIN.Utilities;
-using MediaInf = ZALRELIN.Data.SQLite.MediaInf;
 using ZALRELIN.Device.Base;
-using ZALRELIN.Device.IOS.Protocols.Errors;
 
 namespace ZALRELIN.Device.IOS
 {

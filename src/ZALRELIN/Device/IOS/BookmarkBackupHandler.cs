@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using ZALRELIN.Device.IOS.Protocols;
 using ZALRELIN.Common;
-using ZALRELIN.DeviceHelper;
 
 namespace ZALRELIN.Device.IOS
 {

@@ -10,7 +10,7 @@ namespace ZALRELIN.Device.IOS
     /// <summary>
     /// 手机文件信息
     /// </summary>
-    internal class DevFileInfo : IDeviceFileInfo
+    public class DevFileInfo : IDeviceFileInfo
     {
         string name;
         string path;
@@ -165,5 +165,35 @@ namespace ZALRELIN.Device.IOS
         }
 
         public FileSystemType FileType { get { return fileType; } }
+
+        /// <summary>
+        /// The entry's type in the older file-system terms; a type that is neither a directory, a
+        /// file nor a link is Unknown.
+        /// </summary>
+        public FileType Type
+        {
+            get
+            {
+                switch (fileType)
+                {
+                    case FileSystemType.Directory:
+                        return IOS.FileType.Folder;
+                    case FileSystemType.File:
+                        return IOS.FileType.File;
+                    case FileSystemType.Link:
+                        return IOS.FileType.Link;
+                    default:
+                        return IOS.FileType.Unknown;
+                }
+            }
+        }
+
+        /// <summary>
+        /// The size in bytes, the same as Length.
+        /// </summary>
+        public long Size
+        {
+            get { return length; }
+        }
     }
 }

@@ -2,25 +2,6 @@ using System;
 using System.IO;
 
 namespace ZALRELIN.Device.IOS {
-  #region OpenMode
-  /// <summary>
-  /// Data transfer mode
-  /// </summary>
-  public enum OpenMode : long {
-
-    /// <summary>
-    /// Write mode
-    /// </summary>
-    Write = 3,
-
-    /// <summary>
-    /// Read mode
-    /// </summary>
-    Read = 1,
-
-  }
-  #endregion
-
   /// <summary>
   /// IFileSystem
   /// </summary>

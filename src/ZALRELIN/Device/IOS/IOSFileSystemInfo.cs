@@ -58,7 +58,7 @@ namespace ZALRELIN.Device.IOS
 				CreationTime = fileInfo.CreationTime;
 				LastWriteTime = fileInfo.LastWriteTime;
 				FileType = fileInfo.IsFolder ? FileSystemType.Directory : FileSystemType.File;
-				IsReadOnly = ((fileInfo.FileAttributes & System.IO.FileAttributes.ReadOnly) == System.IO.FileAttributes.ReadOnly);
+				IsReadOnly = ((fileInfo.FileAttributes & FileAttribute.Writable) != FileAttribute.Writable);
 				IOSFileInfo2 temp = this as IOSFileInfo2;
 				// Only file entries carry a length.
 				if(temp != null)

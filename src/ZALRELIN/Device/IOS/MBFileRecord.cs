@@ -57,5 +57,31 @@ namespace ZALRELIN.Device.IOS
         public long Size;
         public Property[] Properties;
         public List<byte> RecordBytes;
+
+        /// <summary>
+        /// The backup file id of the entry (its key).
+        /// </summary>
+        public string FileId
+        {
+            get { return key; }
+        }
+
+        public string Key
+        {
+            get { return key; }
+        }
+
+        public DateTime TimeModified
+        {
+            get { return TimeModify; }
+        }
+
+        /// <summary>
+        /// The entry's kind as a file system type: a folder is a directory, anything else a file.
+        /// </summary>
+        public ZALRELIN.Device.FileSystemType Type
+        {
+            get { return Fileytype == MbdbFileType.Folder ? ZALRELIN.Device.FileSystemType.Directory : ZALRELIN.Device.FileSystemType.File; }
+        }
     }
 }

@@ -1,5 +1,4 @@
 using ZALRELIN.Device.IOS.Protocols;
-using ZALRELIN.Device.IOS.MBDB;
 
 namespace ZALRELIN.Device.IOS
 {

@@ -1,6 +1,5 @@
 using ZALRELIN.Device.Base;
 using ZALRELIN.Device.IOS.Protocols;
-using DefaultValue = ZALRELIN.Device.Base.DefaultValue;
 
 namespace ZALRELIN.Device.IOS {
     /// <summary>

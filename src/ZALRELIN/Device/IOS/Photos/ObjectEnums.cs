@@ -1,19 +1,6 @@
 namespace ZALRELIN.Device.IOS.Photos
 {
     /// <summary>
-    /// GSPhotoAlbum Type
-    /// </summary>
-    /// <remarks>See: PhotoFolder.FolderRecord.Type</remarks>
-    internal enum AlbumType
-    {
-        /// <summary>
-        /// Values follow FolderRecord.Type as stored, so members must keep their order.
-        /// </summary>
-        Real, // = 0
-        Virtual // = 1
-    }
-
-    /// <summary>
     /// GSPhotoAlbum subclass type for both real and virtual albums
     /// </summary>
     /// <remarks>See: PhotoFolder.FolderRecord.SubClass</remarks>
@@ -28,7 +15,15 @@ namespace ZALRELIN.Device.IOS.Photos
         Normal, // = 2, Color Distillery, Black and White
         Face, // = 3, People
         Event, // = 4, Photo shot at one event [The events that are automatically created by the iPhone in the Photo button]
-        Library // = 5, Photo Library for all photos of this device
+        Library, // = 5, Photo Library for all photos of this device
+
+        /// <summary>
+        /// The names the photo sync writes into PhotoLibrary.plist: no subclass, a user album,
+        /// and the library album of the synced photos.
+        /// </summary>
+        None = Unknown,
+        User = Default,
+        Camera = Library
     }
 
     /// <summary>
@@ -68,6 +63,14 @@ namespace ZALRELIN.Device.IOS.Photos
         LeftFlip,
         Left,
         RightFlip,
-        Right // Correct orientation of photos taken with iPhone.
+        Right, // Correct orientation of photos taken with iPhone.
+
+        /// <summary>
+        /// The orientations by the clockwise turn that shows the photo upright.
+        /// </summary>
+        NoRotate = Top,
+        Rotate90 = Left,
+        Rotate180 = Bottom,
+        Rotate270 = Right
     };
 }

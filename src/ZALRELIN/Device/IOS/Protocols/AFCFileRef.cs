@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Diagnostics;
+using System.Runtime.InteropServices;
 namespace ZALRELIN.Device.IOS.Protocols
 {
 	internal class AFCFileRef : IDisposable
@@ -99,6 +100,56 @@ namespace ZALRELIN.Device.IOS.Protocols
 			{
 				Interop.AppleMobileDevice.AFCFlushData(afcHandle, this.fileHandle);
 			}
+		}
+		/// <summary>
+		/// Reads up to count bytes at the current position into buffer at offset; returns how many
+		/// were read, 0 at the end of the file. A failed read throws MobileIOException with the AFC
+		/// result, so a broken connection is not taken for the end of the file.
+		/// </summary>
+		public int Read(byte[] buffer, int offset, int count)
+		{
+			if (buffer == null)
+				throw new ArgumentNullException("buffer");
+			if (offset < 0 || count < 0 || offset + count > buffer.Length)
+				throw new ArgumentOutOfRangeException("count");
+			if (count == 0)
+				return 0;
+			int len = count;
+			GCHandle pin = GCHandle.Alloc(buffer, GCHandleType.Pinned);
+			try
+			{
+				this.errorCode = Interop.AppleMobileDevice.AFCFileRefRead(afcHandle, this.fileHandle, Marshal.UnsafeAddrOfPinnedArrayElement(buffer, offset), ref len);
+			}
+			finally
+			{
+				pin.Free();
+			}
+			if (this.errorCode != Interop.AppleMobileDevice.AFCErrorCode.Success)
+				throw new MobileIOException(string.Format("Could not read file '{0}', Error Code '{1}'", this.path, (int)this.errorCode), (int)this.errorCode);
+			return len;
+		}
+		/// <summary>
+		/// Writes count bytes of buffer from offset at the current position; false when the device
+		/// refuses the data (the AFC result is kept in the error code).
+		/// </summary>
+		public bool Write(byte[] buffer, int offset, int count)
+		{
+			if (buffer == null)
+				throw new ArgumentNullException("buffer");
+			if (offset < 0 || count < 0 || offset + count > buffer.Length)
+				throw new ArgumentOutOfRangeException("count");
+			if (count == 0)
+				return true;
+			GCHandle pin = GCHandle.Alloc(buffer, GCHandleType.Pinned);
+			try
+			{
+				this.errorCode = Interop.AppleMobileDevice.AFCFileRefWrite(afcHandle, this.fileHandle, Marshal.UnsafeAddrOfPinnedArrayElement(buffer, offset), count);
+			}
+			finally
+			{
+				pin.Free();
+			}
+			return this.errorCode == Interop.AppleMobileDevice.AFCErrorCode.Success;
 		}
 		public void SetLength(long value)
 		{

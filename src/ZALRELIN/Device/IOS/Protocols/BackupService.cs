@@ -78,6 +78,15 @@ namespace ZALRELIN.Device.IOS.Protocols
             return str;
         }
 
+        /// <summary>
+        /// The backup file id of a device file: the SHA-1 of "domain-relativePath", e.g.
+        /// ("HomeDomain", "Library/SMS/sms.db") gives "3d0d7e5fb2ce288813306e4d4636395e047a3d28".
+        /// </summary>
+        public static string GetBackupFileId(string domain, string relativePath)
+        {
+            return GetBackupFileName(domain, relativePath);
+        }
+
         private NSPropertyList GetHelloPacket()
         {
             // Advertises protocol versions 2.0 and 2.1 to the device.

@@ -97,6 +97,29 @@ namespace ZALRELIN.Device.IOS.Protocols
 
         protected override bool OnWork(object workUserState)
         {
+            OnPrepare();
+            using (BackupService service = new BackupService(device))
+            {
+                if (!service.Start())
+                {
+                    ErrorText = "Start backup service failed";
+                    return false;
+                }
+                if (!SendRequest(service))
+                {
+                    ErrorText = "Send backup request failed";
+                    return false;
+                }
+                return RunMessageLoop(service);
+            }
+        }
+
+        /// <summary>
+        /// Prepares the backup folder before the request: the previous manifest is pruned for an
+        /// incremental backup, or removed for a full one.
+        /// </summary>
+        protected virtual void OnPrepare()
+        {
             source.Create();
             if ((options & AppleBackupOptions.ForceFullBackup) == AppleBackupOptions.None)
             {
@@ -107,21 +130,14 @@ namespace ZALRELIN.Device.IOS.Protocols
                 DeleteBackupFile("Manifest.db");
                 DeleteBackupFile("Manifest.mbdb");
             }
+        }
 
-            using (BackupService service = new BackupService(device))
-            {
-                if (!service.Start())
-                {
-                    ErrorText = "Start backup service failed";
-                    return false;
-                }
-                if (!service.StartBackup(options))
-                {
-                    ErrorText = "Send backup request failed";
-                    return false;
-                }
-                return RunMessageLoop(service);
-            }
+        /// <summary>
+        /// Sends the request that starts the exchange (here the backup request).
+        /// </summary>
+        protected virtual bool SendRequest(BackupService service)
+        {
+            return service.StartBackup(options);
         }
 
         private void DeleteBackupFile(string name)

@@ -1,5 +1,4 @@
 using ZALRELIN.Common;
-using ZALRELIN.Device.IOS.AppleFileConduit2;
 using ZALRELIN.Device.IOS.Properties;
 
 

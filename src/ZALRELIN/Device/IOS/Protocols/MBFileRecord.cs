@@ -54,6 +54,19 @@ namespace ZALRELIN.Device.IOS.Protocols
         }
 
         /// <summary>
+        /// Refreshes length and times from the file; with needHash the hash is computed again
+        /// whether or not the record had one.
+        /// </summary>
+        public void UpdateFileInfo(IFileInfo fileInfo, bool needHash)
+        {
+            UpdateFileInfo(fileInfo);
+            if (needHash && String.IsNullOrEmpty(DataHash))
+            {
+                DataHash = IStreamSourceHelper.ComputeSHA1(fileInfo.Source, true);
+            }
+        }
+
+        /// <summary>
         /// Same rules as the IFileInfo overload, but reads the stream source directly.
         /// </summary>
         public void UpdateFileInfo(IFileStreamSource source)

@@ -8,7 +8,7 @@ using System.Threading;
 
 #endregion
 
-namespace ZALRELIN.Device.IOS.Protocols
+namespace ZALRELIN.Device
 {
     internal class Transaction
     {

@@ -1,0 +1,9 @@
+namespace ZALRELIN.Device
+{
+    /// <summary>
+    /// A folder that holds media items.
+    /// </summary>
+    public interface IMediaFolder
+    {
+    }
+}

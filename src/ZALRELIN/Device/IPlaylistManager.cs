@@ -1,0 +1,9 @@
+namespace ZALRELIN.Device
+{
+    /// <summary>
+    /// A manager that keeps playlists.
+    /// </summary>
+    public interface IPlaylistManager
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace ZALRELIN.Device
+{
+    /// <summary>
+    /// The playlists of a media library.
+    /// </summary>
+    public interface IPlaylists
+    {
+    }
+}

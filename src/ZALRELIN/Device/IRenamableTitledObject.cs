@@ -1,0 +1,9 @@
+namespace ZALRELIN.Device
+{
+    /// <summary>
+    /// An item whose title can be changed.
+    /// </summary>
+    public interface IRenamableTitledObject
+    {
+    }
+}

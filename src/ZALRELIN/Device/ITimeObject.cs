@@ -1,0 +1,9 @@
+namespace ZALRELIN.Device
+{
+    /// <summary>
+    /// An item that has a creation and modification time.
+    /// </summary>
+    public interface ITimeObject
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace ZALRELIN.Device
+{
+    /// <summary>
+    /// An item that has a title.
+    /// </summary>
+    public interface ITitledObject
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace ZALRELIN.Device
+{
+    /// <summary>
+    /// A folder (album) of videos.
+    /// </summary>
+    public interface IVideoFolder
+    {
+        IVideoList Items { get; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace ZALRELIN.Device
+{
+    /// <summary>
+    /// The videos of one video folder.
+    /// </summary>
+    public interface IVideoList
+    {
+    }
+}
