@@ -29,6 +29,15 @@ namespace ZALRELIN.Device
         }
 
         /// <summary>
+        /// The item's record, for code that handles items of any record type; null for an item
+        /// without a record.
+        /// </summary>
+        public object Record
+        {
+            get { return GetRecord(); }
+        }
+
+        /// <summary>
         /// True when the item holds a change to save (Added, Modified or Deleted).
         /// </summary>
         public bool HasChange
@@ -182,6 +191,14 @@ namespace ZALRELIN.Device
             {
                 list = null;
             }
+        }
+
+        /// <summary>
+        /// The record behind <see cref="Record"/>.
+        /// </summary>
+        protected virtual object GetRecord()
+        {
+            return null;
         }
 
         /// <summary>

@@ -275,9 +275,21 @@ namespace ZALRELIN.Device
                 DataItem dataItem = item as DataItem;
                 if (dataItem != null)
                 {
+                    DataItemState state = dataItem.ItemState;
                     dataItem.AcceptChanges();
+                    if (state == DataItemState.Added || state == DataItemState.Modified || state == DataItemState.Deleted)
+                    {
+                        OnItemCommited(new DataItemCommitEventArgs(dataItem, state));
+                    }
                 }
             }
+        }
+
+        /// <summary>
+        /// Called by AcceptChanges for every item whose change it accepted.
+        /// </summary>
+        protected virtual void OnItemCommited(DataItemCommitEventArgs e)
+        {
         }
 
         /// <summary>

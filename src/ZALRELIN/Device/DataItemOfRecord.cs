@@ -36,7 +36,7 @@ namespace ZALRELIN.Device
             this.record = record;
         }
 
-        public TRecord Record
+        public new TRecord Record
         {
             get { return record; }
             set { record = value; }
@@ -48,6 +48,11 @@ namespace ZALRELIN.Device
         public TRecord OriginalRecord
         {
             get { return originalRecord ?? record; }
+        }
+
+        protected override object GetRecord()
+        {
+            return record;
         }
 
         protected override bool IsDataChanged()

@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-
 namespace ZALRELIN.Device.Base
 {
     /// <summary>

@@ -8,7 +8,6 @@ using ZALRELIN.Device.IOS.SMS;
 using ZALRELIN.Device.IOS.Utils;
 using ZALRELIN.Device.IOS.Protocols;
 using ZALRELIN.Common;
-using ZALRELIN.Utils;
 #endregion
 
 namespace ZALRELIN.Device.IOS

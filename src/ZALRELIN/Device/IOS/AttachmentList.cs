@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using ZALRELIN.Device;
 using ZALRELIN.Device.Base;
 using ZALRELIN.Device.IOS.SMS;
-using ZALRELIN.Util.Data;
 using ZALRELIN.Common;
 #endregion
 

@@ -396,7 +396,7 @@ namespace ZALRELIN.Device.IOS
                 owner.maxuid = record.uid;
 
             // 计算本地文件路径
-            this.GetLocalPath(true);
+            this.localPath = this.GetLocalPath(true);
 
             // When the local file exists, its length and last write time replace the size and
             // modified time. Otherwise they keep the values set by the base.

@@ -273,6 +273,25 @@ namespace ZALRELIN.Device.IOS.Interop
         public static extern AFCErrorCode AFCDirectoryCreate(IntPtr conn, string path);
 
         /// <summary>
+        /// Makes linkName a link to target; linkType is the AFC link kind (1 hard, 2 symbolic).
+        /// </summary>
+        [DllImport("/System/Library/PrivateFrameworks/MobileDevice.framework/MobileDevice", CallingConvention = CallingConvention.Cdecl, EntryPoint = "AFCLinkPath")]
+        public static extern AFCErrorCode AFCLinkPath(IntPtr conn, long linkType, string target, string linkName);
+
+        /// <summary>
+        /// Builds the AFC "set modification time" request for a path (a CFString); modTime is in
+        /// nanoseconds since 1970. The operation is a CF object, released by the caller.
+        /// </summary>
+        [DllImport("/System/Library/PrivateFrameworks/MobileDevice.framework/MobileDevice", CallingConvention = CallingConvention.Cdecl, EntryPoint = "AFCOperationCreateSetModTime")]
+        public static extern IntPtr AFCOperationCreateSetModTime(IntPtr allocator, IntPtr path, ulong modTime, IntPtr context);
+
+        [DllImport("/System/Library/PrivateFrameworks/MobileDevice.framework/MobileDevice", CallingConvention = CallingConvention.Cdecl, EntryPoint = "AFCConnectionProcessOperation")]
+        public static extern AFCErrorCode AFCConnectionProcessOperation(IntPtr conn, IntPtr operation, double timeout);
+
+        [DllImport("/System/Library/PrivateFrameworks/MobileDevice.framework/MobileDevice", CallingConvention = CallingConvention.Cdecl, EntryPoint = "AFCOperationGetResultStatus")]
+        public static extern AFCErrorCode AFCOperationGetResultStatus(IntPtr operation);
+
+        /// <summary>
         /// As the parameter name says, the port must be passed in network byte order. For example,
         /// port 62078 (0xF27E) becomes 0x7EF2 on a little-endian host.
         /// </summary>

@@ -4,8 +4,7 @@ using System.Drawing;using System.Diagnostics.CodeAnalysis;
 using System.IO;using ZALRELIN.Common;
 using ZALRELIN.Configuration;
 using ZALRELIN.Device.Base;
-using ZALRELIN.Device.Base.SMS;
-using ZALRELIN.Device.IOS.Protocols;using ZALRELIN.Device.IOS.Thumbnail;using ZALRELIN.MediaMeta;using ZALRELIN.Serialization;using ZALRELIN.Toolkits.MediaManager;
+using ZALRELIN.Device.IOS.Protocols;using ZALRELIN.Serialization;
 using ZALRELIN.Utilities;
 
 namespace ZALRELIN.Device.IOS.SMS

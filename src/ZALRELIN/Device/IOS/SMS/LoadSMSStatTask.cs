@@ -1,7 +1,6 @@
 namespace ZALRELIN.Device.IOS.SMS {
     using ZALRELIN.Device.Base;
     using ZALRELIN.Device.IOS.Protocols;
-    using ZALRELIN.Device.Base.SMS;
 
     /// <summary>
     /// Fills in the SMS message count and the total attachment size without building the thread

@@ -1,7 +1,6 @@
 namespace ZALRELIN.Device.IOS.SMS {
     using System.Collections.Generic;
     using ZALRELIN.Device.Base;
-    using ZALRELIN.Device.Base.SMS;
     using ZALRELIN.Device.IOS.Protocols;
 
     /// <summary>

@@ -2,7 +2,6 @@ namespace ZALRELIN.Device.IOS.SMS {
     using System;
     using System.IO;
     using ZALRELIN.Device.Base;
-    using ZALRELIN.Device.Base.SMS;
     using ZALRELIN.Device.IOS.Protocols;
     using ZALRELIN.Device.Recovery;
     using ZALRELIN.Common;

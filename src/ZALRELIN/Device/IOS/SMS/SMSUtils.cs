@@ -2,17 +2,13 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 using System.Globalization;
-using ZALRELIN.Base;
-using ZALRELIN.Device.Base.SMS;
 using ZALRELIN.Device.IOS.Protocols;
 using ZALRELIN.Common;
-using ZALRELIN.Toolkits.MediaManager;
 using ZALRELIN.Configuration;
-using ZALRELIN.Networking;
 using ZALRELIN.Serialization;
 using System.Security.Cryptography;
 using System.Diagnostics;
-using ZALRELIN.Device.DeviceManager;using ZALRELIN.Device;
+using ZALRELIN.Device;
 
 namespace ZALRELIN.Device.IOS.SMS
 {

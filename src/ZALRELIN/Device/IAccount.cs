@@ -1,0 +1,9 @@
+namespace ZALRELIN.Device
+{
+    /// <summary>
+    /// An item that belongs to an account of the device.
+    /// </summary>
+    public interface IAccount
+    {
+    }
+}

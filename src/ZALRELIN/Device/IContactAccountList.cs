@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace ZALRELIN.Device
+{
+    /// <summary>
+    /// The accounts (contact stores) of the device.
+    /// </summary>
+    public interface IContactAccountList : IList<IContactAccount>
+    {
+    }
+}

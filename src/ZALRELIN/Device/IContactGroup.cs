@@ -1,0 +1,12 @@
+using ZALRELIN.Device.IOS;
+
+namespace ZALRELIN.Device
+{
+    /// <summary>
+    /// A contact group.
+    /// </summary>
+    public interface IContactGroup : IDataItem
+    {
+        string Name { get; set; }
+    }
+}

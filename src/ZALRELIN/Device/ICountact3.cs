@@ -1,0 +1,9 @@
+namespace ZALRELIN.Device
+{
+    /// <summary>
+    /// A contact of the third contact model.
+    /// </summary>
+    public interface ICountact3
+    {
+    }
+}
