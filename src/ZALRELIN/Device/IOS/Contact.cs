@@ -1268,6 +1268,11 @@ namespace ZALRELIN.Device.IOS
 				return Find(id);
 			}
 
+			IIntIdKeyDataItem IContactPropertyCollection.Find(int id)
+			{
+				return Find(id) as IIntIdKeyDataItem;
+			}
+
 			/// <summary>
 			/// A linear search by entry id that returns null when nothing matches; if ids repeat,
 			/// the first one found wins.
@@ -1284,6 +1289,10 @@ namespace ZALRELIN.Device.IOS
 		}
 		internal class GroupPropertyList:PropertyList<GroupProperty,IContactGroupProperty>,IContactGroupPropertyList
 		{
+			IContactGroupProperty IContactGroupPropertyList.Find(int id)
+			{
+				return Find(id);
+			}
 			public GroupPropertyList(Contact owner):base(owner){}
 
 			/// <summary>
@@ -1384,11 +1393,19 @@ namespace ZALRELIN.Device.IOS
 
 		internal class NormalPropertyList:NormalPropertyList<NormalProperty,IContactNormalProperty>,IContactNormalPropertyList
 		{
+			IContactNormalProperty IContactNormalPropertyList.Find(int id)
+			{
+				return Find(id);
+			}
 
 		}
 
 		internal class IMPropertyList:NormalPropertyList<IMAddressProperty,IContactIMProperty>,IContactIMPropertyList
 		{
+			IContactIMProperty IContactIMPropertyList.Find(int id)
+			{
+				return Find(id);
+			}
 			/// <summary>
 			/// Gives an entry a new id, for example after the device assigns one; an unknown old id
 			/// is ignored.
@@ -1403,6 +1420,10 @@ namespace ZALRELIN.Device.IOS
 
 		internal class AddressPropertyList:NamedPropertyList<AddressProperty,IAddressProperty>,IContactAddressPropertyList
 		{
+			IAddressProperty IContactAddressPropertyList.Find(int id)
+			{
+				return Find(id);
+			}
 			public void UpdateId(int oldid, int newid)
 			{
 				AddressProperty item=Find(oldid);
@@ -1413,6 +1434,10 @@ namespace ZALRELIN.Device.IOS
 
 		internal class StringPropertyList:PropertyList<StringProperty,IContactStringProperty>,IContactStringPropertyList
 		{
+			IContactStringProperty IContactStringPropertyList.Find(int id)
+			{
+				return Find(id);
+			}
 			#region IContactStringPropertyList Members
 
 			public IContactStringProperty Add(string value)
@@ -1433,6 +1458,10 @@ namespace ZALRELIN.Device.IOS
 
 		internal class OrganizationPropertyList:NamedPropertyList<OrganizationProperty,IOrganizationProperty>,IContactOrganizationPropertyList
 		{
+			IOrganizationProperty IContactOrganizationPropertyList.Find(int id)
+			{
+				return Find(id);
+			}
 			#region IContactOrganizationList Members
 
 			public IOrganizationProperty Add(string name, string company,string title)
@@ -1459,6 +1488,10 @@ namespace ZALRELIN.Device.IOS
 
 		internal class DatePropertyList:NamedPropertyList<DateProperty,IContactDateProperty>,IContactDatePropertyList
 		{
+			IContactDateProperty IContactDatePropertyList.Find(int id)
+			{
+				return Find(id);
+			}
 			#region IContactDateList Members
 
 			public IContactDateProperty Add(string name, DateTime value)

@@ -270,25 +270,6 @@ namespace ZALRELIN.Device.IOS {
   }
   #endregion
 
-  #region IContactPropertyCollection
-  /// <summary>
-  /// ContactPropertyCollection
-  /// </summary>
-  public interface IContactPropertyCollection {
-    /// <summary>
-    /// Find
-    /// </summary>
-    /// <param name="id"></param>
-    /// <returns></returns>
-    IIntIdKeyDataItem Find(int id);
-    /// <summary>
-    /// UpdateId
-    /// </summary>
-    /// <param name="oldid"></param>
-    /// <param name="newid"></param>
-    void UpdateId(int oldid, int newid);
-  }
-  #endregion
 
   #region ContactInfo
 

@@ -9,11 +9,11 @@ using ZALRELIN.Core;
 namespace ZALRELIN.Device.IOS
 {
 	/// <summary>
-	/// Contract for a contact property that can be flagged as the preferred entry of its kind.
+	/// Contract for a contact property: an entry of a contact's list, found there by its Id.
 	/// </summary>
 	public interface IContactProperty
 	{
-		bool Primary { get; set; }
+		int Id { get; }
 	}
 
 	public interface INamedProperty
@@ -26,15 +26,17 @@ namespace ZALRELIN.Device.IOS
 	/// </summary>
 	public interface IDataItem : ICloneable
 	{
+		DataItemState ItemState { get; }
+		object Record { get; }
 		void AcceptChanges();
 	}
 
 	/// <summary>
 	/// Items keyed by an integer Id, which is what the Find and UpdateId lookups match on.
 	/// </summary>
-	public interface IIntIdKeyDataItem : IDataItem
+	public interface IIntIdKeyDataItem : IDataItem, IContactProperty
 	{
-		int Id { get; set; }
+		new int Id { get; set; }
 	}
 
 	/// <summary>

@@ -46,7 +46,7 @@ namespace ZALRELIN.Device.IOS
             Random random = new Random();
             this.id = random.Next();
         }
-        protected override void OnRefreshKey(string key)
+        protected override void RefreshKeyString(string key)
         {
             // The device returns the new id as a string; a non-numeric value throws here.
             id = int.Parse(key);
@@ -79,9 +79,9 @@ namespace ZALRELIN.Device.IOS
             ContactRecord record = base.Clone() as ContactRecord;
             return record;
         }
-        protected override NSDictionary CreateRecord()
+        protected override NSDictionary ToDictionary()
         {
-            NSDictionary dic = base.CreateRecord();
+            NSDictionary dic = base.ToDictionary();
             SetKeyPairValue(dic, "first name", name.First);
             SetKeyPairValue(dic, "last name", name.Last);
             NSDictionary.TrySetNotNullString(dic, "last name yomi", familyPronunciation);

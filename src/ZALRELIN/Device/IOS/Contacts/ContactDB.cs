@@ -14,7 +14,7 @@ namespace ZALRELIN.Device.IOS.Contacts
     /// </summary>
     class ContactDB : IDisposable
     {
-        private IContactDB contactDB;
+        private ZALRELIN.Device.Base.ContactDB contactDB;
 
         private ContactManager manager;
         private List<ContactAccount> allAccounts;

@@ -16,16 +16,14 @@ namespace ZALRELIN.Device.IOS.Contacts
         RingTone = 16,
         Url = 22,
         RelatedName = 23,
-        Social = 46
-    }
-    /// <summary>
-    /// All is 0; the other two take the next values in order, so inserting a member shifts them.
-    /// </summary>
-    internal enum SelectDataKind 
-    { 
-        All=0, 
-        ExcludeLocal,       //除了在this pc上的数据
-        OnlyLocal           //只要在this pc上的数据
+        Social = 46,
+        Email = EmailAddress,
+        Address = StreetAddress,
+        ContactDate = Date,
+        InstantMessage = IM,
+        PhoneRingtone = RingTone,
+        WebsiteAddress = Url,
+        SocialProfile = Social
     }
     internal enum AccountType
     {
@@ -37,5 +35,22 @@ namespace ZALRELIN.Device.IOS.Contacts
         Yahoo = 5,
         Aol = 6,
         Other = 7
+    }
+}
+
+namespace ZALRELIN.Device.Base
+{
+    /// <summary>
+    /// All is 0; the other two take the next values in order, so inserting a member shifts them.
+    /// None selects like All; ADDED_ONLY also selects every row, and the loader keeps the items it
+    /// already has for keys the database no longer holds.
+    /// </summary>
+    internal enum SelectDataKind 
+    { 
+        All=0, 
+        ExcludeLocal,       //除了在this pc上的数据
+        OnlyLocal,          //只要在this pc上的数据
+        None,
+        ADDED_ONLY
     }
 }

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace ZALRELIN.Device.IOS.Contacts
+namespace ZALRELIN.Device.Base
 {
     static class IMServiceMapping
     {

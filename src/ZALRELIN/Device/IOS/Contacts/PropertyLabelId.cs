@@ -1,4 +1,4 @@
-namespace ZALRELIN.Device.IOS.Contacts
+namespace ZALRELIN.Device.Base
 {
     using System.Reflection;
 
@@ -15,7 +15,15 @@ namespace ZALRELIN.Device.IOS.Contacts
         /// or reordering members shifts every stored label id.
         /// </summary>
         Unknown = -1,
+        /// <summary>
+        /// No label id: what the mappings give for a name they don't know.
+        /// </summary>
+        None = Unknown,
         Other, // = 0
+        /// <summary>
+        /// A free (custom) label: its type is "other" and the label text is kept beside it.
+        /// </summary>
+        Free = Other,
         Home,
         Work,
         Mobile,
