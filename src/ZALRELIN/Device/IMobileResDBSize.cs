@@ -5,6 +5,6 @@ namespace ZALRELIN.Device
     /// </summary>
     public interface IMobileResDBSize
     {
-        long DBSize { get; set; }
+        long DBSize { get; }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using ZALRELIN.Common;
 using ZALRELIN.Device.IOS.Contacts;
+using ZALRELIN.Device.IOS.Protocols;
 
 namespace ZALRELIN.Device.IOS
 {

@@ -16,7 +16,7 @@ namespace ZALRELIN.Device.IOS
 		int Id { get; }
 	}
 
-	public interface INamedProperty
+	public interface INamedProperty : IIntIdKeyDataItem
 	{
 		string Name { get; set; }
 	}

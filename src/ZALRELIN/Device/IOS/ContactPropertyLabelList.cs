@@ -175,7 +175,7 @@ namespace ZALRELIN.Device.IOS
 		/// Non-empty record labels are matched by name or added as System labels with id 0; a null
 		/// record throws.
 		/// </summary>
-		public IContactPropertyLabel CheckAdd(ContactRecord.NormalPropertyRecord record, PropertyLabelType labelType)
+		public IContactPropertyLabel CheckAdd(Contacts.ContactRecord.NormalPropertyRecord record, PropertyLabelType labelType)
 		{
 			int id = 0;
 			if(string.IsNullOrEmpty(record.label) == false)

@@ -39,7 +39,7 @@ namespace ZALRELIN.Device.IOS
 
         /// <summary>
         /// Starts with a random id so each new record has an id before the device assigns the real
-        /// one through OnRefreshKey.
+        /// one through RefreshKeyString.
         /// </summary>
         public ContactRecord()
         {

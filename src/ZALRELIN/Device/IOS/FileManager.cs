@@ -185,7 +185,7 @@ namespace ZALRELIN.Device.IOS
         public IDeviceFileInfo GetFileInfo(string path)
         {
             NSDictionary infoOut;
-            if (FileService.GetFileInfoInternal(path, out infoOut) == AFCErrorCode.Success)
+            if (FileService.GetFileInfoInternal(path, out infoOut) == Interop.AppleMobileDevice.AFCErrorCode.Success)
             {
                 return new DevFileInfo(path, infoOut);
             }

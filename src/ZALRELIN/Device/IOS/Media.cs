@@ -109,6 +109,14 @@ namespace ZALRELIN.Device.IOS
 				_PurchaseDate = value;
 			}
 		}
+		System.DateTime IMediaMetaInfo.PurchasedDate {
+			get { return _PurchaseDate; }
+			set { _PurchaseDate = value; }
+		}
+		System.DateTime IMediaMetaInfo.ReleasedDate {
+			get { return _ReleaseDate; }
+			set { _ReleaseDate = value; }
+		}
 		
 		public System.Double Duration {
 			get { 

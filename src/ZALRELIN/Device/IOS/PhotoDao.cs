@@ -335,14 +335,14 @@ namespace ZALRELIN.Device.IOS
                     case AlbumCategory.Camera:
                         if (album.Kind == AlbumKind.Real)
                         {
-                            album.Title = DORLAVIO.Localization.ML.GetText("ID_CAMERA_ROLL", "Camera Roll");
+                            album.Title = WUL.Localization.ML.GetText("ID_CAMERA_ROLL", "Camera Roll");
                             cameraAlbum = album;
                         }
                         break;
                     case AlbumCategory.Stream:
                         if (album.Kind == AlbumKind.Real)
                         {
-                            album.Title = DORLAVIO.Localization.ML.GetText("ID_PHOTO_STREAM", "Photo Stream");
+                            album.Title = WUL.Localization.ML.GetText("ID_PHOTO_STREAM", "Photo Stream");
                             streamAlbum = album;
                         }
                         break;
@@ -379,7 +379,7 @@ namespace ZALRELIN.Device.IOS
         /// </summary>
         private AlbumInfo5 GetAllMediaAlbum(SqliteHelper sqliteHelper)
         {
-            string allMediaTitle = DORLAVIO.Localization.ML.GetText("ID_ALL_PHOTOS", "All Photos");
+            string allMediaTitle = WUL.Localization.ML.GetText("ID_ALL_PHOTOS", "All Photos");
             int photoCount = 0;
             DataTable countTable = sqliteHelper.ExecuteDataTable(Resource1.ph001_GetAllMediaCountSql,
                                     new SqliteParameter[] 

@@ -1,14 +1,10 @@
 using System;
 using System.Collections.Generic;
-using Utilities;
-using BaseDevice;
 using System.Drawing;
 using System.Drawing.Imaging;
 using ZALRELIN.Device.IOS.Protocols;
 using System.IO;
 using ZALRELIN.Device.Base.Photos;
-using MediaInformation;
-using MediaInformation.Helper;
 
 namespace ZALRELIN.Device.IOS
 {

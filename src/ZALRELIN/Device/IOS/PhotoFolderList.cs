@@ -70,7 +70,7 @@ namespace ZALRELIN.Device.IOS
                 // added.
                 PhotoFolder libraryFolder = new PhotoFolder(owner, 0,
                     owner.CreateNewPhotoUID(),
-                    DORLAVIO.Localization.ML.GetText("INF_PhotoLibrary", "Photo Library"), MediaFolderCategory.Normal);
+                    WUL.Localization.ML.GetText("INF_PhotoLibrary", "Photo Library"), MediaFolderCategory.Normal);
                 this.ListAdd(libraryFolder);
                 libraryFolder.AcceptChanges();
                 return libraryFolder;
@@ -91,7 +91,7 @@ namespace ZALRELIN.Device.IOS
                 }
                 PhotoFolder f = new PhotoFolder(owner, 2,
                     owner.CreateNewPhotoUID(),
-                    DORLAVIO.Localization.ML.GetText("INF_SimilarPhotoLibrary", "Similar Photos"), MediaFolderCategory.ImportantLibrary);
+                    WUL.Localization.ML.GetText("INF_SimilarPhotoLibrary", "Similar Photos"), MediaFolderCategory.ImportantLibrary);
                 this.ListAdd(f);
                 f.AcceptChanges();
                 return f;

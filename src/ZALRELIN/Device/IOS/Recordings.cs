@@ -533,6 +533,11 @@ namespace ZALRELIN.Device.IOS
             }
         }
 
+        object IRecordingMedia.Id
+        {
+            get { return this.Id; }
+        }
+
         public new RecordingManager Owner
         {
             get

@@ -100,11 +100,11 @@ namespace ZALRELIN.Device.IOS
                 for (int i = ringtoneList.Count - 1; i >= 0; i--)
                 {
                     var ringtone = ringtoneList[i] as Ringtone;
-                    if ((ringtone.Attributes & PlayableMedia.MediaAttributes.AppRingtone) == PlayableMedia.MediaAttributes.AppRingtone)
+                    if ((ringtone.Attributes & MediaAttributes.AppRingtone) == MediaAttributes.AppRingtone)
                     {
                         appRingtoneDic.Add(ringtone.Id, ringtone);
                     }
-                    if ((ringtone.Attributes & PlayableMedia.MediaAttributes.CommdondRingtone) == PlayableMedia.MediaAttributes.CommdondRingtone)
+                    if ((ringtone.Attributes & MediaAttributes.CommdondRingtone) == MediaAttributes.CommdondRingtone)
                     {
                         commonRingtoneDic.Add(ringtone.Id, ringtone);
                     }

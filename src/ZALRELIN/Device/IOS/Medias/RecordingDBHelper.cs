@@ -2,7 +2,7 @@ using System;
 using System.Drawing.Imaging;
 using ZALRELIN.Configuration;
 using ZALRELIN.Data.SQLite;
-using ZALRELIN.Device.IOS.PlayableMedia;
+using static ZALRELIN.Device.IOS.PlayableMedia;
 using ZALRELIN.Device.IOS.Protocols;
 using ZALRELIN.Multimedia;
 using ZALRELIN.Serialization;

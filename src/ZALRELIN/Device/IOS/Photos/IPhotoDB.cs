@@ -19,13 +19,13 @@ namespace ZALRELIN.Device.IOS.Photos
         /// </summary>
         int GetPhotoCount();
 
-        IList<PhotoFolder.FolderRecord> GetAlbums();
+        IList<ZALRELIN.Device.Base.Photos.IOSPhotoFolderRecord> GetAlbums();
         IList<FavoriteFolder.FolderRecord> GetFavoriteAlbums();
-        IList<Photo.PhotoRecord> GetPhotos(PhotoFolder folder);
+        IList<ZALRELIN.Device.Base.Photos.IOSPhotoRecord> GetPhotos(PhotoFolder folder);
         /// <summary>
         /// This overload returns FavoriteItem records, not Photo records, for favorite folders.
         /// </summary>
         IList<FavoriteItem.ItemRecord> GetPhotos(FavoriteFolder folder);
-        Photo.PhotoRecord GetPhoto(string uid);
+        ZALRELIN.Device.Base.Photos.IOSPhotoRecord GetPhoto(string uid);
     }
 }

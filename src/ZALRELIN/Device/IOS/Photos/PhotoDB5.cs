@@ -12,6 +12,7 @@ using ZALRELIN.Common;
 using ZALRELIN.Common.Data;
 
 using ZALRELIN.Device;
+using ZALRELIN.Device.Base.Photos;
 
 namespace ZALRELIN.Device.IOS.Photos
 {
@@ -76,7 +77,7 @@ namespace ZALRELIN.Device.IOS.Photos
             /// Turns a DB album into a folder record for the album list. Any kind not listed
             /// becomes Virtual, and GetAlbums drops Virtual records.
             /// </summary>
-            public void Fill(PhotoFolder.FolderRecord record)
+            public void Fill(IOSPhotoFolderRecord record)
             {
                 record.id = id;
                 record.uid = ValueToGuidString(uid);
@@ -493,7 +494,7 @@ namespace ZALRELIN.Device.IOS.Photos
             /// Turns an asset row into a photo record. The path is directory and filename joined,
             /// relative to the device media root.
             /// </summary>
-            public void Fill(Photo.PhotoRecord record)
+            public void Fill(IOSPhotoRecord record)
             {
                 record.id = id;
                 record.uid = ValueToGuidString(uid);
@@ -964,11 +965,11 @@ namespace ZALRELIN.Device.IOS.Photos
         /// folder ends at index 0; a made-up library folder goes to index 1 when a camera folder
         /// exists.
         /// </summary>
-        public IList<PhotoFolder.FolderRecord> GetAlbums()
+        public IList<IOSPhotoFolderRecord> GetAlbums()
         {
-            List<PhotoFolder.FolderRecord> list = new List<PhotoFolder.FolderRecord>();
-            PhotoFolder.FolderRecord cameraFolder = null;
-            PhotoFolder.FolderRecord photoLibFolder = null;
+            List<IOSPhotoFolderRecord> list = new List<IOSPhotoFolderRecord>();
+            IOSPhotoFolderRecord cameraFolder = null;
+            IOSPhotoFolderRecord photoLibFolder = null;
             IList<AlbumInfo> albumInfos = QueryAlbums();
             // Recently Deleted is an extra synthetic row on iOS 8+ and is added after the DB
             // albums.
@@ -981,7 +982,7 @@ namespace ZALRELIN.Device.IOS.Photos
             {
                 try
                 {
-                    PhotoFolder.FolderRecord record = new PhotoFolder.FolderRecord();
+                    IOSPhotoFolderRecord record = new IOSPhotoFolderRecord();
                     albumInfo.Fill(record);
                     switch (albumInfo.kind)
                     {
@@ -1043,7 +1044,7 @@ namespace ZALRELIN.Device.IOS.Photos
             if (photoLibFolder == null)
             {
                 //add photolibfolder
-                photoLibFolder = new PhotoFolder.FolderRecord(PHOTOLIB_ID, LIBALBUM_GUID,
+                photoLibFolder = new IOSPhotoFolderRecord(PHOTOLIB_ID, LIBALBUM_GUID,
                     WUL.Localization.ML.GetText("INF_PhotoLibrary", "Photo Library"),
                     ZALRELIN.Device.MediaFolderCategory.PhotoLibrary, ZALRELIN.Device.AlbumType.Real);
                 if (cameraFolder != null)
@@ -1060,7 +1061,7 @@ namespace ZALRELIN.Device.IOS.Photos
             if (cameraFolder == null)
             {
                 // insert album virtual for pushphoto
-                photoLibFolder = new PhotoFolder.FolderRecord(-2, CameraAlbumGUID,
+                photoLibFolder = new IOSPhotoFolderRecord(-2, CameraAlbumGUID,
                     WUL.Localization.ML.GetText("INF_PhotoCameraRoll", "Camera Roll"), 
                     ZALRELIN.Device.MediaFolderCategory.Camera,ZALRELIN.Device.AlbumType.Real);
                 list.Insert(0, photoLibFolder);
@@ -1194,15 +1195,15 @@ namespace ZALRELIN.Device.IOS.Photos
             return recordList;
         }
 
-        public IList<ZALRELIN.Device.Photo.PhotoRecord> GetPhotos(PhotoFolder folder)
+        public IList<IOSPhotoRecord> GetPhotos(PhotoFolder folder)
         {
-            List<Photo.PhotoRecord> recordList = new List<Photo.PhotoRecord>();
+            List<IOSPhotoRecord> recordList = new List<IOSPhotoRecord>();
             IList<PhotoInfo> photoInfos = QueryPhotos(folder);
             foreach (PhotoInfo photoInfo in photoInfos)
             {
                 try
                 {
-                    Photo.PhotoRecord record = new Photo.PhotoRecord();
+                    IOSPhotoRecord record = new IOSPhotoRecord();
                     photoInfo.Fill(record);
                     // The Edited flag is cleared for items in Recently Deleted.
                     if (folder.Category == MediaFolderCategory.RecentlyDeleted)
@@ -1253,7 +1254,7 @@ namespace ZALRELIN.Device.IOS.Photos
             return recordList;
         }
 
-        public Photo.PhotoRecord GetPhoto(string uid)
+        public IOSPhotoRecord GetPhoto(string uid)
         {
             Object obj;
             // From iOS 8 up, ZUUID is matched as text; before that it is stored as a 16-byte blob,
@@ -1272,7 +1273,7 @@ namespace ZALRELIN.Device.IOS.Photos
             // uid.
             if (photos != null && photos.Count > 0)
             {
-                Photo.PhotoRecord record = new Photo.PhotoRecord();
+                IOSPhotoRecord record = new IOSPhotoRecord();
                 photos[0].Fill(record);
                 return record;
             }
@@ -1288,14 +1289,14 @@ namespace ZALRELIN.Device.IOS.Photos
         /// Each trashed or untrashed live-photo asset is matched by Z_PK against the list already
         /// loaded. Matches get a paired .MOV path with the same base name.
         /// </summary>
-        private void GetLivePhotos(List<Photo.PhotoRecord> list, bool isdelete)
+        private void GetLivePhotos(List<IOSPhotoRecord> list, bool isdelete)
         {
             IList<PhotoInfo> photoInfos = QueryLivePhotos(isdelete);
             if (photoInfos != null)
             {
                 foreach (PhotoInfo photoInfo in photoInfos)
                 {
-                    Photo.PhotoRecord record = FindLiveRecord(list, photoInfo.id);
+                    IOSPhotoRecord record = FindLiveRecord(list, photoInfo.id);
                     if (record != null)
                     {
                         record.IsLivePhoto = true;
@@ -1309,11 +1310,11 @@ namespace ZALRELIN.Device.IOS.Photos
         /// <summary>
         /// Linear search, so marking live photos costs list size times live-photo count.
         /// </summary>
-        private Photo.PhotoRecord FindLiveRecord(List<Photo.PhotoRecord> list, int id)
+        private IOSPhotoRecord FindLiveRecord(List<IOSPhotoRecord> list, int id)
         {
             if (list != null && list.Count > 0)
             {
-                foreach (Photo.PhotoRecord record in list)
+                foreach (IOSPhotoRecord record in list)
                 {
                     if (record.id == id)
                     {
@@ -1547,13 +1548,13 @@ namespace ZALRELIN.Device.IOS.Photos
         /// <summary>
         /// Closes the connection after reading; later calls depend on the helper reopening it.
         /// </summary>
-        public IList<ZALRELIN.Device.Photo.PhotoRecord> GetCameraPhotos()
+        public IList<IOSPhotoRecord> GetCameraPhotos()
         {
-            List<Photo.PhotoRecord> recordList = new List<Photo.PhotoRecord>();
+            List<IOSPhotoRecord> recordList = new List<IOSPhotoRecord>();
             IList<PhotoInfo> photoInfos = QueryCameraPhotos();
             foreach (PhotoInfo photoInfo in photoInfos)
             {
-                Photo.PhotoRecord record = new Photo.PhotoRecord();
+                IOSPhotoRecord record = new IOSPhotoRecord();
                 photoInfo.Fill(record);
                 recordList.Add(record);
             }

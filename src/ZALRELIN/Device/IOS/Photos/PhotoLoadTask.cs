@@ -9,9 +9,9 @@ namespace ZALRELIN.Device.IOS.Photos {
     /// </summary>
     class PhotoLoadTask : AsyncTask {
         private PhotoManager owner;
-        private ZALRELIN.Device.Base.Photos.IPhotoDB photoDB;
+        private IPhotoDB photoDB;
 
-        public PhotoLoadTask(PhotoManager owner, ZALRELIN.Device.Base.Photos.IPhotoDB photoDB) {
+        public PhotoLoadTask(PhotoManager owner, IPhotoDB photoDB) {
             this.owner = owner;
             this.photoDB = photoDB;
         }
@@ -88,7 +88,7 @@ namespace ZALRELIN.Device.IOS.Photos {
         /// <summary>
         /// 解析数据库文件收集文件夹/照片
         /// </summary>
-        private void ParseDB(PhotoFolderList folderList, ZALRELIN.Device.Base.Photos.IPhotoDB photoDB, Dictionary<string, Dictionary<string, Photo>> folderNewItems) {
+        private void ParseDB(PhotoFolderList folderList, IPhotoDB photoDB, Dictionary<string, Dictionary<string, Photo>> folderNewItems) {
             // When the database file is absent nothing is added, so the list stays empty after the
             // clear.
             if (photoDB.Exists) {
@@ -97,7 +97,7 @@ namespace ZALRELIN.Device.IOS.Photos {
                 Dictionary<string, PhotoFolder> photoFolders = new Dictionary<string, PhotoFolder>();
                 foreach (ZALRELIN.Device.Base.Photos.IOSPhotoFolderRecord fRecord in fRecords) {
                     // 非虚拟相册
-                    if (fRecord.albumType == ZALRELIN.Device.Base.Photos.AlbumType.Album) {
+                    if (fRecord.albumType == ZALRELIN.Device.AlbumType.Album) {
                         owner.UpdateMaxFolderId(fRecord.id);
 
                         Dictionary<string, Photo> newItems;

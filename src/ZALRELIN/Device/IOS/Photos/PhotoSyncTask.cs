@@ -801,7 +801,7 @@ namespace ZALRELIN.Device.IOS.Photos
                     NSDictionary assetsAlbumOrder = GetAlbumAssetsOrder(favoriteFolder.UID);
 
                     List<OrderItem> objectsOrder = new List<OrderItem>();
-                    AlbumSubClass subclass = favoriteFolder.SubClass;
+                    AlbumSubClass subclass = (AlbumSubClass)favoriteFolder.SubClass;
                     // An album with subclass None is sent as a user album.
                     if (subclass == AlbumSubClass.None)
                     {

@@ -26,7 +26,7 @@ namespace ZALRELIN.Device.IOS.Photos {
         private bool isheifFile = false;
         private bool israwFile = false;
 
-        public PhotoUploadTask(string uid, IOS.Photos.Photo media, IFileProvider source, SyncCompletedHandler completed, object userState)
+        public PhotoUploadTask(string uid, IOS.Photo media, IFileProvider source, SyncCompletedHandler completed, object userState)
             : base(uid, media, null, source, completed, userState, null, SyncItemAction.Add) {
 
         }

@@ -677,7 +677,7 @@ namespace ZALRELIN.Device.IOS.Protocols
         /// Queues a task on this service's receive channel: the queued tasks run one after the
         /// other on the channel's thread; they fail when the service stops.
         /// </summary>
-        public void AddReceiveTask(TransferTask task)
+        public void AddReceiveTask(ZALRELIN.Device.IOS.Protocols.TransferTask task)
         {
             TransferChannel channel;
             lock (channelSync)
@@ -773,6 +773,26 @@ namespace ZALRELIN.Device.IOS.Protocols
         }
 
         #endregion
+
+        /// <summary>
+        /// A transfer that works on this file service, run on its receive channel
+        /// (<see cref="AddReceiveTask"/>) or on its own.
+        /// </summary>
+        public class TransferTask : ZALRELIN.Device.IOS.Protocols.TransferTask
+        {
+            public TransferTask(AFCFileService fileService, SyncCompletedHandler completed, object userState)
+                : base(completed, userState)
+            {
+                this.fileService = fileService;
+            }
+
+            protected AFCFileService FileService
+            {
+                get { return fileService; }
+            }
+
+            private readonly AFCFileService fileService;
+        }
 
         private IntPtr afcHandle;
         private TransferChannel receiveChannel;
