@@ -882,6 +882,18 @@ namespace ZALRELIN.Device
         }
 
         /// <summary>
+        /// Takes on a step change passed on from another task (its step name, state, weight,
+        /// index and status) as a step change of this task.
+        /// </summary>
+        protected virtual void OnStepChanged(IAsyncTaskStepEventArgs e)
+        {
+            if (e != null)
+            {
+                OnStepChanged(e.StepName, e.StepState, e.Weight, e.Index, e.Status);
+            }
+        }
+
+        /// <summary>
         /// Reports that the named step begins.
         /// </summary>
         public void OnStepChanging(string stepName, TaskStep step)

@@ -3,7 +3,7 @@ namespace ZALRELIN.Device
     /// <summary>
     /// The path rules of a file system.
     /// </summary>
-    public interface IFileSystemPathUtils
+    public interface IFileSystemPathUtils : IPathService
     {
         /// <summary>
         /// True when both paths name the same item under this file system's rules.

@@ -26,6 +26,50 @@ namespace ZALRELIN.Device
             return string.Equals(Normalize(path1), Normalize(path2), StringComparison.Ordinal);
         }
 
+        public virtual string Combine(string path1, string path2)
+        {
+            return System.IO.UnixPath.Combine(path1, path2);
+        }
+
+        public virtual string CombineExtension(string fileName, string extension)
+        {
+            return System.IO.UnixPath.CombineExtension(fileName, extension);
+        }
+
+        public virtual string GetExtension(string path)
+        {
+            return System.IO.UnixPath.GetExtension(path);
+        }
+
+        /// <summary>
+        /// The first part of a relative path: "Media/x/y" gives "Media"; a bare name gives an
+        /// empty string.
+        /// </summary>
+        public virtual string GetRootDirectoryName(string path)
+        {
+            if (string.IsNullOrEmpty(path))
+            {
+                return path;
+            }
+            string relative = path.TrimStart('/');
+            int i = relative.IndexOf('/');
+            return i < 0 ? string.Empty : relative.Substring(0, i);
+        }
+
+        public virtual string ReplaceDirectorySeparatorChars(string path)
+        {
+            return System.IO.UnixPath.ReplaceDirectorySeparatorChars(path);
+        }
+
+        /// <summary>
+        /// Replaces the characters that can't be in a path on the host with
+        /// <paramref name="newChar"/>; separators are kept.
+        /// </summary>
+        public virtual string ReplacePathInvalidChars(string path, char newChar)
+        {
+            return System.IO.PathUtils.ReplacePathInvalidChars(path, newChar);
+        }
+
         private static string Normalize(string path)
         {
             if (string.IsNullOrEmpty(path))

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 
 using ZALRELIN.Device.IOS;
+using ZALRELIN.Common;
 using ZALRELIN.Device.IOS.Info;
 using ZALRELIN.Device.IOS.Protocols;
 using ZALRELIN.Device.IOS.Tasks;
@@ -87,7 +88,7 @@ namespace ZALRELIN.Device.IOS {
             if (task.Invoke(reader)) {
                 task.Done();
 
-                Log.Write(string.Format("{0}:: {1}", _Device.DeviceInfo.DisplayName, "Loading media"), LogLevel.Info);
+                Loger.Write(string.Format("{0}:: {1}", _Device.DeviceInfo.DisplayName, "Loading media"), LogLevel.Info);
 
                 // Playlist objects sit in mFolder next to tracks. They are set aside here so the
                 // same instances survive the clear and can be added back after the tracks. Add
@@ -207,14 +208,14 @@ namespace ZALRELIN.Device.IOS {
                     // status stays Loading.
                     OnLibraryLoaded();
 
-                    if (Log.IsEnabled(LogLevel.Debug)) {
-                        Log.Write(string.Format(StringTable.Get(21606), _Device.DeviceInfo.DisplayName, mFolder.Count), LogLevel.Debug);
+                    if (Loger.Contain(LogLevel.Debug)) {
+                        Loger.Write(string.Format(StringTable.Get(21606), _Device.DeviceInfo.DisplayName, mFolder.Count), LogLevel.Debug);
                     }
-                    Log.Write(string.Format("{0}:: {1}", _Device.DeviceInfo.DisplayName, "Media loaded OK"), LogLevel.Info);
+                    Loger.Write(string.Format("{0}:: {1}", _Device.DeviceInfo.DisplayName, "Media loaded OK"), LogLevel.Info);
                 }
             } else {
                 _LoadStatus = LibraryLoadStatus.Error;
-                Log.Write(string.Format("{0}:: {1}", _Device.DeviceInfo.DisplayName, "Error loading media"), LogLevel.Info);
+                Loger.Write(string.Format("{0}:: {1}", _Device.DeviceInfo.DisplayName, "Error loading media"), LogLevel.Info);
             }
             return _LoadStatus == LibraryLoadStatus.Loaded;
         }
