@@ -3,6 +3,7 @@ using ZALRELIN.Common;
 using ZALRELIN.Configuration;
 using ZALRELIN.Device.Base;
 using ZALRELIN.Device.IOS.Calendars;
+using ZALRELIN.Device.IOS.Protocols;
 
 namespace ZALRELIN.Device.IOS
 {

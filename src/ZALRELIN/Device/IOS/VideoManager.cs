@@ -14,7 +14,7 @@ namespace ZALRELIN.Device.IOS
     /// Keeps the device's videos in fixed category folders, with artist, album and genre lists
     /// built from the same records; a load rebuilds all of them from the media database.
     /// </summary>
-    internal class VideoManager : MediaManageBase, IVideoManager
+    internal class VideoManager : MediaManageBase, IVideoManager, IMediaCategoryManager
     {
         private VideoFolderList folderList;
 

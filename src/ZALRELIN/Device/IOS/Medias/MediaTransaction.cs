@@ -88,6 +88,11 @@ namespace ZALRELIN.Device.IOS.Medias
       return ok;
     }
 
+    public IAsyncTask WaitCommitTaskDone()
+    {
+      return WaitCommitTaskDone(null, null);
+    }
+
     public IAsyncTask WaitCommitTaskDone(SyncCompletedHandler callback, object userState)
     {
       return transaction.WaitCommitTaskDone(callback, userState);
