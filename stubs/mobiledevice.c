@@ -246,6 +246,10 @@ static void *watch(void *arg)
     {
         const char *folder = getenv("IOS_STANDIN_DEVICE");
         int present = folder_present(folder);
+        if (n->stop)
+        {
+            break;
+        }
         if (present && n->current == NULL)
         {
             n->current = device_new(folder);
@@ -265,6 +269,8 @@ static void *watch(void *arg)
         reap();
         usleep(100 * 1000);
     }
+    if (n->current) AMDeviceRelease(n->current);
+    free(n);
     return NULL;
 }
 
@@ -286,15 +292,10 @@ EXPORT int AMDeviceNotificationSubscribe(am_notification_cb callback, unsigned u
 EXPORT int AMDeviceNotificationUnsubscribe(am_notification *n)
 {
     if (n == NULL) return kAMDInvalidArgumentError;
+    /* Not joined: the caller may hold a lock the callback is waiting for. The watching thread sees
+     * the flag within 100 ms, calls back no more and frees the subscription. */
     n->stop = 1;
-    if (pthread_equal(pthread_self(), n->thread))
-    {
-        pthread_detach(n->thread);  /* called from the callback: the thread ends by itself */
-        return 0;
-    }
-    pthread_join(n->thread, NULL);
-    if (n->current) AMDeviceRelease(n->current);
-    free(n);
+    pthread_detach(n->thread);
     return 0;
 }
 

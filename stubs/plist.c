@@ -272,7 +272,8 @@ static CFTypeRef xml_parse(const unsigned char *src, size_t n, int is_mutable)
 
 /* ---------- binary reading ---------- */
 
-typedef struct { const unsigned char *b; size_t n; int offsize, refsize; uint64_t count, table; int is_mutable, depth; } bpl;
+typedef struct { const unsigned char *b; size_t n; int offsize, refsize; uint64_t count, table; int is_mutable, depth;
+                 uint64_t made; uint64_t stack[64]; } bpl;
 
 static uint64_t be(const unsigned char *p, int size)
 {
@@ -283,17 +284,25 @@ static uint64_t be(const unsigned char *p, int size)
 
 static CFTypeRef bpl_object(bpl *r, uint64_t ref)
 {
-    if (ref >= r->count || r->depth > 512) return NULL;
+    /* no cycles, no deeper than 64, no more than a million objects made from shared references */
+    if (ref >= r->count || r->depth >= 64 || ++r->made > 1000000) return NULL;
+    for (int i = 0; i < r->depth; i++)
+    {
+        if (r->stack[i] == ref) return NULL;
+    }
     uint64_t off = be(r->b + r->table + ref * r->offsize, r->offsize);
     if (off >= r->n) return NULL;
     const unsigned char *p = r->b + off, *end = r->b + r->n;
     int hi = p[0] >> 4, lo = p[0] & 15;
     p++;
+    if ((hi == 1 || hi == 2) && (lo > 4 || p + (1 << lo) > end)) return NULL;
+    if (hi == 3 && p + 8 > end) return NULL;
     uint64_t count = lo;
     if ((hi == 4 || hi == 5 || hi == 6 || hi == 10 || hi == 13) && lo == 15)
     {
-        if (p >= end || (p[0] >> 4) != 1) return NULL;
+        if (p >= end || (p[0] >> 4) != 1 || (p[0] & 15) > 3) return NULL;
         int sz = 1 << (p[0] & 15);
+        if (p + 1 + sz > end) return NULL;
         count = be(p + 1, sz);
         p += 1 + sz;
     }
@@ -323,19 +332,20 @@ static CFTypeRef bpl_object(bpl *r, uint64_t ref)
             memcpy(&d, &v, 8);
             return cf_date(d);
         }
-        case 4: return p + count <= end ? cf_data(p, count) : NULL;
-        case 5: return p + count <= end ? cf_string_n((const char *)p, count) : NULL;
+        case 4: return count <= (uint64_t)(end - p) ? cf_data(p, count) : NULL;
+        case 5: return count <= (uint64_t)(end - p) ? cf_string_n((const char *)p, count) : NULL;
         case 6:
         {
-            if (p + count * 2 > end) return NULL;
+            if (count > (uint64_t)(end - p) / 2) return NULL;
             extern CFTypeRef CFStringCreateWithBytes(const void *, const unsigned char *, CFIndex, unsigned, int);
             return CFStringCreateWithBytes(NULL, p, count * 2, 0x10000100, 0);
         }
         case 10:
         case 13:
         {
+            if (count > r->n) return NULL;
             CFTypeRef c = hi == 10 ? cf_array(r->is_mutable) : cf_dict(r->is_mutable);
-            r->depth++;
+            r->stack[r->depth++] = ref;
             for (uint64_t i = 0; i < count; i++)
             {
                 if (p + (i + (hi == 13 ? count : 0) + 1) * r->refsize > end) { CFRelease(c); r->depth--; return NULL; }
@@ -364,8 +374,9 @@ static CFTypeRef bpl_parse(const unsigned char *b, size_t n, int is_mutable)
 {
     if (n < 40) return NULL;
     const unsigned char *t = b + n - 32;
-    bpl r = { b, n, t[6], t[7], be(t + 8, 8), be(t + 24, 8), is_mutable, 0 };
-    if (r.offsize < 1 || r.offsize > 8 || r.refsize < 1 || r.refsize > 8 || r.table + r.count * r.offsize > n) return NULL;
+    bpl r = { b, n, t[6], t[7], be(t + 8, 8), be(t + 24, 8), is_mutable, 0, 0, { 0 } };
+    if (r.offsize < 1 || r.offsize > 8 || r.refsize < 1 || r.refsize > 8 || r.count > n || r.table > n
+        || r.table + r.count * r.offsize > n) return NULL;
     return bpl_object(&r, be(t + 16, 8));
 }
 

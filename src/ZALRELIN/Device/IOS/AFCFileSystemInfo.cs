@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.IO;
 
 using ZALRELIN.Device.IOS.Protocols;
 using ZALRELIN.Serialization;

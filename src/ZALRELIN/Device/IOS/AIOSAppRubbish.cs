@@ -173,13 +173,13 @@ namespace ZALRELIN.Device.IOS
         /// </summary>
         public bool Ignore(AppRubbishType type)
         {
-            A.SetIgnoreAppRubbishDecorator dec = new A.SetIgnoreAppRubbishDecorator(_device);
+            SetIgnoreAppRubbishDecorator dec = new SetIgnoreAppRubbishDecorator(_device);
             return dec.SetIgnoreAppRubbish(_appList, this, type);
         }
 
         public bool CancelIgnore(AppRubbishType type)
         {
-            A.SetIgnoreAppRubbishDecorator dec = new A.SetIgnoreAppRubbishDecorator(_device);
+            SetIgnoreAppRubbishDecorator dec = new SetIgnoreAppRubbishDecorator(_device);
             return dec.CancelIgnoreAppRubbish(_appList, this, type);
         }
 

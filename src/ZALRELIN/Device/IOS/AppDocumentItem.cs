@@ -1,9 +1,6 @@
 using System.Drawing;
 using ZALRELIN.Device.Base;
-using ZALRELIN.Device.IOS.Backup;
 using ZALRELIN.Device.IOS.Protocols;
-using ZALRELIN.Device.IOS.VirtualDevice;
-using ZALRELIN.Device.DataServices;
 
 namespace ZALRELIN.Device.IOS
 {

@@ -1,7 +1,5 @@
 using System;
 using ZALRELIN.Device.Base;
-using SR = ZALRELIN.Device.Strings;
-using WUL = ZALRELIN.Utility.Localization;
 
 namespace ZALRELIN.Device.IOS
 {

@@ -1,7 +1,5 @@
 using ZALRELIN.Device.Base;
-using ZALRELIN.Device.IOS.Backup;
 using ZALRELIN.Device.IOS.Protocols;
-using ZALRELIN.Device.IOS.VirtualDevice;
 
 namespace ZALRELIN.Device.IOS
 {

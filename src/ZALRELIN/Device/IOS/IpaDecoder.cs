@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 
 using Xml = ZALRELIN.Serialization;
-using WUL.Zip;
+using ICSharpCode.SharpZipLib.Zip;
 
 namespace ZALRELIN.Device.IOS
 {
@@ -69,6 +69,7 @@ namespace ZALRELIN.Device.IOS
                 }
                 using (Stream stream = GetDataStream(zipFile, ARTWORK_FILENAME))
                 {
+                    if (stream != null)
                     using (var memStream = new MemoryStream())
                     {
                         StreamHelper.CopyTo(stream, memStream);

@@ -306,6 +306,20 @@ namespace ZALRELIN.Device.IOS
 		{
 			session.Send(this);
 		}
+
+		/// <summary>
+		/// Sends the task again on the session it was last sent on (the session sets Session when
+		/// it takes the task); a task that was never sent has none to start on.
+		/// </summary>
+		public void Start()
+		{
+			SessionBase session = this.m_Session;
+			if( session == null)
+			{
+				throw new InvalidOperationException("The task has not been sent on a session yet; use Start(SessionBase).");
+			}
+			Start( session);
+		}
 		/// <summary>
 		/// A null writer marks the task failed but does not complete it; completion still comes
 		/// only from Receive or FireComplete.

@@ -3,13 +3,11 @@ using System.Collections.Generic;
 using ZALRELIN.Device.IOS.Protocols;
 using ZALRELIN.Common;
 using ZALRELIN.Device.IOS;
-using ZALRELIN.Device.IOS.AMP;
 using ZALRELIN.Device;
 using Microsoft.Win32;
 using System.IO;
 using ZALRELIN.Configuration;
 using ZALRELIN.Common.Data;
-using WUL.Zip;
 using ZALRELIN.Serialization;
 using System.Net;
 using System.Net.Security;
@@ -290,7 +288,7 @@ namespace ZALRELIN.Device.IOS.Apps
         /// </summary>
         private transApp RequestAppInfo(string appname, string packageName)
         {
-            string urlexample = "https://imei-api.example/mt/v1/app/get-ios-info?app_name={0}&package_name={1}";
+            string urlexample = AppSettings.Get("APPINFO_URL", "http://127.0.0.1:8080/mt/v1/app/get-ios-info?app_name={0}&package_name={1}");
             transApp result = null;
             string url = string.Format(urlexample, Uri.EscapeDataString(appname), Uri.EscapeDataString(packageName));
             HttpHelper httphelp = HttpHelper.Instance;

@@ -2,9 +2,8 @@ using System;
 using ZALRELIN.Device;
 using ZALRELIN.Device.IOS.Protocols;
 using ZALRELIN.Serialization;
-using ZALRELIN.Tasks;
 
-namespace ZALRELIN.Device.IOS.Apps
+namespace ZALRELIN.Device.IOS
 {
     /// <summary>
     /// Asks the installation proxy about one app id; AppInfo stays null unless a reply is received.
@@ -14,7 +13,7 @@ namespace ZALRELIN.Device.IOS.Apps
         NSDictionary appinfo;
         String appid;
         AMDevice device;
-        public LookupAppTask(string appid, AMDevice device, SyncCompletedHandler completed, object userState)
+        public LookupAppTask(AMDevice device, string appid, SyncCompletedHandler completed, object userState)
             : base(completed, userState)
         {
             this.appid = appid;

@@ -584,7 +584,7 @@ namespace ZALRELIN.Device.IOS.Interop
                     // the native entry point. The exception is still rethrown, so the caller sees
                     // the failure this time.
                     dllLoadSuccess = false;
-                    Common.Loger.Write("Device Subscribe Error", ex);
+                    ZALRELIN.Common.Loger.Write("Device Subscribe Error", ex);
                     throw;
                 }
             }

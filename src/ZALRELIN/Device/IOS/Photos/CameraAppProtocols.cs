@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
 using ZALRELIN.Device.IOS.Protocols;
-using System.Device.Parser;
 using ZALRELIN.Serialization;
 using System.IO;
 
-using ZALRELIN.Device.Indentication;
-using ZALRELIN.Timer;
 
 namespace ZALRELIN.Device.IOS.Photos
 {

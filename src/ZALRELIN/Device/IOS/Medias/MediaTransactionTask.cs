@@ -1,0 +1,244 @@
+namespace ZALRELIN.Device.IOS.Medias
+{
+    using System;
+    using System.ComponentModel;
+    using System.IO;
+    using System.Threading;
+    using ZALRELIN.Common;
+    using ZALRELIN.Device.IOS.Protocols;
+    using ZALRELIN.Serialization;
+
+    /// <summary>
+    /// A transaction task that brings one media file into the device library. The media sync
+    /// task of the commit builds its track operation (InitOperations, once the file's metadata is
+    /// read) and, when the device asks for the asset, uploads the file through Upload with the
+    /// device set; a subclass copies the file in OnWork.
+    /// </summary>
+    internal abstract class MediaTransactionTask : TransactionTask
+    {
+        /// <summary>
+        /// The folder new library files are given a unique name in (the iTunes layout: F00..F49).
+        /// </summary>
+        internal const string MUSIC_DIR = "/iTunes_Control/Music/";
+        internal const string ARTWORK_UPLOAD_DIR = "Airlock/Media/Artwork/";
+        private const int MusicFolderCount = 50;
+        private static readonly Random random = new Random();
+
+        /// <summary>The device while Upload runs, otherwise null.</summary>
+        protected AMDevice device;
+        private readonly IFileProvider source;
+        private string destPath;
+        private NSDictionary operation;
+
+        /// <summary>Whether the track operation is to carry the metadata read from the file.</summary>
+        internal bool needMetadata = true;
+        /// <summary>The artwork read from the file, if any.</summary>
+        internal byte[] artwork;
+        /// <summary>The device path the artwork was uploaded to, if any.</summary>
+        internal string artworkPath;
+
+        protected MediaTransactionTask(object itemId, PlayableMedia media, AsyncTaskWorkCallback workCallback, IFileProvider source, SyncCompletedHandler completed, object userState, SyncItemCompletedHandler itemCompleted, SyncItemAction action)
+            : base(itemId, media, workCallback, completed, userState, itemCompleted, action)
+        {
+            this.source = source;
+            this.ItemClassName = PlayableMedia.TrackClassName;
+        }
+
+        public PlayableMedia Media
+        {
+            get { return (PlayableMedia)DataItem; }
+        }
+
+        /// <summary>The file to upload.</summary>
+        public IFileProvider Source
+        {
+            get { return this.source; }
+        }
+
+        /// <summary>
+        /// The library path the device gives the uploaded file (told to the device when the asset
+        /// is complete).
+        /// </summary>
+        public string DestPath
+        {
+            get { return this.destPath; }
+            set { this.destPath = value; }
+        }
+
+        /// <summary>
+        /// The insert_track operation of this media for the sync plist; null until InitOperations
+        /// has run.
+        /// </summary>
+        public NSDictionary Operation
+        {
+            get { return this.operation; }
+        }
+
+        /// <summary>
+        /// Builds the insert_track operation from the media record: the base fields, the metadata
+        /// when needMetadata is set, and the location of the file.
+        /// </summary>
+        internal void InitOperations()
+        {
+            PlayableMedia media = this.Media;
+            PlayableMedia.MediaRecord record = media.Record;
+            NSDictionary op = new NSDictionary();
+            NSDictionary item = new NSDictionary();
+            NSDictionary location = new NSDictionary();
+            op.Add("operation", "insert_track");
+            op.Add("pid", media.SyncId);
+            op.Add("item", item);
+            op.Add("location", location);
+            item.Add("date_created", media.AddedTime);
+            item.Add("date_modified", media.ModifiedTime);
+            if (string.IsNullOrEmpty(media.ArtworkId))
+            {
+                media.ArtworkId = GenerateArtWorkID().ToString();
+            }
+            long artworkId;
+            long.TryParse(media.ArtworkId, out artworkId);
+            item.Add("artwork_cache_id", artworkId);
+            AddString(item, "title", record.Title);
+            if (this.needMetadata)
+            {
+                AddString(item, "artist", record.Artist);
+                AddString(item, "album", record.Album);
+                AddString(item, "album_artist", record.AlbumArtist);
+                AddString(item, "genre", record.Genre);
+                AddString(item, "composer", record.Composer);
+                AddString(item, "comment", record.Comment);
+                AddString(item, "copyright", record.Copyright);
+                AddString(item, "grouping", record.Grouping);
+                AddString(item, "sort_title", record.TitleSort);
+                AddString(item, "sort_artist", record.ArtistSort);
+                AddString(item, "sort_album", record.AlbumSort);
+                AddString(item, "sort_album_artist", record.AlbumArtistSort);
+                AddString(item, "sort_composer", record.ComposerSort);
+                AddString(item, "podcast_url", record.FeedURL);
+                item.Add("total_time_ms", (long)(record.Duration * 1000));
+                if (record.Year > 0)
+                    item.Add("year", record.Year);
+                if (record.TrackNumber > 0)
+                    item.Add("track_number", record.TrackNumber);
+                if (record.TrackCount > 0)
+                    item.Add("track_count", record.TrackCount);
+                if (record.DiscNumber > 0)
+                    item.Add("disc_number", record.DiscNumber);
+                if (record.DiscCount > 0)
+                    item.Add("disc_count", record.DiscCount);
+                if (record.Bitrate > 0)
+                    item.Add("bit_rate", record.Bitrate);
+                if (record.SampleRate > 0)
+                    item.Add("sample_rate", record.SampleRate);
+            }
+            AddString(location, "kind", record.MimeType);
+            item.Add("file_size", record.FileSize);
+            this.operation = op;
+        }
+
+        private static void AddString(NSDictionary dict, string key, string value)
+        {
+            if (!string.IsNullOrEmpty(value))
+            {
+                dict.Add(key, value);
+            }
+        }
+
+        /// <summary>
+        /// A new artwork id, above every id of the library at the last load of the manager.
+        /// </summary>
+        protected long GenerateArtWorkID()
+        {
+            MediaManageBase owner = this.Media.Owner;
+            return Interlocked.Increment(ref owner.maxArtworkId);
+        }
+
+        /// <summary>
+        /// A library path no file has yet: a random F00..F49 folder and a random four-letter name
+        /// with the media's extension.
+        /// </summary>
+        protected string GenerateUniFilePath(AFCFileService fileService, PlayableMedia media)
+        {
+            string ext = UnixPath.GetExtensionWithoutDot(media.FileName);
+            while (true)
+            {
+                string name;
+                int folder;
+                lock (random)
+                {
+                    folder = random.Next(MusicFolderCount);
+                    char[] letters = new char[4];
+                    for (int i = 0; i < letters.Length; i++)
+                    {
+                        letters[i] = (char)('A' + random.Next(26));
+                    }
+                    name = new string(letters);
+                }
+                string dir = string.Format("{0}F{1:D2}", MUSIC_DIR, folder);
+                string path = UnixPath.Combine(dir, string.IsNullOrEmpty(ext) ? name : name + "." + ext);
+                if (!fileService.FileExists(path))
+                {
+                    return path;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Uploads the file (and the artwork read from it) on the device: OnWork runs with the
+        /// device set, and the device is cleared afterwards, even on failure.
+        /// </summary>
+        internal bool Upload(AMDevice device, ProgressChangedEventHandler progressChanged)
+        {
+            if (IsCancelled)
+            {
+                return false;
+            }
+            if (progressChanged != null)
+                this.ProgressChanged += progressChanged;
+            try
+            {
+                this.device = device;
+                if (this.artwork != null && this.artwork.Length > 0 && this.artworkPath == null)
+                {
+                    AFCFileService fileService = device.FileService;
+                    if (!fileService.DirectoryExists(ARTWORK_UPLOAD_DIR))
+                        fileService.CreateDirectory(ARTWORK_UPLOAD_DIR);
+                    string path = UnixPath.Combine(ARTWORK_UPLOAD_DIR, this.Media.ArtworkId);
+                    using (Stream dest = fileService.Create(path))
+                    {
+                        dest.Write(this.artwork, 0, this.artwork.Length);
+                    }
+                    this.artworkPath = path;
+                }
+                return OnWork(WorkUserState);
+            }
+            catch (Exception ex)
+            {
+                Loger.Write("Media upload error", ex);
+                DoComplete(false, ex);
+                return false;
+            }
+            finally
+            {
+                this.device = null;
+                if (progressChanged != null)
+                    this.ProgressChanged -= progressChanged;
+            }
+        }
+
+        /// <summary>
+        /// Copies the stream with a buffer of 5% of the source (1 to 2 MiB), as a sub-task of
+        /// this one so that cancelling this task stops the copy.
+        /// </summary>
+        protected bool CopyStream(Stream sourceStream, Stream destStream)
+        {
+            int bufferSize = 1048576;
+            if (sourceStream.CanSeek)
+            {
+                bufferSize = Math.Max(bufferSize, Math.Min(2097152, ((int)(sourceStream.Length / 20 / 4096)) * 4096));
+            }
+            AsyncTask t = StreamHelper.CopyToAsync(sourceStream, destStream, bufferSize);
+            return this.ExecuteTask(t, 1);
+        }
+    }
+}
