@@ -95,7 +95,7 @@ namespace ZALRELIN.Conversion
             ep.FormatExt = "mp4";
             ep.VideoEncoder = MediaUtils.MakeFourCC("H264");
             ep.VideoSize = new Size(width, height);
-            // About 3 bits a pixel a second at 30 frames, e.g. 1136x640 gives 2 Mbit/s.
+            // About 3 bits a pixel a second at 30 frames, e.g. 1136x640 gives about 2.2 Mbit/s.
             ep.VideoBitrate = Math.Max(512000, Math.Min(4000000, width * height * 3));
             if (ep.AudioEncoder != MediaUtils.MakeFourCC("AAC "))
             {

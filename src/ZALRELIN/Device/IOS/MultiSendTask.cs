@@ -67,6 +67,11 @@ namespace ZALRELIN.Device.IOS
 		private NSDictionary m_UserInfo = new NSDictionary();
 
 		private object m_CurrentTaskLock = new object();
+
+		/// <summary>
+		/// Session of the last Start(SessionBase), on which Start() runs the group again.
+		/// </summary>
+		private SessionBase m_Session;
 		
 		public MultiSendTask( SyncCompletedHandler completed, SyncCompletedHandler completed2, object userState)
 		{
@@ -281,6 +286,7 @@ namespace ZALRELIN.Device.IOS
 		/// </summary>
 		public void Start( SessionBase session)
 		{
+			this.m_Session = session;
 			this.done = false;
 
 			if( m_SendList.Count>0)
@@ -339,6 +345,20 @@ namespace ZALRELIN.Device.IOS
 			}
 		}
 		
+		/// <summary>
+		/// Runs the group again on the session of its last Start(SessionBase); a group never
+		/// started has none to run on.
+		/// </summary>
+		public void Start()
+		{
+			SessionBase session = this.m_Session;
+			if( session == null)
+			{
+				throw new InvalidOperationException("The group has not been started on a session yet; use Start(SessionBase).");
+			}
+			Start( session);
+		}
+
 		#region Event
 
 		void sendTask_Sending( object sender, CancelEventArgs e)

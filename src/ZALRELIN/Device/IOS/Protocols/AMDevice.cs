@@ -623,7 +623,7 @@ namespace ZALRELIN.Device.IOS.Protocols
                 }
 
                 // This runs even when dict is null, in which case productType may still be null.
-                model = ProductTypeModelConverter.ModelFromProductType(productType, out simpleModel);
+                model = ProductTypeModelConverter.ModelFromProductType(productType, ref simpleModel);
             }
             return loaded;
         }

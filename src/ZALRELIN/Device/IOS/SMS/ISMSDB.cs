@@ -16,6 +16,12 @@ namespace ZALRELIN.Device.IOS.SMS
 
         int GetMsgCount();
 
+        /// <summary>
+        /// Number of conversations in the database, counted in SQL; GetThreads may return fewer
+        /// when it merges conversations with the same address.
+        /// </summary>
+        int GetThreadCount();
+
         IList<IOSThreadRecord> GetThreads();
 
         IList<IOSSmsRecord> GetItems();
