@@ -1,4 +1,5 @@
 using System;
+using ZALRELIN.Device.IOS;
 
 namespace ZALRELIN.Device.Base
 {
@@ -11,6 +12,55 @@ namespace ZALRELIN.Device.Base
         where T : class, TI, ILocalAttachment, IAttachment
         where TI : class
     {
+        private SyncState syncState;
+
+        /// <summary>
+        /// Whether the attachments match the store; the message loads set it when they fill the
+        /// list.
+        /// </summary>
+        public SyncState SyncState
+        {
+            get { return syncState; }
+            set { syncState = value; }
+        }
+
+        /// <summary>
+        /// Sync methods the list supports; by default none beyond those of its message, with
+        /// which the attachments are read and written.
+        /// </summary>
+        public virtual MobileSyncMethods SupportSyncMethods
+        {
+            get { return MobileSyncMethods.None; }
+        }
+
+        /// <summary>
+        /// What a sync can do with the list; by default the attachments can only be read (they
+        /// are written, if at all, with their message).
+        /// </summary>
+        public virtual MobileSyncSupports SyncSupports
+        {
+            get { return MobileSyncSupports.Read; }
+        }
+
+        /// <summary>
+        /// Task that loads the attachments. By default they are read together with their message
+        /// (the thread load fills this list), so loading the list alone reads nothing more and the
+        /// task reports success at once.
+        /// </summary>
+        public virtual AsyncTask GetLoadTask(MobileResLoadWay loadWay, SyncCompletedHandler completed, object userState)
+        {
+            return new DummyAsyncTask(true, completed, userState);
+        }
+
+        /// <summary>
+        /// Task that saves the changed attachments. By default attachments are written with their
+        /// message, so the list's own save writes nothing and reports success at once.
+        /// </summary>
+        public virtual AsyncTask GetSaveTask(SyncCompletedHandler completed, SyncItemCompletedHandler itemCallback, object userState)
+        {
+            return new DummyAsyncTask(true, completed, userState);
+        }
+
         /// <summary>
         /// The attachment whose record id equals the given id (an int, or anything that converts
         /// to one); null when none has it.

@@ -1,4 +1,5 @@
 using System;
+using ZALRELIN.Device.IOS;
 
 namespace ZALRELIN.Device.Base
 {

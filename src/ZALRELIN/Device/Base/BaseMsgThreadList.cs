@@ -21,6 +21,33 @@ namespace ZALRELIN.Device.Base
         public abstract AsyncTask GetLoadTask(MobileResLoadWay loadWay, SyncCompletedHandler completed, object userState);
 
         /// <summary>
+        /// Task that loads the threads the normal way.
+        /// </summary>
+        public AsyncTask GetLoadTask(SyncCompletedHandler completed, object userState)
+        {
+            return GetLoadTask(MobileResLoadWay.Normal, completed, userState);
+        }
+
+        /// <summary>
+        /// Starts loading the threads (the normal way) and returns the running task.
+        /// </summary>
+        public IAsyncTask Load(SyncCompletedHandler completed, object userState)
+        {
+            AsyncTask task = GetLoadTask(completed, userState);
+            task.Start();
+            return task;
+        }
+
+        /// <summary>
+        /// Work of saving the list itself, after its threads. The threads carry every change (each
+        /// saves its messages and attachments), so by default there is nothing more to write.
+        /// </summary>
+        protected virtual bool OnSave(AsyncTask task, object userState)
+        {
+            return true;
+        }
+
+        /// <summary>
         /// Task that saves the changed threads.
         /// </summary>
         public abstract AsyncTask GetSaveTask(SyncCompletedHandler completed, SyncItemCompletedHandler itemCallback, object userState);

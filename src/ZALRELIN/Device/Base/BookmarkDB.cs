@@ -23,6 +23,7 @@ namespace ZALRELIN.Device.Base
         private readonly SqliteHelper db;
         private HashSet<string> columns;
         private SQLiteTransaction transaction;
+        private bool disposed;
 
         /// <summary>
         /// The database at <paramref name="dbPath"/>; only a writable one takes changes.
@@ -204,8 +205,12 @@ namespace ZALRELIN.Device.Base
         /// <summary>Ends an open update (its writes are kept) and closes the file.</summary>
         public void Dispose()
         {
-            EndUpdate();
-            db.Dispose();
+            if (!disposed)
+            {
+                disposed = true;
+                EndUpdate();
+                db.Dispose();
+            }
         }
 
         private void CheckWritable()

@@ -14,6 +14,8 @@ namespace ZALRELIN.Device.Base
         public string uti;
         public DateTime createTime;
         public DateTime modifiedTime;
+        /// <summary>Size in bytes of the file on the device (attachment.total_bytes).</summary>
+        public long fileSize;
         /// <summary>True when the preview is stored mirrored (sent bubbles of old iOS versions).</summary>
         public bool needFlipPreview;
     }

@@ -86,6 +86,13 @@ namespace ZALRELIN.Device.IOS {
     Write = 0x1000000000000000L,
     WriteDB = 0x2000000000000000L,
     WriteSync = 0x4000000000000000L,
+    /// <summary>
+    /// The device-generation ways of a full load are combinations of the ways above (the
+    /// generation in the name carries no bit of its own): old-school or fast, full load or not.
+    /// </summary>
+    OldSchool_Touch57_FullLoad = OldSchool | Load,
+    Fast_Touch58_FullLoad = Fast | Load,
+    Fast_Touch75 = Fast,
     All = ~0L,
   }
   /// <summary>

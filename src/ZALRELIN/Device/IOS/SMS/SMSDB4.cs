@@ -141,7 +141,7 @@ namespace ZALRELIN.Device.IOS.SMS {
         private static readonly string[] DeleteSMSSqls = new string[] {"delete from message where ROWID=@id"};
         internal class DBSmsPiecesRecord {
             [Obfuscation]
-            public int id;
+            public int ROWID;
 
             [Obfuscation]
             public byte[] data;
@@ -174,6 +174,13 @@ namespace ZALRELIN.Device.IOS.SMS {
             public byte[] headers;
 
             public DBSmsPiecesRecord() {}
+
+            /// <summary>
+            /// Fills an attachment record of smsItem from this part; see SMSUtils.FillMmsPart.
+            /// </summary>
+            public void Fill(SmsItem smsItem, IOSAttachmentRecord record, string smsRootPath) {
+                SMSUtils.FillMmsPart(smsItem, record, smsRootPath, ROWID, data, part_id, flags, content_type, content_loc);
+            }
         }
 
         private static readonly string[] DeleteSMSAttachmentSql = new string[] {"delete from msg_pieces where ROWID=@id"};
@@ -893,6 +900,14 @@ namespace ZALRELIN.Device.IOS.SMS {
         /// <returns>消息条数</returns>
         public int GetMsgCount() {
             return Convert.ToInt32(helper.ExecuteScalar(SmsCountQuerySql));
+        }
+
+        /// <summary>
+        /// 获取会话条数
+        /// </summary>
+        /// <returns>msg_group 的行数</returns>
+        public int GetThreadCount() {
+            return Convert.ToInt32(helper.ExecuteScalar("select count(*) from msg_group"));
         }
 
         private IList<GroupMemberTable> QueryGroupMembers(int chatId, string address) {

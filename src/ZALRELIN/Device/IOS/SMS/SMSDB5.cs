@@ -1017,7 +1017,7 @@ namespace ZALRELIN.Device.IOS.SMS
         internal partial class DBSmsPiecesRecord
         {
             [Obfuscation(Exclude = true)]
-            public int id;
+            public int ROWID;
             [Obfuscation(Exclude = true)]
             public byte[] data;
             [Obfuscation(Exclude = true)]

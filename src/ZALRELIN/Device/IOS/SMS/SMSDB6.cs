@@ -350,6 +350,7 @@ namespace ZALRELIN.Device.IOS.SMS {
 				} else {
 					var sr = new IOSThreadRecord ();
 					t.Fill (sr);
+					RemoveOwnNumber (sr);
 					records.Add (sr);
 					sr.Ids.Add (t.id);
 					if (sr.numbers.Length == 1)

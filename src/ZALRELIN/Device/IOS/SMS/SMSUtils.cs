@@ -13,7 +13,7 @@ using ZALRELIN.Device;
 namespace ZALRELIN.Device.IOS.SMS
 {
     /// <summary>此类包含了一系列和短信相关的方法。静态类。</summary>
-    internal static class SMSUtils
+    internal static partial class SMSUtils
     {
         #region 变量
 
