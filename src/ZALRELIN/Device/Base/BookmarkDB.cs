@@ -48,8 +48,8 @@ namespace ZALRELIN.Device.Base
         }
 
         /// <summary>
-        /// Every bookmark and folder but the root, parents before their children, siblings in
-        /// their order. Rows the device marked deleted for its sync are left out.
+        /// Every bookmark and folder but the root, grouped by parent with the siblings in their
+        /// order. Rows the device marked deleted for its sync are left out.
         /// </summary>
         public IEnumerable<BaseIOSBookmarkRecord> GetItems()
         {
