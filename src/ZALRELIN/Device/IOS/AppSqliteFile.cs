@@ -8,10 +8,11 @@ using ZALRELIN.Device.Base;
 namespace ZALRELIN.Device.IOS
 {
     /// <summary>
-    /// One SQLite file of a chat app (Kik, Line, Viber, WeChat), opened on first use: read-only
-    /// unless it was opened for writing, in which case the writes run in one transaction that
-    /// Commit ends (a file disposed without Commit keeps none of them). Values always go in as
-    /// parameters @p0, @p1, ...
+    /// One SQLite file of a chat app (Kik, Line, Viber, WeChat), opened on first use, read-only
+    /// unless it was opened for writing. A batched file runs all its writes in one transaction
+    /// that Commit ends (disposed without Commit, it keeps none of them); otherwise each write
+    /// stands alone unless Begin opened a transaction. Values always go in as parameters @p0,
+    /// @p1, ...
     /// </summary>
     internal sealed class AppSqliteFile : IDisposable
     {
@@ -20,13 +21,20 @@ namespace ZALRELIN.Device.IOS
 
         private readonly string path;
         private readonly bool writable;
+        private readonly bool batched;
         private SQLiteConnection connection;
         private SQLiteTransaction transaction;
 
         public AppSqliteFile(string path, bool writable)
+            : this(path, writable, false)
+        {
+        }
+
+        public AppSqliteFile(string path, bool writable, bool batched)
         {
             this.path = path ?? string.Empty;
             this.writable = writable;
+            this.batched = batched;
         }
 
         public string Path
@@ -79,14 +87,14 @@ namespace ZALRELIN.Device.IOS
         }
 
         /// <summary>
-        /// Runs a write inside the file's transaction (begun by the first write) and returns the
-        /// rows changed.
+        /// Runs a write (in the open transaction; a batched file opens it at the first write) and
+        /// returns the rows changed.
         /// </summary>
         public int Execute(string sql, params object[] values)
         {
-            if (transaction == null)
+            if (batched)
             {
-                transaction = Connection.BeginTransaction();
+                Begin();
             }
             using (SQLiteCommand command = Command(sql, values))
             {
@@ -100,7 +108,16 @@ namespace ZALRELIN.Device.IOS
             return Scalar("SELECT COUNT(*) FROM sqlite_master WHERE type = 'table' AND name = @p0", name) > 0;
         }
 
-        /// <summary>Keeps the writes made since the last commit.</summary>
+        /// <summary>Opens a transaction unless one is open.</summary>
+        public void Begin()
+        {
+            if (transaction == null)
+            {
+                transaction = Connection.BeginTransaction();
+            }
+        }
+
+        /// <summary>Keeps the writes made since the transaction was opened.</summary>
         public void Commit()
         {
             if (transaction != null)

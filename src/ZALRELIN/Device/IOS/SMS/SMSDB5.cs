@@ -1300,11 +1300,11 @@ namespace ZALRELIN.Device.IOS.SMS
                 this.filename = record.path;
                 if (!string.IsNullOrEmpty(record.mimeType))
                 {
-                    this.uti_type = Common.MimeTypes.UTIByMimeType(record.mimeType);
+                    this.uti_type = MimeTypes.UTIByMimeType(record.mimeType);
                 }
                 else if (!string.IsNullOrEmpty(record.extension))
                 {
-                    this.uti_type = Common.MimeTypes.UTIByExtension(record.extension);
+                    this.uti_type = MimeTypes.UTIByExtension(record.extension);
                 }
                 this.mime_type = record.mimeType;
                 this.transfer_state = 5;

@@ -1143,7 +1143,7 @@ namespace ZALRELIN.Device.IOS.SMS {
 					if (thread.Time != DateTime.MinValue) {
 						var plist = new ZALRELIN.Serialization.NSDictionary ();
 						plist.Add ("CKPlaceholderTimeSince1970Property", (double) DateTimeUtils.ToEpoch1970 (thread.Time));
-						this.properties = PListHelper.ToPlist (plist);
+						this.properties = ZALRELIN.Serialization.PListHelper.ToPlist (plist);
 					}
 				}
 				else {
@@ -1160,7 +1160,7 @@ namespace ZALRELIN.Device.IOS.SMS {
 					plist.Add ("CKChatPreviousAccountsDictionaryKey", plist2);
 					plist.Add ("CKPlaceholderTimeSince1970Property", (double) DateTimeUtils.ToEpoch1970 (thread.Time));
 					plist2.Add (this.service_name, this.account_id);
-					this.properties = PListHelper.ToPlist (plist);
+					this.properties = ZALRELIN.Serialization.PListHelper.ToPlist (plist);
 				}
 			}
 		}
