@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.IO;
 using ZALRELIN.Common;
+using ZALRELIN.Device.Base;
 using ZALRELIN.Device.IOS.Protocols;
 
 namespace ZALRELIN.Device.IOS

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using ZALRELIN.Collections;
+using ZALRELIN.Device.Base;
 using ZALRELIN.Common;
 
 namespace ZALRELIN.Device.IOS

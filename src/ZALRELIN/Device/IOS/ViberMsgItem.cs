@@ -1,5 +1,6 @@
 using System;
 using ZALRELIN.Common;
+using ZALRELIN.Device.Base;
 
 namespace ZALRELIN.Device.IOS
 {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using ZALRELIN.Common;
+using ZALRELIN.Device.Base;
 
 namespace ZALRELIN.Device.IOS
 {

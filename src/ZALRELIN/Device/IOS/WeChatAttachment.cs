@@ -1,3 +1,5 @@
+using ZALRELIN.Device.Base;
+
 namespace ZALRELIN.Device.IOS
 {
     /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
+using System.IO;
 using ZALRELIN.Device.Base;
 using ZALRELIN.Device.IOS.Protocols;
 
