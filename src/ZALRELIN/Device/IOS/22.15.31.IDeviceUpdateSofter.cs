@@ -1,6 +1,4 @@
 using ICSharpCode.SharpZipLib.Zip;
-using ZALRELIN.Device.Android;
-using ZALRELIN.HardWare.ModelInfo;
 
 namespace ZALRELIN.Device.IOS
 {

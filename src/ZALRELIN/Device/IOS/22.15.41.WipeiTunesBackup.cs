@@ -1,11 +1,6 @@
 using System;
 using System.IO;
 using System.Collections.Generic;
-using ZALRELIN.Device.Android;
-using ZALRELIN.Configuration.Setting;
-using ZALRELIN.Ultilities.IFileSystem.XmlSetting;
-using ZALRELIN.Configuration.IFileSystemFolder;
-using ZALRELIN.HardWare.Main;
 
 namespace ZALRELIN.Device.IOS
 {

@@ -1,11 +1,7 @@
 using System;
 using System.Collections.Generic;
 using ZALRELIN.Device.Base;
-using ZALRELIN.Device.Base.ServiceProfiles;
-using ZALRELIN.Device.DataServices;
 using ZALRELIN.Device.IOS.AlarmClocks;
-using ZALRELIN.Device.IOS.Backup;
-using ZALRELIN.IO;
 using WUL = ZALRELIN.Utility.Localization;
 
 namespace ZALRELIN.Device.IOS

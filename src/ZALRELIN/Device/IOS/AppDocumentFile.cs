@@ -2,7 +2,6 @@ using System;
 using ZALRELIN.Device.Base;
 using System.IO;
 using ZALRELIN.Common;
-using ZALRELIN.Device.DataServices;
 
 namespace ZALRELIN.Device.IOS
 {

@@ -1,5 +1,3 @@
-using ZALRELIN.Common.Convert;
-using WUL.Progress;
 
 namespace ZALRELIN.Device.IOS
 {

@@ -5,7 +5,6 @@ using System.Drawing;
 using ZALRELIN.Device;
 using ZALRELIN.Device.Base;
 using ZALRELIN.Device.IOS.SMS;
-using ZALRELIN.Device.IOS.Utils;
 using ZALRELIN.Device.IOS.Protocols;
 using ZALRELIN.Common;
 #endregion

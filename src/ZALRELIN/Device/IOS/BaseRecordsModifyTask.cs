@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ZALRELIN.Info;
 
 namespace ZALRELIN.Device.IOS {
     /// <summary>

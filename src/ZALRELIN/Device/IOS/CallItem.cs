@@ -1,6 +1,5 @@
 using System;
 
-using ZALRELIN.Device.Internal;
 using ZALRELIN.Device.IOS.Protocols;
 using ZALRELIN.Device.IOS.Calllog;
 using ZALRELIN.Device.Base;

@@ -3,7 +3,6 @@ using System;
 using ZALRELIN.Common;
 using ZALRELIN.Device.Base;
 using ZALRELIN.Device.Recovery;
-using ZALRELIN.Device.Internal;
 using ZALRELIN.Device.IOS.Protocols;
 using ZALRELIN.Device.IOS.Calllog;
 

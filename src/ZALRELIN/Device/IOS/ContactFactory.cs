@@ -1,4 +1,3 @@
-using MobileDevice;
 
 namespace ZALRELIN.Device.IOS
 {

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ZALRELIN.Info;
-using ZALRELIN.Collections;
 using ZALRELIN.Serialization;
 
 namespace ZALRELIN.Device.IOS

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using ZALRELIN.Serialization;
-using ZALRELIN.Info;
 
 namespace ZALRELIN.Device.IOS {
     public class FinishSessionTask : ContactTaskBase {

@@ -2,15 +2,9 @@ namespace ZALRELIN.Device.IOS {
 	using System;
 	using System.Xml.Serialization;
 	using ZALRELIN.Device.IOS.Protocols;
-	using ZALRELIN.Device.IOS.Helpers;
-	using ZALRELIN.Device.IOS.Resources;
 	using ZALRELIN.Common;
 	using ZALRELIN.Device.Base;
 	using ZALRELIN.Device;
-	using ZALRELIN.Primitives;
-	using ZALRELIN.Common.Helper;
-	using ZALRELIN.Device.IOS.AltIdvice;
-	using ZALRELIN.Common.Diagnostics;
 
 	/// <summary>
 	/// Marked Flags, though it holds a single member.

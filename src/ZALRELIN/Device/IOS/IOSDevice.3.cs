@@ -5,25 +5,14 @@ using System.Text;
 
 
 using ZALRELIN.Device.IOS.Protocols;
-using ZALRELIN.Device.IOS.DeviceRestore;
-using ZALRELIN.Device.IOS.DiskImages;
 using ZALRELIN.Device.LocalStorage;
-using ZALRELIN.Device.DataConnection;
 
 using ZALRELIN.Device.IOS.FileSystems;
-using ZALRELIN.Device.IOS.FileSystems.Backup;
-using ZALRELIN.Device.IOS.SetupProvider;
-using ZALRELIN.Device.Commands;
 
-using ZALRELIN.Plugins.Multimedia;
-using ZALRELIN.OPS.Providers.File;
-using ZALRELIN.OPS.Providers.Information;
 using ZALRELIN.Serialization.Property;
-using ZALRELIN.Utility;
 using ZALRELIN.Serialization;
 using ZALRELIN.Data.Objects;
 using ZALRELIN.Data;
-using ZALRELIN.Device.Synchronization;
 using ZALRELIN.Device;
 
 namespace ZALRELIN.Device.IOS

@@ -4,14 +4,10 @@ using System.Collections.Generic;
 using ZALRELIN.Device.LocalStorage;
 using ZALRELIN.Device.IOS.Protocols;
 using ZALRELIN.Device;
-using ZALRELIN.Device.IOS.FileSystems.Backup;
 using ZALRELIN.Data;
 using ZALRELIN.Data.Objects;
-using ZALRELIN.Utility;
 using ZALRELIN.Serialization;
 using ZALRELIN.Serialization.Property;
-using ZALRELIN.Device.Detailed;
-using ZALRELIN.Device.DataConnection;
 
 namespace ZALRELIN.Device.IOS
 {

@@ -2,18 +2,14 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 
-using ZALRELIN.Device.IOS.DeviceRestore;
 using ZALRELIN.Device.LocalStorage;
 using ZALRELIN.Device.IOS.FileSystems;
 using ZALRELIN.Data;
-using ZALRELIN.Device.Detailed;
 using ZALRELIN.Data.Objects;
-using ZALRELIN.Data.Objects.Ios;
 
 using ZALRELIN.Device.IOS.Protocols;
 using ZALRELIN.Serialization.Property;
 using ZALRELIN.Device;
-using ZALRELIN.Device.DataConnection;
 
 namespace ZALRELIN.Device.IOS
 {

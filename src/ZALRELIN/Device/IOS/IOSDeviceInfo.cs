@@ -8,7 +8,6 @@ using ZALRELIN.Device.IOS.Protocols;
 using System.Globalization;
 using System.Diagnostics;
 using ZALRELIN.Device.Base;
-using ZALRELIN.Device.Data;
 
 namespace ZALRELIN.Device.IOS
 {

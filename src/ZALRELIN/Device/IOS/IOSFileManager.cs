@@ -2,8 +2,6 @@ using System;
 using System.IO;
 using System.Drawing;
 using System.Collections.Generic;
-using ZALRELIN.Media;
-using ZALRELIN.IO;
 
 namespace ZALRELIN.Device.IOS
 {

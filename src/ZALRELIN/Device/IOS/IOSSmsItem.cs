@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ZALRELIN.MessageTransfer.BMDecoder;
 
 namespace ZALRELIN.Device.IOS
 {

@@ -1,6 +1,4 @@
 using ZALRELIN.Device.Base;
-using ZALRELIN.Device.Medias;
-using ZALRELIN.Device.SqliteRecords;
 using ZALRELIN.Device.IOS.Line;
 
 namespace ZALRELIN.Device.IOS

@@ -3,9 +3,6 @@ using System.Threading;
 using ZALRELIN.Device;
 using ZALRELIN.Device.Base;
 using ZALRELIN.Device.IOS.Line;
-using ZALRELIN.Device.Medias;
-using ZALRELIN.Device.SqliteRecords;
-using ZALRELIN.Device.IOS.Messages;
 
 namespace ZALRELIN.Device.IOS
 {

@@ -1,7 +1,5 @@
 using ZALRELIN.Device.Base;
-using ZALRELIN.Device.SqliteRecords;
 using ZALRELIN.Device.IOS.Line;
-using ZALRELIN.Device.IOS.Messages;
 using ZALRELIN.Device;
 using System;
 using ZALRELIN.Device.Base;

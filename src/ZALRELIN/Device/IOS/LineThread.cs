@@ -2,7 +2,6 @@ using System;
 using ZALRELIN.Device;
 using ZALRELIN.Device.Base;
 using ZALRELIN.Device.IOS.Line;
-using ZALRELIN.Device.SqliteRecords;
 
 namespace ZALRELIN.Device.IOS
 {

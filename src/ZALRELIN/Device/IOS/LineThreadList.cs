@@ -5,7 +5,6 @@ using System.Data.Common;
 using ZALRELIN.Device;
 using ZALRELIN.Device.Base;
 using ZALRELIN.Device.IOS.Line;
-using ZALRELIN.Device.SqliteRecords;
 
 namespace ZALRELIN.Device.IOS
 {

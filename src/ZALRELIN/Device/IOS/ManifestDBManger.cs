@@ -7,7 +7,6 @@ using System.Data.SQLite;
 using ZALRELIN.Common.Data;
 using ZALRELIN.Serialization;
 using Microsoft.Win32.SafeHandles;
-using System.ServiceProcess;
 
 
 

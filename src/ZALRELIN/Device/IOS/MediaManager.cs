@@ -8,8 +8,6 @@ using ZALRELIN.Common;
 using ZALRELIN.Conversion;
 using ZALRELIN.Device.IOS.Medias;
 using ZALRELIN.Device.IOS.Protocols;
-using ZALRELIN.Device.Internal;
-using ZALRELIN.Device.Internal.AllMedia;
 
 namespace ZALRELIN.Device.IOS
 {

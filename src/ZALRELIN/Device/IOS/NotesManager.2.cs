@@ -7,7 +7,6 @@ using System.Runtime.InteropServices;
 
 using ZALRELIN.Common;
 using ZALRELIN.Common.Data;
-using ZALRELIN.MediaTagLib;
 using ZALRELIN.Device.Base;
 using ZALRELIN.Configuration;
 using ZALRELIN.Device.IOS.Protocols;

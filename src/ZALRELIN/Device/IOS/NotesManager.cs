@@ -2,13 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.Design;
 using Microsoft.Win32;
-using MobileDevice;
 using ZALRELIN.Common;
-using ZALRELIN.Common.Utils;
-using ZALRELIN.Config;
-using IOS.Defs;
-using ZALRELIN.WinApi;
-using ZALRELIN.Device.SyncCopy;
 using ZALRELIN.Device;
 
 using ZALRELIN.Device.Base;

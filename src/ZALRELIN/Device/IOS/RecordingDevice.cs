@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Syromex.Collections.Generic;
 using Syromex.Multimedia;
 using ZALRELIN.Common;
-using ZALRELIN.Common.Message;
 using ZALRELIN.Configuration;
 using ZALRELIN.Conversion;
 using ZALRELIN.Device.Base;

@@ -7,10 +7,8 @@ namespace ZALRELIN.Device.IOS
     using System.IO;
     using ZALRELIN.Common;
     using ZALRELIN.Conversion;
-    using ZALRELIN.Device.DeviceConnection;
     using ZALRELIN.Device.IOS.Medias;
     using ZALRELIN.Device.IOS.Protocols;
-    using ZALRELIN.Device.IOS.USBMux;
     using Syromex.Multimedia;
 
     #endregion 输入类库名字空间引用

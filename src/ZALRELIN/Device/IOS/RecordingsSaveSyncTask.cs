@@ -4,9 +4,7 @@ using System.Collections.Generic;
 using ZALRELIN.Common;
 using ZALRELIN.Configuration;
 using ZALRELIN.Device.IOS.Protocols;
-using ZALRELIN.Utils.Mp3Util;
 using ZALRELIN.Device.Base;
-using ZALRELIN.Storage.Sqlite;
 using ZALRELIN.Device.IOS.Contacts;
 
 namespace ZALRELIN.Device.IOS

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using ZALRELIN.Device;
 using ZALRELIN.Device.Base;
 using ZALRELIN.Device.IOS.SMS;
-using ZALRELIN.Device.IOS.Utils;
 using ZALRELIN.Common;
 
 #endregion

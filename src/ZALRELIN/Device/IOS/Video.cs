@@ -4,7 +4,6 @@ using ZALRELIN.Conversion;
 using ZALRELIN.Device;
 using ZALRELIN.Device.IOS;
 using ZALRELIN.Device.IOS.Medias;
-using ZALRELIN.Device.IOS.Medias.MCDI;
 using ZALRELIN.Device.IOS.Protocols;
 
 namespace ZALRELIN.Device.IOS

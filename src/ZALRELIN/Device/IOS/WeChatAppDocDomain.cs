@@ -1,8 +1,6 @@
 using System;
 using System.Drawing;
-using ZALRELIN.Data.SQLite;
 using ZALRELIN.Common;
-using ZALRELIN.Utilities;
 using MediaInf = ZALRELIN.Data.SQLite.MediaInf;
 using ZALRELIN.Device.Base;
 using ZALRELIN.Device.IOS.WeChat;

@@ -1,17 +1,12 @@
 using System.Drawing.Imaging;
 using ZALRELIN.Common;
 using ZALRELIN.Configuration;
-using ZALRELIN.Data.SQLite;
 using ZALRELIN.Device.IOS.Medias;
 using ZALRELIN.Device.IOS.PlayableMedia;
 using ZALRELIN.Device.IOS.Protocols;
-using ZALRELIN.Multimedia.Apples;
 using ZALRELIN.Serialization;
-using ZALRELIN.Tasks;
-using ZALRELIN.Utilities;
 using MediaInf = ZALRELIN.Data.SQLite.MediaInf;
 using System.Management;
-using ZALRELIN.Multimedia.Codecs.VOP;
 using ZALRELIN.Device.Base;
 using ZALRELIN.Device.IOS.WeChat;
 

@@ -1,9 +1,5 @@
 using System;
 
-using ZALRELIN.Device.IOS.MBDB;
-using ZALRELIN.Device.IOS.NodeFS;
-using ZALRELIN.Tasks;
-using Syromex.MobileGo.MediaInfoKit;
 
 namespace ZALRELIN.Device.IOS
 {

@@ -9,7 +9,6 @@ using ZALRELIN.Device.Base;
 
 using ZALRELIN.Device.IOS;
 using ZALRELIN.Device.IOS.WeChat;
-using ZALRELIN.Device.IOS.Sqlite;
 using ZALRELIN.Device.IOS.Contacts;
 using ZALRELIN.Device.IOS.Protocols;
 

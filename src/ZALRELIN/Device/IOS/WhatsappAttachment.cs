@@ -1,7 +1,5 @@
 using System;
-using MobileDevice;
 using ZALRELIN.Device.Base;
-using Utilities;
 using ZALRELIN.Device.IOS.Protocols;
 using ZALRELIN.Device.IOS.Whatsapp;
 using DefaultValue = ZALRELIN.Device.Base.DefaultValue;

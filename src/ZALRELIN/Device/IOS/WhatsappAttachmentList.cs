@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using ZALRELIN.Device.Base;
-using MobileDevice;
 using ZALRELIN.Device.IOS.Protocols;
-using ZALRELIN.Device.IOS.Sms;
 using ZALRELIN.Device.IOS.Whatsapp;
 
 namespace ZALRELIN.Device.IOS {

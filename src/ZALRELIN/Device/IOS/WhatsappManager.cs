@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using ZALRELIN.Device.IOS.Protocols;
-using ZALRELIN.Device.IOS.NodeFS;
-using ZALRELIN.Device.IOS.MBDB;
 
 namespace ZALRELIN.Device.IOS
 {

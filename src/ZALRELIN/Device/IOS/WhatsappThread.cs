@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ZALRELIN.Device.IOS.MBDB;
 using ZALRELIN.Common;
 
 namespace ZALRELIN.Device.IOS

@@ -1,8 +1,5 @@
 using System;
 using System.IO;
-using ZALRELIN.Device.IOS.Device;
-using ZALRELIN.Device.IOS.Utils;
-using ASFileSystem;
 
 namespace ZALRELIN.Device.IOS
 {

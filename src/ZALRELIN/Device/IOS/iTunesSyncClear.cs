@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using WUL.Progress;
 using System.Threading;
 using ZALRELIN.Common.Data;
 using ICSharpCode.SharpZipLib.Zip;

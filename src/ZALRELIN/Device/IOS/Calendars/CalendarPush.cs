@@ -4,8 +4,6 @@ using System.Globalization;
 using ST = System.Threading;
 
 using ZALRELIN.Device.IOS.Contacts;
-using ZALRELIN.VirtualFS.Base;
-using ZALRELIN.VirtualFS;
 using ZALRELIN.Data;
 using ZALRELIN.Device.Base;
 using ZALRELIN.Common;

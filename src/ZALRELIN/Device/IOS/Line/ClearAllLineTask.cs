@@ -1,6 +1,5 @@
 namespace ZALRELIN.Device.IOS.Line {
     using ZALRELIN.Device.Base;
-    using ZALRELIN.Device.DBUtility;
 
     internal class ClearAllLineTask : SyncLineAsyncTask {
         public ClearAllLineTask(LineManager owner, SyncItemCompletedHandler itemCompleted, object userState)

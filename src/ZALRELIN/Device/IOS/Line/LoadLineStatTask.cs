@@ -1,7 +1,6 @@
 namespace ZALRELIN.Device.IOS.Line {
     using ZALRELIN.Device.IOS.Protocols;
     using ZALRELIN.Device.Base;
-    using ZALRELIN.Device.DBUtility;
 
     /// <summary>
     /// Updates only the message count statistic, without building the thread list.

@@ -1,5 +1,4 @@
 using ZALRELIN.Device.Base;
-using ZALRELIN.Device.DBUtility;
 
 namespace ZALRELIN.Device.IOS.Line {
     internal class SaveLineThreadTask : SyncLineAsyncTask {

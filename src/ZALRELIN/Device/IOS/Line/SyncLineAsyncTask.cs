@@ -1,6 +1,5 @@
 using System;
 using ZALRELIN.Device.Base;
-using ZALRELIN.Device.DBUtility;
 
 namespace ZALRELIN.Device.IOS.Line {
     /// <summary>

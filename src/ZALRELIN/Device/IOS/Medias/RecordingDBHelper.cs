@@ -1,13 +1,9 @@
 using System;
 using System.Drawing.Imaging;
 using ZALRELIN.Configuration;
-using ZALRELIN.Data.SQLite;
 using static ZALRELIN.Device.IOS.PlayableMedia;
 using ZALRELIN.Device.IOS.Protocols;
-using ZALRELIN.Multimedia;
 using ZALRELIN.Serialization;
-using ZALRELIN.Tasks;
-using ZALRELIN.Utilities;
 using MediaInf = ZALRELIN.Data.SQLite.MediaInf;
 
 

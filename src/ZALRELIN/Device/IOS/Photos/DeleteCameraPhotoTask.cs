@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Windows.WIA;
-using System.Windows.WPD;
 
 using ZALRELIN.Common;
 using ZALRELIN.Conversion;
-using ZALRELIN.Conversion.Photos;
 
 namespace ZALRELIN.Device.IOS.Photos
 {

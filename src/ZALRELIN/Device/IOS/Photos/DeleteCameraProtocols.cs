@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using ZALRELIN.Device.IOS.Protocols;
-using System.Device.Parser;
 using ZALRELIN.Serialization;
-using ZALRELIN.Device.Indentication;
-using ZALRELIN.Timer;
 
 namespace ZALRELIN.Device.IOS.Photos
 {

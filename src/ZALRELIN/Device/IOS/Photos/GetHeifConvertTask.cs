@@ -1,6 +1,5 @@
 using System.IO;
 using ZALRELIN.Device.IOS.Protocols;
-using ZALRELIN.NativeMethods;
 using System.Drawing.Imaging;
 using ZALRELIN.Conversion;
 

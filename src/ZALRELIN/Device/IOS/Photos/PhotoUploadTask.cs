@@ -4,12 +4,9 @@ using System.Drawing.Imaging;
 using System.IO;
 using ZALRELIN.Common;
 using ZALRELIN.Device;
-using ZALRELIN.Device.Base.Errors;
 using ZALRELIN.Device.Base.Photos;
 using ZALRELIN.Device.IOS.Protocols;
-using ZALRELIN.Device.IOS.VirtualFileSystem;
 using ZALRELIN.Serialization;
-using ZALRELIN.Structure;
 using ZALRELIN.Conversion;
 using System.Collections.Generic;
 

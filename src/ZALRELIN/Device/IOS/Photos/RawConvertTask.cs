@@ -3,7 +3,6 @@ using System.Drawing.Imaging;
 using ZALRELIN.Device.IOS.Protocols;
 
 using ZALRELIN.Device;
-using ZALRELIN.Device.Indentication;
 using ZALRELIN.Conversion;
 
 namespace ZALRELIN.Device.IOS.Photos

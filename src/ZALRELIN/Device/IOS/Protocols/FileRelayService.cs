@@ -7,7 +7,6 @@ using System.Text;
 using ZALRELIN.Common;
 using ZALRELIN.Device.IOS.Interop;
 using ZALRELIN.Serialization;
-using ZALRELIN.Threading;
 
 namespace ZALRELIN.Device.IOS.Protocols
 {

@@ -1,5 +1,4 @@
 using System;
-using ZALRELIN.Tasks;
 
 namespace ZALRELIN.Device.IOS.Protocols
 {

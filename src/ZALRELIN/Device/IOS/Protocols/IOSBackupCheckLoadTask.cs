@@ -1,7 +1,6 @@
 using System;
 
 using ZALRELIN.Common;
-using ZALRELIN.Device.IOS.AirTraffic;
 
 namespace ZALRELIN.Device.IOS.Protocols {
     /// <summary>

@@ -5,8 +5,6 @@ using System.Globalization;
 
 using ZALRELIN.Common;
 using ZALRELIN.Serialization;
-using ZALRELIN.Device.IOS.AirTraffic;
-using Schemas.iTunes.Library.Music.AirTraffic;
 
 namespace ZALRELIN.Device.IOS.Protocols {
     /// <summary>

@@ -3,7 +3,6 @@ using ZALRELIN.Device.IOS;
 using ZALRELIN.Device;
 using System.IO;
 using ZALRELIN.Common;
-using ZALRELIN.Common.Model;
 using System.Reflection;
 using System.Collections.Generic;
 

@@ -2,10 +2,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using ZALRELIN.Common;
 using ZALRELIN.Device;
-using ZALRELIN.Device.IOS.Protocols.Errors;
 using ZALRELIN.Serialization;
-using ZALRELIN.Tasks;
-using ZALRELIN.Utilities;
 
 namespace ZALRELIN.Device.IOS.Protocols
 {

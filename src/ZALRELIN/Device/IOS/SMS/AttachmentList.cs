@@ -5,7 +5,6 @@ using System.IO;using ZALRELIN.Common;
 using ZALRELIN.Configuration;
 using ZALRELIN.Device.Base;
 using ZALRELIN.Device.IOS.Protocols;using ZALRELIN.Serialization;
-using ZALRELIN.Utilities;
 
 namespace ZALRELIN.Device.IOS.SMS
 {

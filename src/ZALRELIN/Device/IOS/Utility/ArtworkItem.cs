@@ -1,4 +1,3 @@
-using ZALRELIN.MobileDevice;
 
 namespace ZALRELIN.Device.IOS.Utility
 {

@@ -2,13 +2,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data.SQLite;
-using ZALRELIN.Common.PublicStorage.DeviceInfo;
 using ZALRELIN.Device.Base;
 using ZALRELIN.Device.IOS.Protocols;
-using ZALRELIN.Utilities.Common;
-using ZALRELIN.Localization;
-using ZALRELIN.Device.AccessLock;
-using ZALRELIN.Device.DeviceAdvanced;
 
 namespace ZALRELIN.Device.IOS.WeChat
 {

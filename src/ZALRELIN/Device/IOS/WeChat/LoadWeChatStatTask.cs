@@ -1,9 +1,7 @@
 using System;
 using System.Data.SQLite;
-using ZALRELIN.Common.PublicStorage.DeviceInfo;
 using ZALRELIN.Device.Base;
 using ZALRELIN.Device.IOS.Protocols;
-using ZALRELIN.Utilities.Common;
 
 namespace ZALRELIN.Device.IOS.WeChat
 {

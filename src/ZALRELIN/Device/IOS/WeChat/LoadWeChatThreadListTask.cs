@@ -2,11 +2,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Microsoft.Win32;
-using ZALRELIN.Common.PublicStorage.DeviceInfo;
 using ZALRELIN.Device.Base;
 using System.Data.SQLite;
 using ZALRELIN.Device.IOS.Protocols;
-using ZALRELIN.Utilities.Common;
 
 namespace ZALRELIN.Device.IOS.WeChat
 {

@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using ZALRELIN.Data.SQLite;
-using ZALRELIN.Tasks;
 using Device = ZALRELIN.Device;
 using ZALRELIN.Device.IOS.WeChat;
-using ZALRELIN.Device.Applications.Tasks;
 using ZALRELIN.Device.IOS.Protocols;
 using ZALRELIN.Configuration;
 using ZALRELIN.Device.Base;

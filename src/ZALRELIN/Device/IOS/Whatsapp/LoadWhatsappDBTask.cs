@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Data.SQLite;
-using MobileDevice;
 using ZALRELIN.Device.Base;
 using ZALRELIN.Device.IOS.Protocols;
 

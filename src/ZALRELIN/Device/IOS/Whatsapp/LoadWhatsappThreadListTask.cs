@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using ZALRELIN.Utilities.Common;
 using ZALRELIN.Device.Base;
 using ZALRELIN.Device.IOS.Protocols;
 

@@ -1,9 +1,7 @@
 using System;
 using ZALRELIN.Common;
 using ZALRELIN.Device.Base;
-using ZALRELIN.Utilities.Common;
 using System.IO;
-using ZALRELIN.VirtualFS;
 using ZALRELIN.Device.Recovery;
 using ZALRELIN.Device.IOS.Protocols;
 
