@@ -1,7 +1,10 @@
 /*
  * Stand-in for the iPhone (there is no device here): the AFC part of libiosstandin.so. An AFC
- * connection opened on a started com.apple.afc service works on the folder <device folder>/fs, the
- * phone's file system root (paths never leave it). Error numbers are AFC's own
+ * connection opened on a started com.apple.afc service works on the folder <device folder>/fs/var/mobile/Media
+ * (<device folder>/fs is the phone's root). As on the iOS versions the code was written for, "/.."
+ * above the Media folder reaches /var/mobile and /var (the code uploads to "/../Library/..."), never
+ * beyond fs/; a connection on another root (house_arrest's container) never leaves that root.
+ * Error numbers are AFC's own
  * (AppleMobileDevice.AFCErrorCode: 7 invalid argument, 8 not found, 3 too many handles, ...).
  */
 #define _GNU_SOURCE
@@ -32,6 +35,7 @@ typedef struct afc_conn
 {
     unsigned char magic[4];
     char *root;
+    char *floor;              /* ".." stops here: <device>/fs for com.apple.afc, else the root */
     service_conn *service;
     int fds[MAX_FILES + 1];   /* file handle h is fds[h], 1..MAX_FILES */
 } afc_conn;
@@ -76,14 +80,14 @@ static int afc_errno(int e)
     }
 }
 
-/* A device path (absolute or relative to the root) as a host path inside the root; ".." stops at
- * the root. */
+/* A device path (absolute or relative to the root) as a host path under the floor; ".." stops at
+ * the floor. */
 static char *host_path(afc_conn *c, const char *path)
 {
-    size_t rl = strlen(c->root);
-    char *out = malloc(rl + strlen(path) + 2);
+    size_t rl = strlen(c->floor);
+    char *out = malloc(strlen(c->root) + strlen(path) + 2);
     strcpy(out, c->root);
-    size_t n = rl;
+    size_t n = strlen(c->root);
     const char *p = path;
     while (*p)
     {
@@ -123,6 +127,13 @@ EXPORT int AFCConnectionOpen(const void *handle, unsigned timeout, afc_conn **ou
     afc_conn *c = calloc(1, sizeof(afc_conn));
     memcpy(c->magic, AFC_MAGIC, 4);
     c->root = strdup(root);
+    c->floor = strdup(root);
+    const char *folder = service_device_folder(s);
+    size_t fl = strlen(folder);
+    if (strncmp(root, folder, fl) == 0 && strcmp(root + fl, "/fs/var/mobile/Media") == 0)
+    {
+        c->floor[fl + 3] = 0;   /* <device>/fs */
+    }
     c->service = s;
     *out = c;
     return AFC_OK;
@@ -148,6 +159,7 @@ EXPORT int AFCConnectionClose(void *p)
     }
     memset(c->magic, 0, 4);
     free(c->root);
+    free(c->floor);
     free(c);
     return AFC_OK;
 }
@@ -344,7 +356,7 @@ EXPORT int AFCDirectoryCreate(void *p, const char *path)
     if (path == NULL) return AFC_INVALID_ARG;
     char *hp = host_path(c, path);
     err = AFC_OK;
-    for (char *s = hp + strlen(c->root) + 1; err == AFC_OK; s++)
+    for (char *s = hp + strlen(c->floor) + 1; err == AFC_OK; s++)
     {
         char keep = *s;
         if (keep != '/' && keep != 0) continue;
@@ -368,7 +380,7 @@ EXPORT int AFCRemovePath(void *p, const char *path)
     if (path == NULL) return AFC_INVALID_ARG;
     char *hp = host_path(c, path);
     struct stat st;
-    if (strcmp(hp, c->root) == 0) err = AFC_PERM;
+    if (strcmp(hp, c->root) == 0 || strcmp(hp, c->floor) == 0) err = AFC_PERM;
     else if (lstat(hp, &st) != 0) err = afc_errno(errno);
     else if (S_ISDIR(st.st_mode) ? rmdir(hp) != 0 : unlink(hp) != 0) err = afc_errno(errno);
     free(hp);
@@ -518,4 +530,79 @@ EXPORT int AFCFileRefUnlock(void *p, int64_t h)
     int err, fd = file_fd(p, h, &err);
     if (fd < 0) return err;
     return flock(fd, LOCK_UN) == 0 ? AFC_OK : afc_errno(errno);
+}
+
+/* ---------- links and operations ---------- */
+
+/* linkType 1: hard link to target; 2: symbolic link holding target as given (a device path). */
+EXPORT int AFCLinkPath(void *p, int64_t type, const char *target, const char *name)
+{
+    int err;
+    afc_conn *c = live(p, &err);
+    if (c == NULL) return err;
+    if (target == NULL || name == NULL || (type != 1 && type != 2)) return AFC_INVALID_ARG;
+    char *hn = host_path(c, name);
+    if (type == 2)
+    {
+        err = symlink(target, hn) == 0 ? AFC_OK : afc_errno(errno);
+    }
+    else
+    {
+        char *ht = host_path(c, target);
+        err = link(ht, hn) == 0 ? AFC_OK : afc_errno(errno);
+        free(ht);
+    }
+    free(hn);
+    return err;
+}
+
+/* An AFC operation is a CF dictionary (released with CFRelease): "Operation", "Path", "ModTime"
+ * (nanoseconds since 1970) and, once processed, "Status" (an AFC error number). */
+EXPORT CFTypeRef AFCOperationCreateSetModTime(const void *allocator, CFTypeRef path, uint64_t modtime, void *context)
+{
+    (void)allocator; (void)context;
+    if (!cf_is_object(path) || CFGetTypeID(path) != CF_STRING) return NULL;
+    CFTypeRef op = cf_dict(1), k, v;
+    k = cf_string("Operation"); v = cf_string("SetModTime"); cf_dict_set(op, k, v); CFRelease(k); CFRelease(v);
+    k = cf_string("Path"); cf_dict_set(op, k, path); CFRelease(k);
+    k = cf_string("ModTime"); v = cf_int((int64_t)modtime); cf_dict_set(op, k, v); CFRelease(k); CFRelease(v);
+    return op;
+}
+
+static int operation_status(CFTypeRef op)
+{
+    CFTypeRef st = cf_dict_get(op, "Status");
+    return st == NULL ? AFC_UNKNOWN : (int)((const CFObject *)st)->i;
+}
+
+/* Runs the operation; its own outcome is read with AFCOperationGetResultStatus. */
+EXPORT int AFCConnectionProcessOperation(void *p, CFTypeRef op, double timeout)
+{
+    (void)timeout;
+    int err;
+    afc_conn *c = live(p, &err);
+    if (c == NULL) return err;
+    if (!cf_is_object(op) || CFGetTypeID(op) != CF_DICTIONARY) return AFC_INVALID_ARG;
+    CFTypeRef kind = cf_dict_get(op, "Operation"), path = cf_dict_get(op, "Path"), time = cf_dict_get(op, "ModTime");
+    if (kind == NULL || path == NULL || time == NULL || strcmp(((const CFObject *)kind)->str, "SetModTime") != 0) return AFC_INVALID_ARG;
+    char *hp = host_path(c, ((const CFObject *)path)->str);
+    uint64_t ns = (uint64_t)((const CFObject *)time)->i;
+    struct timespec ts[2];
+    ts[0].tv_sec = 0;
+    ts[0].tv_nsec = UTIME_OMIT;
+    ts[1].tv_sec = (time_t)(ns / 1000000000ULL);
+    ts[1].tv_nsec = (long)(ns % 1000000000ULL);
+    int status = utimensat(AT_FDCWD, hp, ts, AT_SYMLINK_NOFOLLOW) == 0 ? AFC_OK : afc_errno(errno);
+    free(hp);
+    CFTypeRef k = cf_string("Status"), v = cf_int(status);
+    cf_dict_set(op, k, v);
+    CFRelease(k);
+    CFRelease(v);
+    return AFC_OK;
+}
+
+EXPORT int AFCOperationGetResultStatus(CFTypeRef op)
+{
+    if (!cf_is_object(op) || CFGetTypeID(op) != CF_DICTIONARY) return AFC_INVALID_ARG;
+    return operation_status(op);
 }

@@ -7,7 +7,9 @@
  * <folder>/.paired (the host's pair record); a file <folder>/.locked makes pairing fail as on a locked
  * phone. A started service answers over a real socketpair, served by
  * stubs/services/serve.py <name> (one Python file per service, stubs/services/<name>.py);
- * com.apple.afc is served here by afc.c on <folder>/fs.
+ * com.apple.afc is served here by afc.c on <folder>/fs/var/mobile/Media (fs/ is the phone's root).
+ * USBMuxConnectByPort reaches an app listening on a port of the phone: the process
+ * stubs/services/port.<port>.py, when there is one (otherwise nothing listens there).
  */
 #define _GNU_SOURCE
 #include <errno.h>
@@ -42,7 +44,8 @@ enum
     kAMDSessionInactiveError = (int)0xE800001D,
     kAMDInvalidServiceError = (int)0xE8000022,
     kAMDMissingPairRecordError = (int)0xE8000025,
-    kAMDNoResourcesError = (int)0xE8000003
+    kAMDNoResourcesError = (int)0xE8000003,
+    kAMDMuxConnectError = (int)0xE8000084
 };
 
 enum { MSG_CONNECTED = 1, MSG_DISCONNECTED = 2 };
@@ -107,6 +110,8 @@ static const unsigned char DEV_MAGIC[4] = { 0xFF, 'A', 'M', 'D' };
 static const unsigned char SVC_MAGIC[4] = { 0xFF, 'S', 'V', 'C' };
 static pthread_mutex_t md_lock = PTHREAD_MUTEX_INITIALIZER;
 static service_conn *services;
+#define MAX_DEVICES 8
+static am_device *devices[MAX_DEVICES];   /* live device handles, for USBMuxConnectByPort */
 
 /* ---------- helpers ---------- */
 
@@ -176,6 +181,16 @@ static am_device *device_new(const char *folder)
     CFTypeRef pid = cf_dict_get(values, "ProductID");
     if (pid != NULL) d->product_id = (int32_t)((const CFObject *)pid)->i;
     if (values) CFRelease(values);
+    pthread_mutex_lock(&md_lock);
+    for (int i = 0; i < MAX_DEVICES; i++)
+    {
+        if (devices[i] == NULL)
+        {
+            devices[i] = d;
+            break;
+        }
+    }
+    pthread_mutex_unlock(&md_lock);
     return d;
 }
 
@@ -195,6 +210,10 @@ EXPORT int AMDeviceRelease(void *p)
     if (d == NULL) return kAMDInvalidArgumentError;
     pthread_mutex_lock(&md_lock);
     int left = --d->refs;
+    for (int i = 0; left == 0 && i < MAX_DEVICES; i++)
+    {
+        if (devices[i] == d) devices[i] = NULL;
+    }
     pthread_mutex_unlock(&md_lock);
     if (left == 0)
     {
@@ -522,11 +541,13 @@ static const char *services_dir(void)
     return (env != NULL && *env) ? env : STANDIN_SERVICES_DIR;
 }
 
-static int start_service(am_device *d, const char *name, CFTypeRef options, service_conn **out)
+/* A lockdown service (needs a connection and a session) or, with is_port, a port of the phone
+ * reached through usbmux (needs the device plugged in only). */
+static int start_process(am_device *d, const char *name, CFTypeRef options, int is_port, service_conn **out)
 {
     if (name == NULL || !*name || strchr(name, '/') != NULL) return kAMDInvalidArgumentError;
-    if (!d->connected || !d->present) return kAMDNotConnectedError;
-    if (!d->session) return kAMDSessionInactiveError;
+    if (is_port ? !d->present : (!d->connected || !d->present)) return kAMDNotConnectedError;
+    if (!is_port && !d->session) return kAMDSessionInactiveError;
     int builtin = strcmp(name, "com.apple.afc") == 0;
     char *script = NULL;
     if (!builtin)
@@ -553,7 +574,7 @@ static int start_service(am_device *d, const char *name, CFTypeRef options, serv
     s->afc_pipe = -1;
     s->name = strdup(name);
     s->dev = d;
-    s->afc_root = path_in(d->folder, "fs");
+    s->afc_root = path_in(d->folder, "fs/var/mobile/Media");
     if (builtin)
     {
         s->peer = sv[1];
@@ -611,6 +632,11 @@ static int start_service(am_device *d, const char *name, CFTypeRef options, serv
     return 0;
 }
 
+static int start_service(am_device *d, const char *name, CFTypeRef options, service_conn **out)
+{
+    return start_process(d, name, options, 0, out);
+}
+
 EXPORT int AMDeviceSecureStartService(void *p, const void *name, CFTypeRef options, service_conn **out)
 {
     am_device *d = device(p);
@@ -634,4 +660,35 @@ EXPORT intptr_t AMDServiceConnectionGetSocket(const void *handle)
 {
     service_conn *s = service_lookup(handle);
     return s == NULL ? -1 : s->fd;
+}
+
+/* Connects to a port of the phone (in network byte order, as usbmux takes it) on the device with
+ * that connection id; *out is the connected socket's descriptor. The app behind a port is the
+ * service file port.<port>.py; with none, nothing listens there (kAMDMuxConnectError). */
+EXPORT int USBMuxConnectByPort(int connection_id, int port_network_order, intptr_t *out)
+{
+    if (out == NULL) return kAMDInvalidArgumentError;
+    *out = -1;
+    uint16_t be = (uint16_t)port_network_order;
+    unsigned port = (unsigned)(((be & 0xff) << 8) | (be >> 8));
+    am_device *d = NULL;
+    pthread_mutex_lock(&md_lock);
+    for (int i = 0; i < MAX_DEVICES && d == NULL; i++)
+    {
+        if (devices[i] != NULL && devices[i]->present && AMDeviceGetConnectionID(devices[i]) == connection_id) d = devices[i];
+    }
+    pthread_mutex_unlock(&md_lock);
+    if (d == NULL) return kAMDNotConnectedError;
+    char name[32];
+    snprintf(name, sizeof name, "port.%u", port);
+    service_conn *s = NULL;
+    int rc = start_process(d, name, NULL, 1, &s);
+    if (rc == kAMDInvalidServiceError) return kAMDMuxConnectError;
+    if (rc != 0) return rc;
+    /* The caller owns and closes the descriptor: the entry no longer names it. */
+    pthread_mutex_lock(&md_lock);
+    *out = s->fd;
+    s->fd = -1;
+    pthread_mutex_unlock(&md_lock);
+    return 0;
 }

@@ -127,7 +127,7 @@ namespace ZALRELIN
         /// Whether a time can be set on a file: neither DateTime.MinValue nor MaxValue, and not
         /// before 1601-01-01, the earliest file time Windows takes.
         /// </summary>
-        public static bool CheckIsValidFileTime(DateTime time)
+        public static bool CheckIsValidFileTime(this DateTime time)
         {
             if (time == DateTime.MinValue || time == DateTime.MaxValue)
                 return false;

@@ -80,15 +80,63 @@ class Channel:
     def path(self, *parts):
         return os.path.join(self.device, *parts)
 
+    def fs(self, device_path=""):
+        """The host path of a path on the phone (fs/ is the phone's root; /private/var is /var)."""
+        path = device_path.lstrip("/")
+        if path == "private/var" or path.startswith("private/var/"):
+            path = path[len("private/"):]
+        return os.path.join(self.device, "fs", path)
+
     def lockdown(self):
         with open(self.path("lockdown.plist"), "rb") as f:
             return plistlib.load(f)
+
+    # ---- installed apps: <device>/apps.plist, an array of attribute dictionaries ----
+    def apps(self):
+        """The installed apps (installation_proxy attributes), sizes measured on the folder:
+        StaticDiskUsage = the .app bundle ("Path"), DynamicDiskUsage = the data container."""
+        path = self.path("apps.plist")
+        if not os.path.exists(path):
+            return []
+        with open(path, "rb") as f:
+            apps = plistlib.load(f)
+        for app in apps:
+            app["StaticDiskUsage"] = folder_size(self.fs(app.get("Path", "")))
+            app["DynamicDiskUsage"] = folder_size(self.fs(app.get("Container", ""))) if app.get("Container") else 0
+        return apps
+
+    def save_apps(self, apps):
+        kept = []
+        for app in apps:
+            app = dict(app)
+            app.pop("StaticDiskUsage", None)
+            app.pop("DynamicDiskUsage", None)
+            kept.append(app)
+        with open(self.path("apps.plist"), "wb") as f:
+            plistlib.dump(kept, f, fmt=plistlib.FMT_XML)
 
     def set_afc_root(self, folder):
         """Makes AFCConnectionOpen on this service work on `folder` (house_arrest and the like)."""
         if self.afc_fd is None:
             raise RuntimeError("no AFC channel")
         os.write(self.afc_fd, (os.path.abspath(folder) + "\n").encode())
+
+
+def walk_files(folder, extensions=None):
+    """(path, size) of every file under folder (none when it is missing), optionally only those
+    whose extension (lower case, with the dot) is in extensions."""
+    for top, _dirs, names in os.walk(folder):
+        for name in sorted(names):
+            path = os.path.join(top, name)
+            if extensions is not None and os.path.splitext(name)[1].lower() not in extensions:
+                continue
+            if os.path.isfile(path) and not os.path.islink(path):
+                yield path, os.path.getsize(path)
+
+
+def folder_size(folder):
+    """Bytes of the files under folder (0 when it is missing)."""
+    return sum(size for _path, size in walk_files(folder)) if os.path.isdir(folder) else 0
 
 
 def log(name, text):

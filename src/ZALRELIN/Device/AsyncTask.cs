@@ -11,9 +11,11 @@ namespace ZALRELIN.Device
     /// handlers with its result, its error (an exception thrown by the work is caught into the event
     /// args) or its cancellation. The work is a callback given to the constructor or an override of
     /// <see cref="OnWork"/>. A task can run sub-tasks with <see cref="ExecuteTask(IAsyncTask)"/>;
-    /// their progress is mapped into a share (weight, 0..1) of this task's progress.
+    /// their progress is mapped into a share (weight, 0..1) of this task's progress. A task is
+    /// also a command (<see cref="Execute"/>) that a queue or a container of tasks runs on its own
+    /// thread, hearing of its end through <see cref="Complete"/> and <see cref="Executed"/>.
     /// </summary>
-    public class AsyncTask : IAsyncTask, IAsyncTask2, IAsyncTaskExecution, ISchedulableAsyncTask, IDisposable
+    public partial class AsyncTask : IAsyncTask, IAsyncTask2, IAsyncTaskExecution, ISchedulableAsyncTask, IAsyncResult, IDisposable
     {
         private const int StateCreated = 0;
         private const int StateStarted = 1;
@@ -36,6 +38,7 @@ namespace ZALRELIN.Device
         private SyncResult syncResult = SyncResult.Doing;
         private TaskCompletedStatus completedStatus;
         private DateTime startTime;
+        private bool completedSynchronously;
 
         private double progress;
         private int lastPercent;
@@ -165,6 +168,22 @@ namespace ZALRELIN.Device
         /// </summary>
         public event EventHandler Waiting;
 
+        /// <summary>
+        /// Raised once when the task completes, after the <see cref="Completed"/> handlers; also
+        /// when a task already completed is executed (see <see cref="Execute"/>).
+        /// </summary>
+        public event EventHandler Complete;
+
+        /// <summary>
+        /// Raised when <see cref="Execute"/> begins.
+        /// </summary>
+        public event EventHandler Executing;
+
+        /// <summary>
+        /// Raised when <see cref="Execute"/> ends, after the task has completed.
+        /// </summary>
+        public event EventHandler Executed;
+
         #endregion
 
         #region State
@@ -187,6 +206,38 @@ namespace ZALRELIN.Device
         }
 
         /// <summary>
+        /// The caller's state (the same as <see cref="UserState"/>).
+        /// </summary>
+        public object AsyncState
+        {
+            get { return userState; }
+        }
+
+        /// <summary>
+        /// Signalled once the task has completed.
+        /// </summary>
+        public WaitHandle AsyncWaitHandle
+        {
+            get { return doneEvent; }
+        }
+
+        /// <summary>
+        /// True when the task ran on the thread that started it (<see cref="Start(bool)"/> true).
+        /// </summary>
+        public bool CompletedSynchronously
+        {
+            get { return completedSynchronously; }
+        }
+
+        /// <summary>
+        /// The lock that guards the state of the task.
+        /// </summary>
+        public object SyncRoot
+        {
+            get { return syncRoot; }
+        }
+
+        /// <summary>
         /// The object the work produced; handed to the completion args as their SyncResult.
         /// </summary>
         public virtual object Result
@@ -206,6 +257,14 @@ namespace ZALRELIN.Device
         }
 
         public bool IsCancelled
+        {
+            get { return cancelled; }
+        }
+
+        /// <summary>
+        /// True once the task has been cancelled (the same as <see cref="IsCancelled"/>).
+        /// </summary>
+        public bool UserAbort
         {
             get { return cancelled; }
         }
@@ -312,6 +371,7 @@ namespace ZALRELIN.Device
             }
             if (synchronous)
             {
+                completedSynchronously = true;
                 return Run();
             }
             Thread thread = new Thread(delegate () { Run(); });
@@ -461,10 +521,26 @@ namespace ZALRELIN.Device
             {
                 Trace.WriteLine(string.Format("AsyncTask {0}: completion handler failed: {1}", Name, handlerError));
             }
+            try
+            {
+                Raise(Complete);
+            }
+            catch (Exception handlerError)
+            {
+                Trace.WriteLine(string.Format("AsyncTask {0}: Complete handler failed: {1}", Name, handlerError));
+            }
             finally
             {
                 runningEvent.Set();
                 doneEvent.Set();
+            }
+        }
+
+        private void Raise(EventHandler handler)
+        {
+            if (handler != null)
+            {
+                handler(this, EventArgs.Empty);
             }
         }
 
@@ -495,6 +571,47 @@ namespace ZALRELIN.Device
         public void FireCompleted(bool success)
         {
             DoComplete(success, null);
+        }
+
+        /// <summary>
+        /// Completes the task from outside its work with the result set in
+        /// <see cref="SyncResult"/>: success while it is still Doing or is Success, cancelled for
+        /// Cancel, failed otherwise. Later completions are ignored.
+        /// </summary>
+        public void FireComplete()
+        {
+            SyncResult r = syncResult;
+            if (r == SyncResult.Cancel)
+            {
+                cancelled = true;
+            }
+            DoComplete(r == SyncResult.Doing || r == SyncResult.Success, null);
+        }
+
+        /// <summary>
+        /// Runs the task as a command on the calling thread: raises <see cref="Executing"/>, runs
+        /// the task to its end (one started elsewhere is waited for), then raises
+        /// <see cref="Executed"/>; so <see cref="Complete"/> always comes before Executed. A task
+        /// that had already completed raises Complete again for the executor, which subscribed
+        /// after the fact.
+        /// </summary>
+        public void Execute()
+        {
+            Raise(Executing);
+            bool done;
+            lock (syncRoot)
+            {
+                done = state == StateCompleted;
+            }
+            if (done)
+            {
+                Raise(Complete);
+            }
+            else if (!Start(true))
+            {
+                doneEvent.WaitOne();
+            }
+            Raise(Executed);
         }
 
         /// <summary>
@@ -760,6 +877,14 @@ namespace ZALRELIN.Device
         }
 
         /// <summary>
+        /// The last progress reported, 0 to 100.
+        /// </summary>
+        public int ProgressPercentage
+        {
+            get { return lastPercent; }
+        }
+
+        /// <summary>
         /// The number of equal steps the remaining progress is divided into.
         /// </summary>
         public int StepCount
@@ -829,6 +954,16 @@ namespace ZALRELIN.Device
         public void OnProgress(int percent, string message)
         {
             SetProgress(percent / 100d, message, true);
+        }
+
+        /// <summary>
+        /// Sets the progress to <paramref name="percent"/> and reports it with
+        /// <paramref name="progressState"/> as the user state of the event args, even when the
+        /// percentage has not changed.
+        /// </summary>
+        protected void ReportProgress(int percent, object progressState)
+        {
+            SetProgress(percent / 100d, progressState, true);
         }
 
         /// <summary>

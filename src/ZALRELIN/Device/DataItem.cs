@@ -6,7 +6,7 @@ namespace ZALRELIN.Device
     /// Modified when changed and Deleted when deleted; AcceptChanges makes the current state the
     /// baseline (Unchanged, or Detached and out of the list after a delete).
     /// </summary>
-    public abstract class DataItem
+    public abstract class DataItem : IDataItem
     {
         private DataItemState state = DataItemState.Detached;
         private int editLevel;

@@ -3,7 +3,7 @@ namespace ZALRELIN.Device
     /// <summary>
     /// One entry of the device's third-party app list.
     /// </summary>
-    public interface IAppListItem
+    public interface IAppListItem : IDataItem
     {
         /// <summary>
         /// The bundle identifier.

@@ -1,5 +1,3 @@
-using ZALRELIN.Device.IOS;
-
 namespace ZALRELIN.Device
 {
     /// <summary>

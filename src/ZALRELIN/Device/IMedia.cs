@@ -3,7 +3,7 @@ namespace ZALRELIN.Device
     /// <summary>
     /// A media file of the device (music, video, ringtone, recording, ...).
     /// </summary>
-    public interface IMedia
+    public interface IMedia : IDataItem
     {
         MediaCategoryType Category { get; }
     }

@@ -2,7 +2,6 @@ using System;
 using ZALRELIN.Device.Base;
 using ZALRELIN.Device.IOS.AlarmClocks;
 using ZALRELIN.Device.IOS.Protocols;
-using WUL = ZALRELIN.Utility.Localization;
 
 namespace ZALRELIN.Device.IOS
 {

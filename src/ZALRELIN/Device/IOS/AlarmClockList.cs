@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using ZALRELIN.Device.Base;
 using ZALRELIN.Device.IOS.AlarmClocks;
-using WUL = ZALRELIN.Utility.Localization;
+using ZALRELIN.Device.IOS.Protocols;
 
 namespace ZALRELIN.Device.IOS
 {

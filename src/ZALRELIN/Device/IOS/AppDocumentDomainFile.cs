@@ -3,10 +3,9 @@ using System.Drawing;
 using System.IO;
 using ZALRELIN.Common;
 using ZALRELIN.Device.IOS.Medias;
-using ZALRELIN.Device.IOS.PlayableMedia;
+using static ZALRELIN.Device.IOS.PlayableMedia;
 using ZALRELIN.Device.IOS.Protocols;
 using ZALRELIN.Serialization;
-using MediaInf = ZALRELIN.Data.SQLite.MediaInf;
 using ZALRELIN.Device.Base;
 using plist = ZALRELIN.Serialization.Property;
 

@@ -4,10 +4,9 @@ using System.IO;
 using ZALRELIN.Common;
 using ZALRELIN.Configuration;
 using ZALRELIN.Device.IOS.Medias;
-using ZALRELIN.Device.IOS.PlayableMedia;
+using static ZALRELIN.Device.IOS.PlayableMedia;
 using ZALRELIN.Device.IOS.Protocols;
 using ZALRELIN.Serialization;
-using MediaInf = ZALRELIN.Data.SQLite.MediaInf;
 using System.Management;
 using ZALRELIN.Device.Base;
 

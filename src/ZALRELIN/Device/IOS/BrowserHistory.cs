@@ -2,13 +2,12 @@ using ZALRELIN.Device.Base;
 using ZALRELIN.Device.IOS.Protocols;
 using System;
 using System.Drawing;
-using DefaultValue = ZALRELIN.Device.Base.DefaultValue;
 
 namespace ZALRELIN.Device.IOS {
     /// <summary>
     /// One browser history entry; its saves are queued on the manager's transaction.
     /// </summary>
-    class BrowserHistory : BaseBrowserHistory<BaseBrowserHistoryRecord>, IBrowserHistory {
+    class BrowserHistory : BaseBrowserHistory<BaseBrowserHistoryRecord>, IBrowserHistory, IRWIntIdKeyDataItem {
         BrowserHistoryManager owner;
 
         /// <summary>

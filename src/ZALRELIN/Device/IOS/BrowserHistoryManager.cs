@@ -1,6 +1,5 @@
 using System;
 using ZALRELIN.Device.Base;
-using DefaultValue = ZALRELIN.Device.Base.DefaultValue;
 using ZALRELIN.Device.IOS.Protocols;
 
 namespace ZALRELIN.Device.IOS {

@@ -25,44 +25,49 @@ namespace ZALRELIN.Device.IOS {
     PropertyLabelKind Kind { get; }
   }
   /// <summary>
-  /// PropertyLabelKind
+  /// PropertyLabelKind. Bit flags: a label lookup gives the kinds it accepts and a label matches
+  /// when it shares a bit with them (None matches nothing).
   /// </summary>
+  [Flags]
   public enum PropertyLabelKind {
+    None = 0,
     /// <summary>
-    /// None is the first member, so it is the value a default-initialized PropertyLabelKind holds.
-    /// Custom and RelatedName are the two non-default kinds a label can report.
+    /// A label the user typed.
     /// </summary>
-    None,
+    Custom = 0x1,
+    RelatedName = 0x2,
     /// <summary>
-    /// Custom sits at ordinal 1. The enum sets no explicit values, so inserting a member above it
-    /// shifts every ordinal after it.
+    /// A label found by its name: the lookups by name (and the labels they add) take only these.
     /// </summary>
-    Custom,
+    System = 0x4,
     /// <summary>
-    /// RelatedName as a label kind shares its name with PropertyKind.RelatedName, but the two enums
-    /// are separate types with different ordinals and do not convert into each other.
+    /// A built-in label, found by its id within its type.
     /// </summary>
-    RelatedName,
+    User = 0x8,
   }
   /// <summary>
-  /// PropertyLabelType
+  /// PropertyLabelType. Bit flags: the kind of property a label applies to; a label lookup by
+  /// name matches on any shared bit, a lookup by id on the exact type (ids repeat across types).
   /// </summary>
+  [Flags]
   public enum PropertyLabelType {
+    None = 0,
+    Phone = 0x1,
+    Email = 0x2,
+    Address = 0x4,
+    UrlAddress = 0x8,
+    Date = 0x10,
+    InstantMessages = 0x20,
+    InstantMessageService = 0x40,
+    Organization = 0x80,
+    Relationship = 0x100,
     /// <summary>
-    /// Label is ordinal 0 and is the default for PropertyLabelType. Members carry implicit values,
-    /// so their order fixes the numbers.
+    /// Every kind of property: a label read from the device under a name the table lacks.
     /// </summary>
-    Label,
-    /// <summary>
-    /// PrimaryLabel and BadPrimaryLabel are distinct states. Code that checks for a primary label
-    /// must test them separately, because no flag arithmetic joins them.
-    /// </summary>
-    PrimaryLabel,
-    /// <summary>
-    /// BadPrimaryLabel is the last implicit ordinal, 2. Appending after it keeps existing values
-    /// stable.
-    /// </summary>
-    BadPrimaryLabel,
+    All = Phone | Email | Address | UrlAddress | Date | InstantMessages | InstantMessageService | Organization | Relationship,
+    Label = 0x200,
+    PrimaryLabel = 0x400,
+    BadPrimaryLabel = 0x800,
   }
   #endregion
   /// <summary>

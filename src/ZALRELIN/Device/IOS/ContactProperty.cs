@@ -22,16 +22,6 @@ namespace ZALRELIN.Device.IOS
 	}
 
 	/// <summary>
-	/// A data item can be copied and can commit its pending edits as the new baseline.
-	/// </summary>
-	public interface IDataItem : ICloneable
-	{
-		DataItemState ItemState { get; }
-		object Record { get; }
-		void AcceptChanges();
-	}
-
-	/// <summary>
 	/// Items keyed by an integer Id, which is what the Find and UpdateId lookups match on.
 	/// </summary>
 	public interface IIntIdKeyDataItem : IDataItem, IContactProperty
@@ -630,12 +620,12 @@ namespace ZALRELIN.Device.IOS
     }   
 
 
-    public interface IContactGroupProperty : IDataItem, IIntIdKeyDataItem
+    public interface IContactGroupProperty : IDataItem, IIntIdKeyDataItem, ICloneable
     {
         int GroupId { get; set; }
         string Name { get; }
     }
-    public interface IContactNormalProperty : INamedProperty, IDataItem, IIntIdKeyDataItem
+    public interface IContactNormalProperty : INamedProperty, IDataItem, IIntIdKeyDataItem, ICloneable
     {
         string Value { get; set; }
     }
@@ -650,12 +640,12 @@ namespace ZALRELIN.Device.IOS
         new string Value { get; set; }
     }
 
-    public interface IContactStringProperty : IDataItem, IIntIdKeyDataItem
+    public interface IContactStringProperty : IDataItem, IIntIdKeyDataItem, ICloneable
     {
         string Value { get; set; }
     }
 
-    public interface IAddressProperty : INamedProperty, IIntIdKeyDataItem, IDataItem
+    public interface IAddressProperty : INamedProperty, IIntIdKeyDataItem, IDataItem, ICloneable
     {
         string Address { get; set; }
         string Country { get; set; }
@@ -667,7 +657,7 @@ namespace ZALRELIN.Device.IOS
         string ExtendedData { get; set; }
     }
 
-    public interface IOrganizationProperty : INamedProperty, IIntIdKeyDataItem, IDataItem
+    public interface IOrganizationProperty : INamedProperty, IIntIdKeyDataItem, IDataItem, ICloneable
     {
         string Department { get; set; }
         string Company { get; set; }
@@ -678,7 +668,7 @@ namespace ZALRELIN.Device.IOS
         string OfficeLocation { get; set; }
     }
 
-    public interface IContactDateProperty : INamedProperty, IIntIdKeyDataItem, IDataItem
+    public interface IContactDateProperty : INamedProperty, IIntIdKeyDataItem, IDataItem, ICloneable
 	{
 		DateTime Value { get; set; }
     }

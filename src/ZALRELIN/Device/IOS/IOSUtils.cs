@@ -1,4 +1,7 @@
 using System;
+using System.Data;
+using System.IO;
+using System.Security.Cryptography;
 using System.Text;
 using ZALRELIN.Common;
 
@@ -79,6 +82,141 @@ namespace ZALRELIN.Device.IOS
         public static void DeleteFile(string fileName)
         {
             FileUtils.SafeDeleteFile(fileName, DeleteFileOption.ForceDelete);
+        }
+
+        /// <summary>
+        /// Joins two device paths with one '/' between them, whatever the host system.
+        /// </summary>
+        public static string PathCombile(string path1, string path2)
+        {
+            return UnixPath.Combine(path1, path2);
+        }
+
+        /// <summary>
+        /// Local time of a number of seconds since 1970 (Unix time), as the device stores it.
+        /// </summary>
+        public static DateTime DateTimeFrom1970(long seconds)
+        {
+            return DateTimeUtils.DateTimeFrom1970(seconds);
+        }
+
+        /// <summary>
+        /// Whole seconds since 1970 (Unix time) of a time; an Unspecified time counts as local.
+        /// </summary>
+        public static long DateTimeTo1970(DateTime time)
+        {
+            return (long)Math.Floor(DateTimeUtils.ToEpoch1970(time));
+        }
+
+        /// <summary>
+        /// The SHA-1 of a file's contents (20 bytes), as a backup manifest records it; null when
+        /// the file does not exist.
+        /// </summary>
+        public static byte[] GetBytesHash(string fileName)
+        {
+            if (string.IsNullOrEmpty(fileName) || !File.Exists(fileName))
+                return null;
+            using (FileStream stream = File.Open(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            using (SHA1 sha1 = SHA1.Create())
+            {
+                return sha1.ComputeHash(stream);
+            }
+        }
+
+        /// <summary>
+        /// The index of the first occurrence of <paramref name="pattern"/> in
+        /// <paramref name="data"/> at or after <paramref name="startIndex"/>; -1 when there is none.
+        /// </summary>
+        public static int FindIndex(byte[] data, byte[] pattern, int startIndex)
+        {
+            if (data == null || pattern == null || pattern.Length == 0 || startIndex < 0)
+                return -1;
+            int last = data.Length - pattern.Length;
+            for (int i = startIndex; i <= last; i++)
+            {
+                int j = 0;
+                while (j < pattern.Length && data[i + j] == pattern[j])
+                {
+                    j++;
+                }
+                if (j == pattern.Length)
+                    return i;
+            }
+            return -1;
+        }
+
+        /// <summary>
+        /// The blob in a column of a row; null when the column is missing, NULL or not a blob.
+        /// </summary>
+        public static byte[] SafeGetBuffer(DataRow row, string columnName)
+        {
+            if (row == null || !row.Table.Columns.Contains(columnName))
+                return null;
+            return row[columnName] as byte[];
+        }
+
+        /// <summary>
+        /// Reads a whole file into <paramref name="buffer"/>; false (and a null buffer) when the
+        /// file does not exist or cannot be read.
+        /// </summary>
+        public static bool GetFileBuffer(string fileName, out byte[] buffer)
+        {
+            buffer = null;
+            try
+            {
+                if (!File.Exists(fileName))
+                    return false;
+                using (FileStream stream = File.Open(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                {
+                    buffer = new byte[stream.Length];
+                    int offset = 0;
+                    int read;
+                    while (offset < buffer.Length && (read = stream.Read(buffer, offset, buffer.Length - offset)) > 0)
+                    {
+                        offset += read;
+                    }
+                }
+                return true;
+            }
+            catch (IOException e)
+            {
+                Loger.WriteLine("Read file " + fileName + " error.", e);
+            }
+            catch (UnauthorizedAccessException e)
+            {
+                Loger.WriteLine("Read file " + fileName + " error.", e);
+            }
+            buffer = null;
+            return false;
+        }
+
+        /// <summary>
+        /// The length of a file in bytes; 0 when it does not exist.
+        /// </summary>
+        public static long GetFileSize(string fileName)
+        {
+            FileInfo info = new FileInfo(fileName);
+            return info.Exists ? info.Length : 0;
+        }
+
+        /// <summary>
+        /// Replaces, in place, the bytes of an UTF-8 (or ASCII) XML text that XML 1.0 does not allow
+        /// (control characters other than tab, line feed and carriage return) with spaces, so that
+        /// a reader that checks characters accepts it. Bytes of multi-byte characters are all
+        /// 0x80 or above and are left alone.
+        /// </summary>
+        public static void ReplaceInvalidateXmlCharToSpace(byte[] buffer)
+        {
+            if (buffer == null)
+                return;
+            for (int i = 0; i < buffer.Length; i++)
+            {
+                byte b = buffer[i];
+                if (b < 0x20 && b != 0x09 && b != 0x0A && b != 0x0D)
+                {
+                    buffer[i] = 0x20;
+                }
+            }
         }
         #endregion
     }

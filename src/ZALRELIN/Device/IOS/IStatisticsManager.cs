@@ -4,7 +4,7 @@ namespace ZALRELIN.Device.IOS {
   /// StatItem holds the current counts. LoadCount refreshes them asynchronously and reports back
   /// through the callback.
   /// </summary>
-  public interface IStatisticsManager {
+  internal interface IStatisticsManager {
     StatItem StatItem { get; }
     IAsyncTask LoadCount(SyncCompletedHandler callback);
   }

@@ -2,6 +2,7 @@ namespace ZALRELIN.Device.IOS
 {
     using System;
     using System.Collections.Generic;
+    using ZALRELIN.Core;
     using ZALRELIN.Device;
 
     /// <summary>

@@ -1,4 +1,5 @@
 using System;
+using ZALRELIN.Common;
 using System.IO;
 using System.Collections.Generic;
 using Microsoft.Win32;

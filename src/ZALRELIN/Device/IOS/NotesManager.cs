@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.ComponentModel.Design;
 using Microsoft.Win32;
 using ZALRELIN.Common;

@@ -31,6 +31,15 @@ namespace ZALRELIN.Device.IOS
         /// </summary>
         public static readonly OSBits OSBits;
 
+        /// <summary>
+        /// Whether the process runs on Windows (false under Mono on Linux or macOS), where GDI+
+        /// and the Win32 calls of this class are at hand.
+        /// </summary>
+        public static readonly bool IsWindows = Environment.OSVersion.Platform == PlatformID.Win32NT
+            || Environment.OSVersion.Platform == PlatformID.Win32Windows
+            || Environment.OSVersion.Platform == PlatformID.Win32S
+            || Environment.OSVersion.Platform == PlatformID.WinCE;
+
 
         /// <summary>
         /// 当前系统的使用的编码（ansci or unicode)

@@ -5,7 +5,7 @@ using ZALRELIN.Device.Base;
 
 namespace ZALRELIN.Device.IOS
 {
-    class Reminder : BaseIOSReminder, IIOSReminder
+    class Reminder : BaseIOSReminder, IIOSReminder, IRWIntIdKeyDataItem
     {
         ReminderManager owner;
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 
 using ZALRELIN.Common;
+using ZALRELIN.Core;
 using ZALRELIN.Device;
 using ZALRELIN.Device.Base;
 using ZALRELIN.Device.IOS.Viber;

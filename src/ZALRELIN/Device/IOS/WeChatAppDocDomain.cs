@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using ZALRELIN.Common;
-using MediaInf = ZALRELIN.Data.SQLite.MediaInf;
 using ZALRELIN.Device.Base;
 using ZALRELIN.Device.IOS.WeChat;
 

@@ -4,6 +4,7 @@ using System.Diagnostics.Contracts;
 using System.Threading;
 
 using ZALRELIN.Common;
+using ZALRELIN.Core;
 using ZALRELIN.Device;
 using ZALRELIN.Device.Base;
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using ZALRELIN.Core;
 using ZALRELIN.Device.IOS.Protocols;
 
 namespace ZALRELIN.Device.IOS

@@ -4,7 +4,6 @@ using ZALRELIN.Configuration;
 using static ZALRELIN.Device.IOS.PlayableMedia;
 using ZALRELIN.Device.IOS.Protocols;
 using ZALRELIN.Serialization;
-using MediaInf = ZALRELIN.Data.SQLite.MediaInf;
 
 
 namespace ZALRELIN.Device.IOS.Medias

@@ -16,7 +16,7 @@ namespace ZALRELIN.Device.IOS.Protocols
     /// details, streams, copies to and from the computer, and path operations. The AFC connection
     /// is opened on the started service and closed when it stops. Device paths use '/'.
     /// </summary>
-    public class AFCFileService : Service
+    public class AFCFileService : Service, IFileService
     {
         public const string ServiceName = "com.apple.afc";
 
@@ -27,6 +27,14 @@ namespace ZALRELIN.Device.IOS.Protocols
 
         public AFCFileService(AMDevice device)
             : base(device, ServiceName)
+        {
+        }
+
+        /// <summary>
+        /// An AFC connection opened on another service that vends one (house_arrest).
+        /// </summary>
+        protected AFCFileService(AMDevice device, string serviceName)
+            : base(device, serviceName)
         {
         }
 

@@ -8,7 +8,7 @@ namespace ZALRELIN.Device.IOS.Protocols
 {
     /// <summary>
     /// The device's AirTraffic (ATC) service. Messages both ways are dictionaries with a
-    /// "Command" name, a "Params" dictionary and a "Session" number, sent as binary plist packets.
+    /// "Command" name, a "params" dictionary (the key AirCommand reads) and a "Session" number, sent as binary plist packets.
     /// A request started here reads the device's messages until its answer arrives and hands the
     /// answer to the event for that command.
     /// </summary>
@@ -62,7 +62,7 @@ namespace ZALRELIN.Device.IOS.Protocols
         {
             NSDictionary message = new NSDictionary();
             message.Add("Command", command);
-            message.Add("Params", parameters ?? new NSDictionary());
+            message.Add("params", parameters ?? new NSDictionary());
             message.Add("Session", session);
             return message;
         }

@@ -43,7 +43,7 @@ namespace ZALRELIN.Device.IOS.Protocols {
             // started after the last prompt.
             if ((contentType & CustomContentTypes.Sms) == CustomContentTypes.Sms
                 && d.Info.ProductVersion >= new Version(11, 4)
-                && AsyncTask.RootTaskStartTime > lastCloseSmsSyncTime) {
+                && RootTaskStartTime > lastCloseSmsSyncTime) {
                 lastCloseSmsSyncTime = DateTime.Now;
                 OnStepChanging("CloseSmsSync", TaskStep.BeginExecute, string.Empty, false, out stepUserState);
             }

@@ -183,7 +183,7 @@ namespace ZALRELIN.Device.IOS.Protocols
         /// <param name="protection"></param>
         /// <param name="needHash"></param>
         /// <returns></returns>
-        protected MBFileRecord? AddFileRecord(string domain, string remotePath, IFileInfo fileInfo, MbdbProtectionClass protection, bool needHash)
+        protected MBFileRecord? AddFileRecord(string domain, string remotePath, IFileInfo fileInfo, MbdbProtectionClass protection, bool needHash = true)
         {
             try
             {
@@ -258,16 +258,16 @@ namespace ZALRELIN.Device.IOS.Protocols
         /// <param name="domain"></param>
         /// <param name="remotePath"></param>
         /// <param name="dirInfo"></param>
-        /// <param name="protection"></param>
-        /// <param name="mode"></param>
-        protected void AddDirRecord(string domain, string remotePath, IDirectoryInfo? dirInfo, MbdbProtectionClass protection, uint mode = 16832)
+        /// <param name="Protection"></param>
+        /// <param name="Mode"></param>
+        protected void AddDirRecord(string domain, string remotePath, IDirectoryInfo? dirInfo = null, MbdbProtectionClass Protection = MbdbProtectionClass.Unspecified, uint Mode = 16832)
         {
             var itemKey = BackupService.GetBackupFileId(domain, remotePath);
             if (!files.TryGetValue(itemKey, out var entry))
             {
                 entry = MBFileRecord.CreateDir(dirInfo, itemKey, domain, remotePath);
-                entry.ProtectionClass = protection;
-                entry.Mode = (ushort)mode;
+                entry.ProtectionClass = Protection;
+                entry.Mode = (ushort)Mode;
                 files.Add(itemKey, entry);
             }
         }

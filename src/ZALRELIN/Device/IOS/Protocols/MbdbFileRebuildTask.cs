@@ -28,7 +28,7 @@ namespace ZALRELIN.Device.IOS.Protocols
         {
             return AsyncTask.NewTask("MbdbFileRebuild", task =>
             {
-                if (string.Equals(manifestFile.Name, "Manifest.mbdb", StringComparison.OrdinalIgnoreCase))
+                if (string.Equals(Path.GetFileName(manifestFile.FullName), "Manifest.mbdb", StringComparison.OrdinalIgnoreCase))
                 {
                     WriteMbdb(manifestFile.FullName, records);
                 }

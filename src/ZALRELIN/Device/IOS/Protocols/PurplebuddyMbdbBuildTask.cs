@@ -1,5 +1,6 @@
 using ZALRELIN.Serialization;
 using System;
+using ZALRELIN.Common;
 using System.Globalization;
 using System.IO;
 

@@ -55,7 +55,7 @@ namespace ZALRELIN.Device.IOS.Protocols
 
             // Files that IsEncryptedDB returns true for are recorded as a database together with
             // its -shm and -wal companions.
-            if (Common.Data.SqliteHelper.IsEncryptedDB(record.localpath, out IsEncypted))
+            if (ZALRELIN.Common.Data.SqliteHelper.IsEncryptedDB(record.localpath, out IsEncypted))
             {
                 AddSqliteRecord(domain, record.devpath);
                 return;

@@ -54,6 +54,10 @@ namespace ZALRELIN.Device.IOS.Protocols.ATCCommands
 
 		public Metrics iTunesU;
 
+		public Metrics iTunesUVideo;
+
+		public Metrics VideoPodcast;
+
 		public Metrics HomeVideo;
 	}
 

@@ -1,12 +1,11 @@
-using System.Globalization;
-
-namespace A
+namespace ZALRELIN.Device.IOS
 {
 	/// <summary>
+	/// The inner spacing of a thumbnail format (inset, border), one value per side.
 	/// While allSame is set, top holds the value for every side, and the Left, Right and Bottom
 	/// getters return it.
 	/// </summary>
-	internal struct Padding
+	public struct Padding
 	{
 		private bool allSame;
 		private int top;
@@ -145,15 +144,15 @@ namespace A
 		}
 		public static Padding Add(Padding p1, Padding p2)
 		{
-			return XUF.I(p1, p2);
+			return p1 + p2;
 		}
 		public static Padding Subtract(Padding p1, Padding p2)
 		{
-			return WUF.I(p1, p2);
+			return p1 - p2;
 		}
 		public override bool Equals(object other)
 		{
-			return VUF.I(other) != null && UUF.I((Padding)other, this);
+			return other is Padding && (Padding)other == this;
 		}
 		public static Padding operator +(Padding p1, Padding p2)
 		{
@@ -169,7 +168,7 @@ namespace A
 		}
 		public static bool operator !=(Padding p1, Padding p2)
 		{
-			return !UUF.I(p1, p2);
+			return !(p1 == p2);
 		}
 		public override int GetHashCode()
 		{
@@ -182,21 +181,6 @@ namespace A
 			// Reduces the count modulo 32 so the shift stays within the 32 bits of an int.
 			count %= 32;
 			return value << count | value >> 32 - count;
-		}
-		public override string ToString()
-		{
-			return TUF.I(new string[]
-			{
-				XNF.I(106047),
-				this.Left.ToString(System.Globalization.CultureInfo.CurrentCulture),
-				XNF.I(106060),
-				this.Top.ToString(System.Globalization.CultureInfo.CurrentCulture),
-				XNF.I(106071),
-				this.Right.ToString(System.Globalization.CultureInfo.CurrentCulture),
-				XNF.I(106086),
-				this.Bottom.ToString(System.Globalization.CultureInfo.CurrentCulture),
-				XNF.I(106103)
-			});
 		}
 		private void ResetAll()
 		{

@@ -1,4 +1,6 @@
-namespace ZALRELIN.Device
+using ZALRELIN.Device;
+
+namespace ZALRELIN.Core
 {
     /// <summary>
     /// Reads the Kik chats of the device.
