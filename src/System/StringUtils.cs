@@ -30,5 +30,16 @@ namespace System
             int i = value.IndexOf(c);
             return i < 0 ? value : value.Substring(i + 1);
         }
+
+        /// <summary>
+        /// The text less <paramref name="suffix"/> at its end ("abc:username" and ":username" give
+        /// "abc"); the text itself when it does not end with it.
+        /// </summary>
+        public static string RemoveEnd(this string value, string suffix)
+        {
+            if (value == null || string.IsNullOrEmpty(suffix) || !value.EndsWith(suffix, StringComparison.Ordinal))
+                return value;
+            return value.Substring(0, value.Length - suffix.Length);
+        }
     }
 }

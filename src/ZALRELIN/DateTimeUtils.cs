@@ -112,7 +112,7 @@ namespace ZALRELIN
         }
 
         /// <summary>Seconds since 1970 (Unix time) of a time; an Unspecified time counts as local.</summary>
-        public static double ToEpoch1970(DateTime time)
+        public static double ToEpoch1970(this DateTime time)
         {
             return ToEpoch(Epoch1970, time);
         }

@@ -1,19 +1,152 @@
 """Stand-in for the iPhone (there is no device here): the service com.apple.mobilesync.
 
-Serves the DeviceLink part MobileSyncService uses: the version exchange (device offers 100.0, the host
-answers DLVersionsOk, the device reports DLMessageDeviceReady) and DLMessageDisconnect. The sync
-sessions of each data class (contacts, calendars, ...) come with their issues.
+Serves what MobileSyncService / MobileSyncSession and the sync tasks of contacts, bookmarks, notes and
+calendars send, on top of the DeviceLink version exchange (device offers 100.0, the host answers
+DLVersionsOk, the device reports DLMessageDeviceReady):
+
+  ["SDMessageSyncDataClassWithDevice", class, anchor, anchor, 106, "___EmptyParameterString___"]
+      -> ["SDMessageSyncDataClassWithComputer", class, "SDSyncTypeSlow", device anchor]
+         (a class the stand-in does not sync: ["SDMessageRefuseToSyncDataClassWithComputer", class, reason])
+  ["SDMessageGetAllRecordsFromDevice", class]
+      -> ["SDMessageProcessChanges", class, {record id: record}, True, {}]   (every record, one batch)
+  ["SDMessageAcknowledgeChangesFromDevice", class]
+      -> ["SDMessageDeviceReadyToReceiveChanges", class]
+  ["SDMessageProcessChanges", class, {record id: record or ""}, is last, link dict or placeholder]
+      -> ["SDMessageRemapRecordIdentifiers", class, {host id: device id} or "___EmptyParameterString___"]
+  ["SDMessageClearAllRecordsOnDevice", class, "___EmptyParameterString___"]
+      -> ["SDMessageDeviceWillClearAllRecords", class]
+  ["SDMessageFinishSessionOnDevice", class] -> ["SDMessageDeviceFinishedSession", class]
+  ["SDMessageCancelSession", class, reason]  (no answer; the session ends)
+  ["DLMessageDisconnect", ...]               (the connection ends)
+
+The records of a data class are <device>/sync/<class>.plist (record id -> record dictionary whose
+"com.apple.syncservices.RecordEntityName" names the entity; make-sample-device copies the samples).
+What the host sends is kept there: a dictionary adds or replaces the record, "" deletes it. A record
+id the device does not hold is a new record: it gets the next free device id of the same shape (the
+last number of the id counted up, e.g. "Group/3", "Note/4", "3/1/2"; a property's owner part, and
+owner lists such as "contact" or "members", follow the ids remapped earlier in the session) and the
+pair is reported in SDMessageRemapRecordIdentifiers.
 """
+import os
+import plistlib
+import re
+
 import standin
 
 VERSION_MAJOR = 100
 VERSION_MINOR = 0
+EMPTY = "___EmptyParameterString___"
+ENTITY = "com.apple.syncservices.RecordEntityName"
+DATA_CLASSES = ("com.apple.Contacts", "com.apple.Bookmarks", "com.apple.Notes", "com.apple.Calendars")
+# Fields holding lists of record ids (owners, parents, members) that follow remapped ids.
+LINK_FIELDS = ("contact", "members", "parent", "calendar", "owner")
+
+
+def store_path(ch, data_class):
+    return ch.path("sync", data_class + ".plist")
+
+
+def load(ch, data_class):
+    path = store_path(ch, data_class)
+    if not os.path.exists(path):
+        return {}
+    with open(path, "rb") as f:
+        return plistlib.load(f)
+
+
+def save(ch, data_class, records):
+    os.makedirs(ch.path("sync"), exist_ok=True)
+    path = store_path(ch, data_class)
+    with open(path + ".tmp", "wb") as f:
+        plistlib.dump(records, f, fmt=plistlib.FMT_XML, sort_keys=False)
+    os.replace(path + ".tmp", path)
+
+
+def new_id(records, taken, host_id, remap):
+    """A free device id shaped like host_id: its last number replaced by one past the largest last
+    number of the ids with the same prefix; a property id's owner part ("type/owner/n") follows remap."""
+    parts = host_id.split("/")
+    if len(parts) == 3 and parts[1] in remap:
+        parts[1] = remap[parts[1]]
+    prefix = "/".join(parts[:-1]) + "/" if len(parts) > 1 else ""
+    highest = -1
+    for key in list(records) + list(taken):
+        if key.startswith(prefix) and re.fullmatch(r"-?\d+", key[len(prefix):]):
+            highest = max(highest, int(key[len(prefix):]))
+    return prefix + str(highest + 1)
+
+
+def process_changes(ch, data_class, changes):
+    """Applies the host's changes to the stored records; returns {host id: device id} of the new ones.
+    New ids are handed out first (records before their properties, whose ids name their owner), so
+    links inside the same batch follow them too."""
+    records = load(ch, data_class)
+    remap = ch.remap.setdefault(data_class, {})
+    new_pairs = {}
+    ordered = sorted((k for k, v in changes.items() if isinstance(v, dict)), key=lambda k: len(k.split("/")) >= 3)
+    for host_id in ordered:
+        device_id = remap.get(host_id, host_id)
+        parts = host_id.split("/")
+        owner_moved = len(parts) == 3 and parts[1] in remap
+        if device_id not in records and (owner_moved or not looks_like_device_id(host_id)):
+            device_id = new_id(records, new_pairs.values(), host_id, remap)
+        if device_id != host_id:
+            remap[host_id] = device_id
+            new_pairs[host_id] = device_id
+    for host_id, record in changes.items():
+        if not isinstance(record, dict):
+            if isinstance(record, str):
+                # "" (or the placeholder) deletes the record.
+                records.pop(remap.get(host_id, host_id), None)
+            else:
+                standin.log(ch.name, "record %r of %s is not a dictionary: %r" % (host_id, data_class, record))
+            continue
+        record = dict(record)
+        for field in LINK_FIELDS:
+            if isinstance(record.get(field), list):
+                record[field] = [remap.get(v, v) if isinstance(v, str) else v for v in record[field]]
+        records[remap.get(host_id, host_id)] = record
+    save(ch, data_class, records)
+    return new_pairs
+
+
+def looks_like_device_id(record_id):
+    """Ids the device hands out: numbers, optionally after "Word/" or "n/" parts ("12", "Group/3",
+    "Note/4", "2/7", "3/1/0"); anything else (negative or temporary host ids) is new."""
+    return re.fullmatch(r"([A-Za-z]+/|\d+/)*\d+", record_id) is not None
 
 
 def serve(ch):
     if not ch.dl_version_exchange(VERSION_MAJOR, VERSION_MINOR):
         return
+    ch.remap = {}
     while True:
         message = ch.dl_receive()
-        standin.log(ch.name, "message not served by the stand-in: %r" % (message[0],))
-        return
+        name = message[0]
+        data_class = message[1] if len(message) > 1 else None
+        if name == "SDMessageSyncDataClassWithDevice":
+            if data_class in DATA_CLASSES:
+                ch.send_plist(["SDMessageSyncDataClassWithComputer", data_class, "SDSyncTypeSlow",
+                               "standin-anchor-%d" % len(load(ch, data_class))])
+            else:
+                ch.send_plist(["SDMessageRefuseToSyncDataClassWithComputer", data_class or "",
+                               "The stand-in does not sync this data class"])
+        elif name == "SDMessageGetAllRecordsFromDevice":
+            ch.send_plist(["SDMessageProcessChanges", data_class, load(ch, data_class), True, {}])
+        elif name == "SDMessageAcknowledgeChangesFromDevice":
+            ch.send_plist(["SDMessageDeviceReadyToReceiveChanges", data_class])
+        elif name == "SDMessageProcessChanges":
+            changes = message[2] if len(message) > 2 and isinstance(message[2], dict) else {}
+            pairs = process_changes(ch, data_class, changes)
+            ch.send_plist(["SDMessageRemapRecordIdentifiers", data_class, pairs if pairs else EMPTY])
+        elif name == "SDMessageClearAllRecordsOnDevice":
+            save(ch, data_class, {})
+            ch.send_plist(["SDMessageDeviceWillClearAllRecords", data_class])
+        elif name == "SDMessageFinishSessionOnDevice":
+            ch.remap.pop(data_class, None)
+            ch.send_plist(["SDMessageDeviceFinishedSession", data_class])
+        elif name == "SDMessageCancelSession":
+            ch.remap.pop(data_class, None)
+        else:
+            standin.log(ch.name, "message not served by the stand-in: %r" % (name,))
+            return

@@ -84,5 +84,19 @@ namespace ZALRELIN.Device.IOS.Tests
             Assert.True(parent.Start(true));
             Assert.Equal(100, lastPercent);
         }
+
+        [Fact]
+        public void ExecuteReportsCompleteBeforeExecutedAlsoForAFinishedTask()
+        {
+            AsyncTask task = new AsyncTask((t, s) => false);
+            string order = "";
+            task.Complete += (s, e) => order += ((AsyncTask)s).SyncResult == SyncResult.Failed ? "F," : "?,";
+            task.Executed += (s, e) => order += "E,";
+
+            task.Execute();
+            task.Execute();
+
+            Assert.Equal("F,E,F,E,", order);
+        }
     }
 }

@@ -3,9 +3,9 @@ using ZALRELIN.Device.IOS;
 namespace ZALRELIN.Device
 {
     /// <summary>
-    /// A task is the command task of the device layer (<see cref="ICmdAsyncTask"/>): its members
-    /// (Execute, Complete, Executing, Executed, the IProgress and IAsyncResult members) are in
-    /// AsyncTask.cs; the interface is named here because it belongs to the main version.
+    /// A task is a command task (<see cref="ICmdAsyncTask"/>), so that a
+    /// <see cref="MultiAsyncTask"/> can run it in its ordered run and a
+    /// <see cref="Synchronizer"/> can queue it. The members are in AsyncTask.cs.
     /// </summary>
     public partial class AsyncTask : ICmdAsyncTask
     {

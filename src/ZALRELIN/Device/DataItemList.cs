@@ -310,8 +310,15 @@ namespace ZALRELIN.Device
 
         /// <summary>
         /// Enumerates a copy taken when the enumeration starts, so the loop may change the list.
+        /// A loop over the list itself gets the items; one over the interface gets them as
+        /// <typeparamref name="TInterface"/>.
         /// </summary>
-        public IEnumerator<TInterface> GetEnumerator()
+        public IEnumerator<TItem> GetEnumerator()
+        {
+            return ((IEnumerable<TItem>)Snapshot()).GetEnumerator();
+        }
+
+        IEnumerator<TInterface> IEnumerable<TInterface>.GetEnumerator()
         {
             foreach (TItem item in Snapshot())
             {

@@ -8,7 +8,7 @@ namespace ZALRELIN.Device
         /// <summary>
         /// The extension of the provider's file name, without the dot; empty when it has none.
         /// </summary>
-        public static string GetFileExtension(IFileProvider provider)
+        public static string GetFileExtension(this IFileProvider provider)
         {
             string fileName = provider.GetFileName();
             if (String.IsNullOrEmpty(fileName))
@@ -17,6 +17,16 @@ namespace ZALRELIN.Device
             }
             int dot = fileName.LastIndexOf('.');
             return dot < 0 ? String.Empty : fileName.Substring(dot + 1);
+        }
+
+        /// <summary>
+        /// The full path of the provider's file when it is a file of a file system, otherwise its
+        /// name.
+        /// </summary>
+        public static string GetFullFileName(this IFileProvider provider)
+        {
+            IFileSystemInfo info = provider as IFileSystemInfo;
+            return info != null ? info.FullName : provider.GetFileName();
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using ZALRELIN.Common;
 
 namespace ZALRELIN.Device.Base
 {

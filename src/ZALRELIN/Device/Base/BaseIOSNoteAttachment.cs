@@ -1,4 +1,5 @@
 using System.IO;
+using ZALRELIN.Common;
 using ZALRELIN.Device;
 
 namespace ZALRELIN.Device.Base

@@ -77,13 +77,13 @@ namespace ZALRELIN.Device.IOS
                                                         System.IO.Path.DirectorySeparatorChar);
                         // A local path computed here does not prove the file exists; callers still
                         // check File.Exists.
-                        FileType = MbdbFileType.file;
+                        FileType = MbdbFileType.File;
                     }
                     else
                     {
                         // No relative part after the domain means no local copy, so the file is
                         // treated as a symlink and LocalPath stays empty.
-                        FileType = MbdbFileType.symlink;
+                        FileType = MbdbFileType.Symlink;
                     }
                 }
                 return localPath;

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using ZALRELIN.Device.Base;
-using SR = ZALRELIN.Device.Strings;
 
 namespace ZALRELIN.Device.IOS
 {

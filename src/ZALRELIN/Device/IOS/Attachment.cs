@@ -12,7 +12,7 @@ using ZALRELIN.Common;
 namespace ZALRELIN.Device.IOS
 {
     class Attachment :
-        BaseLocalAttachment<IOSAttachmentRecord>, IBaseIOSAttachment, IAttachment
+        BaseLocalAttachment<IOSAttachmentRecord>, IBaseIOSAttachment, IAttachment, IRWIntIdKeyDataItem
     {
         SmsItem smsItem;
 

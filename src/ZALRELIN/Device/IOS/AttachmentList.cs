@@ -10,7 +10,7 @@ using ZALRELIN.Common;
 
 namespace ZALRELIN.Device.IOS
 {
-    class AttachmentList : BaseAttachmentList<Attachment, IAttachment>
+    class AttachmentList : BaseAttachmentList<Attachment, IAttachment>, IAttachmentList
     {
         SmsItem smsItem;
 

@@ -15,7 +15,8 @@ namespace ZALRELIN.Device.IOS
         IMobilePrepareLoadSync,
         IMobilePrepareSaveSync,
         IMobileResLoadWay,
-        IMobileResDBSize
+        IMobileResDBSize,
+        IMobileReadSync
     {
         private IOSDevice device;
 

@@ -60,6 +60,24 @@ namespace ZALRELIN.Device.IOS
 				return string.Format("{0} {1}", First, Last).Trim();
 			}
 		}
+		/// <summary>
+		/// The name to show for a contact: the full name it was given when there is one, else its
+		/// name parts in the order <see cref="Full"/> puts them, with the prefix before and the
+		/// suffix after, e.g. "Dr. John A Smith Jr.". Empty parts are left out.
+		/// </summary>
+		public static string GetFullName(string fullName, string firstName, string middleName, string lastName, string prefix, string suffix)
+		{
+			if (!string.IsNullOrEmpty(fullName))
+				return fullName;
+
+			string name = new ContactName(firstName, middleName, lastName).Full;
+			if (!string.IsNullOrEmpty(prefix))
+				name = (prefix + " " + name).Trim();
+			if (!string.IsNullOrEmpty(suffix))
+				name = (name + " " + suffix).Trim();
+			return name;
+		}
+
 		#pragma warning disable
 		[DllImport ("@executable_path/../MonoBundle/iMobileDevice.dylib", EntryPoint="GetSystemMetrics", ExactSpelling=true, CharSet=CharSet.Auto)]
         static extern int GetSystemMetrics (int which);

@@ -5,79 +5,8 @@ using Microsoft.Win32;
 using ZALRELIN.Core.Database;
 using ZALRELIN.Core;
 
-
 namespace ZALRELIN.Device.IOS
 {
-	/// <summary>
-	/// Contract for a contact property: an entry of a contact's list, found there by its Id.
-	/// </summary>
-	public interface IContactProperty
-	{
-		int Id { get; }
-	}
-
-	public interface INamedProperty : IIntIdKeyDataItem
-	{
-		string Name { get; set; }
-	}
-
-	/// <summary>
-	/// Items keyed by an integer Id, which is what the Find and UpdateId lookups match on.
-	/// </summary>
-	public interface IIntIdKeyDataItem : IDataItem, IContactProperty
-	{
-		new int Id { get; set; }
-	}
-
-	/// <summary>
-	/// Non-generic lookup, so callers can search any property list by Id without knowing its
-	/// element type.
-	/// </summary>
-	public interface IContactPropertyCollection
-	{
-		IIntIdKeyDataItem Find(int id);
-	}
-    public interface IContactGroupPropertyList : IContactPropertyCollection, IList<IContactGroupProperty>
-    {
-        new IContactGroupProperty Find(int id);
-        void RejectChanges();
-    }
-    public interface IContactNormalPropertyList : IContactPropertyCollection, IList<IContactNormalProperty>
-    {
-        new IContactNormalProperty Find(int id);
-        void RejectChanges();
-    }
-
-    public interface IContactIMPropertyList : IContactPropertyCollection, IList<IContactIMProperty>
-    {
-        new IContactIMProperty Find(int id);
-        void RejectChanges();
-    }
-
-    public interface IContactAddressPropertyList : IContactPropertyCollection, IList<IAddressProperty>
-    {
-        new IAddressProperty Find(int id);
-        void RejectChanges();
-    }
-
-    public interface IContactStringPropertyList : IContactPropertyCollection, IList<IContactStringProperty>
-	{
-	    new IContactStringProperty Find(int id);
-		void RejectChanges();
-	}
-
-    public interface IContactOrganizationPropertyList : IContactPropertyCollection, IList<IOrganizationProperty>
-    {
-        new IOrganizationProperty Find(int id);
-        void RejectChanges();
-    }
-
-    public interface IContactDatePropertyList : IContactPropertyCollection, IList<IContactDateProperty>
-	{
-		new IContactDateProperty Find(int id);
-		void RejectChanges();
-	}	
-
     /// <summary>
     /// List of the groups a contact belongs to. Each entry resolves its name through the shared row
     /// collection, so that collection is passed to every property this list creates.
@@ -619,59 +548,6 @@ namespace ZALRELIN.Device.IOS
 
     }   
 
-
-    public interface IContactGroupProperty : IDataItem, IIntIdKeyDataItem, ICloneable
-    {
-        int GroupId { get; set; }
-        string Name { get; }
-    }
-    public interface IContactNormalProperty : INamedProperty, IDataItem, IIntIdKeyDataItem, ICloneable
-    {
-        string Value { get; set; }
-    }
-
-    /// <summary>
-    /// Redeclares Value, so code holding an IContactIMProperty reads this member and not the one
-    /// inherited from IContactNormalProperty.
-    /// </summary>
-    public interface IContactIMProperty : IContactNormalProperty, INamedProperty, IDataItem, IIntIdKeyDataItem
-    {
-        string ServiceProvider { get; set; }
-        new string Value { get; set; }
-    }
-
-    public interface IContactStringProperty : IDataItem, IIntIdKeyDataItem, ICloneable
-    {
-        string Value { get; set; }
-    }
-
-    public interface IAddressProperty : INamedProperty, IIntIdKeyDataItem, IDataItem, ICloneable
-    {
-        string Address { get; set; }
-        string Country { get; set; }
-        string Province { get; set; }
-        string City { get; set; }
-        string Street { get; set; }
-        string PostalCode { get; set; }
-        string POBox { get; set; }
-        string ExtendedData { get; set; }
-    }
-
-    public interface IOrganizationProperty : INamedProperty, IIntIdKeyDataItem, IDataItem, ICloneable
-    {
-        string Department { get; set; }
-        string Company { get; set; }
-        string Job { get; set; }
-        string Title { get; set; }
-        string Symbol { get; set; }
-        string CompanyPronunciation { get; set; }
-        string OfficeLocation { get; set; }
-    }
-
-    public interface IContactDateProperty : INamedProperty, IIntIdKeyDataItem, IDataItem, ICloneable
-	{
-		DateTime Value { get; set; }
-    }
     /// <summary>
     /// A contact's membership in a group. The only stored value is the group id, and the display
     /// name is looked up on each read.
@@ -1094,8 +970,6 @@ namespace ZALRELIN.Device.IOS
             get { return base.Record.officelocation; }
             set { base.Record.officelocation = value; }
         }
-
-
 
         /// <summary>
         /// The cloned record keeps the same Id, so copies stay matchable by Find.

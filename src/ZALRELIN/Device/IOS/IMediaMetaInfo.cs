@@ -104,7 +104,11 @@ namespace ZALRELIN.Device.IOS
         SortSeries,
         PodcastURL,
         Flavor,
-        FeedURL
+        FeedURL,
+        /// <summary>
+        /// The location of the file on the device.
+        /// </summary>
+        Path
     };
 
     public interface IMediaPropertyDictionary : ICollection

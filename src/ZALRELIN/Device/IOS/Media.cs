@@ -425,6 +425,10 @@ namespace ZALRELIN.Device.IOS
 				_RememberPlaybackPosition = value;
 			}
 		}
+		/// <summary>
+		/// Whether the library holds artwork for this item.
+		/// </summary>
+		public bool HasArtwork { get; set; }
 		#endregion
 		#region Helper Methods
 		/// <summary>

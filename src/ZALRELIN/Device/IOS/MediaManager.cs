@@ -155,7 +155,7 @@ namespace ZALRELIN.Device.IOS
                 device.BaseDevice.BeginLockRes(AMDeviceResKey.MediaSync);
                 try
                 {
-                    using (IMediaDB mdb = mediaDBLoadTask.MediaDB)
+                    using (Medias.IMediaDB mdb = mediaDBLoadTask.MediaDB)
                     {
                         if (mdb.Exists)
                         {

@@ -7,16 +7,23 @@ namespace ZALRELIN.Device.IOS
 {
 	/// <summary>
 	/// Runs the added tasks in order as one task. A task starts only after the previous one reports
-	/// SyncResult.OK, and the result, error text and progress are merged into this object.
+	/// SyncResult.OK, and the result, error text and progress are merged into this object. Run as
+	/// an AsyncTask, the ordered run is its work.
 	/// </summary>
-	public class MultiAsyncTask : ICmdAsyncTask, IAsyncTask, ICommand, IProgress, IAsyncResult, ITaskProgresser
+	public class MultiAsyncTask : AsyncTask, IMultiAsyncTask
 	{
+		public MultiAsyncTask(SyncCompletedHandler completed, object userState)
+			: this(null, completed, null, userState)
+		{
+		}
+
 		public MultiAsyncTask(Synchronizer session, SyncCompletedHandler completed, object userState) 
 			:this(session, completed, null, userState)
 		{
 		}
 
 		public MultiAsyncTask(Synchronizer session, SyncCompletedHandler completed, SyncCompletedHandler completed2, object userState)
+			: base((SyncCompletedHandler)null, userState)
 		{
 			m_session = session;
 			m_context = new object();
@@ -29,9 +36,48 @@ namespace ZALRELIN.Device.IOS
 
 		}
 
-		public void Add(ICmdAsyncTask task)
+		public void Add(IAsyncTask task)
 		{
-			if (task != null) m_tasks.Add(task);
+			if (task != null) m_tasks.Add((ICmdAsyncTask)task);
+		}
+
+		/// <summary>
+		/// The tasks run in order.
+		/// </summary>
+		public IList<ICmdAsyncTask> Tasks
+		{
+			get { return m_tasks; }
+		}
+
+		IEnumerable<IAsyncTask> IMultiAsyncTask.Tasks
+		{
+			get { return m_tasks; }
+		}
+
+		/// <summary>
+		/// The ordered run, waited for; its error is handed to the task.
+		/// </summary>
+		protected override bool OnWork(object workUserState)
+		{
+			Execute();
+			AsyncWaitHandle.WaitOne();
+			base.ErrorText = m_sErrorText;
+			base.ErrorCode = m_syncError;
+			return m_syncResult == SyncResult.OK;
+		}
+
+		/// <summary>
+		/// A task that completes without its run (cancelled before it started) still calls its
+		/// handlers and releases its waiters.
+		/// </summary>
+		protected override void OnCompleted(SyncCompletedEventArgs e)
+		{
+			if (!m_Completed_flag)
+			{
+				m_syncResult = e.Result;
+				OnCompleted(this, e);
+			}
+			base.OnCompleted(e);
 		}
 	
 		/// <summary>
@@ -95,6 +141,9 @@ namespace ZALRELIN.Device.IOS
 		/// </summary>
 		private void OnCompleted(object sender, SyncCompletedEventArgs e)
 		{
+			// Once only: after a user abort both the Complete and the Executed handler end the run.
+			if (Interlocked.Exchange(ref m_completing, 1) != 0) return;
+
 			if (m_Completed != null) m_Completed(this, e);
 			if (m_Completed2 != null) m_Completed2(this, e);
 			
@@ -103,15 +152,50 @@ namespace ZALRELIN.Device.IOS
 
 		public void Start()
 		{
+			// Without a session the task runs on its own thread like any AsyncTask.
+			if (m_session == null)
+			{
+				base.Start();
+				return;
+			}
 			m_session.BeginInvoke(this);
 		}
 
+		/// <summary>
+		/// A task that runs on this thread asks for the next one from inside its own Execute (its
+		/// Executed event); that request is taken up by the loop here instead of nesting, so a long
+		/// list does not deepen the stack.
+		/// </summary>
 		private void StartTask(int index)
 		{
-			// An index past the end finishes at once with 100 percent and the current result. This
-			// includes index 0 on an empty list.
+			if (m_startingThread == Thread.CurrentThread)
+			{
+				m_nextIndex = index;
+				return;
+			}
+			m_startingThread = Thread.CurrentThread;
+			try
+			{
+				for (m_nextIndex = index; m_nextIndex >= 0; )
+				{
+					int next = m_nextIndex;
+					m_nextIndex = -1;
+					StartOneTask(next);
+				}
+			}
+			finally
+			{
+				m_startingThread = null;
+			}
+		}
+
+		private void StartOneTask(int index)
+		{
+			// An index past the end finishes at once with 100 percent and the current result; an
+			// empty list (index 0) finishes with OK.
 			if (m_tasks.Count <= index)
 			{
+				if (index == 0) m_syncResult = SyncResult.OK;
 				OnProgress(100);
 				OnCompleted(null, new SyncCompletedEventArgs(m_AsyncState, m_syncResult, m_syncError, m_sErrorText));
 				return;
@@ -183,7 +267,7 @@ namespace ZALRELIN.Device.IOS
 			}
 		}
 
-		public void Cancel()
+		public override void Cancel()
 		{
 			// The flag is set first so that the inner handlers report Cancelled. Then the running
 			// task and every later task are cancelled.
@@ -196,6 +280,8 @@ namespace ZALRELIN.Device.IOS
 				ICmdAsyncTask task = m_tasks[index];
 				task.Cancel();
 			}
+
+			base.Cancel();
 		}
 
 		/// <returns>真表示任务成功完成，假表示失败</returns>
@@ -223,12 +309,8 @@ namespace ZALRELIN.Device.IOS
 		#region ISyncProgress 成员
 		public void OnProgress(int percent)
 		{
-			if (ProgressChanged!= null)
-			{
-				ProgressChanged(this, 
-					new ProgressChangedEventArgs(percent, 
-					(m_currentTask == null) ? null : m_currentTask.AsyncState));
-			}
+			m_percent = percent;
+			ReportProgress(percent, (m_currentTask == null) ? null : m_currentTask.AsyncState);
 		}
 
 		public void FireComplete()
@@ -313,8 +395,6 @@ namespace ZALRELIN.Device.IOS
 		#endregion
 
 		#region ISyncProgress 成员
-
-		public event ProgressChangedEventHandler ProgressChanged;
 
 		public bool UserAbort
 		{
@@ -411,7 +491,11 @@ namespace ZALRELIN.Device.IOS
 
 		int m_currentIndex = 0;
 
+		Thread m_startingThread;
+		int m_nextIndex;
+
 		bool				m_Completed_flag;
+		int					m_completing;
 		bool				m_UserAbort;
 		object				m_AsyncState;
 		SyncCompletedHandler m_Completed;

@@ -85,7 +85,7 @@ namespace ZALRELIN.Device.IOS
                 default:
                     return null;
             }
-            TransactionTask task = new TransactionTask(this.Id, null, null, null, userState, itemCompleted, action);
+            TransactionTask task = new TransactionTask(this.Id, this, null, null, userState, itemCompleted, action);
             task.ItemClassName = this.ClassName;
             return task;
         }

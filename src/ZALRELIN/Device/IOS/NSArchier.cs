@@ -164,6 +164,27 @@ namespace ZALRELIN.Device.IOS
         List<string> strings;
 
         /// <summary>
+        /// Reads the strings of a typedstream such as a message's attachment info: after the
+        /// header (magic, "streamtyped" and 9 bytes) come the string records. A null buffer, or
+        /// one without that header, gives no strings.
+        /// </summary>
+        public NSUnarchiver(byte[] buffer)
+        {
+            strings = new List<string>();
+            int index = Marshal.SizeOf(typeof(Header));
+            if (buffer == null || buffer.Length < index)
+            {
+                return;
+            }
+            if (BitConverter.ToUInt16(buffer, 0) != magic ||
+                Encoding.ASCII.GetString(buffer, 2, streamtyped.Length) != streamtyped)
+            {
+                return;
+            }
+            ReadStrings(buffer, ref index);
+        }
+
+        /// <summary>
         /// Each record is read as 5 skipped bytes, a one-byte length and that many UTF-8 bytes,
         /// with 2 trailing bytes skipped after the loop. A length running past the buffer end makes
         /// GetString throw.

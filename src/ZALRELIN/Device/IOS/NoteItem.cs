@@ -17,6 +17,7 @@ namespace ZALRELIN.Device.IOS
 
             // A new note takes the next free id from the manager. It is never 0 or a loaded id.
             this.Record.id = owner.Owner.IncId();
+            this.Record.folderId = owner.Id;
             attachments = new NoteAttachmentList(this);
         }
 

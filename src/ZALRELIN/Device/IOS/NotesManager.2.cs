@@ -34,6 +34,7 @@ namespace ZALRELIN.Device.IOS
             // for uid and folder. Its path is Media/<folder>/<fileName>, so each attachment gets
             // its own folder.
             Record.id = owner.Owner.Owner.IncId();
+            Record.noteId = owner.Id;
             Record.uid = Guid.NewGuid().ToString().ToUpper();
             Record.folder = Guid.NewGuid().ToString().ToUpper();
             this.Path = UnixPath.Combine("Media", Record.folder, fileName);

@@ -762,7 +762,7 @@ namespace ZALRELIN.Device.IOS
         public string[] SupportFileExtensions
         {
             get { 
-                IOSVersion ver = device.BaseDevice.Info.ProductVersion;
+                Version ver = device.BaseDevice.Info.ProductVersion;
                 if (ver.Major >= 11)
                 {
                     return ios11supportFileExtensions;

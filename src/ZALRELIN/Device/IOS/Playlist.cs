@@ -72,7 +72,7 @@ namespace ZALRELIN.Device.IOS
                 default:
                     return null;
             }
-            TransactionTask task = new TransactionTask(this.Id, null, null, null, userState, itemCompleted, action);
+            TransactionTask task = new TransactionTask(this.Id, this, null, null, userState, itemCompleted, action);
             task.ItemClassName = ContainerClassName;
             return task;
         }

@@ -51,7 +51,7 @@ namespace ZALRELIN.Device.IOS
             {
                 return false;
             }
-            IMediaDB db = dbTask.MediaDB;
+            Medias.IMediaDB db = dbTask.MediaDB;
             if (db == null || !db.Exists)
             {
                 return false;

@@ -17,7 +17,7 @@ namespace ZALRELIN.Device.IOS
     /// Handles recordings through the device backup database. ClearAll hands off to the older
     /// manager below major version 15, and CheckSave returns null there.
     /// </summary>
-    internal class RecordingManageriOS15 : IRecordingManager
+    internal class RecordingManageriOS15 : IRecordingManager, IMediaCapacitability
     {
 
         private IOSDevice device;

@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Threading;
 using System.Xml;
 using ZALRELIN;
+using ZALRELIN.Common;
 
 namespace ZALRELIN.Device.IOS
 {

@@ -12,7 +12,7 @@ using ZALRELIN.Common;
 namespace ZALRELIN.Device.IOS
 {
     class SmsItem :
-        DataItem<IOSSmsRecord>, ISmsItem, IBaseIOSSmsItem
+        DataItem<IOSSmsRecord>, ISmsItem, IBaseIOSSmsItem, IRWIntIdKeyDataItem
     {
         #region Variables
 
@@ -35,7 +35,7 @@ namespace ZALRELIN.Device.IOS
             // The id is seeded from a fresh GUID hash so items created in quick succession do not
             // share a seed and repeat the same value; uniqueness against stored ids is not checked
             // here.
-            Record.id = new Random(Guid.NewGuid().GetHashCode()).Next();
+            Record.id = new Random(System.Guid.NewGuid().GetHashCode()).Next();
             // The base record may already carry a guid; only an empty one is replaced, as an
             // upper-case GUID string.
             if (String.IsNullOrEmpty(Record.guid))

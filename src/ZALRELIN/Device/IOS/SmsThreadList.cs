@@ -109,7 +109,7 @@ namespace ZALRELIN.Device.IOS
 
         ZALRELIN.Device.IMsgThread IMobileList<ZALRELIN.Device.IMsgThread>.this[int index]
         {
-            get { return this[index]; }
+            get { return (ZALRELIN.Device.IMsgThread)this[index]; }
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using ZALRELIN.Common;
 using ZALRELIN.Common.Data;
 using Mono.Data.Sqlite;
 

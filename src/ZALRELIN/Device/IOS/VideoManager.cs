@@ -118,7 +118,7 @@ namespace ZALRELIN.Device.IOS
                 this.device.BaseDevice.BeginLockRes(AMDeviceResKey.Library);
                 try
                 {
-                    using (IMediaDB db = mediaLoadTask.MediaDB)
+                    using (Medias.IMediaDB db = mediaLoadTask.MediaDB)
                     {
                         Dictionary<long, string> artistIdMAP = new Dictionary<long, string>();
                         Dictionary<long, string> albumIdMAP = new Dictionary<long, string>();

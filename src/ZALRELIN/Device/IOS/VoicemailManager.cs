@@ -129,7 +129,7 @@ namespace ZALRELIN.Device.IOS
             ICollection<SyncVoicemailAsyncTask> voicemailsCommitingTasks = this.transaction.GetCommitingTasks<SyncVoicemailAsyncTask>();
             if (voicemailsCommitingTasks.Count > 0)
             {
-                isOK = task.ExecuteTask(new SaveVoicemailItemTask(this, voicemailsCommitingTasks),
+                isOK = task.ExecuteTask(new SaveVoicemailItemTask(this, voicemailsCommitingTasks, null, null),
                     1.0);
             }
 
@@ -177,7 +177,7 @@ namespace ZALRELIN.Device.IOS
 
                 // Queued in the same transaction as the list removals and committed with batch
                 // count -1.
-                this.transaction.AddTask(new ClearAllVoicemailListTask(this));
+                this.transaction.AddTask(new ClearAllVoicemailListTask(this, null, null));
 
                 ok = task.WaitTaskDone(this.Commit(-1, this.OnClearAll, null));
             }

@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.IO;
 using ZALRELIN.Common;
 using ZALRELIN.Device.Base;
 using ZALRELIN.Device.IOS.WeChat;

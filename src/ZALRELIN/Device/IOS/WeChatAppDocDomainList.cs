@@ -107,7 +107,7 @@ namespace ZALRELIN.Device.IOS
                 // that handler sees the result.
                 var cb = new SyncCompletedHandler(OnLoad) + completed;
                 AsyncTask task =
-                    new LoadWeChatThreadListTask(owner.Threads, false, cb, userState);
+                    new LoadWeChatThreadListTask(owner.Threads, MobileResLoadWay.Normal, cb, userState);
                 return task;
             }
             return null;

@@ -2,7 +2,6 @@ using System;
 using ZALRELIN.Device.Base;
 using ZALRELIN.Device.IOS.Protocols;
 using ZALRELIN.Device.IOS.Whatsapp;
-using DefaultValue = ZALRELIN.Device.Base.DefaultValue;
 
 namespace ZALRELIN.Device.IOS {
     /// <summary>

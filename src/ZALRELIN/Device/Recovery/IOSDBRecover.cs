@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data.SQLite;
 using System.IO;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Text;
 
 namespace ZALRELIN.Device.Recovery
@@ -110,52 +111,247 @@ namespace ZALRELIN.Device.Recovery
                 List<Column> columns = ReadColumns(connection, spec.Table);
                 if (columns.Count == 0)
                     return;
-                // The live rows, by rowid, so that a freed page holding a copy of a live row (a page
-                // emptied by a split or a move) does not bring it back as deleted.
-                Dictionary<long, string> liveKeys = new Dictionary<long, string>();
-                List<Row> liveRows = new List<Row>();
-                using (SQLiteCommand command = new SQLiteCommand("select rowid, * from [" + spec.Table + "]", connection))
-                using (SQLiteDataReader reader = command.ExecuteReader())
-                {
-                    while (reader.Read())
-                    {
-                        Row row = new Row(connection, Convert.ToInt64(reader.GetValue(0)), false);
-                        for (int i = 0; i < columns.Count && i + 1 < reader.FieldCount; i++)
-                            row.Values[columns[i].Name] = reader.IsDBNull(i + 1) ? null : reader.GetValue(i + 1);
-                        liveKeys[row.RowId] = row.Key(columns);
-                        liveRows.Add(row);
-                    }
-                }
-
+                List<Row> liveRows = ReadLiveRows(connection, spec.Table, columns);
                 List<Row> deletedRows = new List<Row>();
                 if ((scanType & ScanType.Deleted) != 0)
-                {
-                    HashSet<string> seen = new HashSet<string>();
-                    foreach (Row row in new FreePageReader(file).ReadRecords(columns, connection))
-                    {
-                        string key = row.Key(columns);
-                        string liveKey;
-                        if (liveKeys.TryGetValue(row.RowId, out liveKey) && liveKey == key)
-                            continue;
-                        if (seen.Add(row.RowId + "|" + key))
-                            deletedRows.Add(row);
-                    }
-                }
+                    deletedRows = DropLiveCopies(new FreePageReader(file).ReadRecords(columns, connection), liveRows, columns);
 
                 List<Row> rows = new List<Row>();
                 if ((scanType & ScanType.Live) != 0)
                     rows.AddRange(liveRows);
                 rows.AddRange(deletedRows);
-                for (int i = 0; i < rows.Count; i++)
+                using (ScanSource source = new ScanSource(file, connection))
                 {
-                    if (spec.Filter != null && !spec.Filter(rows[i]))
-                        continue;
-                    callback(spec.Build<T>(rows[i]), (i + 1) * 100 / rows.Count);
+                    for (int i = 0; i < rows.Count; i++)
+                    {
+                        if (spec.Filter != null && !spec.Filter(rows[i]))
+                            continue;
+                        rows[i].Source = source;
+                        try
+                        {
+                            callback(spec.Build<T>(rows[i]), (i + 1) * 100 / rows.Count);
+                        }
+                        finally
+                        {
+                            // The native memory of an item is valid during its callback only.
+                            source.FreeItem();
+                        }
+                    }
                 }
             }
         }
 
-        private static List<Column> ReadColumns(SQLiteConnection connection, string table)
+        /// <summary>
+        /// The database a scan reads, for the members drawn from its other tables (or from a
+        /// database beside it), and the native memory of the item being built.
+        /// </summary>
+        internal sealed unsafe class ScanSource : IDisposable
+        {
+            private readonly string file;
+            private readonly SQLiteConnection connection;
+            private readonly bool ownsConnection;
+            private readonly Dictionary<string, List<Row>> tables = new Dictionary<string, List<Row>>(StringComparer.OrdinalIgnoreCase);
+            private readonly Dictionary<string, Dictionary<long, string>> names = new Dictionary<string, Dictionary<long, string>>(StringComparer.OrdinalIgnoreCase);
+            private readonly Dictionary<string, Dictionary<long, List<Row>>> indexes = new Dictionary<string, Dictionary<long, List<Row>>>(StringComparer.OrdinalIgnoreCase);
+            private readonly Dictionary<string, ScanSource> siblings = new Dictionary<string, ScanSource>(StringComparer.OrdinalIgnoreCase);
+            private readonly List<IntPtr> blocks = new List<IntPtr>();
+
+            public ScanSource(string file, SQLiteConnection connection)
+                : this(file, connection, false)
+            {
+            }
+
+            private ScanSource(string file, SQLiteConnection connection, bool ownsConnection)
+            {
+                this.file = file;
+                this.connection = connection;
+                this.ownsConnection = ownsConnection;
+            }
+
+            /// <summary>
+            /// The rows of a table of the database, current ones and those of the freed pages
+            /// (their Deleted set), read once; empty when the table is not there.
+            /// </summary>
+            public List<Row> Rows(string table)
+            {
+                List<Row> rows;
+                if (tables.TryGetValue(table, out rows))
+                    return rows;
+                rows = new List<Row>();
+                if (connection != null)
+                {
+                    List<Column> columns = ReadColumns(connection, table);
+                    if (columns.Count > 0)
+                    {
+                        List<Row> live = ReadLiveRows(connection, table, columns);
+                        rows.AddRange(live);
+                        rows.AddRange(DropLiveCopies(new FreePageReader(file).ReadRecords(columns, connection), live, columns));
+                    }
+                }
+                foreach (Row row in rows)
+                    row.Source = this;
+                tables[table] = rows;
+                return rows;
+            }
+
+            /// <summary>The rows of <see cref="Rows"/> whose <paramref name="column"/> holds <paramref name="value"/>.</summary>
+            public List<Row> RowsWith(string table, string column, long value)
+            {
+                string name = table + "\u0001" + column;
+                Dictionary<long, List<Row>> index;
+                if (!indexes.TryGetValue(name, out index))
+                {
+                    index = new Dictionary<long, List<Row>>();
+                    foreach (Row row in Rows(table))
+                    {
+                        if (row.Get(column) == null)
+                            continue;
+                        List<Row> list;
+                        if (!index.TryGetValue(row.Long(column), out list))
+                            index[row.Long(column)] = list = new List<Row>();
+                        list.Add(row);
+                    }
+                    indexes[name] = index;
+                }
+                List<Row> found;
+                return index.TryGetValue(value, out found) ? found : new List<Row>();
+            }
+
+            /// <summary>The "value" column of the current rows of a table by rowid (a table of names).</summary>
+            public Dictionary<long, string> Names(string table)
+            {
+                Dictionary<long, string> result;
+                if (names.TryGetValue(table, out result))
+                    return result;
+                result = new Dictionary<long, string>();
+                foreach (Row row in Rows(table))
+                {
+                    if (!row.Deleted)
+                        result[row.RowId] = row.Text("value");
+                }
+                names[table] = result;
+                return result;
+            }
+
+            /// <summary>
+            /// The database of that name in the same folder, opened read-only; a source with no
+            /// rows when the file is not there.
+            /// </summary>
+            public ScanSource Sibling(string fileName)
+            {
+                ScanSource sibling;
+                if (siblings.TryGetValue(fileName, out sibling))
+                    return sibling;
+                string path = Path.Combine(Path.GetDirectoryName(file) ?? string.Empty, fileName);
+                SQLiteConnection siblingConnection = null;
+                if (File.Exists(path))
+                {
+                    SQLiteConnectionStringBuilder builder = new SQLiteConnectionStringBuilder();
+                    builder.DataSource = path;
+                    builder.ReadOnly = true;
+                    siblingConnection = new SQLiteConnection(builder.ToString());
+                    siblingConnection.Open();
+                }
+                sibling = new ScanSource(path, siblingConnection, true);
+                siblings[fileName] = sibling;
+                return sibling;
+            }
+
+            /// <summary>Zero-terminated UTF-16 copy of the text in native memory; zero for null.</summary>
+            public IntPtr Text(string value)
+            {
+                if (value == null)
+                    return IntPtr.Zero;
+                IntPtr text = Marshal.StringToHGlobalUni(value);
+                blocks.Add(text);
+                return text;
+            }
+
+            /// <summary>A copy of the bytes in native memory, as a stream buffer.</summary>
+            public DRStreamBuffer* Bytes(byte[] value)
+            {
+                DRStreamBuffer buffer = new DRStreamBuffer();
+                buffer.length = value.Length;
+                buffer.data = Marshal.AllocHGlobal(Math.Max(value.Length, 1));
+                blocks.Add(buffer.data);
+                Marshal.Copy(value, 0, buffer.data, value.Length);
+                return New(buffer);
+            }
+
+            public TValue* New<TValue>(TValue value) where TValue : unmanaged
+            {
+                IntPtr block = Marshal.AllocHGlobal(sizeof(TValue));
+                blocks.Add(block);
+                TValue* item = (TValue*)block;
+                *item = value;
+                return item;
+            }
+
+            /// <summary>Frees the native memory of the item handed out last.</summary>
+            public void FreeItem()
+            {
+                foreach (IntPtr block in blocks)
+                    Marshal.FreeHGlobal(block);
+                blocks.Clear();
+                foreach (ScanSource sibling in siblings.Values)
+                    sibling.FreeItem();
+            }
+
+            public void Dispose()
+            {
+                FreeItem();
+                foreach (ScanSource sibling in siblings.Values)
+                    sibling.Dispose();
+                siblings.Clear();
+                if (ownsConnection && connection != null)
+                    connection.Dispose();
+            }
+        }
+
+        /// <summary>The current rows of a table, with their rowid.</summary>
+        internal static List<Row> ReadLiveRows(SQLiteConnection connection, string table, List<Column> columns)
+        {
+            List<Row> rows = new List<Row>();
+            using (SQLiteCommand command = new SQLiteCommand("select rowid, * from [" + table + "]", connection))
+            using (SQLiteDataReader reader = command.ExecuteReader())
+            {
+                while (reader.Read())
+                {
+                    Row row = new Row(connection, Convert.ToInt64(reader.GetValue(0)), false);
+                    for (int i = 0; i < columns.Count && i + 1 < reader.FieldCount; i++)
+                        row.Values[columns[i].Name] = reader.IsDBNull(i + 1) ? null : reader.GetValue(i + 1);
+                    rows.Add(row);
+                }
+            }
+            return rows;
+        }
+
+        /// <summary>
+        /// The rows found outside the table (freed pages, log frames) less those that are a copy
+        /// of a live row (same rowid and values: a page emptied by a split or a move, or the log's
+        /// image of a current page) and less repeats.
+        /// </summary>
+        internal static List<Row> DropLiveCopies(IEnumerable<Row> found, List<Row> liveRows, List<Column> columns)
+        {
+            Dictionary<long, string> liveKeys = new Dictionary<long, string>();
+            foreach (Row row in liveRows)
+                liveKeys[row.RowId] = row.Key(columns);
+            List<Row> rows = new List<Row>();
+            HashSet<string> seen = new HashSet<string>();
+            foreach (Row row in found)
+            {
+                string key = row.Key(columns);
+                string liveKey;
+                if (liveKeys.TryGetValue(row.RowId, out liveKey) && liveKey == key)
+                    continue;
+                if (seen.Add(row.RowId + "|" + key))
+                    rows.Add(row);
+            }
+            return rows;
+        }
+
+        /// <summary>The columns of a table in record order; empty when the table is not there.</summary>
+        internal static List<Column> ReadColumns(SQLiteConnection connection, string table)
         {
             List<Column> columns = new List<Column>();
             using (SQLiteCommand command = new SQLiteCommand("pragma table_info([" + table + "])", connection))
@@ -178,7 +374,7 @@ namespace ZALRELIN.Device.Recovery
         }
 
         /// <summary>A column of the scanned table, in record order.</summary>
-        private sealed class Column
+        internal sealed class Column
         {
             public string Name;
             public string Type;
@@ -203,7 +399,7 @@ namespace ZALRELIN.Device.Recovery
         }
 
         /// <summary>One row: its rowid, its values by column name, and whether it was deleted.</summary>
-        private sealed class Row
+        internal sealed class Row
         {
             private readonly SQLiteConnection connection;
 
@@ -218,6 +414,9 @@ namespace ZALRELIN.Device.Recovery
             public long RowId { get; private set; }
             public bool Deleted { get; private set; }
             public Dictionary<string, object> Values { get; private set; }
+
+            /// <summary>The database of the scan handing the row out; null outside a scan.</summary>
+            public ScanSource Source { get; set; }
 
             public bool Has(string column)
             {
@@ -348,8 +547,11 @@ namespace ZALRELIN.Device.Recovery
                     field.SetValue(item, converted);
             }
 
-            private static object ConvertTo(object value, Type type)
+            private static unsafe object ConvertTo(object value, Type type)
             {
+                // A pointer member takes native memory the member's value gives as an address.
+                if (type.IsPointer)
+                    return value is IntPtr && (IntPtr)value != IntPtr.Zero ? Pointer.Box(((IntPtr)value).ToPointer(), type) : null;
                 Type target = Nullable.GetUnderlyingType(type) ?? type;
                 if (target.IsInstanceOfType(value))
                     return value;
@@ -413,9 +615,12 @@ namespace ZALRELIN.Device.Recovery
                 .Member("Department", r => r.Text("Department"))
                 .Member("Company", r => r.Text("Organization"))
                 .Member("Note", r => r.Text("Note"))
-                .Member("Birthday", r => r.Get("Birthday"))
+                .Member("Birthday", r => DateText(r.Text("Birthday")))
                 .Member("CreationDate", r => r.Get("CreationDate"))
-                .Member("ModificationDate", r => r.Get("ModificationDate")));
+                .Member("ModificationDate", r => r.Get("ModificationDate"))
+                .Member("vContactFields", r => ContactFields(r))
+                .Member("vContactAddress", r => ContactAddresses(r))
+                .Member("imagestream", r => ContactImage(r)));
 
             // CallHistory.storedata (iOS 8 and later): 2001-based dates; call_history.db: 1970-based,
             // bit 0 of flags marks an outgoing call and an incoming call of no duration was missed.
@@ -498,50 +703,262 @@ namespace ZALRELIN.Device.Recovery
         }
 
         /// <summary>
-        /// Reads the table-leaf cells left on the freelist pages of an SQLite database file.
+        /// Invariant date text (e.g. "1980-05-17T00:00:00") of a number of seconds since 2001 the
+        /// address book keeps as text; null when there is none.
         /// </summary>
-        private sealed class FreePageReader
+        private static string DateText(string seconds)
         {
+            double value;
+            if (string.IsNullOrEmpty(seconds) || !double.TryParse(seconds, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out value))
+                return null;
+            return DateTimeUtils.DateTimeFrom2001(value, DateTimeKind.Utc).ToString("s", System.Globalization.CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// The multi-values (ABMultiValue) of a person in UID order. A current person has its
+        /// current ones; a deleted person those deleted with it, and current ones left behind when
+        /// no current person has taken its ROWID.
+        /// </summary>
+        private static List<Row> MultiValues(Row person, long property)
+        {
+            List<Row> values = new List<Row>();
+            if (person.Source == null)
+                return values;
+            bool orphans = person.Deleted && person.Lookup("select ROWID from ABPerson where ROWID = @k", person.RowId) == null;
+            foreach (Row value in person.Source.RowsWith("ABMultiValue", "record_id", person.RowId))
+            {
+                if (property >= 0 && value.Long("property") != property)
+                    continue;
+                if (value.Deleted == person.Deleted || (orphans && !value.Deleted))
+                    values.Add(value);
+            }
+            values.Sort((a, b) => a.RowId.CompareTo(b.RowId));
+            return values;
+        }
+
+        /// <summary>The sub-values (ABMultiValueEntry) of a multi-value by key name.</summary>
+        private static Dictionary<string, string> MultiValueEntries(Row value)
+        {
+            Dictionary<string, string> entries = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            Dictionary<long, string> keys = value.Source.Names("ABMultiValueEntryKey");
+            foreach (Row entry in value.Source.RowsWith("ABMultiValueEntry", "parent_id", value.RowId))
+            {
+                string key;
+                if ((entry.Deleted == value.Deleted || !entry.Deleted)
+                    && keys.TryGetValue(entry.Long("key"), out key) && !string.IsNullOrEmpty(key))
+                {
+                    entries[key] = entry.Text("value");
+                }
+            }
+            return entries;
+        }
+
+        private static string MultiValueLabel(Row value)
+        {
+            string label;
+            return value.Get("label") != null && value.Source.Names("ABMultiValueLabel").TryGetValue(value.Long("label"), out label) ? label : null;
+        }
+
+        /// <summary>The multi-values of a person other than its addresses.</summary>
+        private static List<DRContactProperty> ContactFields(Row person)
+        {
+            List<DRContactProperty> fields = new List<DRContactProperty>();
+            foreach (Row value in MultiValues(person, -1))
+            {
+                DRContactPropertyType type = (DRContactPropertyType)value.Long("property");
+                if (type == DRContactPropertyType.Address || !Enum.IsDefined(typeof(DRContactPropertyType), type))
+                    continue;
+                DRContactProperty field = new DRContactProperty();
+                field.fieldType = type;
+                field.Name = MultiValueLabel(value);
+                switch (type)
+                {
+                    case DRContactPropertyType.Dates:
+                        field.value = DateText(value.Text("value"));
+                        break;
+                    case DRContactPropertyType.IMAddress:
+                    case DRContactPropertyType.SocialProfile:
+                        string userName;
+                        field.value = MultiValueEntries(value).TryGetValue("username", out userName) ? userName : value.Text("value");
+                        break;
+                    default:
+                        field.value = value.Text("value");
+                        break;
+                }
+                fields.Add(field);
+            }
+            return fields;
+        }
+
+        /// <summary>The postal addresses of a person, their parts in native memory.</summary>
+        private static unsafe List<DRContactAddressProperty> ContactAddresses(Row person)
+        {
+            List<DRContactAddressProperty> addresses = new List<DRContactAddressProperty>();
+            foreach (Row value in MultiValues(person, (long)DRContactPropertyType.Address))
+            {
+                Dictionary<string, string> entries = MultiValueEntries(value);
+                ScanSource source = person.Source;
+                DRContactAddressValue parts = new DRContactAddressValue();
+                parts.street = source.Text(Entry(entries, "Street"));
+                parts.subLocality = source.Text(Entry(entries, "SubLocality"));
+                parts.city = source.Text(Entry(entries, "City"));
+                parts.state = source.Text(Entry(entries, "State"));
+                parts.zip = source.Text(Entry(entries, "ZIP"));
+                parts.country = source.Text(Entry(entries, "Country"));
+                parts.countryCode = source.Text(Entry(entries, "CountryCode"));
+                DRContactAddressProperty address = new DRContactAddressProperty();
+                address.Name = MultiValueLabel(value);
+                address.cAddress = source.New(parts);
+                addresses.Add(address);
+            }
+            return addresses;
+        }
+
+        private static string Entry(Dictionary<string, string> entries, string key)
+        {
+            string value;
+            return entries.TryGetValue(key, out value) ? value : null;
+        }
+
+        /// <summary>
+        /// The picture of a person (AddressBookImages.sqlitedb beside the address book): its full
+        /// size image, else its largest thumbnail, taken among the rows current or deleted like
+        /// the person; zero when it has none.
+        /// </summary>
+        private static unsafe object ContactImage(Row person)
+        {
+            if (person.Source == null)
+                return IntPtr.Zero;
+            ScanSource images = person.Source.Sibling("AddressBookImages.sqlitedb");
+            foreach (string table in new string[] { "ABFullSizeImage", "ABThumbnailImage" })
+            {
+                byte[] best = null;
+                foreach (Row image in images.RowsWith(table, "record_id", person.RowId))
+                {
+                    byte[] data = image.Get("data") as byte[];
+                    if (image.Deleted == person.Deleted
+                        && data != null && data.Length > 0 && (best == null || data.Length > best.Length))
+                    {
+                        best = data;
+                    }
+                }
+                if (best != null)
+                    return (IntPtr)person.Source.Bytes(best);
+            }
+            return IntPtr.Zero;
+        }
+
+        /// <summary>
+        /// Reads the table-leaf cells left on the freelist pages of an SQLite database file, and
+        /// those of the page images in the frames of its write-ahead log (the "-wal" file).
+        /// </summary>
+        internal sealed class FreePageReader
+        {
+            /// <summary>Magic numbers of a write-ahead log header (big-endian or little-endian checksums).</summary>
+            private const uint WalMagic = 0x377F0682;
+            private const uint WalMagicSwapped = 0x377F0683;
+            private const int WalHeaderSize = 32;
+            private const int WalFrameHeaderSize = 24;
+
+            /// <summary>The database file, followed by the page images of the log's frames.</summary>
             private readonly byte[] data;
+            /// <summary>Length of the database file part of <see cref="data"/>.</summary>
+            private readonly int fileLength;
             private readonly int pageSize;
             private readonly int usableSize;
             private readonly Encoding encoding;
+            /// <summary>Page number and offset in <see cref="data"/> of every frame of the log, in log order.</summary>
+            private readonly List<KeyValuePair<uint, int>> walFrames = new List<KeyValuePair<uint, int>>();
+            /// <summary>Offset in <see cref="data"/> of the newest image of each page the log holds.</summary>
+            private readonly Dictionary<uint, int> walPages = new Dictionary<uint, int>();
 
             public FreePageReader(string file)
+                : this(file, null)
+            {
+            }
+
+            /// <summary>
+            /// Reads the database file and, when <paramref name="walFile"/> names an existing
+            /// write-ahead log of the same page size, the page images of its frames. The newest
+            /// image of a page in the log stands for that page, as it does for SQLite.
+            /// </summary>
+            public FreePageReader(string file, string walFile)
+            {
+                byte[] database = ReadAll(file);
+                if (database.Length < 100 || Encoding.ASCII.GetString(database, 0, 15) != "SQLite format 3")
+                    throw new InvalidDataException("Not an SQLite database: " + file);
+                int size = (database[16] << 8) | database[17];
+                pageSize = size == 1 ? 65536 : size;
+                usableSize = pageSize - database[20];
+                uint textEncoding = ReadUInt32(database, 56);
+                encoding = textEncoding == 2 ? Encoding.Unicode : (textEncoding == 3 ? Encoding.BigEndianUnicode : Encoding.UTF8);
+                fileLength = database.Length;
+
+                byte[] wal = !string.IsNullOrEmpty(walFile) && File.Exists(walFile) ? ReadAll(walFile) : null;
+                int frameCount = 0;
+                if (wal != null && wal.Length >= WalHeaderSize
+                    && (ReadUInt32(wal, 0) == WalMagic || ReadUInt32(wal, 0) == WalMagicSwapped)
+                    && ReadUInt32(wal, 8) == (uint)pageSize)
+                {
+                    frameCount = (wal.Length - WalHeaderSize) / (WalFrameHeaderSize + pageSize);
+                }
+                data = new byte[fileLength + (long)frameCount * pageSize];
+                Buffer.BlockCopy(database, 0, data, 0, fileLength);
+                for (int i = 0; i < frameCount; i++)
+                {
+                    int frame = WalHeaderSize + i * (WalFrameHeaderSize + pageSize);
+                    uint page = ReadUInt32(wal, frame);
+                    if (page == 0)
+                        continue;
+                    int offset = fileLength + i * pageSize;
+                    Buffer.BlockCopy(wal, frame + WalFrameHeaderSize, data, offset, pageSize);
+                    walFrames.Add(new KeyValuePair<uint, int>(page, offset));
+                    walPages[page] = offset;
+                }
+            }
+
+            private static byte[] ReadAll(string file)
             {
                 using (FileStream stream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 {
-                    data = new byte[stream.Length];
+                    byte[] bytes = new byte[stream.Length];
                     int read = 0;
-                    while (read < data.Length)
+                    while (read < bytes.Length)
                     {
-                        int n = stream.Read(data, read, data.Length - read);
+                        int n = stream.Read(bytes, read, bytes.Length - read);
                         if (n <= 0)
                             break;
                         read += n;
                     }
+                    return bytes;
                 }
-                if (data.Length < 100 || Encoding.ASCII.GetString(data, 0, 15) != "SQLite format 3")
-                    throw new InvalidDataException("Not an SQLite database: " + file);
-                int size = (data[16] << 8) | data[17];
-                pageSize = size == 1 ? 65536 : size;
-                usableSize = pageSize - data[20];
-                uint textEncoding = ReadUInt32(56);
-                encoding = textEncoding == 2 ? Encoding.Unicode : (textEncoding == 3 ? Encoding.BigEndianUnicode : Encoding.UTF8);
             }
 
             private int PageCount
             {
-                get { return data.Length / pageSize; }
+                get { return fileLength / pageSize; }
+            }
+
+            private bool HasPage(uint page)
+            {
+                return page != 0 && (page <= PageCount || walPages.ContainsKey(page));
             }
 
             private uint ReadUInt32(int offset)
             {
-                return (uint)((data[offset] << 24) | (data[offset + 1] << 16) | (data[offset + 2] << 8) | data[offset + 3]);
+                return ReadUInt32(data, offset);
+            }
+
+            private static uint ReadUInt32(byte[] buffer, int offset)
+            {
+                return (uint)((buffer[offset] << 24) | (buffer[offset + 1] << 16) | (buffer[offset + 2] << 8) | buffer[offset + 3]);
             }
 
             private int PageOffset(uint page)
             {
+                int offset;
+                if (walPages.TryGetValue(page, out offset))
+                    return offset;
                 return (int)((page - 1) * (long)pageSize);
             }
 
@@ -549,16 +966,16 @@ namespace ZALRELIN.Device.Recovery
             private List<uint> FreeLeafPages()
             {
                 List<uint> leaves = new List<uint>();
-                uint trunk = ReadUInt32(32);
+                uint trunk = ReadUInt32(PageOffset(1) + 32);
                 HashSet<uint> visited = new HashSet<uint>();
-                while (trunk != 0 && trunk <= PageCount && visited.Add(trunk))
+                while (HasPage(trunk) && visited.Add(trunk))
                 {
                     int offset = PageOffset(trunk);
                     uint count = ReadUInt32(offset + 4);
                     for (uint i = 0; i < count && 8 + 4 * i + 4 <= usableSize; i++)
                     {
                         uint leaf = ReadUInt32(offset + 8 + (int)(4 * i));
-                        if (leaf != 0 && leaf <= PageCount)
+                        if (HasPage(leaf))
                             leaves.Add(leaf);
                     }
                     trunk = ReadUInt32(offset);
@@ -566,27 +983,45 @@ namespace ZALRELIN.Device.Recovery
                 return leaves;
             }
 
+            /// <summary>The rows of the given shape on the freelist's leaf pages.</summary>
             public List<Row> ReadRecords(List<Column> columns, SQLiteConnection connection)
             {
                 List<Row> rows = new List<Row>();
                 foreach (uint page in FreeLeafPages())
+                    ReadLeafPage(PageOffset(page), columns, connection, rows);
+                return rows;
+            }
+
+            /// <summary>
+            /// The rows of the given shape on the table-leaf page images of every frame of the
+            /// write-ahead log, older images included (page 1, the schema, is skipped).
+            /// </summary>
+            public List<Row> ReadWalRecords(List<Column> columns, SQLiteConnection connection)
+            {
+                List<Row> rows = new List<Row>();
+                foreach (KeyValuePair<uint, int> frame in walFrames)
                 {
-                    int offset = PageOffset(page);
-                    // 0x0D: the page was a table b-tree leaf page when it was freed.
-                    if (data[offset] != 0x0D)
-                        continue;
-                    int cellCount = (data[offset + 3] << 8) | data[offset + 4];
-                    for (int i = 0; i < cellCount && 8 + 2 * i + 2 <= usableSize; i++)
-                    {
-                        int cell = (data[offset + 8 + 2 * i] << 8) | data[offset + 9 + 2 * i];
-                        if (cell < 8 || cell >= usableSize)
-                            continue;
-                        Row row = ReadCell(offset, offset + cell, columns, connection);
-                        if (row != null)
-                            rows.Add(row);
-                    }
+                    if (frame.Key != 1)
+                        ReadLeafPage(frame.Value, columns, connection, rows);
                 }
                 return rows;
+            }
+
+            private void ReadLeafPage(int offset, List<Column> columns, SQLiteConnection connection, List<Row> rows)
+            {
+                // 0x0D: a table b-tree leaf page.
+                if (data[offset] != 0x0D)
+                    return;
+                int cellCount = (data[offset + 3] << 8) | data[offset + 4];
+                for (int i = 0; i < cellCount && 8 + 2 * i + 2 <= usableSize; i++)
+                {
+                    int cell = (data[offset + 8 + 2 * i] << 8) | data[offset + 9 + 2 * i];
+                    if (cell < 8 || cell >= usableSize)
+                        continue;
+                    Row row = ReadCell(offset, offset + cell, columns, connection);
+                    if (row != null)
+                        rows.Add(row);
+                }
             }
 
             private Row ReadCell(int pageOffset, int position, List<Column> columns, SQLiteConnection connection)
@@ -640,7 +1075,7 @@ namespace ZALRELIN.Device.Recovery
                     HashSet<uint> visited = new HashSet<uint>();
                     while (copied < size)
                     {
-                        if (overflow == 0 || overflow > PageCount || !visited.Add(overflow))
+                        if (!HasPage(overflow) || !visited.Add(overflow))
                             return null;
                         int offset = PageOffset(overflow);
                         int chunk = Math.Min(size - copied, usableSize - 4);

@@ -2,6 +2,8 @@ namespace ZALRELIN.Device.IOS.BlockedList
 {
     using System;
     using System.Collections.Generic;
+    using System.IO;
+    using ZALRELIN.Common;
     using ZALRELIN.Configuration;
     using ZALRELIN.Device.Base;
     using ZALRELIN.Device.IOS.Protocols;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
 using System.IO;
+using ZALRELIN.Common;
 using ZALRELIN.Device.Base;
 using ZALRELIN.Device.IOS.Protocols;
 

@@ -194,7 +194,7 @@ namespace ZALRELIN.Device.IOS.Line
         }
 
         /// <summary>Line content types: 1 picture, 2 video, 3 voice, 7 sticker, 13 contact, 14 file.</summary>
-        private static MsgType ToMsgType(int type)
+        internal static MsgType ToMsgType(int type)
         {
             switch (type)
             {
@@ -208,7 +208,7 @@ namespace ZALRELIN.Device.IOS.Line
             }
         }
 
-        private static MediaType ToMediaType(int type)
+        internal static MediaType ToMediaType(int type)
         {
             switch (type)
             {

@@ -6,6 +6,12 @@ namespace ZALRELIN.Device.IOS.Medias
     /// </summary>
     internal enum AudioCategoryKind
     {
+        /// <summary>
+        /// A category whose kind the library has not told (a category made from a media row);
+        /// Normal names the same value.
+        /// </summary>
+        None = 0,
+        Normal = None,
         Music = 2,
         Podcast = 3,
         TVShow = 5,

@@ -12,9 +12,10 @@ namespace ZALRELIN.Device.IOS.Medias
     /// A transaction task that brings one media file into the device library. The media sync
     /// task of the commit builds its track operation (InitOperations, once the file's metadata is
     /// read) and, when the device asks for the asset, uploads the file through Upload with the
-    /// device set; a subclass copies the file in OnWork.
+    /// device set (the artwork read from the file goes first); a subclass copies the file in
+    /// OnWork.
     /// </summary>
-    internal abstract class MediaTransactionTask : TransactionTask
+    internal abstract class MediaTransactionTask : UploadTransactionTask
     {
         /// <summary>
         /// The folder new library files are given a unique name in (the iTunes layout: F00..F49).
@@ -24,10 +25,6 @@ namespace ZALRELIN.Device.IOS.Medias
         private const int MusicFolderCount = 50;
         private static readonly Random random = new Random();
 
-        /// <summary>The device while Upload runs, otherwise null.</summary>
-        protected AMDevice device;
-        private readonly IFileProvider source;
-        private string destPath;
         private NSDictionary operation;
 
         /// <summary>Whether the track operation is to carry the metadata read from the file.</summary>
@@ -38,31 +35,14 @@ namespace ZALRELIN.Device.IOS.Medias
         internal string artworkPath;
 
         protected MediaTransactionTask(object itemId, PlayableMedia media, AsyncTaskWorkCallback workCallback, IFileProvider source, SyncCompletedHandler completed, object userState, SyncItemCompletedHandler itemCompleted, SyncItemAction action)
-            : base(itemId, media, workCallback, completed, userState, itemCompleted, action)
+            : base(itemId, media, workCallback, source, completed, userState, itemCompleted, action)
         {
-            this.source = source;
             this.ItemClassName = PlayableMedia.TrackClassName;
         }
 
         public PlayableMedia Media
         {
             get { return (PlayableMedia)DataItem; }
-        }
-
-        /// <summary>The file to upload.</summary>
-        public IFileProvider Source
-        {
-            get { return this.source; }
-        }
-
-        /// <summary>
-        /// The library path the device gives the uploaded file (told to the device when the asset
-        /// is complete).
-        /// </summary>
-        public string DestPath
-        {
-            get { return this.destPath; }
-            set { this.destPath = value; }
         }
 
         /// <summary>
@@ -101,39 +81,48 @@ namespace ZALRELIN.Device.IOS.Medias
             AddString(item, "title", record.Title);
             if (this.needMetadata)
             {
-                AddString(item, "artist", record.Artist);
-                AddString(item, "album", record.Album);
-                AddString(item, "album_artist", record.AlbumArtist);
-                AddString(item, "genre", record.Genre);
-                AddString(item, "composer", record.Composer);
-                AddString(item, "comment", record.Comment);
-                AddString(item, "copyright", record.Copyright);
-                AddString(item, "grouping", record.Grouping);
-                AddString(item, "sort_title", record.TitleSort);
-                AddString(item, "sort_artist", record.ArtistSort);
-                AddString(item, "sort_album", record.AlbumSort);
-                AddString(item, "sort_album_artist", record.AlbumArtistSort);
-                AddString(item, "sort_composer", record.ComposerSort);
-                AddString(item, "podcast_url", record.FeedURL);
-                item.Add("total_time_ms", (long)(record.Duration * 1000));
-                if (record.Year > 0)
-                    item.Add("year", record.Year);
-                if (record.TrackNumber > 0)
-                    item.Add("track_number", record.TrackNumber);
-                if (record.TrackCount > 0)
-                    item.Add("track_count", record.TrackCount);
-                if (record.DiscNumber > 0)
-                    item.Add("disc_number", record.DiscNumber);
-                if (record.DiscCount > 0)
-                    item.Add("disc_count", record.DiscCount);
-                if (record.Bitrate > 0)
-                    item.Add("bit_rate", record.Bitrate);
-                if (record.SampleRate > 0)
-                    item.Add("sample_rate", record.SampleRate);
+                AddMetadata(item, record);
             }
             AddString(location, "kind", record.MimeType);
             item.Add("file_size", record.FileSize);
             this.operation = op;
+        }
+
+        /// <summary>
+        /// Adds the metadata of the record to the "item" dictionary of a track operation (names,
+        /// sort names, length in milliseconds, numbers that are set, rates).
+        /// </summary>
+        internal static void AddMetadata(NSDictionary item, PlayableMedia.MediaRecord record)
+        {
+            AddString(item, "artist", record.Artist);
+            AddString(item, "album", record.Album);
+            AddString(item, "album_artist", record.AlbumArtist);
+            AddString(item, "genre", record.Genre);
+            AddString(item, "composer", record.Composer);
+            AddString(item, "comment", record.Comment);
+            AddString(item, "copyright", record.Copyright);
+            AddString(item, "grouping", record.Grouping);
+            AddString(item, "sort_title", record.TitleSort);
+            AddString(item, "sort_artist", record.ArtistSort);
+            AddString(item, "sort_album", record.AlbumSort);
+            AddString(item, "sort_album_artist", record.AlbumArtistSort);
+            AddString(item, "sort_composer", record.ComposerSort);
+            AddString(item, "podcast_url", record.FeedURL);
+            item.Add("total_time_ms", (long)(record.Duration * 1000));
+            if (record.Year > 0)
+                item.Add("year", record.Year);
+            if (record.TrackNumber > 0)
+                item.Add("track_number", record.TrackNumber);
+            if (record.TrackCount > 0)
+                item.Add("track_count", record.TrackCount);
+            if (record.DiscNumber > 0)
+                item.Add("disc_number", record.DiscNumber);
+            if (record.DiscCount > 0)
+                item.Add("disc_count", record.DiscCount);
+            if (record.Bitrate > 0)
+                item.Add("bit_rate", record.Bitrate);
+            if (record.SampleRate > 0)
+                item.Add("sample_rate", record.SampleRate);
         }
 
         private static void AddString(NSDictionary dict, string key, string value)
@@ -184,61 +173,22 @@ namespace ZALRELIN.Device.IOS.Medias
         }
 
         /// <summary>
-        /// Uploads the file (and the artwork read from it) on the device: OnWork runs with the
-        /// device set, and the device is cleared afterwards, even on failure.
+        /// Uploads the artwork read from the file, once, before the file itself.
         /// </summary>
-        internal bool Upload(AMDevice device, ProgressChangedEventHandler progressChanged)
+        protected override void OnUploading(AMDevice device)
         {
-            if (IsCancelled)
+            if (this.artwork != null && this.artwork.Length > 0 && this.artworkPath == null)
             {
-                return false;
-            }
-            if (progressChanged != null)
-                this.ProgressChanged += progressChanged;
-            try
-            {
-                this.device = device;
-                if (this.artwork != null && this.artwork.Length > 0 && this.artworkPath == null)
+                AFCFileService fileService = device.FileService;
+                if (!fileService.DirectoryExists(ARTWORK_UPLOAD_DIR))
+                    fileService.CreateDirectory(ARTWORK_UPLOAD_DIR);
+                string path = UnixPath.Combine(ARTWORK_UPLOAD_DIR, this.Media.ArtworkId);
+                using (Stream dest = fileService.Create(path))
                 {
-                    AFCFileService fileService = device.FileService;
-                    if (!fileService.DirectoryExists(ARTWORK_UPLOAD_DIR))
-                        fileService.CreateDirectory(ARTWORK_UPLOAD_DIR);
-                    string path = UnixPath.Combine(ARTWORK_UPLOAD_DIR, this.Media.ArtworkId);
-                    using (Stream dest = fileService.Create(path))
-                    {
-                        dest.Write(this.artwork, 0, this.artwork.Length);
-                    }
-                    this.artworkPath = path;
+                    dest.Write(this.artwork, 0, this.artwork.Length);
                 }
-                return OnWork(WorkUserState);
+                this.artworkPath = path;
             }
-            catch (Exception ex)
-            {
-                Loger.Write("Media upload error", ex);
-                DoComplete(false, ex);
-                return false;
-            }
-            finally
-            {
-                this.device = null;
-                if (progressChanged != null)
-                    this.ProgressChanged -= progressChanged;
-            }
-        }
-
-        /// <summary>
-        /// Copies the stream with a buffer of 5% of the source (1 to 2 MiB), as a sub-task of
-        /// this one so that cancelling this task stops the copy.
-        /// </summary>
-        protected bool CopyStream(Stream sourceStream, Stream destStream)
-        {
-            int bufferSize = 1048576;
-            if (sourceStream.CanSeek)
-            {
-                bufferSize = Math.Max(bufferSize, Math.Min(2097152, ((int)(sourceStream.Length / 20 / 4096)) * 4096));
-            }
-            AsyncTask t = StreamHelper.CopyToAsync(sourceStream, destStream, bufferSize);
-            return this.ExecuteTask(t, 1);
         }
     }
 }

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Windows.WIA;
+using System.Windows.WPD;
 
 using ZALRELIN.Common;
 using ZALRELIN.Conversion;

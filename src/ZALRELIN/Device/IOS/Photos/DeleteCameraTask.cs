@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Windows.WIA;
+using System.Windows.WPD;
 
 using ZALRELIN.Common;
 using ZALRELIN.Conversion;

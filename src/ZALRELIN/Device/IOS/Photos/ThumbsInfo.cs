@@ -31,7 +31,7 @@ namespace ZALRELIN.Device.IOS.Photos {
 
         public void Write(System.IO.Stream destStream) {
             // NoCloseStream keeps the device stream open after the writer is disposed.
-            using (BEBinaryWriter writer = new BEBinaryWriter(new Common.NoCloseStream(destStream))) {
+            using (BEBinaryWriter writer = new BEBinaryWriter(new ZALRELIN.Common.NoCloseStream(destStream))) {
                 foreach (var item in ThumbNodes) {
                     item.Write(writer);
                 }
@@ -40,7 +40,7 @@ namespace ZALRELIN.Device.IOS.Photos {
         }
 
         public void Read(Stream stream) {
-            using (BEBinaryReader reader = new BEBinaryReader(new Common.NoCloseStream(stream))) {
+            using (BEBinaryReader reader = new BEBinaryReader(new ZALRELIN.Common.NoCloseStream(stream))) {
                 int length = Marshal.SizeOf(typeof(ThumbsInfoEx));
                 // Reading starts from the fixed-size header at the end of the file, which gives
                 // the offset of the node table. Nodes are then read until only the header remains.

@@ -1,3 +1,8 @@
+using System;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading;
+
 namespace ZALRELIN.Device.IOS.Protocols
 {
     /// <summary>
@@ -6,9 +11,52 @@ namespace ZALRELIN.Device.IOS.Protocols
     /// </summary>
     public class AirTraff : AirTrafficService
     {
+        private readonly SemaphoreSlim syncGate = new SemaphoreSlim(1, 1);
+        private string libraryUUID;
+
         public AirTraff(AMDevice device)
             : base(device)
         {
+        }
+
+        /// <summary>
+        /// Taken by a sync for its whole run, so that the syncs of one device (media, photos,
+        /// databases) go over the connection one after the other.
+        /// </summary>
+        internal SemaphoreSlim SyncGate
+        {
+            get { return syncGate; }
+        }
+
+        /// <summary>
+        /// The id of the library this host syncs as (HostInfo/LibraryID of a sync request): the
+        /// persistent id of the computer's iTunes library when there is one, otherwise 16 hex
+        /// digits made from the computer and the device, the same on every connection.
+        /// </summary>
+        public string LibraryUUID
+        {
+            get
+            {
+                if (string.IsNullOrEmpty(libraryUUID))
+                {
+                    string id = new Medias.MediaDBRepairHelper(null).ReadiTunesLibraryID();
+                    if (string.IsNullOrEmpty(id))
+                    {
+                        using (SHA1 sha = SHA1.Create())
+                        {
+                            byte[] hash = sha.ComputeHash(Encoding.UTF8.GetBytes(Environment.MachineName + "/" + device.UDID));
+                            StringBuilder sb = new StringBuilder(16);
+                            for (int i = 0; i < 8; i++)
+                            {
+                                sb.Append(hash[i].ToString("X2"));
+                            }
+                            id = sb.ToString();
+                        }
+                    }
+                    libraryUUID = id;
+                }
+                return libraryUUID;
+            }
         }
 
         /// <summary>

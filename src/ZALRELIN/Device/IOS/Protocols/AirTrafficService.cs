@@ -30,6 +30,7 @@ namespace ZALRELIN.Device.IOS.Protocols
         public event CommandResponseHandler AssetMetrics;
 
         private int session;
+        private readonly object sendLock = new object();
 
         public AirTrafficService(AMDevice device)
             : base(device, ServiceName)
@@ -54,8 +55,63 @@ namespace ZALRELIN.Device.IOS.Protocols
             NSDictionary request = NewMessage(AssetMetricsRequestCommand, parameters);
             return new AsyncTask("AssetMetrics", delegate (AsyncTask task, object state)
             {
-                return SendBinaryPacket(request) && WaitFor(AssetMetricsCommand, task);
+                return SendMessage(request) && WaitFor(AssetMetricsCommand, task);
             }, null, completed, null);
+        }
+
+        /// <summary>
+        /// Sends one command with its parameters (none when null) in the current session. Sends
+        /// from several threads go out one whole message after the other.
+        /// </summary>
+        public bool SendCommand(string command, NSDictionary parameters)
+        {
+            return SendMessage(NewMessage(command, parameters));
+        }
+
+        private bool SendMessage(NSDictionary message)
+        {
+            lock (sendLock)
+            {
+                return SendBinaryPacket(message);
+            }
+        }
+
+        /// <summary>
+        /// Reads the next message of the device; false when the connection fails. The session
+        /// number it carries becomes the session of the next messages sent, and a "Ping" is
+        /// answered with "Pong" (it is still handed back). A packet that is no dictionary gives a
+        /// null message.
+        /// </summary>
+        public bool ReceiveMessage(out NSDictionary message)
+        {
+            message = null;
+            NSPropertyList packet;
+            if (!ReceiveBinaryPacket(out packet))
+            {
+                return false;
+            }
+            message = packet == null ? null : packet.ContentDict;
+            if (message == null)
+            {
+                return true;
+            }
+            object sessionValue;
+            if (message.TryGetValue("Session", out sessionValue) && sessionValue != null)
+            {
+                session = Convert.ToInt32(sessionValue);
+            }
+            if (GetCommand(message) == PingCommand)
+            {
+                SendCommand(PongCommand, null);
+            }
+            return true;
+        }
+
+        /// <summary>The "Command" of a message; null when it has none.</summary>
+        public static string GetCommand(NSDictionary message)
+        {
+            object value;
+            return message != null && message.TryGetValue("Command", out value) ? value as string : null;
         }
 
         private NSDictionary NewMessage(string command, NSDictionary parameters)
@@ -75,28 +131,21 @@ namespace ZALRELIN.Device.IOS.Protocols
         {
             while (!task.IsCancelled)
             {
-                NSPropertyList packet;
-                if (!ReceiveBinaryPacket(out packet))
+                NSDictionary message;
+                if (!ReceiveMessage(out message))
                 {
                     return false;
                 }
-                NSDictionary message = packet.ContentDict;
                 if (message == null)
                 {
                     continue;
                 }
-                object value;
-                string name = message.TryGetValue("Command", out value) ? value as string : null;
-                object sessionValue;
-                if (message.TryGetValue("Session", out sessionValue) && sessionValue != null)
-                {
-                    session = Convert.ToInt32(sessionValue);
-                }
+                string name = GetCommand(message);
                 if (name == PingCommand)
                 {
-                    SendBinaryPacket(NewMessage(PongCommand, null));
+                    continue;
                 }
-                else if (name == command)
+                if (name == command)
                 {
                     OnCommand(name, message);
                     return true;

@@ -8,6 +8,16 @@ namespace ZALRELIN.Device.IOS.Protocols
     internal static partial class DeviceListener
     {
         /// <summary>
+        /// Raised on the notification thread when a device arrives or leaves
+        /// (DeviceArriveEventArgs.IsArrived tells which).
+        /// </summary>
+        internal static event DeviceArriveEventHandler DeviceChanged
+        {
+            add { DeviceArrived += value; }
+            remove { DeviceArrived -= value; }
+        }
+
+        /// <summary>
         /// The MobileDevice notification callback. An arriving device is registered (or the known
         /// one for its udid takes the new handle) and marked arrived; a leaving one is marked
         /// unarrived and stays registered, so its next arrival reuses it. Either way the waits for

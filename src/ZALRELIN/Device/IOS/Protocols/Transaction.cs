@@ -50,6 +50,12 @@ namespace ZALRELIN.Device
 
         private bool isDelayCommiting;
 
+        /// <summary>
+        /// How many queued tasks one commit round (Commiting, the tasks, Commited) takes; 0 or
+        /// less takes them all in one round. Set by Commit(batchCount, ...) and AddTaskBatch.
+        /// </summary>
+        private int batchCount = -1;
+
         #endregion
 
         #region Construction
@@ -162,14 +168,28 @@ namespace ZALRELIN.Device
         /// </summary>
         public IAsyncTask Commit(SyncCompletedHandler callback, object userState)
         {
-            return Commit(-1, callback, userState);
+            return CommitLevel(-1, callback, userState);
+        }
+
+        /// <summary>
+        /// Like Commit(callback, userState), but the tasks are committed in rounds of at most
+        /// batchCount tasks each (one Commiting/Commited pair per round); 0 or less commits them
+        /// in one round. The returned task completes after the last round.
+        /// </summary>
+        public IAsyncTask Commit(int batchCount, SyncCompletedHandler callback, object userState)
+        {
+            lock (syncRoot)
+            {
+                this.batchCount = batchCount;
+            }
+            return CommitLevel(-1, callback, userState);
         }
 
         /// <summary>
         /// Commit tasks to specified level.
         /// </summary>
         /// <param name="commitLevel">-1: commit current level, 0: commit top level</param>
-        private IAsyncTask Commit(int commitLevel, SyncCompletedHandler callback, object userState)
+        private IAsyncTask CommitLevel(int commitLevel, SyncCompletedHandler callback, object userState)
         {
             lock (syncRoot)
             {
@@ -214,7 +234,7 @@ namespace ZALRELIN.Device
                     // not attached to it.
                     if (this.commitTask == null || this.commitTask.IsStarted)
                     {
-                        commitTask = new AsyncTask(CommitWorker, null, callback, userState);
+                        commitTask = new AsyncTask(CommitBatchesWorker, null, callback, userState);
                         this.commitTask = commitTask;
                     }
                     // Any pending delay timer is discarded, so each call restarts the delay
@@ -283,12 +303,24 @@ namespace ZALRELIN.Device
                 {
                     lock ((commitingQueue).SyncRoot)
                     {
+                        // With a batch count the tasks are handed over in batches of at most that
+                        // many, each committed in a round of its own; the waiter goes with the
+                        // last batch.
+                        while (batchCount > 0 && queue.Count > batchCount)
+                        {
+                            Queue batch = new Queue();
+                            while (batch.Count < batchCount)
+                            {
+                                batch.Enqueue(queue.Dequeue());
+                            }
+                            (commitingQueue).Enqueue(new CommitTask(batch, null));
+                        }
                         (commitingQueue).Enqueue(new CommitTask(queue, waitCommitTask));
                         waitCommitTask = null;
                     }
                 }
             }
-            // The task is started outside syncRoot. CommitWorker takes syncRoot again at its end,
+            // The task is started outside syncRoot. Its worker takes syncRoot again at its end,
             // so starting it inside the lock could block if it runs synchronously.
             AsyncTask commitTask = (AsyncTask)userState;
             bool r = commitTask.Start();
@@ -333,6 +365,40 @@ namespace ZALRELIN.Device
             return new DummyAsyncTask(true, callback, userState);
         }
 
+        /// <summary>
+        /// Commits the queued batches one round after the other, until none is left or the commit
+        /// task is cancelled or has failed.
+        /// </summary>
+        private bool CommitBatchesWorker(AsyncTask task, object userState)
+        {
+            bool r = true;
+            try
+            {
+                bool more = true;
+                while (more)
+                {
+                    r &= CommitWorker(task, userState);
+                    lock ((commitingQueue).SyncRoot)
+                    {
+                        more = (commitingQueue).Count > 0 && !task.IsCancelled && !task.IsCompleted;
+                    }
+                }
+            }
+            finally
+            {
+                lock (syncRoot)
+                {
+                    // Clearing this lets the next DoCommit create a new commit task, and it lets
+                    // cancelled tasks be removed from the queue again.
+                    this.commitTask = null;
+                }
+            }
+            return r;
+        }
+
+        /// <summary>
+        /// Commits one queued batch: Commiting, the batch's tasks, Commited.
+        /// </summary>
         private bool CommitWorker(AsyncTask task, object userState)
         {
             bool r = true;
@@ -386,12 +452,6 @@ namespace ZALRELIN.Device
                         commitTask.waitCommitTask = null;
                     }
                 }
-            }
-            lock (syncRoot)
-            {
-                // Clearing this lets the next DoCommit create a new commit task, and it lets
-                // cancelled tasks be removed from the queue again.
-                this.commitTask = null;
             }
             return r;
         }
@@ -459,6 +519,24 @@ namespace ZALRELIN.Device
         private void OnDelayTaskStartWait(object sender, EventArgs e)
         {
             if (isDelayCommiting)
+            {
+                DoCommit(null);
+            }
+        }
+
+        /// <summary>
+        /// Adds a task to be committed soon, like AddTaskDelayCommit, with the tasks committed in
+        /// rounds of at most batchCount (0 or less: all in one round). Once batchCount tasks wait
+        /// outside a transaction, they are committed at once instead of at the deferred commit.
+        /// </summary>
+        internal void AddTaskBatch(AsyncTask task, int batchCount)
+        {
+            lock (syncRoot)
+            {
+                this.batchCount = batchCount;
+            }
+            AddTaskDelayCommit(task);
+            if (batchCount > 0 && level == 0 && isDelayCommiting && TaskCount >= batchCount)
             {
                 DoCommit(null);
             }

@@ -24,7 +24,7 @@ namespace ZALRELIN.Device.IOS.Protocols
 
         protected override bool OnWork(object workUserState)
         {
-            Loger.Warn("WrapUploadTask start." + uploadTask.Source.Name);
+            Loger.Warn("WrapUploadTask start." + uploadTask.Source.GetFileName());
             Stopwatch sw = Stopwatch.StartNew();
             // The elapsed time covers only this upload call, not queueing before OnWork.
             var result = uploadTask.Upload(device, progressChanged);

@@ -580,7 +580,8 @@ namespace ZALRELIN.Device.IOS.SMS {
         public SMSDB4(string dbPath, Version iOSVersion) {
             this.iOSVersion = iOSVersion;
             this.dbPath = dbPath;
-            helper = new SqliteHelper(this.dbPath, SQLiteConnectionFlags.ReadWrite);
+            // The connection opens read-write unless made read-only; no flag is needed for it.
+            helper = new SqliteHelper(this.dbPath, SQLiteConnectionFlags.Default);
         }
 
         ~SMSDB4() {

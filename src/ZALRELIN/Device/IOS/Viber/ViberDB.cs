@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
 using System.IO;
+using ZALRELIN.Common;
 using ZALRELIN.Device.Base;
 
 namespace ZALRELIN.Device.IOS.Viber
@@ -254,7 +255,7 @@ namespace ZALRELIN.Device.IOS.Viber
             return string.Empty;
         }
 
-        private static MediaType ToMediaType(string type)
+        internal static MediaType ToMediaType(string type)
         {
             switch (type)
             {
@@ -271,7 +272,7 @@ namespace ZALRELIN.Device.IOS.Viber
             }
         }
 
-        private static CallType ToCallType(string type)
+        internal static CallType ToCallType(string type)
         {
             if (string.IsNullOrEmpty(type))
             {

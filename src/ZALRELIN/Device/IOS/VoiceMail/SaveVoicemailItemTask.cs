@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using ZALRELIN.Common;
 using ZALRELIN.Configuration;
 using ZALRELIN.Device;

@@ -26,7 +26,7 @@ namespace ZALRELIN.Device.IOS.Wallpapers
 
         bool UpdateAndUpload(AMDevice baseDevice)
         {
-            string dbDir = Path.Combine(IOSConfig.LocalTempPath, this.owner.Device.BaseDevice.UDID, "UserDatabases");
+            string dbDir = Path.Combine(Configuration.BaseConfig.Instance.WorkingDirectory.DefaultIOSBackupFolder, this.owner.Device.BaseDevice.UDID);
             return this.UpdateDB(baseDevice, dbDir);
         }
 
@@ -81,7 +81,7 @@ namespace ZALRELIN.Device.IOS.Wallpapers
             List<TransactionTask> plan = new List<TransactionTask>();
 
             // Uploads the preferences plist to the path relative to the media root.
-            plan.Add(new LibraryUploadTask(dbPath, UploadWallpaperDBPath));
+            plan.Add(new LibraryUploadTask(dbPath, UploadWallpaperDBPath, null, null));
 
             if (!this.IsCancelled)
             {

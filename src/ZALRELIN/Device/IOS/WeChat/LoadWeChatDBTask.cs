@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Data.SQLite;
 using ZALRELIN.Device.Base;
 using ZALRELIN.Device.IOS.Protocols;

@@ -43,17 +43,17 @@ namespace ZALRELIN.Device.IOS.WeChat
                             // Size -3, symlinks, and files with no local copy are all sent as
                             // symlinks pointing at the domain name instead of uploading content.
                             if (file.Size == -3
-                                || file.FileType == MbdbFileType.symlink
+                                || file.FileType == MbdbFileType.Symlink
                                 || string.IsNullOrEmpty(file.LocalPath)
                                 || !File.Exists(file.LocalPath))
                             {
-                                rf.filetype = MbdbFileType.symlink;
+                                rf.filetype = MbdbFileType.Symlink;
                                 rf.localpath = item.DomainName;
                             }
                             else
                             {
                                 rf.localpath = file.LocalPath;
-                                rf.filetype = MbdbFileType.file;
+                                rf.filetype = MbdbFileType.File;
                             }
                             restorelist.Add(rf);
                         }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SQLite;
 using System.IO;
+using ZALRELIN.Common;
 using ZALRELIN.Device.Base;
 using ZALRELIN.Device.IOS.Protocols;
 
@@ -286,7 +287,7 @@ namespace ZALRELIN.Device.IOS.Whatsapp
         /// <summary>
         /// The number part of a jid ("15551234567@s.whatsapp.net" gives "15551234567").
         /// </summary>
-        private static string JidToNumber(string jid)
+        internal static string JidToNumber(string jid)
         {
             if (string.IsNullOrEmpty(jid))
             {
@@ -296,7 +297,7 @@ namespace ZALRELIN.Device.IOS.Whatsapp
             return at < 0 ? jid : jid.Substring(0, at);
         }
 
-        private static MsgType ToMsgType(int type)
+        internal static MsgType ToMsgType(int type)
         {
             switch (type)
             {
@@ -311,7 +312,7 @@ namespace ZALRELIN.Device.IOS.Whatsapp
             }
         }
 
-        private static MediaType ToMediaType(int type)
+        internal static MediaType ToMediaType(int type)
         {
             switch (type)
             {

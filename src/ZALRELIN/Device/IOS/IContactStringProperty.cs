@@ -1,0 +1,9 @@
+using System;
+
+namespace ZALRELIN.Device.IOS
+{
+    public interface IContactStringProperty : IDataItem, IIntIdKeyDataItem, ICloneable
+    {
+        string Value { get; set; }
+    }
+}

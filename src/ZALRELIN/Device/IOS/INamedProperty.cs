@@ -1,0 +1,7 @@
+namespace ZALRELIN.Device.IOS
+{
+    public interface INamedProperty : IIntIdKeyDataItem
+    {
+        string Name { get; set; }
+    }
+}
