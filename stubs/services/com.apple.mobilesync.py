@@ -86,9 +86,7 @@ def process_changes(ch, data_class, changes):
     ordered = sorted((k for k, v in changes.items() if isinstance(v, dict)), key=lambda k: len(k.split("/")) >= 3)
     for host_id in ordered:
         device_id = remap.get(host_id, host_id)
-        parts = host_id.split("/")
-        owner_moved = len(parts) == 3 and parts[1] in remap
-        if device_id not in records and (owner_moved or not looks_like_device_id(host_id)):
+        if device_id not in records:
             device_id = new_id(records, new_pairs.values(), host_id, remap)
         if device_id != host_id:
             remap[host_id] = device_id
@@ -108,12 +106,6 @@ def process_changes(ch, data_class, changes):
         records[remap.get(host_id, host_id)] = record
     save(ch, data_class, records)
     return new_pairs
-
-
-def looks_like_device_id(record_id):
-    """Ids the device hands out: numbers, optionally after "Word/" or "n/" parts ("12", "Group/3",
-    "Note/4", "2/7", "3/1/0"); anything else (negative or temporary host ids) is new."""
-    return re.fullmatch(r"([A-Za-z]+/|\d+/)*\d+", record_id) is not None
 
 
 def serve(ch):

@@ -5,12 +5,12 @@ namespace ZALRELIN.Device
     /// </summary>
     public static class IMobileReadSyncHelper
     {
-        public static IAsyncTask Load(IMobileReadSync sync)
+        public static IAsyncTask Load(this IMobileReadSync sync)
         {
             return Load(sync, default(SyncLoadKind), null, null);
         }
 
-        public static IAsyncTask Load(IMobileReadSync sync, SyncLoadKind loadKind)
+        public static IAsyncTask Load(this IMobileReadSync sync, SyncLoadKind loadKind)
         {
             return Load(sync, loadKind, null, null);
         }
@@ -19,7 +19,7 @@ namespace ZALRELIN.Device
         /// Starts the load and returns its task; null when there is nothing to load from. The
         /// object loads in the way it supports, whatever <paramref name="loadKind"/> says.
         /// </summary>
-        public static IAsyncTask Load(IMobileReadSync sync, SyncLoadKind loadKind, SyncCompletedHandler completed, object userState)
+        public static IAsyncTask Load(this IMobileReadSync sync, SyncLoadKind loadKind, SyncCompletedHandler completed, object userState)
         {
             if (sync == null)
             {

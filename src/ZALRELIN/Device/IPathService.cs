@@ -23,5 +23,14 @@ namespace ZALRELIN.Device
 
         /// <summary>Replaces every character that can't be in a path with <paramref name="newChar"/>.</summary>
         string ReplacePathInvalidChars(string path, char newChar);
+
+        /// <summary>The character that separates the parts of a path.</summary>
+        char DirectorySeparatorChar { get; }
+
+        /// <summary>The path of the folder that holds the path's last part; empty for a bare name.</summary>
+        string GetDirectoryName(string path);
+
+        /// <summary>The path with its extension replaced (given with or without its dot; null removes it).</summary>
+        string ChangeExtension(string path, string extension);
     }
 }

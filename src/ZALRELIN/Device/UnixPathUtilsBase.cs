@@ -70,6 +70,21 @@ namespace ZALRELIN.Device
             return System.IO.PathUtils.ReplacePathInvalidChars(path, newChar);
         }
 
+        public virtual char DirectorySeparatorChar
+        {
+            get { return '/'; }
+        }
+
+        public virtual string GetDirectoryName(string path)
+        {
+            return System.IO.UnixPath.GetDirectoryName(path);
+        }
+
+        public virtual string ChangeExtension(string path, string extension)
+        {
+            return System.IO.UnixPath.ChangeExtension(path, extension);
+        }
+
         private static string Normalize(string path)
         {
             if (string.IsNullOrEmpty(path))

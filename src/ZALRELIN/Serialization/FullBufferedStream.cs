@@ -13,7 +13,7 @@ namespace ZALRELIN.Serialization
         /// Returns source itself when it can seek; otherwise reads it to the end into memory,
         /// closes it and returns the memory stream positioned at its start.
         /// </summary>
-        public static Stream Buffered(Stream source)
+        public static Stream Buffered(this Stream source)
         {
             if (source == null)
             {

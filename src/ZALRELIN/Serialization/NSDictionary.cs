@@ -144,6 +144,12 @@ namespace ZALRELIN.Serialization
             return TryGetValue(key, defaultValue);
         }
 
+        /// <summary>The array under key or path; null when there is none.</summary>
+        public NSArray TryGetArray(string key)
+        {
+            return TryGetValue<NSArray>(key, null);
+        }
+
         /// <summary>
         /// Finds key, or, when it is absent, the path key names through nested dictionaries
         /// ("Variant/AssetParts" is this["Variant"]["AssetParts"]).

@@ -493,7 +493,15 @@ namespace ZALRELIN.Device.Base
                 int index;
                 if (objects != null && IsReference(current, out index) && index < objects.Count)
                 {
-                    objects[index] = value;
+                    NSDictionary encoded = objects[index] as NSDictionary;
+                    if (encoded == null)
+                    {
+                        objects[index] = value;
+                    }
+                    else if (value is DateTime && encoded.ContainsKey("NS.time"))
+                    {
+                        encoded["NS.time"] = DateTimeUtils.ToEpoch2001((DateTime)value);
+                    }
                 }
                 else if (objects != null && value is string)
                 {

@@ -233,6 +233,7 @@ namespace ZALRELIN.Device.Base
                     values["ZIDENTIFIER"] = folder.Record.syncId;
                     values["ZMARKEDFORDELETION"] = 0;
                     values["ZFOLDERTYPE"] = 0;
+                    MakeRoom(folder.Id);
                     int count = Write(Objects, values, null);
                     RaiseMaxPK(FolderEntity, folder.Id);
                     return count;
@@ -278,6 +279,7 @@ namespace ZALRELIN.Device.Base
                     values["ZMARKEDFORDELETION"] = 0;
                     values[FirstColumn(Objects, "ZFOLDER") ?? "ZFOLDER"] = note.Record.folderId;
                     values[NoteCreatedColumn() ?? "ZCREATIONDATE1"] = ToDate2001(note.AddedTime);
+                    MakeRoom(note.Id);
                     int count = Write(Objects, values, null);
                     RaiseMaxPK(NoteEntity, note.Id);
                     if (count > 0)
@@ -353,6 +355,7 @@ namespace ZALRELIN.Device.Base
                     {
                         values[media] = mediaPk;
                     }
+                    MakeRoom(record.id);
                     count += Write(Objects, values, null);
                     RaiseMaxPK(AttachmentEntity, record.id);
                     return count;
@@ -575,6 +578,30 @@ namespace ZALRELIN.Device.Base
             }
             count += Db.ExecuteNonQuery("DELETE FROM " + Objects + " WHERE Z_PK = @id", new SQLiteParameter("@id", id));
             return count;
+        }
+
+        /// <summary>
+        /// Frees the key an item is about to be written under when a media row made by an earlier
+        /// attachment took it (media rows get keys past the largest one, which the ids handed out
+        /// for new items also run into): the media row moves to a free key.
+        /// </summary>
+        private void MakeRoom(long pk)
+        {
+            int mediaEntity = EntityId(MediaEntity);
+            if (mediaEntity < 0 || EntityOf(pk) != mediaEntity)
+            {
+                return;
+            }
+            long moved = MaxOf(Objects, "Z_PK") + 1;
+            Db.ExecuteNonQuery("UPDATE " + Objects + " SET Z_PK = @moved WHERE Z_PK = @pk",
+                new SQLiteParameter("@moved", moved), new SQLiteParameter("@pk", pk));
+            string media = FirstColumn(Objects, "ZMEDIA");
+            if (media != null)
+            {
+                Db.ExecuteNonQuery("UPDATE " + Objects + " SET " + media + " = @moved WHERE " + media + " = @pk",
+                    new SQLiteParameter("@moved", moved), new SQLiteParameter("@pk", pk));
+            }
+            RaiseMaxPK(MediaEntity, moved);
         }
 
         private bool RowExists(long id)

@@ -269,7 +269,8 @@ namespace ZALRELIN.Device.Base
             {
                 return DateTime.MinValue;
             }
-            return DateTimeUtils.DateTimeFrom2001(Convert.ToDouble(reader.GetValue(index), CultureInfo.InvariantCulture));
+            // Core Data declares these columns TIMESTAMP, which GetValue would parse as text.
+            return DateTimeUtils.DateTimeFrom2001(reader.GetDouble(index));
         }
 
         /// <summary>The value of a time as seconds since 2001 (DateTime.MinValue gives NULL).</summary>

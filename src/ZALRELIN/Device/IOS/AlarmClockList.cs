@@ -12,8 +12,8 @@ namespace ZALRELIN.Device.IOS
         private SyncState syncState;
 
         /// <summary>
-        /// Highest id handed out by Add in this session. It only grows and is never reset by a
-        /// load, so new ids do not repeat within a session.
+        /// Highest id in use: raised by the alarms a load reads and by Add. It only grows and is
+        /// never reset by a load, so new ids repeat neither loaded ones nor earlier ones.
         /// </summary>
         private int maxId;
 
@@ -96,6 +96,7 @@ namespace ZALRELIN.Device.IOS
                         {
                             AlarmClockItem item = new AlarmClockItem(owner, r);
                             ListAdd(item);
+                            maxId = Math.Max(maxId, item.Id);
                             // Records loaded from the device count as unchanged, so they are left
                             // out of GetChanges and not saved back.
                             item.AcceptChanges();

@@ -24,11 +24,11 @@ namespace ZALRELIN.Device.IOS
         {
             Dictionary<string, string> list = new Dictionary<string, string>();
 
-            list.Add("d1381cd5b8ec0681a5758583279c4276468c2c62", "d1381cd5b8ec0681a5758583279c4276468c2c62");
+            list.Add("d1f062e2da26192a6625d968274bfda8d07821e4", "d1f062e2da26192a6625d968274bfda8d07821e4");
             // The second file is requested only on devices with major version below 5.
             if (device.Info.ProductVersion.Major < 5)
             {
-                list.Add("1de2bb2050eb7146bf5296cdd4927ffd489f4a13", "1de2bb2050eb7146bf5296cdd4927ffd489f4a13");
+                list.Add("1d6740792a2b845f4c1e6220c43906d7f0afe8ab", "1d6740792a2b845f4c1e6220c43906d7f0afe8ab");
             }
             return list;
         }

@@ -78,7 +78,7 @@ namespace ZALRELIN.Device.IOS
             return PathUtils.Combine(
                 PathUtils.Combine(Configuration.BaseConfig.Instance.WorkingDirectory.DefaultIOSBackupFolder,
                         device.UDID),
-                        device.GetBackupFilePath("d1381cd5b8ec0681a5758583279c4276468c2c62"));
+                        device.GetBackupFilePath("d1f062e2da26192a6625d968274bfda8d07821e4"));
         }
 
         public BookmarkManager Owner

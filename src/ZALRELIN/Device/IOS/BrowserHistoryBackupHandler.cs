@@ -32,15 +32,15 @@ namespace ZALRELIN.Device.IOS
 			// backup file name.
 			if (ver >= 8)
             {
-                dbfiles.Add("e783468c006e3f755a0acf822ee10af89e8b6a87", "e783468c006e3f755a0acf822ee10af89e8b6a87");
+                dbfiles.Add("e74113c185fd8297e140cfcf9c99436c5cc06b57", "e74113c185fd8297e140cfcf9c99436c5cc06b57");
             }
 			else if (ver >= 7)
 			{
-				dbfiles.Add("ed97e59725963139ae11700fb04727f19b951e4e", "ed97e59725963139ae11700fb04727f19b951e4e");
+				dbfiles.Add("ed50eadf14505ef0b433e0c4a380526ad6656d3a", "ed50eadf14505ef0b433e0c4a380526ad6656d3a");
 			}
 			else
 			{
-				dbfiles.Add("1de2bb2050eb7146bf5296cdd4927ffd489f4a13", "1de2bb2050eb7146bf5296cdd4927ffd489f4a13");
+				dbfiles.Add("1d6740792a2b845f4c1e6220c43906d7f0afe8ab", "1d6740792a2b845f4c1e6220c43906d7f0afe8ab");
 			}
 
             return dbfiles;

@@ -59,11 +59,11 @@ namespace ZALRELIN.Device.IOS
 			if (device.Info.ProductVersion.Major >= 8)
 			{
 				//ios 8 clour 浏览器历史记录 db
-				dbPath = PathUtils.Combine(localpath, device.GetBackupFilePath("e783468c006e3f755a0acf822ee10af89e8b6a87"));
+				dbPath = PathUtils.Combine(localpath, device.GetBackupFilePath("e74113c185fd8297e140cfcf9c99436c5cc06b57"));
 			}
 			else
 			{
-				dbPath = PathUtils.Combine(localpath, device.GetBackupFilePath("ed97e59725963139ae11700fb04727f19b951e4e"));
+				dbPath = PathUtils.Combine(localpath, device.GetBackupFilePath("ed50eadf14505ef0b433e0c4a380526ad6656d3a"));
 			}
 			return dbPath;
 		}

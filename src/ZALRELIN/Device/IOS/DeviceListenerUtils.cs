@@ -119,7 +119,7 @@ namespace ZALRELIN.Device.IOS
                     connections.Add(key, connection);
                 }
             }
-            if (!connection.IsPreventingReboot)
+            if (!connection.IsPreventingConnectEvents)
             {
                 connection.AutoConnect();
             }

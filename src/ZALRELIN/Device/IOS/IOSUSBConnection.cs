@@ -169,6 +169,14 @@ namespace ZALRELIN.Device.IOS
         /// </summary>
         public bool IsPreventingReboot
         {
+            get { return IsPreventingConnectEvents; }
+        }
+
+        /// <summary>
+        /// ConnectStatusChanged events (and Losted) are being held back by BeginPreventEvents.
+        /// </summary>
+        internal bool IsPreventingConnectEvents
+        {
             get
             {
                 lock (syncObject)
@@ -205,9 +213,10 @@ namespace ZALRELIN.Device.IOS
             {
                 Monitor.Enter(connectLock);
             }
+            bool connected;
             try
             {
-                return Connect(task, toStatus);
+                connected = Connect(task, toStatus);
             }
             finally
             {
@@ -216,6 +225,9 @@ namespace ZALRELIN.Device.IOS
                     Monitor.Exit(connectLock);
                 }
             }
+            // Raised outside the lock, so a handler may start another connect.
+            RaiseConnectStatusChanged();
+            return connected;
         }
 
         private bool Connect(AsyncTask task, DeviceConnectionToStatus toStatus)
@@ -268,7 +280,6 @@ namespace ZALRELIN.Device.IOS
                 task.ErrorCode = (int)e.Status;
                 task.ErrorText = "Device not connected: " + e.Status;
             }
-            RaiseConnectStatusChanged();
             return connected;
         }
 
@@ -297,6 +308,7 @@ namespace ZALRELIN.Device.IOS
                     }
                     connected = Connect(task, DeviceConnectionToStatus.ConnectionCompleted);
                 }
+                RaiseConnectStatusChanged();
                 if (connected)
                 {
                     return true;

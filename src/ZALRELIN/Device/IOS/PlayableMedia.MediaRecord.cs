@@ -69,7 +69,7 @@ namespace ZALRELIN.Device.IOS
             public DateTime SkippedDate;
             public DateTime PurchasedDate;
             public DateTime ReleasedDate;
-            public StoreMedium StoreMedium = StoreMedium.Device;
+            public StoreMedium StoreMedium = StoreMedium.Phone;
             public MediaType MediaType;
             public MediaCategoryType Category;
             public bool is_video;

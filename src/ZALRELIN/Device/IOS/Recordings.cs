@@ -332,7 +332,7 @@ namespace ZALRELIN.Device.IOS
 
         public MobileSyncSupports SyncSupports
         {
-            get { return this.syncSupports; }
+            get { return syncSupports; }
         }
 
         #endregion

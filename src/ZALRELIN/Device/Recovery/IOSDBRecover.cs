@@ -507,6 +507,11 @@ namespace ZALRELIN.Device.Recovery
             public string File;
             public string Table;
             public Func<Row, bool> Filter;
+            /// <summary>
+            /// Fills what members by name can't (a pointer member: reflection can't set one under
+            /// Mono); run after the members.
+            /// </summary>
+            public Action<object, Row> Complete;
             public List<KeyValuePair<string, Func<Row, object>>> Members = new List<KeyValuePair<string, Func<Row, object>>>();
 
             public TableSpec(ScanDBType dbType, string file, string table)
@@ -528,6 +533,8 @@ namespace ZALRELIN.Device.Recovery
                 T item = new T();
                 foreach (KeyValuePair<string, Func<Row, object>> member in Members)
                     SetMember(item, member.Key, member.Value(row));
+                if (Complete != null)
+                    Complete(item, row);
                 return item;
             }
 
@@ -547,11 +554,8 @@ namespace ZALRELIN.Device.Recovery
                     field.SetValue(item, converted);
             }
 
-            private static unsafe object ConvertTo(object value, Type type)
+            private static object ConvertTo(object value, Type type)
             {
-                // A pointer member takes native memory the member's value gives as an address.
-                if (type.IsPointer)
-                    return value is IntPtr && (IntPtr)value != IntPtr.Zero ? Pointer.Box(((IntPtr)value).ToPointer(), type) : null;
                 Type target = Nullable.GetUnderlyingType(type) ?? type;
                 if (target.IsInstanceOfType(value))
                     return value;
@@ -619,8 +623,8 @@ namespace ZALRELIN.Device.Recovery
                 .Member("CreationDate", r => r.Get("CreationDate"))
                 .Member("ModificationDate", r => r.Get("ModificationDate"))
                 .Member("vContactFields", r => ContactFields(r))
-                .Member("vContactAddress", r => ContactAddresses(r))
-                .Member("imagestream", r => ContactImage(r)));
+                .Member("vContactAddress", r => ContactAddresses(r)));
+            specs[specs.Count - 1].Complete = CompleteContact;
 
             // CallHistory.storedata (iOS 8 and later): 2001-based dates; call_history.db: 1970-based,
             // bit 0 of flags marks an outgoing call and an incoming call of no duration was missed.
@@ -823,12 +827,12 @@ namespace ZALRELIN.Device.Recovery
         /// <summary>
         /// The picture of a person (AddressBookImages.sqlitedb beside the address book): its full
         /// size image, else its largest thumbnail, taken among the rows current or deleted like
-        /// the person; zero when it has none.
+        /// the person; null when it has none.
         /// </summary>
-        private static unsafe object ContactImage(Row person)
+        private static unsafe DRStreamBuffer* ContactImage(Row person)
         {
             if (person.Source == null)
-                return IntPtr.Zero;
+                return null;
             ScanSource images = person.Source.Sibling("AddressBookImages.sqlitedb");
             foreach (string table in new string[] { "ABFullSizeImage", "ABThumbnailImage" })
             {
@@ -843,9 +847,17 @@ namespace ZALRELIN.Device.Recovery
                     }
                 }
                 if (best != null)
-                    return (IntPtr)person.Source.Bytes(best);
+                    return person.Source.Bytes(best);
             }
-            return IntPtr.Zero;
+            return null;
+        }
+
+        /// <summary>Gives a recovered person its picture.</summary>
+        private static unsafe void CompleteContact(object item, Row person)
+        {
+            DRContact contact = item as DRContact;
+            if (contact != null)
+                contact.imagestream = ContactImage(person);
         }
 
         /// <summary>

@@ -50,9 +50,8 @@ namespace ZALRELIN.Device.IOS.Calendars
 
         public override string FormatKey()
         {
-            // Calendars are keyed with prefix 2 here, while events reference calendars with prefix
-            // 1.
-            return string.Format(NumberFormatInfo.InvariantInfo, "2/{0}", this.id);
+            // Calendars are keyed with prefix 1, the form events use to reference them.
+            return string.Format(NumberFormatInfo.InvariantInfo, "1/{0}", this.id);
         }
     }
 

@@ -51,12 +51,11 @@ namespace ZALRELIN.Device.IOS.Location
                         Loger.WriteLine(string.Format("Coordinate is({0}, {1})", latitude, longitude), LogLevel.Notice);
 
                         // The packet opens with a 4-byte zero. Zero reads the same in either byte
-                        // order. Longitude is written before latitude, so the order of these
-                        // writes sets the wire layout.
+                        // order. The device reads the latitude first, then the longitude.
                         byte[] value = BitConverter.GetBytes((UInt32)0);
                         stream.Write(value, 0, value.Length);                  
-                        WriteData(stream, longitude);
-                        WriteData(stream, latitude);                                              
+                        WriteData(stream, latitude);
+                        WriteData(stream, longitude);                                              
                         service.SendRawPacket(stream.ToArray(), 0);
 
                     }

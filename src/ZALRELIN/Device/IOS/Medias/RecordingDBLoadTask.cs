@@ -31,6 +31,11 @@ namespace ZALRELIN.Device.IOS.Medias
         string localCDBPath;
         int major;
 
+        public RecordingDBLoadTask(MediaManageBase owner, bool forceLoad)
+            : this(owner, forceLoad, null, null)
+        {
+        }
+
         public RecordingDBLoadTask(MediaManageBase owner, bool forceLoad, SyncCompletedHandler completed, object userState)
             : base(completed, userState)
         {

@@ -258,6 +258,22 @@ namespace ZALRELIN.Device.IOS.Protocols
         }
 
         /// <summary>
+        /// The device's modification time of a path (st_mtime, nanoseconds since 1970) as local
+        /// time; default(DateTime) when the path cannot be read.
+        /// </summary>
+        public DateTime GetFileModifyTime(string path)
+        {
+            NSDictionary info;
+            long nanoseconds;
+            if (GetFileInfoInternal(path, out info) == AppleMobileDevice.AFCErrorCode.Success
+                && long.TryParse(info.TryGetValue("st_mtime", string.Empty), System.Globalization.NumberStyles.Integer, System.Globalization.CultureInfo.InvariantCulture, out nanoseconds))
+            {
+                return DateTimeUtils.DateTimeFrom1970(nanoseconds / 1000000000.0);
+            }
+            return default(DateTime);
+        }
+
+        /// <summary>
         /// Sets the device's modification time of a path (AFC keeps no settable creation time).
         /// </summary>
         public bool SetFileModifyTime(string path, DateTime time)

@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using ZALRELIN.Serialization;
 
 namespace ZALRELIN.Device.IOS.Protocols
@@ -145,6 +146,29 @@ namespace ZALRELIN.Device.IOS.Protocols
         public string PhoneNumber
         {
             get { return GetValue(string.Empty, "PhoneNumber") as string; }
+        }
+
+        /// <summary>
+        /// The screen in pixels as the device reports it (ScreenWidth and ScreenHeight of
+        /// com.apple.mobile.iTunes); Size.Empty when it reports none.
+        /// </summary>
+        public Size ScreenSize
+        {
+            get
+            {
+                using (Session session = device.NewSession)
+                {
+                    if (session.Started)
+                    {
+                        NSDictionary dict = session.GetDictValue("com.apple.mobile.iTunes");
+                        if (dict != null)
+                        {
+                            return new Size(dict.TryGetValue("ScreenWidth", 0), dict.TryGetValue("ScreenHeight", 0));
+                        }
+                    }
+                }
+                return Size.Empty;
+            }
         }
 
         private bool GetBool(string domain, string key)

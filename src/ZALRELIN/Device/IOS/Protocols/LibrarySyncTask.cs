@@ -25,6 +25,10 @@ namespace ZALRELIN.Device.IOS.Protocols {
             : base(device, tasks, AirSyncDataClass.Media, completed, userState) {
         }
 
+        public LibrarySyncTask(AMDevice device, IList<TransactionTask> tasks)
+            : this(device, tasks, null, null) {
+        }
+
         protected override bool OnWork(object workUserState) {
             bool result = false;
             // Seven progress steps span this method and both DoSync passes.

@@ -27,6 +27,14 @@ namespace ZALRELIN.Device.IOS.Protocols {
             ItemClassName = "track";
         }
 
+        public LibraryUploadTask(string sourcePath, string destPath)
+            : this(sourcePath, destPath, null, null) {
+        }
+
+        public LibraryUploadTask(string sourcePath, string destPath, SyncCompletedHandler completed)
+            : this(sourcePath, destPath, completed, null) {
+        }
+
         public LibraryUploadTask(Stream sourceStream, bool ownedStream, string destPath, SyncCompletedHandler completed, object userState)
             : base(IOSUtils.GenerateRandomLongId(), null, null, completed, userState, null, SyncItemAction.AddOrModify) {
             this.sourceStream = sourceStream;

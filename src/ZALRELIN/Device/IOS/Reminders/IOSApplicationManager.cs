@@ -474,7 +474,7 @@ namespace ZALRELIN.Device.IOS.Reminders
 
             var sourceFilesDir = new MutableDirectoryInfo(PathUtils.Combine(BaseConfig.Instance.WorkingDirectory.DefaultIOSRestoreFolder, baseDevice.UDID));
             var backupFilesDir = new MutableDirectoryInfo(backupMobileSyncfilepath);
-            Protocols.RemindersMbdbBuildTask createMbdb = new Protocols.RemindersMbdbBuildTask(iosdev, backupFilesDir, sourceFilesDir);
+            Protocols.RemindersMbdbBuildTask createMbdb = new Protocols.RemindersMbdbBuildTask(iosdev, backupFilesDir, sourceFilesDir, null, null);
             if (ExecuteTask(createMbdb))
             {
                 // In restore mode, building the manifest counts as success and no restore task is
