@@ -312,7 +312,13 @@ namespace ZALRELIN.Device.Recovery
         internal static List<Row> ReadLiveRows(SQLiteConnection connection, string table, List<Column> columns)
         {
             List<Row> rows = new List<Row>();
-            using (SQLiteCommand command = new SQLiteCommand("select rowid, * from [" + table + "]", connection))
+            // "+[column]" is the stored value without the column's declared type, so that a
+            // TIMESTAMP column holding Core Data seconds is not parsed as a date by the reader.
+            StringBuilder select = new StringBuilder("select rowid");
+            foreach (Column column in columns)
+                select.Append(", +[").Append(column.Name).Append("]");
+            select.Append(" from [").Append(table).Append("]");
+            using (SQLiteCommand command = new SQLiteCommand(select.ToString(), connection))
             using (SQLiteDataReader reader = command.ExecuteReader())
             {
                 while (reader.Read())

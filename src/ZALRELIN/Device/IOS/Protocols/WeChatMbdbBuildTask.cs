@@ -46,7 +46,7 @@ namespace ZALRELIN.Device.IOS.Protocols
                 domain = "AppDomainGroup-group.com.tencent.xin";
 
             // Directories get only a directory record, and no local file is opened.
-            if (record.filetype == MbdbFileType.Directory)
+            if (record.filetype == MbdbFileType.Folder)
             {
                 AddDirRecord(domain, record.devpath, null, MbdbProtectionClass.Unspecified, 0x41ED);
                 return;
