@@ -41,5 +41,31 @@ namespace System
                 return value;
             return value.Substring(0, value.Length - suffix.Length);
         }
+
+        /// <summary>
+        /// The text less <paramref name="prefix"/> at its start ("/var/mobile/Media/a.png" and
+        /// "/var/mobile/" give "Media/a.png"); the text itself when it does not start with it.
+        /// </summary>
+        public static string RemoveStart(this string value, string prefix)
+        {
+            if (value == null || string.IsNullOrEmpty(prefix) || !value.StartsWith(prefix, StringComparison.Ordinal))
+                return value;
+            return value.Substring(prefix.Length);
+        }
+
+        /// <summary>
+        /// True when the text holds no U+FFFD, the character a decoder puts for bytes it could
+        /// not read (a tag written in another code page); null and empty text pass.
+        /// </summary>
+        public static bool CheckReplacementChar(this string value)
+        {
+            return value == null || value.IndexOf('\uFFFD') < 0;
+        }
+
+        /// <summary>The outcome as a word for logs: "Successful" or "Failed".</summary>
+        public static string ToStatusString(this bool success)
+        {
+            return success ? "Successful" : "Failed";
+        }
     }
 }

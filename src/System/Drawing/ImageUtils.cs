@@ -54,5 +54,15 @@ namespace System.Drawing
             int h = (int)Math.Round(imageSize.Height * scale);
             return new Rectangle(target.X + (target.Width - w) / 2, target.Y + (target.Height - h) / 2, w, h);
         }
+
+        /// <summary>The image encoded in the format (e.g. ImageFormat.Jpeg).</summary>
+        public static byte[] GetImageData(this Image image, ImageFormat format)
+        {
+            using (IO.MemoryStream stream = new IO.MemoryStream())
+            {
+                image.Save(stream, format);
+                return stream.ToArray();
+            }
+        }
     }
 }

@@ -42,8 +42,8 @@ namespace ZALRELIN.Device.Base
 
         /// <summary>
         /// Which account a Reminders app store belongs to: Cloud when its objects carry CloudKit
-        /// server records (they were synced with iCloud), Local otherwise. Unknown for a file that is no
-        /// such store (Calendar.sqlitedb, or a file that is not a database at all).
+        /// server records (they were synced with iCloud), Local otherwise. Unknown for a file that
+        /// is no such store (Calendar.sqlitedb, or a file that is not a database at all).
         /// </summary>
         public ReminderDBType GetReminderDBType()
         {

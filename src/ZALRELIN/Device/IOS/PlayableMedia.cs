@@ -159,6 +159,16 @@ namespace ZALRELIN.Device.IOS
         public string FileName
         {
             get { return this.Record.FileName; }
+            set { this.Record.FileName = value; }
+        }
+
+        /// <summary>
+        /// Extension of the media file, without its dot.
+        /// </summary>
+        public string Extension
+        {
+            get { return this.Record.Extension; }
+            set { this.Record.Extension = value; }
         }
 
         /// <summary>
@@ -167,6 +177,7 @@ namespace ZALRELIN.Device.IOS
         public string Path
         {
             get { return this.Record.Path; }
+            set { this.Record.Path = value; }
         }
 
         public DateTime AddedTime

@@ -162,7 +162,7 @@ namespace ZALRELIN.Device.IOS.Medias
         }
         catch (Exception ex)
         {
-          Common.Loger.Write(ex);
+          ZALRELIN.Common.Loger.Write(ex);
         }
       }
     }

@@ -10,6 +10,7 @@ namespace ZALRELIN.Device.IOS.Medias
   using ZALRELIN.Device;
   using ZALRELIN.Device.IOS.Protocols;
   using ZALRELIN.Serialization;
+  using Syromex.Multimedia.MetaTags;
   using Marshal = System.Runtime.InteropServices.Marshal;
 
   /// <summary>

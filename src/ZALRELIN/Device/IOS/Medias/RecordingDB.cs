@@ -157,7 +157,7 @@ namespace ZALRELIN.Device.IOS.Medias
                         }
                         item.Path = UnixPath.Combine(DB_DIR, item.FileName);
                         item.Extension = UnixPath.GetExtensionWithoutDot(item.FileName);
-                        item.MimeType = Common.MimeTypes.MimeTypeByExtension(item.Extension);
+                        item.MimeType = ZALRELIN.Common.MimeTypes.MimeTypeByExtension(item.Extension);
                         item.Duration = r.Duration;
                         item.MediaType = ZALRELIN.Device.MediaType.MtRecording;
                         item.Category = ZALRELIN.Device.MediaCategoryType.MctMusic;

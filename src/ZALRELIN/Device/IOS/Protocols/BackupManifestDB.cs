@@ -58,11 +58,6 @@ namespace ZALRELIN.Device.IOS.Protocols
                     }
                 }
             }
-            else if (File.Exists(mbdb))
-            {
-                long totalSize;
-                records.AddRange(MbdbFile.ReadMBDB(backupFolder.FullName, out totalSize));
-            }
             return new BackupManifestDB(records);
         }
 

@@ -197,6 +197,15 @@ namespace ZALRELIN.Device.IOS.Protocols
 
         public MobileSyncTask(SyncCompletedHandler completed, object userState) : base(completed, userState) { }
 
+        /// <summary>
+        /// A task run on its own talks to the device through a sync service of its own; a manager's
+        /// commit replaces it with the service of its open session.
+        /// </summary>
+        public MobileSyncTask(AMDevice device, SyncCompletedHandler completed, object userState) : base(completed, userState)
+        {
+            syncService = new MobileSyncService(device);
+        }
+
         public MobileSyncService SyncService
         {
             get { return syncService; }

@@ -624,7 +624,7 @@ namespace ZALRELIN.Device
             }
         }
 
-        public T[] GetCommitingTasks<T>() where T : class, IAsyncTask
+        public ICollection<T> GetCommitingTasks<T>() where T : class, IAsyncTask
         {
             List<T> tasks = new List<T>();
             object[] o = commitingTasks;
@@ -635,7 +635,7 @@ namespace ZALRELIN.Device
                     GetChildTasks<T>(t.task, tasks);
                 }
             }
-            return tasks.ToArray();
+            return tasks;
         }
 
         /// <summary>

@@ -53,7 +53,7 @@ namespace ZALRELIN.Device.IOS.Reminders
                     string localManifestPath = PathUtils.Combine(Configuration.BaseConfig.Instance.WorkingDirectory.DefaultIOSBackupFolder, this.owner.Device.BaseDevice.UDID, "Manifest.db");
                     if (File.Exists(localManifestPath))
                     {
-                        using (var manifest = new Common.Data.SqliteHelper(localManifestPath))
+                        using (var manifest = new ZALRELIN.Common.Data.SqliteHelper(localManifestPath))
                         {
                             // Only rows with flags = 1 under the reminders store folder are taken,
                             // minus one excluded file ID. ORDER BY relativePath makes the scan
@@ -116,7 +116,7 @@ namespace ZALRELIN.Device.IOS.Reminders
                     string localManifestPath = PathUtils.Combine(Configuration.BaseConfig.Instance.WorkingDirectory.DefaultIOSBackupFolder, this.owner.Device.BaseDevice.UDID, "Manifest.db");
                     if (File.Exists(localManifestPath))
                     {
-                        using (var manifest = new Common.Data.SqliteHelper(localManifestPath))
+                        using (var manifest = new ZALRELIN.Common.Data.SqliteHelper(localManifestPath))
                         {
                             var items = manifest.ExecuteStringList("select fileID from Files where flags = 1 and fileID != 'cd0f54a864abf424e47de7b8910e9bdf44dfc6ea' and relativePath like '%Library/Reminders/Container_v1/Stores%' ORDER BY relativePath");
                             if (items != null && items.Count > 0)
@@ -368,7 +368,7 @@ namespace ZALRELIN.Device.IOS.Reminders
             bool result = false;
             string dbPath = PathUtils.Combine(PathUtils.Combine(PathUtils.Combine(IOSConfig.LocalTempPath, owner.Device.BaseDevice.UDID, "UserDatabases"), "Calendar"), "Calendar.sqlitedb");
 
-            using (Common.FileBackupHelper backHelper = new Common.FileBackupHelper(dbPath))
+            using (ZALRELIN.Common.FileBackupHelper backHelper = new ZALRELIN.Common.FileBackupHelper(dbPath))
             {
                 bool backOK = backHelper.Backup();
                 try
