@@ -1037,6 +1037,22 @@ namespace ZALRELIN.Device
         }
 
         /// <summary>
+        /// Reports that the named step begins, with the step's own state.
+        /// </summary>
+        public void OnStepChanging(string stepName, object stepState)
+        {
+            SetProgress(progress, stepName, true);
+        }
+
+        /// <summary>
+        /// Reports that the named step ended, with the step's own state.
+        /// </summary>
+        public void OnStepChanged(string stepName, object stepState)
+        {
+            OnStepChanged(stepName, stepState, TaskCompletedStatus.Success);
+        }
+
+        /// <summary>
         /// Reports that the named step begins; returns false when the task has been cancelled, so
         /// the step should not run. No state is handed back for the step.
         /// </summary>
