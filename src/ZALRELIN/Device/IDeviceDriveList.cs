@@ -5,7 +5,7 @@ namespace ZALRELIN.Device
     /// <summary>
     /// The mounted drives of the device.
     /// </summary>
-    public interface IDeviceDriveList : IList<IDeviceDriveInfo>
+    public interface IDeviceDriveList : IList<IDeviceDriveInfo>, IMobileReadSync
     {
     }
 }

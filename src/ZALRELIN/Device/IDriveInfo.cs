@@ -6,5 +6,11 @@ namespace ZALRELIN.Device
     public interface IDriveInfo
     {
         IDirectoryInfo RootDirectory { get; }
+
+        string Name { get; }
+
+        long TotalSize { get; }
+
+        long AvailableFreeSpace { get; }
     }
 }
