@@ -692,3 +692,15 @@ EXPORT int USBMuxConnectByPort(int connection_id, int port_network_order, intptr
     pthread_mutex_unlock(&md_lock);
     return 0;
 }
+
+/* The vendor library's GetSystemMetrics (Windows' call, ContactName asks it for SM_DBCSENABLED = 42 to
+ * put the family name first): the stand-in reports a double-byte system when the locale (LC_ALL,
+ * else LANG) is Chinese, Japanese or Korean; every other metric is 0. */
+EXPORT int GetSystemMetrics(int which)
+{
+    if (which != 42) return 0;
+    const char *locale = getenv("LC_ALL");
+    if (locale == NULL || *locale == '\0') locale = getenv("LANG");
+    if (locale == NULL) return 0;
+    return strncmp(locale, "zh", 2) == 0 || strncmp(locale, "ja", 2) == 0 || strncmp(locale, "ko", 2) == 0;
+}

@@ -1,18 +1,15 @@
 namespace ZALRELIN.Device
 {
     /// <summary>
-    /// What a media folder (album, playlist, notes folder) is on the device.
+    /// What a media folder (album, playlist, notes folder) is on the device. The photo library names
+    /// its two main folders in several ways: the camera roll is Camera, CameraRoll, Camerals and
+    /// Card; the photo library of the photos synced from the computer is PhotoLibrary, Normal, User
+    /// and Regular.
     /// </summary>
     public enum MediaFolderCategory
     {
         None = 0,
-        Normal,
-        Regular,
-        User,
         Camera,
-        CameraRoll,
-        Camerals,
-        Card,
         PhotoLibrary,
         PhotoAlbum,
         PhotoStream,
@@ -25,5 +22,11 @@ namespace ZALRELIN.Device
         Podcasts,
         LocalMedia,
         LocalNotesFolder,
+        CameraRoll = Camera,
+        Camerals = Camera,
+        Card = Camera,
+        Normal = PhotoLibrary,
+        User = PhotoLibrary,
+        Regular = PhotoLibrary,
     }
 }

@@ -5,7 +5,9 @@ namespace ZALRELIN.Device
     /// <summary>
     /// Kind of a media item or attachment, one bit a kind so that a manager can name the kinds it
     /// takes as a set (for example Audio | Video). Unknown is no kind at all. Doc, Ebook, EFile and
-    /// Other are kinds of Document: each carries the Document bit too.
+    /// Other are kinds of Document: each carries the Document bit too. The photo library names the
+    /// same kinds by its own names: ImageCam is Photo, VideoCam is Video (read from the device),
+    /// UserPhoto is Image (added from the computer).
     /// </summary>
     [Flags]
     public enum MediaType
@@ -18,9 +20,12 @@ namespace ZALRELIN.Device
         Image = 0x4,
         Photo = 0x8,
         Picture = 0x10,
-        ImageCam = 0x20,
-        VideoCam = 0x40,
-        UserPhoto = 0x80,
+        /// <summary>A photo of the device's photo library (as the photo database gives it).</summary>
+        ImageCam = Photo,
+        /// <summary>A video of the device's photo library (as the photo database gives it).</summary>
+        VideoCam = Video,
+        /// <summary>A picture the user adds from the computer (the photo upload makes its thumbnails).</summary>
+        UserPhoto = Image,
         UserAlbumPhoto = 0x100,
         Music = 0x200,
         HomeVideo = 0x400,

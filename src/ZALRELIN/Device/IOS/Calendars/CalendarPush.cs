@@ -4,7 +4,6 @@ using System.Globalization;
 using ST = System.Threading;
 
 using ZALRELIN.Device.IOS.Contacts;
-using ZALRELIN.Data;
 using ZALRELIN.Device.Base;
 using ZALRELIN.Common;
 

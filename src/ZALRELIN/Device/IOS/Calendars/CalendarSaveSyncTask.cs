@@ -7,7 +7,6 @@ using System.Globalization;
 using ZALRELIN.Device.IOS.Protocols;
 using ZALRELIN.Device.Base;
 using ZALRELIN.Device.IOS.Contacts;
-using ZALRELIN.Data;
 using ZALRELIN.Serialization;
 using ZALRELIN.Common;
 

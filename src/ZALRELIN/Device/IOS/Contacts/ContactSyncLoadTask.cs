@@ -35,7 +35,9 @@ namespace ZALRELIN.Device.IOS.Contacts
             this.StepCount = 9;
             bool result = true;
             MobileSyncService syncService = this.SyncService;
-            if (syncService != null)
+            // Run on its own, the task starts its own service (Start does nothing when the commit's
+            // started service was handed over).
+            if (syncService != null && syncService.Start())
             {
                 using (MobileSyncSession session = syncService.NewContactsSession)
                 {

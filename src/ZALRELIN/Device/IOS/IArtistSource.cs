@@ -1,8 +1,0 @@
-namespace ZALRELIN.Device.IOS
-{
-    /// <summary>A library that offers its tracks grouped by artist.</summary>
-    internal interface IArtistSource
-    {
-        IGroupFolder Artists { get; }
-    }
-}

@@ -1,9 +1,0 @@
-namespace ZALRELIN.Device.IOS
-{
-    /// <summary>
-    /// One media category a library offers (audio, video, podcasts, ...).
-    /// </summary>
-    internal abstract class MediaLibraryGroup
-    {
-    }
-}

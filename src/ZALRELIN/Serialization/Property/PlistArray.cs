@@ -1,9 +1,0 @@
-namespace ZALRELIN.Serialization.Property
-{
-    /// <summary>
-    /// A plist array built for PlistWriter; it is an NSArray.
-    /// </summary>
-    public class PlistArray : NSArray
-    {
-    }
-}

@@ -1,0 +1,106 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using ZALRELIN.Device;
+using ZALRELIN.Device.IOS;
+
+namespace ZALRELIN.Device.IOS.Tests
+{
+    /// <summary>
+    /// A sample device folder made by stubs/make-sample-device, served by the device stand-in, and the
+    /// device the program's own start (DeviceListenerUtils) hands out for it. Dispose unplugs it and
+    /// stops the listener.
+    /// </summary>
+    public sealed class StandInDevice : IDisposable
+    {
+        private readonly ManualResetEvent connected = new ManualResetEvent(false);
+        private readonly ManualResetEvent disconnected = new ManualResetEvent(false);
+
+        public StandInDevice()
+        {
+            Folder = Path.Combine(Path.GetTempPath(), "standin-" + Guid.NewGuid().ToString("N"));
+            Run(Path.Combine(RepositoryRoot, "stubs", "make-sample-device"), Folder);
+            Environment.SetEnvironmentVariable("IOS_STANDIN_DEVICE", Folder);
+            DeviceListenerUtils.DeviceConnect += OnDeviceConnect;
+            if (!DeviceListenerUtils.Start() || !connected.WaitOne(TimeSpan.FromSeconds(60)))
+            {
+                Dispose();
+                throw new InvalidOperationException("The stand-in device did not connect.");
+            }
+        }
+
+        public string Folder { get; private set; }
+
+        public IMobileDevice Device { get; private set; }
+
+        /// <summary>
+        /// The device's file system root (the folder the stand-in serves as the phone's "/").
+        /// </summary>
+        public string Root
+        {
+            get { return Path.Combine(Folder, "fs"); }
+        }
+
+        public static string RepositoryRoot
+        {
+            get
+            {
+                string dir = Environment.GetEnvironmentVariable("ZALRELIN_REPO") ?? AppDomain.CurrentDomain.BaseDirectory;
+                while (dir != null && !Directory.Exists(Path.Combine(dir, "stubs")))
+                {
+                    dir = Path.GetDirectoryName(dir);
+                }
+                return dir;
+            }
+        }
+
+        /// <summary>
+        /// Unplugs the device and waits until the caller hears Disconnect.
+        /// </summary>
+        public bool Unplug()
+        {
+            File.WriteAllText(Path.Combine(Folder, ".unplug"), string.Empty);
+            return disconnected.WaitOne(TimeSpan.FromSeconds(30));
+        }
+
+        public void Dispose()
+        {
+            DeviceListenerUtils.DeviceConnect -= OnDeviceConnect;
+            DeviceListenerUtils.Stop();
+            try
+            {
+                Directory.Delete(Folder, true);
+            }
+            catch (IOException)
+            {
+            }
+        }
+
+        private void OnDeviceConnect(object sender, DeviceConnectEventArgs e)
+        {
+            if (e.Action == DeviceConnectAction.Connection)
+            {
+                Device = e.Device;
+                connected.Set();
+            }
+            else if (e.Device == Device)
+            {
+                disconnected.Set();
+            }
+        }
+
+        private static void Run(string file, string args)
+        {
+            using (Process p = Process.Start(new ProcessStartInfo(file, args) { UseShellExecute = false, RedirectStandardOutput = true }))
+            {
+                p.StandardOutput.ReadToEnd();
+                p.WaitForExit();
+                if (p.ExitCode != 0)
+                {
+                    throw new InvalidOperationException(file + " failed");
+                }
+            }
+        }
+    }
+}
