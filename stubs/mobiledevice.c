@@ -645,15 +645,18 @@ EXPORT int AMDeviceSecureStartService(void *p, const void *name, CFTypeRef optio
     return start_service(d, text(name), options, out);
 }
 
-/* The out handle is the service connection, as with the secure start, so that
- * AMDServiceConnectionGetSocket serves both. */
-EXPORT int AMDeviceStartService(void *p, const void *name, service_conn **out, void *unknown)
+/* The older start: the out handle is the connected socket itself (Session.StartService reads it
+ * as one); AMDServiceConnectionGetSocket and AFCConnectionOpen take that descriptor too. */
+EXPORT int AMDeviceStartService(void *p, const void *name, intptr_t *out, void *unknown)
 {
     (void)unknown;
     am_device *d = device(p);
     if (d == NULL || out == NULL) return kAMDInvalidArgumentError;
-    *out = NULL;
-    return start_service(d, text(name), NULL, out);
+    *out = 0;
+    service_conn *s = NULL;
+    int rc = start_service(d, text(name), NULL, &s);
+    if (rc == 0) *out = s->fd;
+    return rc;
 }
 
 EXPORT intptr_t AMDServiceConnectionGetSocket(const void *handle)

@@ -200,7 +200,10 @@ namespace ZALRELIN.Serialization
 
         static string KeyOf(MemberInfo member)
         {
-            var element = (XmlElementAttribute)Attribute.GetCustomAttribute(member, typeof(XmlElementAttribute), true);
+            // Mono finds a base class property's attribute twice through Attribute.GetCustomAttribute
+            // (ambiguous match): the member's own list is read instead.
+            object[] elements = member.GetCustomAttributes(typeof(XmlElementAttribute), true);
+            var element = elements.Length > 0 ? (XmlElementAttribute)elements[0] : null;
             if (element != null && !string.IsNullOrEmpty(element.ElementName))
             {
                 return element.ElementName;

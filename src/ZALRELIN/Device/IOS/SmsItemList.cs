@@ -105,6 +105,17 @@ namespace ZALRELIN.Device.IOS
             }
         }
 
+        /// <summary>
+        /// The manager of the messages; the manager-wide list has it without an owning thread.
+        /// </summary>
+        public SMSManager Manager
+        {
+            get
+            {
+                return this.smsManager;
+            }
+        }
+
         public bool LoadAllMsg
         {
             get

@@ -179,12 +179,7 @@ namespace ZALRELIN.Device.IOS.Calendars
         /// </summary>
         private void OnLoadCalendar(object sender, SyncCompletedEventArgs e)
         {
-            try { OnLoadCalendar2(sender, e); } catch (Exception ex) { Console.WriteLine("DBG2 " + ex); throw; }
-        }
-        private void OnLoadCalendar2(object sender, SyncCompletedEventArgs e)
-        {
             NSPropertyList plist = (NSPropertyList)e.SyncResult;
-            Console.WriteLine("DBG OnLoadCalendar " + e.Result + " " + (plist == null ? "null" : plist.ContectType.ToString()) + " " + e.Error);
             if (e.Result == SyncResult.OK && plist != null && plist.ContectType == NSDataType.Array)
             {
                 ArrayList array = plist.ContentArray;
@@ -197,8 +192,6 @@ namespace ZALRELIN.Device.IOS.Calendars
                         foreach (KeyValuePair<string, object> item in dict)
                         {
                             RecordEntity.EntityType itemType = RecordEntity.GetEntityType(item);
-                            Console.WriteLine("DBG item " + item.Key + " " + itemType);
-                            try {
                             switch (itemType)
                             {
                                 case RecordEntity.EntityType.Calendar:
@@ -230,7 +223,6 @@ namespace ZALRELIN.Device.IOS.Calendars
                                     break;
 
                             }
-                            } catch (Exception ex) { Console.WriteLine("DBG " + ex); throw; }
 
                         }
                     }

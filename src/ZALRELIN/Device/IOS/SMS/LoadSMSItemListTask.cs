@@ -25,11 +25,13 @@ namespace ZALRELIN.Device.IOS.SMS {
 
             owner.ListClear();
 
-            IOSDevice device = owner.Owner.Owner.Device;
+            IOSDevice device = owner.Manager.Device;
 
             AMDevice baseDevice = device.BaseDevice;
 
-            SmsThread ownerThread = owner.Owner;
+            // The manager-wide list has no thread; its messages hang off one of their own (not in
+            // Threads), which gives them the manager.
+            SmsThread ownerThread = owner.Owner ?? new SmsThread(owner.Manager);
             ContactManager contactMgr = device.ContactManager;
             isSuccess = contactMgr.EnsureLoadNoBackupMode(this, SyncLoadKind.Normal, 0.9);
             if (isSuccess) {

@@ -24,8 +24,12 @@ namespace ZALRELIN.Device.IOS.Whatsapp
         private readonly string dbPath;
         private readonly IIOSBackupStorage storage;
         private readonly string mediaRootPath;
+        /// <summary>ZSESSIONTYPE of a group chat.</summary>
+        private const int GroupSession = 1;
+
         private readonly bool readOnly = true;
         private SQLiteConnection connection;
+        private bool? hasGroupMembers;
 
         /// <summary>
         /// Database of a backup; media files are looked up in the same backup.
@@ -105,6 +109,19 @@ namespace ZALRELIN.Device.IOS.Whatsapp
             }
         }
 
+        /// <summary>Whether the database has the group member table (older stores lack it).</summary>
+        private bool HasGroupMembers
+        {
+            get
+            {
+                if (!hasGroupMembers.HasValue)
+                {
+                    hasGroupMembers = Scalar("SELECT COUNT(*) FROM sqlite_master WHERE type = 'table' AND name = 'ZWAGROUPMEMBER'") > 0;
+                }
+                return hasGroupMembers.Value;
+            }
+        }
+
         public int GetChatCount()
         {
             return (int)Scalar("SELECT COUNT(*) FROM ZWACHATSESSION");
@@ -121,11 +138,16 @@ namespace ZALRELIN.Device.IOS.Whatsapp
             return Scalar("SELECT SUM(ZFILESIZE) FROM ZWAMEDIAITEM");
         }
 
+        /// <summary>
+        /// The chat sessions, oldest first. A one-to-one chat has its partner's number; a group
+        /// (session type 1) the numbers of its members.
+        /// </summary>
         public IEnumerable<BaseWhatsappMsgThreadRecord> GetThreads()
         {
             List<BaseWhatsappMsgThreadRecord> result = new List<BaseWhatsappMsgThreadRecord>();
+            List<int> groups = new List<int>();
             using (SQLiteCommand command = Command(
-                "SELECT Z_PK, ZCONTACTJID, ZPARTNERNAME, ZLASTMESSAGEDATE, ZLASTMESSAGE, ZLASTMESSAGETEXT, ZCONTACTIDENTIFIER FROM ZWACHATSESSION ORDER BY ZLASTMESSAGEDATE"))
+                "SELECT Z_PK, ZCONTACTJID, ZPARTNERNAME, ZLASTMESSAGEDATE, ZLASTMESSAGE, ZLASTMESSAGETEXT, ZCONTACTIDENTIFIER, ZSESSIONTYPE FROM ZWACHATSESSION ORDER BY ZLASTMESSAGEDATE"))
             using (SQLiteDataReader reader = command.ExecuteReader())
             {
                 while (reader.Read())
@@ -138,8 +160,26 @@ namespace ZALRELIN.Device.IOS.Whatsapp
                     record.lastmsgid = GetInt(reader, 4);
                     record.snippet = GetString(reader, 5);
                     record.contactuid = GetString(reader, 6);
-                    record.numberInfos.Add(new string[] { JidToNumber(record.contactwhatsappid) });
+                    if (GetInt(reader, 7) == GroupSession && HasGroupMembers)
+                    {
+                        groups.Add(result.Count);
+                    }
+                    else
+                    {
+                        record.numberInfos.Add(new string[] { JidToNumber(record.contactwhatsappid) });
+                    }
                     result.Add(record);
+                }
+            }
+            foreach (int index in groups)
+            {
+                using (SQLiteCommand command = Command("SELECT ZMEMBERJID FROM ZWAGROUPMEMBER WHERE ZCHATSESSION = @p0 ORDER BY Z_PK", result[index].id))
+                using (SQLiteDataReader reader = command.ExecuteReader())
+                {
+                    while (reader.Read())
+                    {
+                        result[index].numberInfos.Add(new string[] { JidToNumber(GetString(reader, 0)) });
+                    }
                 }
             }
             return result;
@@ -148,8 +188,14 @@ namespace ZALRELIN.Device.IOS.Whatsapp
         public IEnumerable<BaseWhatsappMessageRecord> GetItems(WhatsappThread thread)
         {
             List<BaseWhatsappMessageRecord> result = new List<BaseWhatsappMessageRecord>();
+            // In a group the sender of a received message is its group member (ZFROMJID is the
+            // group's jid).
+            string sender = HasGroupMembers
+                ? "(SELECT ZMEMBERJID FROM ZWAGROUPMEMBER g WHERE g.Z_PK = m.ZGROUPMEMBER)"
+                : "NULL";
             using (SQLiteCommand command = Command(
-                "SELECT Z_PK, ZISFROMME, ZFROMJID, ZTOJID, ZTEXT, ZMESSAGEDATE, ZMESSAGETYPE, ZPUSHNAME FROM ZWAMESSAGE WHERE ZCHATSESSION = @p0 ORDER BY ZMESSAGEDATE",
+                "SELECT m.Z_PK, m.ZISFROMME, m.ZFROMJID, m.ZTOJID, m.ZTEXT, m.ZMESSAGEDATE, m.ZMESSAGETYPE, m.ZPUSHNAME, " + sender +
+                " FROM ZWAMESSAGE m WHERE m.ZCHATSESSION = @p0 ORDER BY m.ZMESSAGEDATE",
                 thread.Id))
             using (SQLiteDataReader reader = command.ExecuteReader())
             {
@@ -158,7 +204,7 @@ namespace ZALRELIN.Device.IOS.Whatsapp
                     BaseWhatsappMessageRecord record = new BaseWhatsappMessageRecord();
                     record.id = GetInt(reader, 0);
                     bool fromMe = GetInt(reader, 1) != 0;
-                    string fromJid = GetString(reader, 2);
+                    string fromJid = reader.IsDBNull(8) ? GetString(reader, 2) : GetString(reader, 8);
                     string toJid = GetString(reader, 3);
                     record.number = fromMe ? string.Empty : JidToNumber(fromJid);
                     record.toNumber = fromMe ? JidToNumber(toJid) : string.Empty;

@@ -1,0 +1,29 @@
+-- device path: /var/mobile/Containers/Shared/AppGroup/2B3C4D5E-0003-4A5B-8C6D-7E8F9A0B1C03/cores/private/kc7d2e9f4a1b/kik.sqlite
+-- Stand-in for the iPhone (there is no device here): Kik's message store (Core Data) of the account
+-- standin_kik (key kc7d2e9f4a1b in group.com.kik.chat.plist) in the app group group.com.kik.chat of
+-- com.kik.chat (AppDomainGroup-group.com.kik.chat in a backup), as Kik/KikDB reads and writes it: one
+-- ZKIKCHAT per partner (ZKIKUSER), messages tied to the partner by ZUSER (ZTYPE 1 received, 2 sent),
+-- attachments whose ZCONTENT names their file under attachments/ beside the database. Times are
+-- seconds since 2001-01-01 UTC.
+CREATE TABLE Z_PRIMARYKEY (Z_ENT INTEGER PRIMARY KEY, Z_NAME VARCHAR, Z_SUPER INTEGER, Z_MAX INTEGER);
+CREATE TABLE ZKIKUSER (Z_PK INTEGER PRIMARY KEY, Z_ENT INTEGER, Z_OPT INTEGER, ZFLAGS INTEGER, ZDISPLAYNAME VARCHAR,
+    ZUSERNAME VARCHAR, ZJID VARCHAR);
+CREATE TABLE ZKIKCHAT (Z_PK INTEGER PRIMARY KEY, Z_ENT INTEGER, Z_OPT INTEGER, ZFLAGS INTEGER, ZUSER INTEGER,
+    ZLASTMESSAGE INTEGER, ZDATEUPDATED TIMESTAMP);
+CREATE TABLE ZKIKMESSAGE (Z_PK INTEGER PRIMARY KEY, Z_ENT INTEGER, Z_OPT INTEGER, ZSTATE INTEGER, ZTYPE INTEGER,
+    ZUSER INTEGER, ZTIMESTAMP TIMESTAMP, ZBODY VARCHAR, ZUID VARCHAR);
+CREATE TABLE ZKIKATTACHMENT (Z_PK INTEGER PRIMARY KEY, Z_ENT INTEGER, Z_OPT INTEGER, ZTYPE INTEGER, ZMESSAGE INTEGER,
+    ZCONTENT VARCHAR);
+INSERT INTO Z_PRIMARYKEY VALUES (1, 'KikAttachment', 0, 1);
+INSERT INTO Z_PRIMARYKEY VALUES (2, 'KikChat', 0, 2);
+INSERT INTO Z_PRIMARYKEY VALUES (3, 'KikMessage', 0, 4);
+INSERT INTO Z_PRIMARYKEY VALUES (4, 'KikUser', 0, 2);
+INSERT INTO ZKIKUSER VALUES (1, 4, 1, 0, 'Ada K', 'ada_kik', 'ada_kik@talk.kik.com');
+INSERT INTO ZKIKUSER VALUES (2, 4, 1, 0, 'Grace', 'grace_kik', 'grace_kik@talk.kik.com');
+INSERT INTO ZKIKCHAT VALUES (1, 2, 1, 0, 1, 3, 568000200);
+INSERT INTO ZKIKCHAT VALUES (2, 2, 1, 0, 2, 4, 568100000);
+INSERT INTO ZKIKMESSAGE VALUES (1, 3, 1, 0, 1, 1, 568000000, 'Hey Kim', 'a1f0c2d4-0001-4b6c-8d9e-0f1a2b3c4d01');
+INSERT INTO ZKIKMESSAGE VALUES (2, 3, 1, 0, 2, 1, 568000100, 'Look at this', 'a1f0c2d4-0002-4b6c-8d9e-0f1a2b3c4d02');
+INSERT INTO ZKIKMESSAGE VALUES (3, 3, 1, 0, 1, 1, 568000200, 'Cool', 'a1f0c2d4-0003-4b6c-8d9e-0f1a2b3c4d03');
+INSERT INTO ZKIKMESSAGE VALUES (4, 3, 1, 0, 2, 2, 568100000, 'Hi Grace', 'a1f0c2d4-0004-4b6c-8d9e-0f1a2b3c4d04');
+INSERT INTO ZKIKATTACHMENT VALUES (1, 1, 1, 0, 2, '5d3c9a7e-1b2f-4c8d-9e0a-6f7b8c9d0e1f');
