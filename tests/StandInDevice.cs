@@ -17,10 +17,47 @@ namespace ZALRELIN.Device.IOS.Tests
         private readonly ManualResetEvent connected = new ManualResetEvent(false);
         private readonly ManualResetEvent disconnected = new ManualResetEvent(false);
 
+        /// <summary>
+        /// Each test process keeps its backups and caches (ZALRELIN_APPDATA) in a folder of its own:
+        /// the sample devices share one UDID, so test runs side by side would otherwise pull into
+        /// the same backup folder.
+        /// </summary>
+        static StandInDevice()
+        {
+            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("ZALRELIN_APPDATA")))
+            {
+                string appData = Path.Combine(Path.GetTempPath(), "zalrelin-tests-" + Process.GetCurrentProcess().Id);
+                Environment.SetEnvironmentVariable("ZALRELIN_APPDATA", appData);
+                AppDomain.CurrentDomain.ProcessExit += delegate
+                {
+                    try
+                    {
+                        Directory.Delete(appData, true);
+                    }
+                    catch (IOException)
+                    {
+                    }
+                };
+            }
+        }
+
         public StandInDevice()
+            : this(null)
+        {
+        }
+
+        /// <summary>
+        /// A sample device that <paramref name="prepare"/> changes (it gets the folder) before the
+        /// device is plugged in. Not public: a class fixture may have one public constructor only.
+        /// </summary>
+        internal StandInDevice(Action<string> prepare)
         {
             Folder = Path.Combine(Path.GetTempPath(), "standin-" + Guid.NewGuid().ToString("N"));
             Run(Path.Combine(RepositoryRoot, "stubs", "make-sample-device"), Folder);
+            if (prepare != null)
+            {
+                prepare(Folder);
+            }
             Environment.SetEnvironmentVariable("IOS_STANDIN_DEVICE", Folder);
             DeviceListenerUtils.DeviceConnect += OnDeviceConnect;
             if (!DeviceListenerUtils.Start() || !connected.WaitOne(TimeSpan.FromSeconds(60)))

@@ -13,7 +13,9 @@ all when absent) is answered by "AssetMetrics" with the same "Session", counted 
   UserData     fs/var/mobile/Library less Logs (the phone's databases: contacts, messages, ...)
 Each entry holds _Count, _PhysicalSize and _PurgeableSize (0 here); the top level holds the totals.
 "Pong" (the host's answer to a ping) is taken silently; other commands are logged and not answered.
+A "RequestingSync" of the data class "Photo" is served by atc_photo.py (the photo sync).
 """
+import atc_photo
 import standin
 
 AUDIO = {".mp3", ".m4a", ".m4p", ".aac", ".wav", ".aif", ".aiff"}
@@ -69,5 +71,7 @@ def serve(ch):
             params = message.get("params") or {}
             ch.send_plist({"Command": "AssetMetrics", "params": measure(ch, params.get("Dataclasses")),
                            "Session": session})
+        elif command == "RequestingSync" and atc_photo.wants(message):
+            atc_photo.sync(ch, message)
         elif command != "Pong":
             standin.log(ch.name, "command not served by the stand-in: %r" % (command,))

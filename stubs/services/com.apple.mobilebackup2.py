@@ -14,13 +14,16 @@ The phone's files are the device folder's fs/ (the phone's root); backup domains
   AppDomainGroup-<id>   the app group container <id> of an app in apps.plist ("GroupContainers")
 (relative paths are taken from the domain's root, e.g. HomeDomain "Library/SMS/sms.db").
 
-Backup (iOS 10 layout): the device asks for the host's previous UDID/Manifest.db and UDID/Status.plist,
-asks for free space, uploads every file whose record is not in that manifest with the same size and
-time (as UDID/xx/fileid, xx = the first two characters of the SHA-1 of "domain-relativePath"), then
+Backup: the device asks for the host's previous UDID/Manifest.db and UDID/Status.plist, asks for free
+space, uploads every file whose record is not in that manifest with the same size and time (as
+UDID/xx/fileid, xx = the first two characters of the file id, the SHA-1 of "domain-relativePath"), then
 Manifest.db (Files, Properties), Manifest.plist and Status.plist, and removes the previous backup's
-files that are gone from the phone. Files are sent unencrypted even while a backup password is set.
-Restore: the device asks for UDID/Manifest.db, then for the files of its records, and writes each back
-to its domain's folder (folders are created; RestoreShouldReboot unplugs the device for a moment).
+files that are gone from the phone. Before iOS 10 (lockdown ProductVersion) the layout is the older
+one: the manifest is Manifest.mbdb and the files are UDID/fileid. Files are sent unencrypted even while
+a backup password is set.
+Restore: the device asks for the manifest (UDID/Manifest.db, or UDID/Manifest.mbdb before iOS 10), then
+for the files of its records, and writes each back to its domain's folder (folders are created;
+RestoreShouldReboot unplugs the device for a moment).
 ChangePassword: the backup password is kept in <device>/.backup_password and lockdown's
 com.apple.mobile.backup/WillEncrypt follows it. A wrong old password is refused with 207; adding one
 when one is set with 22; no password at all while one is set (a clear without the password) drops the
@@ -148,6 +151,8 @@ def process_result(ch, code, description=None):
 def status_response(ch):
     """The host's ["DLMessageStatusResponse", code, text, argument]."""
     answer = ch.recv_plist()
+    if isinstance(answer, list) and answer and answer[0] == "DLMessageDisconnect":
+        raise standin.Closed()  # the host stopped the backup (e.g. cancelled)
     if not (isinstance(answer, list) and answer and answer[0] == "DLMessageStatusResponse"):
         raise ValueError("expected a status response, got %r" % (answer,))
     return answer
@@ -272,7 +277,7 @@ def write_manifest_db(records):
 
 
 def read_manifest_db(data):
-    """{fileID: (domain, relativePath, flags, blob)} of a Manifest.db given as bytes."""
+    """{fileID: (domain, relativePath, flags, (size, mtime))} of a Manifest.db given as bytes."""
     with tempfile.NamedTemporaryFile(suffix=".db", delete=False) as tmp:
         tmp.write(data)
         path = tmp.name
@@ -280,11 +285,85 @@ def read_manifest_db(data):
         db = sqlite3.connect(path)
         rows = db.execute("SELECT fileID, domain, relativePath, flags, file FROM Files").fetchall()
         db.close()
-        return {r[0]: r[1:] for r in rows}
+        return {r[0]: (r[1], r[2], r[3], blob_size_time(r[4])) for r in rows}
     except sqlite3.DatabaseError:
         return {}
     finally:
         os.remove(path)
+
+
+def write_mbdb(records):
+    """Manifest.mbdb (before iOS 10): "mbdb" 5 0, then per record domain, path, link target, digest and
+    key as [u16 length][bytes] (0xFFFF: none), mode u16, inode u64, uid, gid u32, mtime, atime, ctime
+    u32, size u64, protection class u8, property count u8 (big-endian)."""
+    out = io.BytesIO()
+    out.write(b"mbdb\x05\x00")
+
+    def text(value):
+        if value is None:
+            out.write(b"\xff\xff")
+        else:
+            raw = value.encode("utf-8")
+            out.write(struct.pack(">H", len(raw)) + raw)
+    for r in records:
+        text(r["domain"])
+        text(r["relativePath"])
+        text(None)
+        text(None)
+        text(None)
+        out.write(struct.pack(">HQIIIIIQBB", r["mode"] & 0xFFFF, r["inode"], 501, 501, r["mtime"], r["mtime"],
+                              r["mtime"], r["size"], 3, 0))
+    return out.getvalue()
+
+
+def read_mbdb(data):
+    """{fileID: (domain, relativePath, flags, (size, mtime))} of a Manifest.mbdb given as bytes."""
+    result = {}
+    if not data.startswith(b"mbdb"):
+        return result
+    pos = 6
+
+    def text():
+        nonlocal pos
+        (length,) = struct.unpack_from(">H", data, pos)
+        pos += 2
+        if length == 0xFFFF:
+            return None
+        value = data[pos:pos + length]
+        pos += length
+        return value
+    try:
+        while pos < len(data):
+            domain, rel = (text() or b"").decode("utf-8"), (text() or b"").decode("utf-8")
+            text(), text(), text()
+            mode, _inode, _uid, _gid, mtime, _atime, _ctime, size, _prot, props = \
+                struct.unpack_from(">HQIIIIIQBB", data, pos)
+            pos += struct.calcsize(">HQIIIIIQBB")
+            for _ in range(props):
+                text(), text()
+            kind = mode & 0xF000
+            flags = 2 if kind == 0x4000 else (4 if kind == 0xA000 else 1)
+            result[file_id(domain, rel)] = (domain, rel, flags, (size, mtime))
+    except (struct.error, UnicodeDecodeError):
+        pass
+    return result
+
+
+def layout(ch):
+    """(manifest name, backup name of a file id): from iOS 10 Manifest.db and UDID/xx/fileid, before
+    that Manifest.mbdb and UDID/fileid."""
+    version = str(ch.lockdown().get("ProductVersion") or "0")
+    try:
+        ios10 = int(version.split(".")[0]) >= 10
+    except ValueError:
+        ios10 = True
+    if ios10:
+        return "Manifest.db", (lambda udid, fid: "%s/%s/%s" % (udid, fid[:2], fid))
+    return "Manifest.mbdb", (lambda udid, fid: "%s/%s" % (udid, fid))
+
+
+def read_manifest(name, data):
+    return read_manifest_db(data) if name == "Manifest.db" else read_mbdb(data)
 
 
 def manifest_plist(ch, encrypted):
@@ -302,8 +381,9 @@ def manifest_plist(ch, encrypted):
 def backup(ch, request):
     udid = request.get("TargetIdentifier") or ch.lockdown().get("UniqueDeviceID")
     options = request.get("Options") or {}
-    previous = download(ch, [udid + "/Status.plist", udid + "/Manifest.db"], 0.0)
-    old = read_manifest_db(previous[udid + "/Manifest.db"]) if (udid + "/Manifest.db") in previous \
+    manifest, backup_name = layout(ch)
+    previous = download(ch, [udid + "/Status.plist", udid + "/" + manifest], 0.0)
+    old = read_manifest(manifest, previous[udid + "/" + manifest]) if (udid + "/" + manifest) in previous \
         and not options.get("ForceFullBackup") else {}
     records = phone_records(ch)
     total = sum(r["size"] for r in records.values())
@@ -318,18 +398,19 @@ def backup(ch, request):
         if rec["flags"] != 1:
             continue
         kept = old.get(rec["fileID"])
-        if kept is not None and kept[2] == 1 and blob_size_time(kept[3]) == (rec["size"], rec["mtime"]):
+        if kept is not None and kept[2] == 1 and kept[3] == (rec["size"], rec["mtime"]):
             continue
-        items.append((device_path(ch, rec["host"]), "%s/%s/%s" % (udid, rec["fileID"][:2], rec["fileID"]), rec["host"]))
+        items.append((device_path(ch, rec["host"]), backup_name(udid, rec["fileID"]), rec["host"]))
     if items:
         upload(ch, items, 50.0)
     status = plistlib.dumps({"IsFullBackup": not old, "Version": "3.3", "BackupState": "new",
                              "SnapshotState": "finished", "UUID": udid, "Date": datetime.datetime.utcnow()},
                             fmt=plistlib.FMT_XML)
-    upload(ch, [("Manifest.db", udid + "/Manifest.db", write_manifest_db(list(records.values()))),
+    content = write_manifest_db if manifest == "Manifest.db" else write_mbdb
+    upload(ch, [(manifest, udid + "/" + manifest, content(list(records.values()))),
                 ("Manifest.plist", udid + "/Manifest.plist", manifest_plist(ch, False)),
                 ("Status.plist", udid + "/Status.plist", status)], 99.0)
-    gone = ["%s/%s/%s" % (udid, fid[:2], fid) for fid, row in old.items() if fid not in records and row[2] == 1]
+    gone = [backup_name(udid, fid) for fid, row in old.items() if fid not in records and row[2] == 1]
     if gone:
         dl(ch, "DLMessageRemoveItems", gone, 99.0)
         status_response(ch)
@@ -343,12 +424,13 @@ def restore(ch, request):
     current = stored_password(ch)
     if current is not None and options.get("Password") != current:
         return process_result(ch, ERR_WRONG_PASSWORD, "Wrong backup password")
-    got = download(ch, [udid + "/Manifest.plist", udid + "/Manifest.db"], 0.0)
-    if udid + "/Manifest.db" not in got:
-        return process_result(ch, 2, "The backup has no Manifest.db")
-    records = read_manifest_db(got[udid + "/Manifest.db"])
+    manifest, backup_name = layout(ch)
+    got = download(ch, [udid + "/Manifest.plist", udid + "/" + manifest], 0.0)
+    if udid + "/" + manifest not in got:
+        return process_result(ch, 2, "The backup has no " + manifest)
+    records = read_manifest(manifest, got[udid + "/" + manifest])
     targets = {}
-    for fid, (domain, rel, flags, _blob) in sorted(records.items(), key=lambda x: (x[1][0], x[1][1])):
+    for fid, (domain, rel, flags, _size_time) in sorted(records.items(), key=lambda x: (x[1][0], x[1][1])):
         root = domain_root(ch, domain)
         if root is None:
             standin.log(ch.name, "restore: no folder for domain %s, %s skipped" % (domain, rel))
@@ -359,7 +441,7 @@ def restore(ch, request):
         if flags == 2:
             os.makedirs(host, exist_ok=True)
         elif flags == 1:
-            targets["%s/%s/%s" % (udid, fid[:2], fid)] = host
+            targets[backup_name(udid, fid)] = host
     names = sorted(targets)
     for start in range(0, len(names), 64):
         batch = names[start:start + 64]

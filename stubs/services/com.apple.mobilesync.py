@@ -23,7 +23,8 @@ The records of a data class are <device>/sync/<class>.plist (record id -> record
 "com.apple.syncservices.RecordEntityName" names the entity; make-sample-device copies the samples).
 What the host sends is kept there: a dictionary adds or replaces the record, "" deletes it. A record
 id the device does not hold is a new record: it gets the next free device id of the same shape (the
-last number of the id counted up, e.g. "Group/3", "Note/4", "3/1/2"; a property's owner part, and
+last number of the id counted up, e.g. "Group/3", "Note/4", "3/1/2"; a calendars record named by a GUID gets
+its entity's shape, "1/n" calendar, "2/n" event, "3/n" alarm, "4/n" recurrence; a property's owner part, and
 owner lists such as "contact" or "members", follow the ids remapped earlier in the session) and the
 pair is reported in SDMessageRemapRecordIdentifiers.
 """
@@ -40,6 +41,11 @@ ENTITY = "com.apple.syncservices.RecordEntityName"
 DATA_CLASSES = ("com.apple.Contacts", "com.apple.Bookmarks", "com.apple.Notes", "com.apple.Calendars")
 # Fields holding lists of record ids (owners, parents, members) that follow remapped ids.
 LINK_FIELDS = ("contact", "members", "parent", "calendar", "owner")
+# Calendars ids are "<entity number>/<n>": a new record the host names otherwise (a GUID) gets an id
+# of its entity's shape.
+ID_SHAPES = {"com.apple.calendars.Calendar": "1/0", "com.apple.calendars.Event": "2/0",
+             "com.apple.calendars.DisplayAlarm": "3/0", "com.apple.calendars.AudioAlarm": "3/0",
+             "com.apple.calendars.Recurrence": "4/0"}
 
 
 def store_path(ch, data_class):
@@ -87,7 +93,8 @@ def process_changes(ch, data_class, changes):
     for host_id in ordered:
         device_id = remap.get(host_id, host_id)
         if device_id not in records:
-            device_id = new_id(records, new_pairs.values(), host_id, remap)
+            shape = ID_SHAPES.get(changes[host_id].get(ENTITY)) if "/" not in host_id else None
+            device_id = new_id(records, new_pairs.values(), shape or host_id, remap)
         if device_id != host_id:
             remap[host_id] = device_id
             new_pairs[host_id] = device_id

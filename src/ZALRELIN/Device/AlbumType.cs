@@ -14,24 +14,26 @@ namespace ZALRELIN.Device
         Virtual, // = 1
 
         /// <summary>
-        /// An album made on the host (the photo library folder of the synced photos); the photo
-        /// sync sends it as the library album.
-        /// </summary>
-        Common, // = 2
-
-        /// <summary>
         /// A real album of the photo database, listed as a folder.
         /// </summary>
         Album = Real,
 
         /// <summary>
-        /// A real album is visible to the user; the photo sync sends it as a user album.
+        /// A folder made on the host (the photo library of the synced photos when the database
+        /// has none): a real folder like those the database gives.
         /// </summary>
-        Visible = Real,
+        Common = Real,
 
         /// <summary>
-        /// The album the device keeps by itself; the photo sync sends it as the library album.
+        /// A folder the device keeps by itself (the photo library of the synced photos); the photo
+        /// sync sends it as the library album.
         /// </summary>
-        Smart = Common
+        Smart = Real,
+
+        /// <summary>
+        /// An album the user sees among the albums (a user album; PhotoDB5 lists it as a
+        /// favourite folder); the photo sync sends it as a user album.
+        /// </summary>
+        Visible = Virtual
     }
 }

@@ -14,7 +14,7 @@ namespace ZALRELIN.Device
         /// </summary>
         Visible = 0x1,
         /// <summary>
-        /// Made by the user (not a smart album of the device).
+        /// An album of the user that the host syncs (made on the computer).
         /// </summary>
         Users = 0x2,
         /// <summary>

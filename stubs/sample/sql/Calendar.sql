@@ -49,12 +49,12 @@ INSERT INTO Location (ROWID, title, item_owner_id) VALUES (1, 'Room 101', 1);
 INSERT INTO CalendarItem (ROWID, summary, location_id, description, start_date, start_tz, end_date, all_day, calendar_id,
     orig_item_id, orig_date, status, invitation_status, availability, privacy_level, url, unique_identifier, UUID,
     entity_type, has_recurrences, has_alarms, creation_date, last_modified)
-    VALUES (1, 'Team meeting', 1, 'Weekly planning', 586000000, 'Asia/Shanghai', 586003600, 0, 2, 0, 0, 1, 0, 0, 0, NULL,
+    VALUES (1, 'Team meeting', 1, 'Weekly planning', 585972000, 'Asia/Shanghai', 585975600, 0, 2, 0, 0, 1, 0, 0, 0, NULL,
     '6A7B8C9D-0001-4E0F-8A1B-000000000001', '6A7B8C9D-0001-4E0F-8A1B-000000000001', 2, 1, 1, 585900000, 585900000);
 INSERT INTO CalendarItem (ROWID, summary, location_id, description, start_date, start_tz, end_date, all_day, calendar_id,
     orig_item_id, orig_date, status, invitation_status, availability, privacy_level, url, unique_identifier, UUID,
     entity_type, has_recurrences, has_alarms, creation_date, last_modified)
-    VALUES (2, 'Birthday party', 0, NULL, 586224000, '_float', 586310399, 1, 1, 0, 0, 0, 0, 1, 0, 'https://example.com/party',
+    VALUES (2, 'Birthday party', 0, NULL, 586137600, '_float', 586223999, 1, 1, 0, 0, 0, 0, 1, 0, 'https://example.com/party',
     '6A7B8C9D-0002-4E0F-8A1B-000000000002', '6A7B8C9D-0002-4E0F-8A1B-000000000002', 2, 0, 0, 585900000, 585900000);
 INSERT INTO CalendarItem (ROWID, summary, calendar_id, start_date, end_date, all_day, UUID, unique_identifier, entity_type, due_date)
     VALUES (3, 'Buy milk', 3, NULL, NULL, 0, '6A7B8C9D-0003-4E0F-8A1B-000000000003', '6A7B8C9D-0003-4E0F-8A1B-000000000003', 3, 586100000);

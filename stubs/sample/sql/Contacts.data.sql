@@ -3,7 +3,8 @@
 -- group.viber.share.container of com.viber (AppDomainGroup-group.viber.share.container in a backup), as
 -- Viber/ViberDB reads and writes it: conversations, messages (ZSTATE "received" for incoming ones, the
 -- partner's number through ZPHONENUMINDEX), attachments (ZNAME a file under Documents/Attachments of the
--- app's container, or a camera roll path) and calls (ZRECENT). Conversation 2 is a group of two numbers.
+-- app's container, or a camera roll path, which the backup of Viber lacks: the loader fetches it over
+-- AFC) and calls (ZRECENT). Conversation 2 is a group of two numbers.
 -- Times are seconds since 2001-01-01 UTC.
 CREATE TABLE Z_PRIMARYKEY (Z_ENT INTEGER PRIMARY KEY, Z_NAME VARCHAR, Z_SUPER INTEGER, Z_MAX INTEGER);
 CREATE TABLE ZPHONENUMBERINDEX (Z_PK INTEGER PRIMARY KEY, Z_ENT INTEGER, Z_OPT INTEGER, ZMEMBER INTEGER,
@@ -16,20 +17,22 @@ CREATE TABLE ZATTACHMENT (Z_PK INTEGER PRIMARY KEY, Z_ENT INTEGER, Z_OPT INTEGER
     ZTYPE VARCHAR, ZURL VARCHAR);
 CREATE TABLE ZRECENT (Z_PK INTEGER PRIMARY KEY, Z_ENT INTEGER, Z_OPT INTEGER, ZPHONENUMINDEX INTEGER,
     ZDATE TIMESTAMP, ZDURATION FLOAT, ZCALLTYPE VARCHAR);
-INSERT INTO Z_PRIMARYKEY VALUES (1, 'Attachment', 0, 1);
+INSERT INTO Z_PRIMARYKEY VALUES (1, 'Attachment', 0, 2);
 INSERT INTO Z_PRIMARYKEY VALUES (2, 'Conversation', 0, 2);
 INSERT INTO Z_PRIMARYKEY VALUES (3, 'PhoneNumberIndex', 0, 2);
 INSERT INTO Z_PRIMARYKEY VALUES (4, 'Recent', 0, 3);
-INSERT INTO Z_PRIMARYKEY VALUES (5, 'ViberMessage', 0, 4);
+INSERT INTO Z_PRIMARYKEY VALUES (5, 'ViberMessage', 0, 5);
 INSERT INTO ZPHONENUMBERINDEX VALUES (1, 3, 1, NULL, '15550101', '+15550101', 'Ada');
 INSERT INTO ZPHONENUMBERINDEX VALUES (2, 3, 1, NULL, '15550102', '+15550102', 'Grace');
-INSERT INTO ZCONVERSATION VALUES (1, 2, 1, 0, NULL, 568000200, NULL);
+INSERT INTO ZCONVERSATION VALUES (1, 2, 1, 0, NULL, 568000250, NULL);
 INSERT INTO ZCONVERSATION VALUES (2, 2, 1, 1, 4400000001, 568100100, 'Team');
 INSERT INTO ZVIBERMESSAGE VALUES (1, 5, 1, 1, 1, NULL, 568000000, 'received', 'Viber hi');
 INSERT INTO ZVIBERMESSAGE VALUES (2, 5, 1, 1, 1, 1, 568000200, 'delivered', 'Photo for you');
 INSERT INTO ZVIBERMESSAGE VALUES (3, 5, 1, 2, 1, NULL, 568100000, 'received', 'Group news');
 INSERT INTO ZVIBERMESSAGE VALUES (4, 5, 1, 2, 2, NULL, 568100100, 'received', 'Agreed');
+INSERT INTO ZVIBERMESSAGE VALUES (5, 5, 1, 1, 1, 2, 568000250, 'delivered', 'From my camera roll');
 INSERT INTO ZATTACHMENT VALUES (1, 1, 1, 58, 'IMG_20190101_0001.jpg', 'picture', NULL);
+INSERT INTO ZATTACHMENT VALUES (2, 1, 1, 0, '/var/mobile/Media/DCIM/100APPLE/IMG_0001.TXT', 'picture', NULL);
 INSERT INTO ZRECENT VALUES (1, 4, 1, 1, 568000300, 65, 'incoming');
 INSERT INTO ZRECENT VALUES (2, 4, 1, 2, 568100200, 0, 'missed');
 INSERT INTO ZRECENT VALUES (3, 4, 1, 1, 568200000, 30, 'outgoing');

@@ -5,8 +5,11 @@
 -- added (those SMSDB6 writes among them) and deleted_messages (cleared from version 9 on). Dates
 -- are seconds since 2001-01-01 UTC, as SMSDB6 reads and writes them. The triggers call
 -- delete_attachment_path / before_delete_attachment_path, which SMSDB6 registers.
--- Chat 1: a single SMS chat with two messages; chat 2: an iMessage chat with a picture attachment
--- (its file is under Library/SMS/Attachments/); message 4 is a non-message item (item_type 1).
+-- Chat 1: a single SMS chat with two messages, and chat 3 an iMessage chat with the same number
+-- (one message between them), which GetThreads merges into chat 1's thread; chat 2: an iMessage
+-- chat whose message 3 is a text part and a picture (U+FFFC; the file, drawn from png.txt, is under
+-- Library/SMS/Attachments/); message 4 is a non-message item (item_type 1). Chat 4: a group SMS
+-- chat (style 43) whose members include the device's own number (lockdown PhoneNumber).
 CREATE TABLE attachment (ROWID INTEGER PRIMARY KEY AUTOINCREMENT, guid TEXT UNIQUE NOT NULL, created_date INTEGER DEFAULT 0, start_date INTEGER DEFAULT 0, filename TEXT, uti TEXT, mime_type TEXT, transfer_state INTEGER DEFAULT 0, is_outgoing INTEGER DEFAULT 0, user_info BLOB, transfer_name TEXT, total_bytes INTEGER DEFAULT 0, is_sticker INTEGER DEFAULT 0, sticker_user_info BLOB, attribution_info BLOB, hide_attachment INTEGER DEFAULT 0, ck_sync_state INTEGER DEFAULT 0, ck_server_change_token_blob BLOB, ck_record_id TEXT, original_guid TEXT UNIQUE, sr_ck_sync_state INTEGER DEFAULT 0, sr_ck_server_change_token_blob BLOB, sr_ck_record_id TEXT, is_commsafety_sensitive INTEGER DEFAULT 0);
 CREATE TRIGGER delete_attachment_files AFTER DELETE ON attachment BEGIN   SELECT delete_attachment_path(old.filename); END;
 CREATE TABLE chat (ROWID INTEGER PRIMARY KEY AUTOINCREMENT, guid TEXT UNIQUE NOT NULL, style INTEGER, state INTEGER, account_id TEXT, properties BLOB, chat_identifier TEXT, service_name TEXT, room_name TEXT, account_login TEXT, is_archived INTEGER DEFAULT 0, last_addressed_handle TEXT, display_name TEXT, group_id TEXT, is_filtered INTEGER DEFAULT 0, successful_query INTEGER, engram_id TEXT, server_change_token TEXT, ck_sync_state INTEGER DEFAULT 0, original_group_id TEXT, last_read_message_timestamp INTEGER DEFAULT 0, sr_server_change_token TEXT, sr_ck_sync_state INTEGER DEFAULT 0, cloudkit_record_id TEXT, sr_cloudkit_record_id TEXT, last_addressed_sim_id TEXT, is_blackholed INTEGER DEFAULT 0);
@@ -32,32 +35,52 @@ CREATE TRIGGER set_message_has_attachments AFTER INSERT ON message_attachment_jo
 CREATE TRIGGER clear_message_has_attachments AFTER DELETE ON message_attachment_join BEGIN     UPDATE message       SET cache_has_attachments = 0     WHERE       message.ROWID = old.message_id       AND       (SELECT 1 from message_attachment_join WHERE message_id = old.message_id LIMIT 1) IS NULL; END;
 CREATE TABLE _SqliteDatabaseProperties (key TEXT, value TEXT, UNIQUE(key));
 CREATE TABLE deleted_messages (ROWID INTEGER PRIMARY KEY AUTOINCREMENT UNIQUE, guid TEXT NOT NULL);
-INSERT INTO _SqliteDatabaseProperties (key, value) VALUES ('counter_in_all', '3');
-INSERT INTO _SqliteDatabaseProperties (key, value) VALUES ('counter_out_all', '1');
-INSERT INTO _SqliteDatabaseProperties (key, value) VALUES ('counter_in_lifetime', '3');
-INSERT INTO _SqliteDatabaseProperties (key, value) VALUES ('counter_out_lifetime', '1');
+INSERT INTO _SqliteDatabaseProperties (key, value) VALUES ('counter_in_all', '5');
+INSERT INTO _SqliteDatabaseProperties (key, value) VALUES ('counter_out_all', '2');
+INSERT INTO _SqliteDatabaseProperties (key, value) VALUES ('counter_in_lifetime', '5');
+INSERT INTO _SqliteDatabaseProperties (key, value) VALUES ('counter_out_lifetime', '2');
 INSERT INTO _SqliteDatabaseProperties (key, value) VALUES ('counter_last_reset', '0');
 INSERT INTO _SqliteDatabaseProperties (key, value) VALUES ('_ClientVersion', '12008');
 INSERT INTO handle (ROWID, id, country, service, uncanonicalized_id) VALUES (1, '+8613800000001', 'cn', 'SMS', '13800000001');
 INSERT INTO handle (ROWID, id, country, service, uncanonicalized_id) VALUES (2, 'friend@example.com', 'cn', 'iMessage', NULL);
+INSERT INTO handle (ROWID, id, country, service, uncanonicalized_id) VALUES (3, '+8613800000002', 'cn', 'SMS', '13800000002');
+INSERT INTO handle (ROWID, id, country, service, uncanonicalized_id) VALUES (4, '+8613800000001', 'cn', 'iMessage', NULL);
+INSERT INTO handle (ROWID, id, country, service, uncanonicalized_id) VALUES (5, '+8613800000000', 'cn', 'SMS', '13800000000');
 INSERT INTO chat (ROWID, guid, style, state, account_id, chat_identifier, service_name, room_name, account_login, is_archived, display_name, group_id)
     VALUES (1, 'SMS;-;+8613800000001', 45, 3, 'A1B2C3D4-5E6F-4A0B-8C1D-000000000001', '+8613800000001', 'SMS', NULL, 'P:+8613900000000', 0, '', '11111111-2222-4333-8444-000000000001');
 INSERT INTO chat (ROWID, guid, style, state, account_id, chat_identifier, service_name, room_name, account_login, is_archived, display_name, group_id)
     VALUES (2, 'iMessage;-;friend@example.com', 45, 3, 'A1B2C3D4-5E6F-4A0B-8C1D-000000000002', 'friend@example.com', 'iMessage', NULL, 'E:standin.user@example.com', 0, '', '11111111-2222-4333-8444-000000000002');
+INSERT INTO chat (ROWID, guid, style, state, account_id, chat_identifier, service_name, room_name, account_login, is_archived, display_name, group_id)
+    VALUES (3, 'iMessage;-;+8613800000001', 45, 3, 'A1B2C3D4-5E6F-4A0B-8C1D-000000000002', '+8613800000001', 'iMessage', NULL, 'E:standin.user@example.com', 0, '', '11111111-2222-4333-8444-000000000003');
+INSERT INTO chat (ROWID, guid, style, state, account_id, chat_identifier, service_name, room_name, account_login, is_archived, display_name, group_id)
+    VALUES (4, 'SMS;+;chat100000000000000001', 43, 3, 'A1B2C3D4-5E6F-4A0B-8C1D-000000000001', 'chat100000000000000001', 'SMS', 'chat100000000000000001', 'P:+8613900000000', 0, 'Family', '11111111-2222-4333-8444-000000000004');
 INSERT INTO chat_handle_join (chat_id, handle_id) VALUES (1, 1);
 INSERT INTO chat_handle_join (chat_id, handle_id) VALUES (2, 2);
+INSERT INTO chat_handle_join (chat_id, handle_id) VALUES (3, 4);
+INSERT INTO chat_handle_join (chat_id, handle_id) VALUES (4, 1);
+INSERT INTO chat_handle_join (chat_id, handle_id) VALUES (4, 3);
+INSERT INTO chat_handle_join (chat_id, handle_id) VALUES (4, 5);
 INSERT INTO message (ROWID, guid, text, handle_id, service, account, account_guid, date, date_read, date_delivered, is_delivered, is_finished, is_from_me, is_read, is_sent, item_type)
     VALUES (1, '0B9E2C1A-0001-4C6D-9E8F-000000000001', 'Hello from the stand-in phone', 1, 'SMS', 'P:+8613900000000', 'A1B2C3D4-5E6F-4A0B-8C1D-000000000001', 586000000, 586000100, 0, 1, 1, 0, 1, 0, 0);
 INSERT INTO message (ROWID, guid, text, handle_id, service, account, account_guid, date, date_read, date_delivered, is_delivered, is_finished, is_from_me, is_read, is_sent, item_type)
     VALUES (2, '0B9E2C1A-0002-4C6D-9E8F-000000000002', 'Got it, thanks', 1, 'SMS', 'P:+8613900000000', 'A1B2C3D4-5E6F-4A0B-8C1D-000000000001', 586000200, 0, 586000210, 1, 1, 1, 1, 1, 0);
 INSERT INTO message (ROWID, guid, text, handle_id, service, account, account_guid, date, date_read, date_delivered, is_delivered, is_finished, is_from_me, is_read, is_sent, item_type)
-    VALUES (3, '0B9E2C1A-0003-4C6D-9E8F-000000000003', CAST(X'EFBFBC' AS TEXT), 2, 'iMessage', 'E:standin.user@example.com', 'A1B2C3D4-5E6F-4A0B-8C1D-000000000002', 586100000, 0, 0, 1, 1, 0, 0, 0, 0);
+    VALUES (3, '0B9E2C1A-0003-4C6D-9E8F-000000000003', 'Look: ' || CAST(X'EFBFBC' AS TEXT), 2, 'iMessage', 'E:standin.user@example.com', 'A1B2C3D4-5E6F-4A0B-8C1D-000000000002', 586100000, 0, 0, 1, 1, 0, 0, 0, 0);
 INSERT INTO message (ROWID, guid, text, handle_id, service, account, account_guid, date, date_read, date_delivered, is_delivered, is_finished, is_from_me, is_read, is_sent, item_type, group_action_type)
     VALUES (4, '0B9E2C1A-0004-4C6D-9E8F-000000000004', NULL, 2, 'iMessage', 'E:standin.user@example.com', 'A1B2C3D4-5E6F-4A0B-8C1D-000000000002', 586100100, 0, 0, 1, 1, 0, 1, 0, 1, 0);
+INSERT INTO message (ROWID, guid, text, handle_id, service, account, account_guid, date, date_read, date_delivered, is_delivered, is_finished, is_from_me, is_read, is_sent, item_type)
+    VALUES (5, '0B9E2C1A-0005-4C6D-9E8F-000000000005', 'Sent over iMessage', 4, 'iMessage', 'E:standin.user@example.com', 'A1B2C3D4-5E6F-4A0B-8C1D-000000000002', 586000100, 586000150, 0, 1, 1, 0, 1, 0, 0);
+INSERT INTO message (ROWID, guid, text, handle_id, service, account, account_guid, date, date_read, date_delivered, is_delivered, is_finished, is_from_me, is_read, is_sent, item_type)
+    VALUES (6, '0B9E2C1A-0006-4C6D-9E8F-000000000006', 'Dinner at seven', 3, 'SMS', 'P:+8613900000000', 'A1B2C3D4-5E6F-4A0B-8C1D-000000000001', 586200000, 0, 0, 1, 1, 0, 0, 0, 0);
+INSERT INTO message (ROWID, guid, text, handle_id, service, account, account_guid, date, date_read, date_delivered, is_delivered, is_finished, is_from_me, is_read, is_sent, item_type)
+    VALUES (7, '0B9E2C1A-0007-4C6D-9E8F-000000000007', 'OK', 0, 'SMS', 'P:+8613900000000', 'A1B2C3D4-5E6F-4A0B-8C1D-000000000001', 586200100, 0, 586200110, 1, 1, 1, 1, 1, 0);
 INSERT INTO chat_message_join (chat_id, message_id) VALUES (1, 1);
 INSERT INTO chat_message_join (chat_id, message_id) VALUES (1, 2);
 INSERT INTO chat_message_join (chat_id, message_id) VALUES (2, 3);
 INSERT INTO chat_message_join (chat_id, message_id) VALUES (2, 4);
+INSERT INTO chat_message_join (chat_id, message_id) VALUES (3, 5);
+INSERT INTO chat_message_join (chat_id, message_id) VALUES (4, 6);
+INSERT INTO chat_message_join (chat_id, message_id) VALUES (4, 7);
 INSERT INTO attachment (ROWID, guid, created_date, start_date, filename, uti, mime_type, transfer_state, is_outgoing, transfer_name, total_bytes)
-    VALUES (1, 'at_0_0B9E2C1A-0003-4C6D-9E8F-000000000003', 586100000, 586100000, '~/Library/SMS/Attachments/3a/10/at_0_0B9E2C1A/IMG_0001.TXT', 'public.plain-text', 'text/plain', 5, 0, 'IMG_0001.TXT', 102);
+    VALUES (1, 'at_0_0B9E2C1A-0003-4C6D-9E8F-000000000003', 586100000, 586100000, '~/Library/SMS/Attachments/3a/10/at_0_0B9E2C1A/IMG_0001.PNG', 'public.png', 'image/png', 5, 0, 'IMG_0001.PNG', 70);
 INSERT INTO message_attachment_join (message_id, attachment_id) VALUES (3, 1);

@@ -1,6 +1,7 @@
 -- device path: /var/mobile/Library/Voicemail/voicemail.db
 -- Stand-in for the iPhone (there is no device here): the sample voicemail list, with the columns
--- VoicemailDB and VoicemailDBForBackup read. date and trashed_date are seconds since 1970.
+-- VoicemailDB and VoicemailDBForBackup read. date and trashed_date are seconds since 1970. The audio of
+-- voicemail N is fs/var/mobile/Library/Voicemail/N.amr (an AMR header and 50 "no data" frames, '|').
 CREATE TABLE _SqliteDatabaseProperties (key TEXT, value TEXT, UNIQUE(key));
 CREATE TABLE voicemail (ROWID INTEGER PRIMARY KEY AUTOINCREMENT, remote_uid INTEGER, date INTEGER,
     token TEXT, sender TEXT, callback_num TEXT, duration INTEGER, expiration INTEGER, trashed_date INTEGER,

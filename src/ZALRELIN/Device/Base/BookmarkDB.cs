@@ -15,6 +15,8 @@ namespace ZALRELIN.Device.Base
     /// </summary>
     public class BookmarkDB : IBookmarkDB
     {
+        // Passed to SQLiteParameter as (object)RootId: the constant 0 alone would pick the
+        // constructor taking a DbType and leave the parameter's value null.
         private const int RootId = 0;
 
         private readonly string dbPath;
@@ -60,7 +62,7 @@ namespace ZALRELIN.Device.Base
                 + " FROM bookmarks b LEFT JOIN bookmarks p ON p.id = b.parent WHERE b.id <> @root"
                 + (HasColumn("deleted") ? " AND ifnull(b.deleted, 0) = 0" : string.Empty)
                 + " ORDER BY b.parent, b.order_index, b.id";
-            using (SQLiteDataReader reader = db.ExecuteReader(sql, new SQLiteParameter("@root", RootId)))
+            using (SQLiteDataReader reader = db.ExecuteReader(sql, new SQLiteParameter("@root", (object)RootId)))
             {
                 while (reader.Read())
                 {
@@ -163,13 +165,13 @@ namespace ZALRELIN.Device.Base
             CheckWritable();
             string where = "id <> @root" + (HasColumn("deletable") ? " AND ifnull(deletable, 1) <> 0" : string.Empty)
                 + (HasColumn("special_id") ? " AND ifnull(special_id, 0) = 0" : string.Empty);
-            int count = db.ExecuteNonQuery("DELETE FROM bookmarks WHERE " + where, new SQLiteParameter("@root", RootId));
+            int count = db.ExecuteNonQuery("DELETE FROM bookmarks WHERE " + where, new SQLiteParameter("@root", (object)RootId));
             // Rows left under a deleted folder go too, as they can no longer be reached.
             int orphans;
             do
             {
                 orphans = db.ExecuteNonQuery("DELETE FROM bookmarks WHERE id <> @root AND parent IS NOT NULL AND parent NOT IN (SELECT id FROM bookmarks)",
-                    new SQLiteParameter("@root", RootId));
+                    new SQLiteParameter("@root", (object)RootId));
                 count += orphans;
             }
             while (orphans > 0);

@@ -422,13 +422,26 @@ namespace ZALRELIN.Device.Base
                         value.RecordId = GetInt(reader, 2);
                         value.Identifier = GetInt(reader, 3);
                         string label;
-                        value.Label = labelNames.TryGetValue(GetInt(reader, 4), out label) ? label : null;
+                        value.Label = LabelName(labelNames.TryGetValue(GetInt(reader, 4), out label) ? label : null);
                         value.Value = GetString(reader, 5);
                         list.Add(value);
                     }
                 }
             }
             return list;
+        }
+
+        /// <summary>
+        /// The name of a property as the sync records give it: a system label ("_$!&lt;Mobile&gt;!$_")
+        /// becomes the number of its label id ("3"), a label of the user's own stays as it is.
+        /// </summary>
+        private static string LabelName(string label)
+        {
+            if (label != null && label.Length > 8 && label.StartsWith("_$!<", StringComparison.Ordinal) && label.EndsWith(">!$_", StringComparison.Ordinal))
+            {
+                return ((int)PropertyLabelMapping.DBGetLabelId(label.Substring(4, label.Length - 8))).ToString(CultureInfo.InvariantCulture);
+            }
+            return label;
         }
 
         /// <summary>

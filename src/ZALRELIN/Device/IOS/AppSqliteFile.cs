@@ -153,9 +153,13 @@ namespace ZALRELIN.Device.IOS
             return reader.IsDBNull(index) ? 0 : Convert.ToInt64(reader.GetValue(index));
         }
 
+        /// <summary>
+        /// The number in the column; read as a number even where the column is declared TIMESTAMP
+        /// (Core Data times), which GetValue would take for a date text.
+        /// </summary>
         public static double GetDouble(SQLiteDataReader reader, int index)
         {
-            return reader.IsDBNull(index) ? 0 : Convert.ToDouble(reader.GetValue(index));
+            return reader.IsDBNull(index) ? 0 : reader.GetDouble(index);
         }
 
         public static string GetString(SQLiteDataReader reader, int index)

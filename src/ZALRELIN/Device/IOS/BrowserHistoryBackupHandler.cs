@@ -43,6 +43,12 @@ namespace ZALRELIN.Device.IOS
 				dbfiles.Add("1d6740792a2b845f4c1e6220c43906d7f0afe8ab", "1d6740792a2b845f4c1e6220c43906d7f0afe8ab");
 			}
 
+            // The copy lands in the local folder at the file's backup path (xx/fileid from iOS 10
+            // on), where BrowserHistoryDownloadDBTask.GetLocalDBPath and the restore look for it.
+            foreach (string fileId in new List<string>(dbfiles.Keys))
+            {
+                dbfiles[fileId] = device.GetBackupFilePath(fileId);
+            }
             return dbfiles;
         }
     }

@@ -354,8 +354,10 @@ namespace ZALRELIN.Device.IOS
                     bIsFileRelay = false;
                 }
 
-                // The DB task is always given None here.
-                SelectDataKind storeKind = SelectDataKind.None;
+                // After a sync-service load the database rows are merged into what it loaded
+                // (ADDED_ONLY: same keys are replaced, the other stores added); alone they are
+                // all taken.
+                SelectDataKind storeKind = bIsFileRelay ? SelectDataKind.None : SelectDataKind.ADDED_ONLY;
                 bool loadResultSucess = false;
                 // 加载DB信息
                 if (this.device.BackupManager.InBackupMode ||

@@ -3,8 +3,9 @@ using System.Collections;
 namespace ZALRELIN.Device.IOS
 {
     /// <summary>
-    /// A favourite album of the photo library: a user album, or a smart album of the device
-    /// (favourites, selfies, people, ...). Its items refer to photos of the library.
+    /// A favourite album of the photo library: an album synced from the computer, a user album of
+    /// the device, or a smart album of the device (favourites, selfies, people, ...). Its items
+    /// refer to photos of the library.
     /// </summary>
     internal class FavoriteFolder : DataItem<FavoriteFolder.FolderRecord>, IFavoriteFolder
     {
@@ -71,14 +72,15 @@ namespace ZALRELIN.Device.IOS
         }
 
         /// <summary>
-        /// A user album (subclass None) is shown, synced as an album, and may be deleted and
-        /// edited; a smart album of the device is only shown.
+        /// An album synced from the computer (the photo library's albums: category PhotoLibrary) is
+        /// shown, sent back by the photo sync, and may be deleted and edited; an album of the
+        /// device (its own user albums and smart albums) is only shown.
         /// </summary>
         public FavoriteAttributes Attributes
         {
             get
             {
-                if (Record.subClass == FavoriteSubClass.None)
+                if (Record.category == MediaFolderCategory.PhotoLibrary)
                 {
                     return FavoriteAttributes.Visible | FavoriteAttributes.Users | FavoriteAttributes.Removeable | FavoriteAttributes.FolderEditable;
                 }

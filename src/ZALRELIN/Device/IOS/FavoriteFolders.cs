@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using ZALRELIN.Common;
 using ZALRELIN.Device.IOS.Photos;
+using ZALRELIN.Device.IOS.Protocols;
 
 namespace ZALRELIN.Device.IOS
 {
@@ -65,6 +66,38 @@ namespace ZALRELIN.Device.IOS
             }
             IncVersion();
             return true;
+        }
+
+        /// <summary>
+        /// A task for the changes of the user albums (an album added, deleted or changed, an item
+        /// added to or deleted from one), to be committed with the photo changes: its commit runs
+        /// the photo sync, which sends the albums as they are now, and on success the changes are
+        /// accepted. Null when nothing changed.
+        /// </summary>
+        internal AsyncTask GetSaveTask(SyncItemCompletedHandler completed, object userState)
+        {
+            bool changed = GetChanges().Length > 0;
+            foreach (FavoriteFolder folder in this)
+            {
+                changed |= folder.Items.GetChanges().Length > 0;
+            }
+            if (!changed)
+            {
+                return null;
+            }
+            return new TransactionTask(owner.CreateNewPhotoUID(), null, delegate { return true; }, OnSaved, userState, completed, SyncItemAction.Update);
+        }
+
+        private void OnSaved(object sender, SyncCompletedEventArgs e)
+        {
+            if (e.Result == SyncResult.Completed)
+            {
+                foreach (FavoriteFolder folder in this)
+                {
+                    folder.Items.AcceptChanges();
+                }
+                AcceptChanges();
+            }
         }
 
         /// <summary>

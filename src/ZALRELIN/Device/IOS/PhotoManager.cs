@@ -217,6 +217,7 @@ namespace ZALRELIN.Device.IOS
             {
                 transaction.AddTask(folder.GetSaveTask(itemCompleted, userState));
             }
+            transaction.AddTask(favorites.GetSaveTask(itemCompleted, userState));
             return Commit(-1, allCompleted, userState);
         }
 

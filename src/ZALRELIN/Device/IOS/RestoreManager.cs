@@ -51,7 +51,7 @@ namespace ZALRELIN.Device.IOS
         public IAsyncTask GetRestoreTask(IMutableDirectoryInfo source, IMutableDirectoryInfo storage,
             SyncCompletedHandler completed, object userState)
         {
-            RestoreTask task = new RestoreTask(device.BaseDevice, new DirectorySource(source.FullName),
+            RestoreTask task = new RestoreTask(device, new DirectorySource(source.FullName),
                 new DirectoryStorage(storage.FullName), null,
                 AppleRestoreOptions.RestoreSystemFiles | AppleRestoreOptions.RestoreShouldReboot,
                 completed, userState);

@@ -563,6 +563,7 @@ namespace ZALRELIN.Device.Recovery
                 Table chats = db.Read("ZWACHATSESSION");
                 Table messages = db.Read("ZWAMESSAGE");
                 Table media = db.Read("ZWAMEDIAITEM");
+                Table members = db.Read("ZWAGROUPMEMBER");
                 Dictionary<long, DRWhatsappChat> byKey = new Dictionary<long, DRWhatsappChat>();
 
                 foreach (Row row in messages.Found)
@@ -572,7 +573,10 @@ namespace ZALRELIN.Device.Recovery
                     DRWhatsappMessage message = new DRWhatsappMessage();
                     message.RowID = (int)row.RowId;
                     message.Deleted = row.Deleted;
-                    message.Number = fromMe ? string.Empty : WhatsappMsgDB.JidToNumber(Text(row, "ZFROMJID"));
+                    // In a group the sender is the group member (ZFROMJID is the group's jid).
+                    Row member = members.Get(row.Get("ZGROUPMEMBER"));
+                    string from = member != null ? Text(member, "ZMEMBERJID") : Text(row, "ZFROMJID");
+                    message.Number = fromMe ? string.Empty : WhatsappMsgDB.JidToNumber(from);
                     message.ToNumber = fromMe ? WhatsappMsgDB.JidToNumber(Text(row, "ZTOJID")) : string.Empty;
                     message.ToName = fromMe ? chat.PartnerName : string.Empty;
                     message.Body = Text(row, "ZTEXT");

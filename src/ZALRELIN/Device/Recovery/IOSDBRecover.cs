@@ -11,12 +11,12 @@ namespace ZALRELIN.Device.Recovery
     /// <summary>
     /// Recovers rows of the device's own databases (sms.db, AddressBook.sqlitedb, the call history,
     /// notes, Calendar.sqlitedb, Safari's Bookmarks.db and History.db, voicemail.db) from a folder
-    /// that holds a copy of them. Deleted rows are read from the database file's freelist pages: a
-    /// page SQLite freed keeps the table-leaf cells it held, and a cell whose record has the shape
-    /// of the asked table (column count and column affinities) is a row of that table. Live rows
-    /// are read through SQLite. Each row is handed to the callback as a new T whose properties (or
-    /// fields) are named like the members of the Device.Recovery DR* classes; members T lacks are
-    /// skipped.
+    /// that holds a copy of them, under their names or their backup file ids. Deleted rows are read
+    /// from the database file's freelist pages: a page SQLite freed keeps the table-leaf cells it
+    /// held, and a cell whose record has the shape of the asked table (column count and column
+    /// affinities) is a row of that table. Live rows are read through SQLite. Each row is handed to
+    /// the callback as a new T whose properties (or fields) are named like the members of the
+    /// Device.Recovery DR* classes; members T lacks are skipped.
     /// </summary>
     public static class IOSDBRecover
     {
@@ -87,8 +87,8 @@ namespace ZALRELIN.Device.Recovery
             {
                 if ((dbTypes & spec.DBType) == 0)
                     continue;
-                string file = Path.Combine(path ?? string.Empty, spec.File);
-                if (File.Exists(file) && !work.Exists(w => w.Value == file && w.Key.Table == spec.Table))
+                string file = FindDatabase(path ?? string.Empty, spec.File);
+                if (file != null && !work.Exists(w => w.Value == file && w.Key.Table == spec.Table))
                     work.Add(new KeyValuePair<TableSpec, string>(spec, file));
             }
             for (int i = 0; i < work.Count; i++)
@@ -98,6 +98,67 @@ namespace ZALRELIN.Device.Recovery
                 ScanTable<T>(work[i].Value, work[i].Key, scanType, (item, percent) => callback(item, first + percent * span / 100));
             }
             callback(null, 100);
+        }
+
+        /// <summary>
+        /// Where each database lives on the device (backup domain, relative path); a pulled copy
+        /// is named by its backup file id, the SHA-1 of "domain-relativePath".
+        /// </summary>
+        private static readonly Dictionary<string, string[]> DevicePaths = new Dictionary<string, string[]>(StringComparer.OrdinalIgnoreCase)
+        {
+            { "sms.db", new[] { "HomeDomain-Library/SMS/sms.db" } },
+            { "AddressBook.sqlitedb", new[] { "HomeDomain-Library/AddressBook/AddressBook.sqlitedb" } },
+            { "AddressBookImages.sqlitedb", new[] { "HomeDomain-Library/AddressBook/AddressBookImages.sqlitedb" } },
+            { "CallHistory.storedata", new[] { "HomeDomain-Library/CallHistoryDB/CallHistory.storedata" } },
+            { "call_history.db", new[] { "WirelessDomain-Library/CallHistory/call_history.db" } },
+            { "notes.sqlite", new[] { "HomeDomain-Library/Notes/notes.sqlite" } },
+            { "NoteStore.sqlite", new[] { "AppDomainGroup-group.com.apple.notes-NoteStore.sqlite" } },
+            { "Calendar.sqlitedb", new[] { "HomeDomain-Library/Calendar/Calendar.sqlitedb" } },
+            { "Bookmarks.db", new[] { "HomeDomain-Library/Safari/Bookmarks.db" } },
+            { "History.db", new[] { "AppDomain-com.apple.mobilesafari-Library/Safari/History.db", "HomeDomain-Library/Safari/History.db" } },
+            { "voicemail.db", new[] { "HomeDomain-Library/Voicemail/voicemail.db" } },
+        };
+
+        /// <summary>
+        /// The database <paramref name="fileName"/> in <paramref name="folder"/>: under its own
+        /// name, or as a pulled copy named by its backup file id, in the folder itself or, in a
+        /// backup from iOS 10 (whose files sit in subfolders named by the first two characters of
+        /// the id), in the subfolder of the folder's parent. Null when there is none.
+        /// </summary>
+        internal static string FindDatabase(string folder, string fileName)
+        {
+            string file = Path.Combine(folder, fileName);
+            if (File.Exists(file))
+                return file;
+            string[] devicePaths;
+            if (!DevicePaths.TryGetValue(fileName, out devicePaths))
+                return null;
+            string parent = Path.GetDirectoryName(folder.TrimEnd(Path.DirectorySeparatorChar));
+            foreach (string devicePath in devicePaths)
+            {
+                string fileId = FileId(devicePath);
+                file = Path.Combine(folder, fileId);
+                if (File.Exists(file))
+                    return file;
+                if (parent != null)
+                {
+                    file = Path.Combine(Path.Combine(parent, fileId.Substring(0, 2)), fileId);
+                    if (File.Exists(file))
+                        return file;
+                }
+            }
+            return null;
+        }
+
+        private static string FileId(string domainPath)
+        {
+            using (System.Security.Cryptography.SHA1 sha1 = System.Security.Cryptography.SHA1.Create())
+            {
+                StringBuilder id = new StringBuilder(40);
+                foreach (byte b in sha1.ComputeHash(Encoding.UTF8.GetBytes(domainPath)))
+                    id.Append(b.ToString("x2"));
+                return id.ToString();
+            }
         }
 
         private static void ScanTable<T>(string file, TableSpec spec, ScanType scanType, ScanItemCallBack<T> callback) where T : class, new()
@@ -242,7 +303,8 @@ namespace ZALRELIN.Device.Recovery
                 ScanSource sibling;
                 if (siblings.TryGetValue(fileName, out sibling))
                     return sibling;
-                string path = Path.Combine(Path.GetDirectoryName(file) ?? string.Empty, fileName);
+                string path = FindDatabase(Path.GetDirectoryName(file) ?? string.Empty, fileName)
+                    ?? Path.Combine(Path.GetDirectoryName(file) ?? string.Empty, fileName);
                 SQLiteConnection siblingConnection = null;
                 if (File.Exists(path))
                 {

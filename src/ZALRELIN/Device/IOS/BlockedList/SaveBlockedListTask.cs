@@ -46,8 +46,9 @@ namespace ZALRELIN.Device.IOS.BlockedList
         private bool UpdateAndUpload(AMDevice baseDevice)
         {
             bool result = false; 
-            string dbPath = PathUtils.Combine(PathUtils.Combine(IOSConfig.LocalTempPath, 
-                owner.Device.BaseDevice.UDID, "UserDatabases"), "Preferences", "com.apple.cmfsyncagent.plist");
+            // The copy the load read (BlockedListDBLoadTask.DBPath), which the build task records.
+            string dbPath = PathUtils.Combine(BaseConfig.Instance.WorkingDirectory.DefaultIOSBackupFolder,
+                owner.Device.BaseDevice.UDID, owner.Device.BaseDevice.GetBackupFilePath("87e0d90ff42cd4c7453134571403103fb97af437"));
             using (FileBackupHelper fbHelper = new FileBackupHelper(dbPath))
             {
                 bool backuped = fbHelper.Backup();

@@ -213,7 +213,7 @@ namespace ZALRELIN.Device.IOS.Calendars
             if (e.Result == SyncResult.Success)
             {
                 NSPropertyList plist = e.SyncResult as NSPropertyList;
-                if (plist != null && plist.ContectType == NSDataType.DICT)
+                if (plist != null && plist.ContectType == NSDataType.ARRAY)
                 {
                     NSArray arry = plist.ContentArray;
 
@@ -283,7 +283,7 @@ namespace ZALRELIN.Device.IOS.Calendars
             if (e.Result == SyncResult.Success)
             {
                 NSPropertyList plist = e.SyncResult as NSPropertyList;
-                if (plist != null && plist.ContectType == NSDataType.DICT)
+                if (plist != null && plist.ContectType == NSDataType.ARRAY)
                 {
                     NSArray arry = plist.ContentArray;
 
@@ -334,7 +334,7 @@ namespace ZALRELIN.Device.IOS.Calendars
             if (e.Result == SyncResult.Success)
             {
                 NSPropertyList plist = e.SyncResult as NSPropertyList;
-                if (plist != null && plist.ContectType == NSDataType.DICT)
+                if (plist != null && plist.ContectType == NSDataType.ARRAY)
                 {
                     NSArray arry = plist.ContentArray;
 
@@ -419,6 +419,13 @@ namespace ZALRELIN.Device.IOS.Calendars
                     case DataItemState.Created:
                     case DataItemState.Modified:
                             CalendarEventRecord record = new CalendarEventRecord();
+                            if (evt.ItemState == DataItemState.Modified)
+                            {
+                                // A changed event is sent under its phone key ("2/35"), so the
+                                // phone replaces it rather than adding a copy.
+                                record.Id = evt.Id;
+                                record.Key = record.FormatKey();
+                            }
                             evt.Record.SyncId = record.Key;
                             record.allday = evt.AllDay ? 1 : 0;
                             record.description = evt.Description;
@@ -578,12 +585,19 @@ namespace ZALRELIN.Device.IOS.Calendars
                     foreach (CalendarReminderItem alerm in evt.Reminders)
                     {
                         CalendarDisplayAlarmRecord record = new CalendarDisplayAlarmRecord();
+                        // The state is taken before the sync key is noted in the record, which
+                        // would make an unchanged reminder look modified.
+                        DataItemState state = alerm.ItemState;
                         alerm.Record.SyncId = record.Key;
                         record.owner = new string[] { string.Format(NumberFormatInfo.InvariantInfo, "3/{0}", evt.Id) };
                         // A reminder 15 minutes before the event is sent as -15.
                         record.triggerduration = 0 - (int)alerm.Minutes;
-                        KeyValuePair<string, object> kvp = RecordEntity.SetEntity(alerm.ItemState, record, RecordEntity.EntityType.DisplayAlarm);
-                        entities.Add(kvp.Key, kvp.Value);
+                        KeyValuePair<string, object> kvp = RecordEntity.SetEntity(state, record, RecordEntity.EntityType.DisplayAlarm);
+                        // An unchanged reminder is already on the phone (no key comes back).
+                        if (kvp.Key != null)
+                        {
+                            entities.Add(kvp.Key, kvp.Value);
+                        }
                     }
                 }
             }

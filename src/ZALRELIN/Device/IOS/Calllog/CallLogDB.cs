@@ -149,7 +149,7 @@ namespace ZALRELIN.Device.IOS.Calllog
             {
                 List<BaseCalllogRecord> records = new List<BaseCalllogRecord>();
                 using (SQLiteDataReader reader = helper.ExecuteReader(
-                    "select Z_PK, ZADDRESS, ZDATE, ZDURATION, ZORIGINATED, ZANSWERED, ZISO_COUNTRY_CODE from ZCALLRECORD order by ZDATE desc"))
+                    "select Z_PK, ZADDRESS, cast(ZDATE as real), ZDURATION, ZORIGINATED, ZANSWERED, ZISO_COUNTRY_CODE from ZCALLRECORD order by ZDATE desc"))
                 {
                     while (reader.Read())
                     {

@@ -60,20 +60,9 @@ namespace ZALRELIN.Device.IOS.Calllog
         private bool UpdateAndUpload(AMDevice baseDevice)
         {
             bool result = false;
-            string dbPath = PathUtils.Combine(PathUtils.Combine(IOSConfig.LocalTempPath,
-                owner.Device.BaseDevice.UDID, "UserDatabases"), "CallHistory");
-
-            // iOS 8 and later keep call history in CallHistory.storedata, and earlier versions use
-            // call_history.db. The file name has to match what CallLogDB.GetDB opens for the same
-            // version.
-            if (baseDevice.Info.ProductVersion.Major >= 8)
-            {
-                dbPath = PathUtils.Combine(dbPath, "CallHistory.storedata");
-            }
-            else
-            {
-                dbPath = PathUtils.Combine(dbPath, "call_history.db");
-            }
+            // The copy the load read (CallLogDBLoadTask.CalllogDBPath): CallHistory.storedata from
+            // iOS 8, call_history.db before, in the device's backup folder.
+            string dbPath = new CallLogDBLoadTask(owner, SyncLoadKind.Normal, null, null).CalllogDBPath;
 
             using (FileBackupHelper fbHelper = new FileBackupHelper(dbPath))
             {
@@ -243,14 +232,14 @@ namespace ZALRELIN.Device.IOS.Calllog
 
             result = false;
             var d = owner.Device;
-            var udidPath = PathUtils.Combine(IOSConfig.LocalTempPath, baseDevice.UDID);
+            var udidPath = PathUtils.Combine(BaseConfig.Instance.WorkingDirectory.DefaultIOSBackupFolder, baseDevice.UDID);
             IMutableDirectoryInfo device = new MutableDirectoryInfo(PathUtils.Combine(
                 BaseConfig.Instance.WorkingDirectory.DefaultIOSRestoreFolder, baseDevice.UDID));
             IMutableDirectoryInfo local = new MutableDirectoryInfo(udidPath);
 
-            // The restore folder is passed as both source and storage here. The blocked list path
-            // uses the backup folder as its source instead.
-            var task = new CallLogMbdbBuildTask(d, device, device, null, null);
+            // The backup folder is the source (the edited database sits at its hashed path), the
+            // restore folder the storage, as for the blocked list.
+            var task = new CallLogMbdbBuildTask(d, local, device, null, null);
             if (ExecuteTask(task))
             {
                 if (d.IsRestoreMode)

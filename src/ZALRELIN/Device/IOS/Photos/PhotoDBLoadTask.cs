@@ -46,7 +46,6 @@ namespace ZALRELIN.Device.IOS.Photos
         /// </summary>
         protected override bool OnWork(object workUserState)
         {
-            bool result = false;
 
             AMDevice device = manager.Device.BaseDevice;
             string tmpPath = System.IO.PathUtils.Combine(IOSConfig.LocalTempPath, device.UDID, "Photo");
@@ -57,6 +56,7 @@ namespace ZALRELIN.Device.IOS.Photos
 
             FileInfo fi = new FileInfo(localDBPath);
             bool needLoad = !fi.Exists || fi.Length <= 0 || fi.LastWriteTime < parentTaskStartTime;
+            bool result = !needLoad;
 
             if (needLoad)
             {

@@ -422,9 +422,10 @@ namespace ZALRELIN.Device.IOS.Photos
                         break;
 
                     PhotoAssetPart item;
-                    // Only tasks that are not cancelled, still successful and requested in this
-                    // manifest are uploaded. The device chooses which assets it wants.
-                    if (!uploadTask.IsCancelled && uploadTask.IsSuccess && map.TryGetValue(uploadTask.UID, out item))
+                    // Only tasks that are not cancelled, not completed yet (a failed or finished
+                    // upload is not sent again) and requested in this manifest are uploaded. The
+                    // device chooses which assets it wants.
+                    if (!uploadTask.IsCancelled && !uploadTask.IsCompleted && map.TryGetValue(uploadTask.UID, out item))
                     {
                         if (!fileSystem.DirectoryExists(UPLOAD_THUMB_DIR))
                         {

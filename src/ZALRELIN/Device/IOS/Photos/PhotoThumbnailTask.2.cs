@@ -64,21 +64,43 @@ namespace ZALRELIN.Device.IOS.Photos {
                 }
             }
 
-            using (Bitmap blockBmp = new Bitmap(format.BlockWidth, format.BlockHeight, format.PixelFormat)) {
-                BitmapData bits = blockBmp.LockBits(new Rectangle(0, 0, format.BlockWidth, format.BlockHeight), ImageLockMode.WriteOnly, format.PixelFormat);
-                try {
-                    int rowLength = Math.Min(format.Stride, Math.Abs(bits.Stride));
-                    for (int y = 0; y < format.BlockHeight; y++) {
-                        Marshal.Copy(block, y * format.Stride, new IntPtr(bits.Scan0.ToInt64() + (long)y * bits.Stride), rowLength);
-                    }
-                } finally {
-                    blockBmp.UnlockBits(bits);
-                }
-                using (Bitmap thumb = CropBitmap(blockBmp, format.CropRect)) {
-                    thumb.Save(stream, ImageFormat.Png);
-                }
+            using (Bitmap blockBmp = BlockBitmap(format, block))
+            using (Bitmap thumb = CropBitmap(blockBmp, format.CropRect)) {
+                thumb.Save(stream, ImageFormat.Png);
             }
             return true;
+        }
+
+        /// <summary>
+        /// The block as a bitmap. RGB555 pixels (little-endian 16-bit, 0RRRRRGGGGGBBBBB) are widened
+        /// to 32-bit here, since GDI+ (libgdiplus) can't lock a 16-bit bitmap; other formats are
+        /// copied row by row.
+        /// </summary>
+        private static Bitmap BlockBitmap(ThumbFormat format, byte[] block) {
+            bool rgb555 = format.PixelFormat == PixelFormat.Format16bppRgb555;
+            PixelFormat pixelFormat = rgb555 ? PixelFormat.Format32bppArgb : format.PixelFormat;
+            Bitmap bitmap = new Bitmap(format.BlockWidth, format.BlockHeight, pixelFormat);
+            BitmapData bits = bitmap.LockBits(new Rectangle(0, 0, format.BlockWidth, format.BlockHeight), ImageLockMode.WriteOnly, pixelFormat);
+            try {
+                byte[] row = new byte[rgb555 ? format.BlockWidth * 4 : Math.Min(format.Stride, Math.Abs(bits.Stride))];
+                for (int y = 0; y < format.BlockHeight; y++) {
+                    if (rgb555) {
+                        for (int x = 0; x < format.BlockWidth; x++) {
+                            int pixel = block[y * format.Stride + x * 2] | (block[y * format.Stride + x * 2 + 1] << 8);
+                            row[x * 4] = (byte)((pixel & 0x1F) << 3);
+                            row[x * 4 + 1] = (byte)(((pixel >> 5) & 0x1F) << 3);
+                            row[x * 4 + 2] = (byte)(((pixel >> 10) & 0x1F) << 3);
+                            row[x * 4 + 3] = 0xFF;
+                        }
+                    } else {
+                        Buffer.BlockCopy(block, y * format.Stride, row, 0, row.Length);
+                    }
+                    Marshal.Copy(row, 0, new IntPtr(bits.Scan0.ToInt64() + (long)y * bits.Stride), row.Length);
+                }
+            } finally {
+                bitmap.UnlockBits(bits);
+            }
+            return bitmap;
         }
 
         /// <summary>

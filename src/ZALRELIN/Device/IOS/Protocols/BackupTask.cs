@@ -97,7 +97,10 @@ namespace ZALRELIN.Device.IOS.Protocols
 
         protected override bool OnWork(object workUserState)
         {
-            OnPrepare();
+            if (!OnPrepare())
+            {
+                return false;
+            }
             using (BackupService service = new BackupService(device))
             {
                 if (!service.Start())
@@ -116,9 +119,9 @@ namespace ZALRELIN.Device.IOS.Protocols
 
         /// <summary>
         /// Prepares the backup folder before the request: the previous manifest is pruned for an
-        /// incremental backup, or removed for a full one.
+        /// incremental backup, or removed for a full one. False stops the task.
         /// </summary>
-        protected virtual void OnPrepare()
+        protected virtual bool OnPrepare()
         {
             source.Create();
             if ((options & AppleBackupOptions.ForceFullBackup) == AppleBackupOptions.None)
@@ -130,6 +133,7 @@ namespace ZALRELIN.Device.IOS.Protocols
                 DeleteBackupFile("Manifest.db");
                 DeleteBackupFile("Manifest.mbdb");
             }
+            return true;
         }
 
         /// <summary>
@@ -225,37 +229,37 @@ namespace ZALRELIN.Device.IOS.Protocols
                 switch (name)
                 {
                     case "DLMessageUploadFiles":
-                        if (!ReceiveFiles(service, root))
+                        if (!ReceiveFiles(service))
                         {
                             return false;
                         }
                         service.SendBinaryPacket(service.GetStatusResponse());
                         break;
                     case "DLMessageDownloadFiles":
-                        SendFiles(service, root, message[1] as IList);
+                        SendFiles(service, message[1] as IList);
                         break;
                     case "DLMessageGetFreeDiskSpace":
                         service.SendBinaryPacket(service.GetStatusResponse(0, null, GetFreeDiskSpace(root)));
                         break;
                     case "DLContentsOfDirectory":
-                        service.SendBinaryPacket(service.GetStatusResponse(GetContentsOfDirectory(root, message[1] as string)));
+                        service.SendBinaryPacket(service.GetStatusResponse(GetContentsOfDirectory(message[1] as string)));
                         break;
                     case "DLMessageCreateDirectory":
-                        Directory.CreateDirectory(ToLocalPath(root, message[1] as string));
+                        Directory.CreateDirectory(ToLocalPath(message[1] as string));
                         service.SendBinaryPacket(service.GetStatusResponse());
                         break;
                     case "DLMessageMoveFiles":
                     case "DLMessageMoveItems":
-                        MoveItems(root, message[1] as IDictionary);
+                        MoveItems(message[1] as IDictionary);
                         service.SendBinaryPacket(service.GetStatusResponse());
                         break;
                     case "DLMessageRemoveFiles":
                     case "DLMessageRemoveItems":
-                        RemoveItems(root, message[1] as IList);
+                        RemoveItems(message[1] as IList);
                         service.SendBinaryPacket(service.GetStatusResponse());
                         break;
                     case "DLMessageCopyItem":
-                        CopyItem(ToLocalPath(root, message[1] as string), ToLocalPath(root, message[2] as string));
+                        CopyItem(ToLocalPath(message[1] as string), ToLocalPath(message[2] as string));
                         service.SendBinaryPacket(service.GetStatusResponse());
                         break;
                     case "DLMessageProcessMessage":
@@ -279,11 +283,19 @@ namespace ZALRELIN.Device.IOS.Protocols
         }
 
         /// <summary>
-        /// Device paths are relative to the backup root and start with the UDID folder.
+        /// Device paths are relative to the backup root and start with the UDID folder, which is
+        /// the source folder whatever its name; other paths are taken from the backup root (the
+        /// source's parent).
         /// </summary>
-        private static string ToLocalPath(string root, string devicePath)
+        private string ToLocalPath(string devicePath)
         {
-            return Path.Combine(root, (devicePath ?? string.Empty).TrimStart('/'));
+            string path = (devicePath ?? string.Empty).TrimStart('/');
+            string udid = device.UDID;
+            if (path == udid || path.StartsWith(udid + "/", StringComparison.Ordinal))
+            {
+                return Path.Combine(source.FullName, path.Substring(udid.Length).TrimStart('/'));
+            }
+            return Path.Combine(source.Parent.FullName, path);
         }
 
         /// <summary>
@@ -291,7 +303,7 @@ namespace ZALRELIN.Device.IOS.Protocols
         /// backup path (UDID/[xx/]fileid), then chunks of [length][code][data] ending with a
         /// success or error code; a zero length ends the list.
         /// </summary>
-        private bool ReceiveFiles(BackupService service, string root)
+        private bool ReceiveFiles(BackupService service)
         {
             while (!IsCancelled)
             {
@@ -309,7 +321,7 @@ namespace ZALRELIN.Device.IOS.Protocols
                 {
                     return false;
                 }
-                string localPath = ToLocalPath(root, backupName);
+                string localPath = ToLocalPath(backupName);
                 string hashFileName = System.IO.UnixPath.GetFileName(backupName);
                 string outFileName = null;
                 bool useFile = OnCheckBackupFile(deviceName, hashFileName, ref outFileName);
@@ -409,7 +421,7 @@ namespace ZALRELIN.Device.IOS.Protocols
         /// Sends the files the device asks for (its manifest and status files from an earlier
         /// backup); a missing file is answered with an error code and listed in the status.
         /// </summary>
-        private void SendFiles(BackupService service, string root, IList names)
+        private void SendFiles(BackupService service, IList names)
         {
             NSDictionary errors = new NSDictionary();
             if (names != null)
@@ -422,7 +434,7 @@ namespace ZALRELIN.Device.IOS.Protocols
                         continue;
                     }
                     service.SendPacket(Encoding.UTF8.GetBytes(name));
-                    string localPath = ToLocalPath(root, name);
+                    string localPath = ToLocalPath(name);
                     if (!File.Exists(localPath))
                     {
                         byte[] text = Encoding.UTF8.GetBytes("No such file or directory");
@@ -477,10 +489,10 @@ namespace ZALRELIN.Device.IOS.Protocols
             }
         }
 
-        private static NSDictionary GetContentsOfDirectory(string root, string devicePath)
+        private NSDictionary GetContentsOfDirectory(string devicePath)
         {
             NSDictionary contents = new NSDictionary();
-            DirectoryInfo directory = new DirectoryInfo(ToLocalPath(root, devicePath));
+            DirectoryInfo directory = new DirectoryInfo(ToLocalPath(devicePath));
             if (directory.Exists)
             {
                 foreach (FileSystemInfo item in directory.GetFileSystemInfos())
@@ -496,7 +508,7 @@ namespace ZALRELIN.Device.IOS.Protocols
             return contents;
         }
 
-        private static void MoveItems(string root, IDictionary moves)
+        private void MoveItems(IDictionary moves)
         {
             if (moves == null)
             {
@@ -504,8 +516,8 @@ namespace ZALRELIN.Device.IOS.Protocols
             }
             foreach (DictionaryEntry move in moves)
             {
-                string from = ToLocalPath(root, move.Key as string);
-                string to = ToLocalPath(root, move.Value as string);
+                string from = ToLocalPath(move.Key as string);
+                string to = ToLocalPath(move.Value as string);
                 Directory.CreateDirectory(Path.GetDirectoryName(to));
                 if (File.Exists(from))
                 {
@@ -526,7 +538,7 @@ namespace ZALRELIN.Device.IOS.Protocols
             }
         }
 
-        private static void RemoveItems(string root, IList names)
+        private void RemoveItems(IList names)
         {
             if (names == null)
             {
@@ -534,7 +546,7 @@ namespace ZALRELIN.Device.IOS.Protocols
             }
             foreach (object item in names)
             {
-                string path = ToLocalPath(root, item as string);
+                string path = ToLocalPath(item as string);
                 if (File.Exists(path))
                 {
                     File.Delete(path);

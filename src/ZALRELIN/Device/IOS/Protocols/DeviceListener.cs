@@ -265,7 +265,10 @@ namespace ZALRELIN.Device.IOS.Protocols
 
         private static void RemoveWaitHandler(WaitEvent waitEvent)
         {
-            bool b = waitEvents.Remove(waitEvent);
+            lock (syncObject)
+            {
+                bool b = waitEvents.Remove(waitEvent);
+            }
         }
 
         #endregion
@@ -295,6 +298,8 @@ namespace ZALRELIN.Device.IOS.Protocols
                 :base(completed, userState)
             {
                 this.udid = udid;
+                // A wait succeeds unless a disconnect (or the end of the subscription) ends it.
+                base.IsSuccess = true;
                 this.device = DeviceListener.CheckAddDevice(udid,false);
                 if(this.device!=null) 
                 {
@@ -341,8 +346,7 @@ namespace ZALRELIN.Device.IOS.Protocols
                 // NotificationAllHandles.
                 this.device = device;
 
-                // A disconnect always ends the wait as failed; a connect keeps whatever success
-                // state the base already holds.
+                // A disconnect always ends the wait as failed, a connect as succeeded.
                 base.IsSuccess = base.IsSuccess && isConnected;
                 base.Complete();
             }

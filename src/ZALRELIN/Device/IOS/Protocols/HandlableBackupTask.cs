@@ -6,7 +6,10 @@ namespace ZALRELIN.Device.IOS.Protocols
     /// <summary>
     /// A backup whose received files are offered to backup handlers: each handler decides for
     /// itself whether it uses a file and where its copy goes, is told once the file is stored, and
-    /// is finished when it reports that it has the files it needs or when the backup ends.
+    /// is finished when the backup ends. The backup is not stopped when a handler reports early
+    /// that it has its files: some report after every file (the app handlers) although their
+    /// readers need more of them, and a backup stopped midway leaves the manifest without the
+    /// records dropped for sending again.
     /// </summary>
     internal class HandlableBackupTask : BackupTask
     {
@@ -31,18 +34,6 @@ namespace ZALRELIN.Device.IOS.Protocols
             foreach (BackupHandler handler in handlers)
             {
                 handler.SetBackupTask(this);
-                handler.NeedFilesFinished += OnHandlerNeedFilesFinished;
-            }
-        }
-
-        private void OnHandlerNeedFilesFinished(object sender, BackupedFilesEventArgs e)
-        {
-            BackupHandler handler = (BackupHandler)sender;
-            handler.SetHandled(true);
-            // Once every handler has what it needs, the rest of the backup is not waited for.
-            if (handlers.TrueForAll(h => h.IsHandled))
-            {
-                Cancel();
             }
         }
 
@@ -106,20 +97,10 @@ namespace ZALRELIN.Device.IOS.Protocols
 
         protected override void OnCompleted(SyncCompletedEventArgs e)
         {
-            // Handlers still waiting end with the backup: with success when it succeeded, or when
-            // it was stopped because all of them had their files.
-            bool allHandled = handlers.TrueForAll(h => h.IsHandled);
+            // The handlers end with the backup, with its result.
             foreach (BackupHandler handler in handlers)
             {
-                handler.NeedFilesFinished -= OnHandlerNeedFilesFinished;
-                if (!handler.IsHandled)
-                {
-                    handler.SetHandled(IsSuccess);
-                }
-            }
-            if (allHandled && IsCancelled)
-            {
-                IsSuccess = true;
+                handler.SetHandled(IsSuccess);
             }
             base.OnCompleted(e);
         }

@@ -20,9 +20,9 @@ namespace ZALRELIN.Device.IOS.Protocols
         {
             this.fileService = fileService;
             // The parent directory is created first because opening for write fails when it is
-            // missing.
+            // missing; a read leaves the device as it is.
             string dir = Path.GetDirectoryName(path);
-            bool b = this.fileService.DirectoryExists(dir);
+            bool b = openMode == AFCFileMode.ReadOnly || this.fileService.DirectoryExists(dir);
             if (!b)
             {
                 bool c = this.fileService.CreateDirectory(dir);
@@ -102,7 +102,9 @@ namespace ZALRELIN.Device.IOS.Protocols
                 // start.
                 count = (int)Math.Min(count, this.length - this.Position);
             }
-            return fileRef.Read(buffer, offset, count);
+            int read = fileRef.Read(buffer, offset, count);
+            position += read;
+            return read;
         }
 
         public override void Write(byte[] buffer, int offset, int count)
@@ -120,10 +122,13 @@ namespace ZALRELIN.Device.IOS.Protocols
                 count = (int)Math.Min(count, this.length - this.Position);
             }
             bool ret = fileRef.Write(buffer, offset, count);
-            // Window growth is tracked only in length. position is not moved on reads, so Position
-            // after a Read is unreliable.
+            if (!ret)
+            {
+                throw new MobileIOException(string.Format("Could not write file '{0}'", fileRef.Path));
+            }
+            // Window growth is tracked only in length.
             position += count;
-            long gap = position + start;
+            long gap = position - start;
             if (gap > this.length)
             {
                 this.length = gap;
@@ -141,9 +146,8 @@ namespace ZALRELIN.Device.IOS.Protocols
                 switch (origin)
                 {
                     case SeekOrigin.Begin:
-                    case SeekOrigin.Current:
-                        // In a slice, Begin is shifted by start. Current is shifted too, even
-                        // though fileRef already works relative to the current position.
+                        // In a slice, Begin is shifted by start; Current needs no shift, since
+                        // fileRef already works relative to the current position.
                         offset += start;
                         break;
                     case SeekOrigin.End:

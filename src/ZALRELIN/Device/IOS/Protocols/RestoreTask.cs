@@ -1,22 +1,28 @@
+using System;
 using System.IO;
 using ZALRELIN.Common;
+using ZALRELIN.Serialization;
 
 namespace ZALRELIN.Device.IOS.Protocols
 {
     /// <summary>
-    /// Restores the backup in the source folder (DefaultIOSRestoreFolder/UDID, with its manifest
-    /// built from the restore manager's records) to the device over mobilebackup2: the device asks
-    /// for the backup's files and the host sends them from the folder; the device then reboots.
+    /// Restores the backup in the source folder (e.g. DefaultIOSRestoreFolder/UDID) to the device
+    /// over mobilebackup2. Before the request the folder gets its manifest, written from the
+    /// restore manager's records (the *MbdbBuildTask classes added them and copied their files
+    /// into the folder), with Manifest.plist and Status.plist; the device then asks for the
+    /// backup's files, the host sends them from the folder, and the device reboots.
     /// </summary>
     internal class RestoreTask : BackupTask
     {
+        private readonly IOSDevice iosDevice;
         private readonly string password;
         private readonly AppleRestoreOptions restoreOptions;
 
-        public RestoreTask(AMDevice device, IDirectoryInfoSource source, IDirectoryStorage storage, string password,
+        public RestoreTask(IOSDevice device, IDirectoryInfoSource source, IDirectoryStorage storage, string password,
             AppleRestoreOptions restoreOptions, SyncCompletedHandler completed, object userState)
-            : base(device, source, storage, AppleBackupOptions.None, completed, userState)
+            : base(device.BaseDevice, source, storage, AppleBackupOptions.None, completed, userState)
         {
+            this.iosDevice = device;
             this.password = password;
             this.restoreOptions = restoreOptions;
         }
@@ -31,21 +37,45 @@ namespace ZALRELIN.Device.IOS.Protocols
         }
 
         /// <summary>
-        /// The backup must carry Manifest.plist and Status.plist beside its manifest database;
-        /// Manifest.plist is written for the device when missing.
+        /// Writes the manifest of the restore manager's records into the folder (a folder with a
+        /// manifest of its own and no records keeps it), then Manifest.plist and Status.plist when
+        /// missing. Without records and without a manifest there is nothing to restore.
         /// </summary>
-        protected override void OnPrepare()
+        protected override bool OnPrepare()
         {
             Source.Create();
+            if (iosDevice.RestoreManager.ManifestFiles.Count > 0)
+            {
+                if (!ExecuteTask(new ManifestBuildTask(iosDevice, Source)))
+                {
+                    ErrorText = "Write the restore manifest failed";
+                    return false;
+                }
+            }
+            else if (!Source.GetFile("Manifest.db").Exists && !Source.GetFile("Manifest.mbdb").Exists)
+            {
+                ErrorText = "Nothing to restore in " + Source.FullName;
+                Loger.WriteLine(ErrorText, LogLevel.Error);
+                return false;
+            }
             IMutableFileInfo manifestPlist = Source.GetFile("Manifest.plist");
             if (!manifestPlist.Exists)
             {
-                BackupService.GetManifestPlist(Device).Save(manifestPlist.FullName, ZALRELIN.Serialization.NSPropertyListFormat.Binary);
+                BackupService.GetManifestPlist(Device).Save(manifestPlist.FullName, NSPropertyListFormat.Binary);
             }
-            if (!File.Exists(Source.GetFile("Manifest.db").FullName) && !File.Exists(Source.GetFile("Manifest.mbdb").FullName))
+            IMutableFileInfo statusPlist = Source.GetFile("Status.plist");
+            if (!statusPlist.Exists)
             {
-                Loger.WriteLine("Restore without a manifest in " + Source.FullName, LogLevel.Error);
+                NSDictionary status = new NSDictionary();
+                status.Add("BackupState", "new");
+                status.Add("Date", DateTime.UtcNow);
+                status.Add("IsFullBackup", false);
+                status.Add("SnapshotState", "finished");
+                status.Add("UUID", Device.UDID);
+                status.Add("Version", "3.3");
+                status.Save(statusPlist.FullName, NSPropertyListFormat.Binary);
             }
+            return true;
         }
 
         protected override bool SendRequest(BackupService service)
@@ -61,6 +91,24 @@ namespace ZALRELIN.Device.IOS.Protocols
         protected override bool OnCheckIncBackupFile(string domain, string fileName, string hashFileName)
         {
             return false;
+        }
+
+        /// <summary>
+        /// Adds the setup assistant's record (from iOS 10, so that the restored device does not
+        /// show the setup again) and writes all records of the restore manager into the folder's
+        /// Manifest.db (Manifest.mbdb before iOS 10), anew.
+        /// </summary>
+        private sealed class ManifestBuildTask : MbdbBuildTask
+        {
+            public ManifestBuildTask(IOSDevice device, IMutableDirectoryInfo folder)
+                : base(device, folder, folder, null, null)
+            {
+            }
+
+            protected override bool OnWork(object workUserState)
+            {
+                return CreatePurplebuddy(localsource.FullName) && ExecuteTask(CreateMbdb(true));
+            }
         }
     }
 }

@@ -178,8 +178,9 @@ namespace ZALRELIN.Device.IOS.Protocols
         }
 
         /// <summary>
-        /// OnStoped runs only when the service was started. The socket is disposed and cleared, so
-        /// the next Socket access builds a new one from the handle then current.
+        /// OnStoped runs only when the service was started. The socket is disposed and cleared, and
+        /// so is the stream on it, so the next Socket or Stream access builds a new one from the
+        /// handle then current.
         /// </summary>
         public virtual void Stop()
         {
@@ -193,6 +194,7 @@ namespace ZALRELIN.Device.IOS.Protocols
                 socket.Dispose();
                 socket = null;
             }
+            stream = null;
 
             handle = IntPtr.Zero;
             started = false;

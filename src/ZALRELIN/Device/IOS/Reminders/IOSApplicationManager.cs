@@ -366,7 +366,9 @@ namespace ZALRELIN.Device.IOS.Reminders
         private bool UpdateAndUpload(Protocols.AMDevice baseDevice)
         {
             bool result = false;
-            string dbPath = PathUtils.Combine(PathUtils.Combine(PathUtils.Combine(IOSConfig.LocalTempPath, owner.Device.BaseDevice.UDID, "UserDatabases"), "Calendar"), "Calendar.sqlitedb");
+            // The copy the load read: Calendar.sqlitedb in the device's backup folder, which the
+            // restore below takes its file from.
+            string dbPath = PathUtils.Combine(PathUtils.Combine(BaseConfig.Instance.WorkingDirectory.DefaultIOSBackupFolder, owner.Device.BaseDevice.UDID), owner.Device.BaseDevice.GetBackupFilePath(RemindersDBLoadTask.CALENDARDB));
 
             using (ZALRELIN.Common.FileBackupHelper backHelper = new ZALRELIN.Common.FileBackupHelper(dbPath))
             {

@@ -7,7 +7,8 @@ namespace ZALRELIN.Device.IOS.WeChat
 {
     /// <summary>
     /// The WeChat contact database (Documents/&lt;account&gt;/DB/WCDB_Contact.sqlite): one Friend
-    /// row per friend, chat room ("...@chatroom") or official account ("gh_..."); names and head
+    /// row per user name (the account, a friend, a chat room "...@chatroom" or an official account
+    /// "gh_..."; the user name is what threads and the MD5 folder and table names use); names and head
     /// image addresses are protobuf blobs (dbContactRemark: 1 nickname, 2 alias, 3 remark;
     /// dbContactHeadImage: 2 small, 3 large image).
     /// </summary>
@@ -46,15 +47,17 @@ namespace ZALRELIN.Device.IOS.WeChat
                 {
                     BaseWeChatContactRecord record = new BaseWeChatContactRecord();
                     record.id = AppSqliteFile.GetInt(reader, 0);
-                    record.wechatid = AppSqliteFile.GetString(reader, 1);
+                    record.username = AppSqliteFile.GetString(reader, 1);
                     record.flag = AppSqliteFile.GetInt(reader, 2);
-                    record.encodename = AppSqliteFile.Md5(record.wechatid);
-                    record.type = ToContactType(record.wechatid);
+                    record.encodename = AppSqliteFile.Md5(record.username);
+                    record.type = ToContactType(record.username);
                     byte[] remark = AppSqliteFile.GetBytes(reader, 3);
-                    record.username = WeChatProtobuf.GetString(remark, 1);
+                    string nickname = WeChatProtobuf.GetString(remark, 1);
                     record.alias = WeChatProtobuf.GetString(remark, 2);
                     record.description = WeChatProtobuf.GetString(remark, 3);
-                    record.name = record.description.Length > 0 ? record.description : record.username;
+                    // The WeChat ID shown to people is the alias when one is set, else the user name.
+                    record.wechatid = record.alias.Length > 0 ? record.alias : record.username;
+                    record.name = record.description.Length > 0 ? record.description : nickname;
                     byte[] images = AppSqliteFile.GetBytes(reader, 4);
                     record.headimages = new string[] { WeChatProtobuf.GetString(images, 2), WeChatProtobuf.GetString(images, 3) };
                     result.Add(record);

@@ -206,6 +206,12 @@ namespace ZALRELIN.Device.IOS.WeChat
                     {
                         object snippet = command.ExecuteScalar();
                         record.snippet = snippet == null || snippet is DBNull ? string.Empty : Convert.ToString(snippet);
+                        // A chat room's received text starts with its sender, which is no part of the text.
+                        int split = record.id.EndsWith("@chatroom") ? record.snippet.IndexOf(":\n", StringComparison.Ordinal) : -1;
+                        if (split > 0)
+                        {
+                            record.snippet = record.snippet.Substring(split + 2);
+                        }
                     }
                 }
             }

@@ -11,8 +11,8 @@ namespace ZALRELIN.Device.IOS.Whatsapp
 {
     /// <summary>
     /// The WhatsApp message database (ChatStorage.sqlite): chat sessions (ZWACHATSESSION),
-    /// messages (ZWAMESSAGE) and their media items (ZWAMEDIAITEM). Times are Core Data times,
-    /// seconds since 2001-01-01 UTC.
+    /// messages (ZWAMESSAGE), their media items (ZWAMEDIAITEM) and the members of group chats
+    /// (ZWAGROUPMEMBER). Times are Core Data times, seconds since 2001-01-01 UTC.
     /// </summary>
     internal sealed class WhatsappMsgDB : IWhatsappMsgDB
     {
@@ -146,6 +146,7 @@ namespace ZALRELIN.Device.IOS.Whatsapp
         {
             List<BaseWhatsappMsgThreadRecord> result = new List<BaseWhatsappMsgThreadRecord>();
             List<int> groups = new List<int>();
+            bool withMembers = HasGroupMembers;
             using (SQLiteCommand command = Command(
                 "SELECT Z_PK, ZCONTACTJID, ZPARTNERNAME, ZLASTMESSAGEDATE, ZLASTMESSAGE, ZLASTMESSAGETEXT, ZCONTACTIDENTIFIER, ZSESSIONTYPE FROM ZWACHATSESSION ORDER BY ZLASTMESSAGEDATE"))
             using (SQLiteDataReader reader = command.ExecuteReader())
@@ -160,7 +161,7 @@ namespace ZALRELIN.Device.IOS.Whatsapp
                     record.lastmsgid = GetInt(reader, 4);
                     record.snippet = GetString(reader, 5);
                     record.contactuid = GetString(reader, 6);
-                    if (GetInt(reader, 7) == GroupSession && HasGroupMembers)
+                    if (withMembers && GetInt(reader, 7) == GroupSession)
                     {
                         groups.Add(result.Count);
                     }
