@@ -4,6 +4,8 @@ DEVICE_FOLDER/fs/var/mobile/Media:
   PhotoData/Sync/100SYNCD/IMG_0004.PNG   a synced photo (16x16 PNG)
   DCIM/101APPLE/IMG_0005.HEIC            a camera photo in HEIF (16x16, encoded with libheif when the
                                          machine has it; without libheif the file holds its name only)
+  DCIM/101APPLE/IMG_0006.PNG             a camera photo with the same picture as IMG_0002.PNG (png.txt
+                                         draws that one first): the two are similar photos
   PhotoData/Thumbnails/4031.ithmb        the 120x120 thumbnails (RGB555 blocks + 28 bytes) of the
                                          thumbnail indexes 0-2 (IMG_0001..IMG_0003)
   PhotoData/Thumbnails/158x158.ithmb     the 150x150 thumbnails with inset and border (format 3141: block
@@ -142,6 +144,8 @@ def main(device):
     write(os.path.join(media, "PhotoData/Sync/100SYNCD/IMG_0004.PNG"), png(16, 16, colour("IMG_0004.PNG")))
     write(os.path.join(media, "DCIM/101APPLE/IMG_0005.HEIC"),
           heic(16, 16, colour("IMG_0005.HEIC")) or b"IMG_0005.HEIC")
+    with open(os.path.join(media, "DCIM/100APPLE/IMG_0002.PNG"), "rb") as f:
+        write(os.path.join(media, "DCIM/101APPLE/IMG_0006.PNG"), f.read())
     indexed = ["DCIM/100APPLE/IMG_0001.TXT", "DCIM/100APPLE/IMG_0002.PNG", "DCIM/100APPLE/IMG_0003.PNG"]
     write(os.path.join(media, "PhotoData/Thumbnails/4031.ithmb"), ithmb(indexed, 120, 120, 120, 120, 0, 0))
     write(os.path.join(media, "PhotoData/Thumbnails/158x158.ithmb"), ithmb(indexed, 150, 150, 160, 158, 8, 8))

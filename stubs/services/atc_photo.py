@@ -11,7 +11,10 @@ Dataclasses name "Photo":
   plist can't be read; nothing is applied when the host sends SyncFailed):
   - a synced photo (ZSAVEDASSETTYPE 256) the plist no longer lists is deleted, file included;
   - a received asset becomes a synced photo PhotoData/Sync/100SYNCD/IMG_nnnn.<ext of originalFileName>
-    with the plist's uuid, dates (1904-based), caption, favourite and video flag;
+    with the plist's uuid, dates (1904-based), caption, favourite and video flag; an asset sent with
+    its thumbnails (.mthmb: the blocks, then a node (id, offset, size) a format and a 52-byte trailer
+    ending in "imth", all big-endian) gives the block of the separate-file format (4035-4037: the
+    picture itself);
   - the albums synced from the computer (ZKIND 1550) become the plist's albums of subclass 1 (title,
     assets in order); one the plist no longer lists is deleted. The device's own albums (ZKIND 2) are
     left alone; the library album (subclass 5) is the synced photos themselves.
@@ -22,6 +25,7 @@ import os
 import plistlib
 import shutil
 import sqlite3
+import struct
 import time
 
 import standin
@@ -90,6 +94,18 @@ def read_library(media):
         return None
 
 
+def original(data):
+    """The picture of an asset sent with its thumbnails (see the header), else the data itself."""
+    if len(data) < 52 or data[-4:] != b"imth":
+        return data
+    self_offset = struct.unpack(">i", data[-52 + 20:-52 + 24])[0]
+    nodes = [struct.unpack(">iII", data[at:at + 12]) for at in range(self_offset, len(data) - 52, 12)]
+    for format_id, offset, size in nodes:
+        if format_id in (4035, 4036, 4037):
+            return data[offset:offset + size]
+    return data
+
+
 def apply(media, library, received):
     assets = {item["uuid"]: item for item in library["updates"] if item.get("itemType") == "Asset"}
     albums = [item for item in library["updates"] if item.get("itemType") == "Album" and item.get("subclass") == 1]
@@ -122,7 +138,11 @@ def apply(media, library, received):
             while os.path.exists(os.path.join(media, SYNC_DIR, "IMG_%04d%s" % (number, ext))):
                 number += 1
             name = "IMG_%04d%s" % (number, ext)
-            shutil.move(source, os.path.join(media, SYNC_DIR, name))
+            with open(source, "rb") as f:
+                data = original(f.read())
+            with open(os.path.join(media, SYNC_DIR, name), "wb") as f:
+                f.write(data)
+            os.remove(source)
             size = os.path.getsize(os.path.join(media, SYNC_DIR, name))
             pk = (db.execute("SELECT MAX(Z_PK) FROM ZGENERICASSET").fetchone()[0] or 0) + 1
             thumb = (db.execute("SELECT MAX(ZTHUMBNAILINDEX) FROM ZGENERICASSET").fetchone()[0] or 0) + 1

@@ -26,7 +26,11 @@ id the device does not hold is a new record: it gets the next free device id of 
 last number of the id counted up, e.g. "Group/3", "Note/4", "3/1/2"; a calendars record named by a GUID gets
 its entity's shape, "1/n" calendar, "2/n" event, "3/n" alarm, "4/n" recurrence; a property's owner part, and
 owner lists such as "contact" or "members", follow the ids remapped earlier in the session) and the
-pair is reported in SDMessageRemapRecordIdentifiers.
+pair is reported in SDMessageRemapRecordIdentifiers. A contacts record named by a GUID gets its entity's
+shape too: a contact a plain number, a group "Group/n", a property "<property number>/<contact id>/n"
+(3 phone, 4 e-mail, 5 address, 12 date, 13 IM, 22 URL, 23 related name, 46 social profile), as the
+phone's address book numbers them. A deleted contact takes its properties and group memberships along.
+A new group without a name is refused: its id is remapped to "-1" and nothing is kept.
 """
 import os
 import plistlib
@@ -46,6 +50,44 @@ LINK_FIELDS = ("contact", "members", "parent", "calendar", "owner")
 ID_SHAPES = {"com.apple.calendars.Calendar": "1/0", "com.apple.calendars.Event": "2/0",
              "com.apple.calendars.DisplayAlarm": "3/0", "com.apple.calendars.AudioAlarm": "3/0",
              "com.apple.calendars.Recurrence": "4/0"}
+
+
+# The property number in a contacts property id ("3/1/0" is phone number 0 of contact 1).
+CONTACT_PROPERTIES = {"Phone Number": 3, "Email Address": 4, "Street Address": 5, "Date": 12, "IM": 13,
+                      "URL": 22, "Related Name": 23, "Social Profile": 46}
+
+
+def contact_shape(record):
+    """The id shape of a new contacts record by its entity (see new_id); None for other entities."""
+    entity = record.get(ENTITY, "")
+    kind = entity[len("com.apple.contacts."):] if entity.startswith("com.apple.contacts.") else None
+    owners = record.get("contact")
+    if kind == "Contact":
+        return "0"
+    if kind == "Group":
+        return "Group/0"
+    if kind in CONTACT_PROPERTIES and isinstance(owners, list) and owners and isinstance(owners[0], str):
+        return "%d/%s/0" % (CONTACT_PROPERTIES[kind], owners[0])
+    return None
+
+
+def refused(data_class, record):
+    """A new record the phone does not take (it answers "-1" for it and keeps nothing): a contact
+    group without a name."""
+    return (data_class == "com.apple.Contacts" and record.get(ENTITY) == "com.apple.contacts.Group"
+            and not record.get("name"))
+
+
+def drop_contact(records, contact_id):
+    """As the phone's address book does when a contact goes: its properties go with it and the
+    groups no longer list it."""
+    for key, record in list(records.items()):
+        if not isinstance(record, dict):
+            continue
+        if record.get("contact") == [contact_id]:
+            del records[key]
+        elif isinstance(record.get("members"), list) and contact_id in record["members"]:
+            record["members"] = [m for m in record["members"] if m != contact_id]
 
 
 def store_path(ch, data_class):
@@ -89,11 +131,15 @@ def process_changes(ch, data_class, changes):
     records = load(ch, data_class)
     remap = ch.remap.setdefault(data_class, {})
     new_pairs = {}
-    ordered = sorted((k for k, v in changes.items() if isinstance(v, dict)), key=lambda k: len(k.split("/")) >= 3)
+    ordered = sorted((k for k, v in changes.items() if isinstance(v, dict)),
+                     key=lambda k: len(k.split("/")) >= 3 or (contact_shape(changes[k]) or "").count("/") == 2)
     for host_id in ordered:
         device_id = remap.get(host_id, host_id)
+        if device_id not in records and refused(data_class, changes[host_id]):
+            new_pairs[host_id] = "-1"
+            continue
         if device_id not in records:
-            shape = ID_SHAPES.get(changes[host_id].get(ENTITY)) if "/" not in host_id else None
+            shape = (ID_SHAPES.get(changes[host_id].get(ENTITY)) or contact_shape(changes[host_id])) if "/" not in host_id else None
             device_id = new_id(records, new_pairs.values(), shape or host_id, remap)
         if device_id != host_id:
             remap[host_id] = device_id
@@ -103,8 +149,12 @@ def process_changes(ch, data_class, changes):
             if isinstance(record, str):
                 # "" (or the placeholder) deletes the record.
                 records.pop(remap.get(host_id, host_id), None)
+                if data_class == "com.apple.Contacts":
+                    drop_contact(records, remap.get(host_id, host_id))
             else:
                 standin.log(ch.name, "record %r of %s is not a dictionary: %r" % (host_id, data_class, record))
+            continue
+        if new_pairs.get(host_id) == "-1":
             continue
         record = dict(record)
         for field in LINK_FIELDS:

@@ -6,7 +6,7 @@ namespace ZALRELIN.Device
     /// <summary>
     /// A photo or video of the device photo library.
     /// </summary>
-    public interface IPhoto : IObjectIdKeyDataItem
+    public interface IPhoto : IObjectIdKeyDataItem, IThumbnailMedia
     {
         string Title { get; }
 

@@ -11,8 +11,10 @@ namespace ZALRELIN.Serialization
     /// Maps record objects to and from plist dictionaries by reflection. The members mapped are
     /// the public instance fields and the public read/write properties that carry [XmlElement];
     /// [XmlIgnore] excludes a member. The key is the XmlElement name when given, else the member
-    /// name (so AssetMetrics._Count reads "_Count"). Arrays map to NSArray, other classes to
-    /// nested dictionaries, everything else to the plist scalar it converts to.
+    /// name (so AssetMetrics._Count reads "_Count"). Arrays and List&lt;T&gt; map to NSArray, other classes to
+    /// nested dictionaries, everything else to the plist scalar it converts to. A member with
+    /// [DefaultValue] is not written while it holds that value (a default given as "" for a value
+    /// type, which converts to no value, stands for the type's empty value, e.g. DateTime.MinValue).
     /// </summary>
     public class PListSerializer
     {
@@ -92,7 +94,7 @@ namespace ZALRELIN.Serialization
             foreach (Member member in Members(record.GetType()))
             {
                 object value = member.GetValue(record);
-                if (value != null)
+                if (value != null && !member.IsDefault(value))
                 {
                     dict[member.Key] = ToPlistValue(value, depth);
                 }
@@ -125,6 +127,17 @@ namespace ZALRELIN.Serialization
                     }
                 }
                 result = array;
+                return true;
+            }
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+            {
+                // A list (e.g. a group's member ids) fills like an array.
+                object elements;
+                if (!TryConvert(value, type.GetGenericArguments()[0].MakeArrayType(), depth, out elements))
+                {
+                    return false;
+                }
+                result = Activator.CreateInstance(type, elements);
                 return true;
             }
             NSDictionary dict = value as NSDictionary;
@@ -216,12 +229,14 @@ namespace ZALRELIN.Serialization
         {
             readonly FieldInfo field;
             readonly PropertyInfo property;
+            readonly System.ComponentModel.DefaultValueAttribute defaultValue;
 
             public Member(FieldInfo field, string key)
             {
                 this.field = field;
                 Key = key;
                 Type = field.FieldType;
+                defaultValue = DefaultOf(field);
             }
 
             public Member(PropertyInfo property, string key)
@@ -229,6 +244,27 @@ namespace ZALRELIN.Serialization
                 this.property = property;
                 Key = key;
                 Type = property.PropertyType;
+                defaultValue = DefaultOf(property);
+            }
+
+            static System.ComponentModel.DefaultValueAttribute DefaultOf(MemberInfo member)
+            {
+                object[] found = member.GetCustomAttributes(typeof(System.ComponentModel.DefaultValueAttribute), true);
+                return found.Length > 0 ? (System.ComponentModel.DefaultValueAttribute)found[0] : null;
+            }
+
+            /// <summary>True when the member has a [DefaultValue] and value is that default.</summary>
+            public bool IsDefault(object value)
+            {
+                if (defaultValue == null)
+                {
+                    return false;
+                }
+                if (defaultValue.Value == null)
+                {
+                    return Type.IsValueType && Equals(value, Activator.CreateInstance(Type));
+                }
+                return Equals(value, defaultValue.Value);
             }
 
             public string Key { get; private set; }

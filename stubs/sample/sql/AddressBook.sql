@@ -48,6 +48,8 @@ INSERT INTO ABMultiValueLabel (ROWID, value) VALUES (1, '_$!<Mobile>!$_');
 INSERT INTO ABMultiValueLabel (ROWID, value) VALUES (2, '_$!<Home>!$_');
 INSERT INTO ABMultiValueLabel (ROWID, value) VALUES (3, '_$!<Work>!$_');
 INSERT INTO ABMultiValueLabel (ROWID, value) VALUES (4, '_$!<Anniversary>!$_');
+-- A label of the user's own.
+INSERT INTO ABMultiValueLabel (ROWID, value) VALUES (5, 'Lab');
 INSERT INTO ABMultiValueEntryKey (ROWID, value) VALUES (1, 'Street');
 INSERT INTO ABMultiValueEntryKey (ROWID, value) VALUES (2, 'City');
 INSERT INTO ABMultiValueEntryKey (ROWID, value) VALUES (3, 'State');
@@ -65,6 +67,8 @@ INSERT INTO ABMultiValue (UID, record_id, property, identifier, label, value) VA
 INSERT INTO ABMultiValue (UID, record_id, property, identifier, label, value) VALUES (6, 1, 22, 0, 2, 'https://example.com/ada');
 INSERT INTO ABMultiValue (UID, record_id, property, identifier, label, value) VALUES (7, 2, 3, 0, 1, '+8613800000002');
 INSERT INTO ABMultiValue (UID, record_id, property, identifier, label, value) VALUES (8, 3, 4, 0, 3, 'office@example.com');
+INSERT INTO ABMultiValue (UID, record_id, property, identifier, label, value) VALUES (9, 1, 3, 1, 3, '+442079460000');
+INSERT INTO ABMultiValue (UID, record_id, property, identifier, label, value) VALUES (10, 1, 3, 2, 5, '+442079460001');
 INSERT INTO ABMultiValueEntry (parent_id, key, value) VALUES (3, 1, '1 Engine Street');
 INSERT INTO ABMultiValueEntry (parent_id, key, value) VALUES (3, 2, 'London');
 INSERT INTO ABMultiValueEntry (parent_id, key, value) VALUES (3, 4, 'NW1 2DB');

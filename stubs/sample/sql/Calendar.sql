@@ -58,6 +58,8 @@ INSERT INTO CalendarItem (ROWID, summary, location_id, description, start_date, 
     '6A7B8C9D-0002-4E0F-8A1B-000000000002', '6A7B8C9D-0002-4E0F-8A1B-000000000002', 2, 0, 0, 585900000, 585900000);
 INSERT INTO CalendarItem (ROWID, summary, calendar_id, start_date, end_date, all_day, UUID, unique_identifier, entity_type, due_date)
     VALUES (3, 'Buy milk', 3, NULL, NULL, 0, '6A7B8C9D-0003-4E0F-8A1B-000000000003', '6A7B8C9D-0003-4E0F-8A1B-000000000003', 3, 586100000);
+INSERT INTO CalendarItem (ROWID, summary, calendar_id, start_date, end_date, all_day, UUID, unique_identifier, entity_type, due_date, priority)
+    VALUES (4, 'Call the plumber', 3, NULL, NULL, 0, '6A7B8C9D-0004-4E0F-8A1B-000000000004', '6A7B8C9D-0004-4E0F-8A1B-000000000004', 3, 586190000, 1);
 INSERT INTO Alarm (ROWID, trigger_interval, type, calendaritem_owner_id, UUID) VALUES (1, -900, 0, 1, '7B8C9D0E-0001-4F1A-8B2C-000000000001');
 INSERT INTO Recurrence (ROWID, frequency, interval, week_start, count, end_date, specifier, owner_id, UUID)
     VALUES (1, 2, 1, 0, 0, NULL, NULL, 1, '8C9D0E1F-0001-4A2B-8C3D-000000000001');

@@ -47,13 +47,13 @@ INSERT INTO handle (ROWID, id, country, service, uncanonicalized_id) VALUES (3, 
 INSERT INTO handle (ROWID, id, country, service, uncanonicalized_id) VALUES (4, '+8613800000001', 'cn', 'iMessage', NULL);
 INSERT INTO handle (ROWID, id, country, service, uncanonicalized_id) VALUES (5, '+8613800000000', 'cn', 'SMS', '13800000000');
 INSERT INTO chat (ROWID, guid, style, state, account_id, chat_identifier, service_name, room_name, account_login, is_archived, display_name, group_id)
-    VALUES (1, 'SMS;-;+8613800000001', 45, 3, 'A1B2C3D4-5E6F-4A0B-8C1D-000000000001', '+8613800000001', 'SMS', NULL, 'P:+8613900000000', 0, '', '11111111-2222-4333-8444-000000000001');
+    VALUES (1, 'SMS;-;+8613800000001', 45, 3, 'A1B2C3D4-5E6F-4A0B-8C1D-000000000001', '+8613800000001', 'SMS', NULL, 'P:+8613800000000', 0, '', '11111111-2222-4333-8444-000000000001');
 INSERT INTO chat (ROWID, guid, style, state, account_id, chat_identifier, service_name, room_name, account_login, is_archived, display_name, group_id)
     VALUES (2, 'iMessage;-;friend@example.com', 45, 3, 'A1B2C3D4-5E6F-4A0B-8C1D-000000000002', 'friend@example.com', 'iMessage', NULL, 'E:standin.user@example.com', 0, '', '11111111-2222-4333-8444-000000000002');
 INSERT INTO chat (ROWID, guid, style, state, account_id, chat_identifier, service_name, room_name, account_login, is_archived, display_name, group_id)
     VALUES (3, 'iMessage;-;+8613800000001', 45, 3, 'A1B2C3D4-5E6F-4A0B-8C1D-000000000002', '+8613800000001', 'iMessage', NULL, 'E:standin.user@example.com', 0, '', '11111111-2222-4333-8444-000000000003');
 INSERT INTO chat (ROWID, guid, style, state, account_id, chat_identifier, service_name, room_name, account_login, is_archived, display_name, group_id)
-    VALUES (4, 'SMS;+;chat100000000000000001', 43, 3, 'A1B2C3D4-5E6F-4A0B-8C1D-000000000001', 'chat100000000000000001', 'SMS', 'chat100000000000000001', 'P:+8613900000000', 0, 'Family', '11111111-2222-4333-8444-000000000004');
+    VALUES (4, 'SMS;+;chat100000000000000001', 43, 3, 'A1B2C3D4-5E6F-4A0B-8C1D-000000000001', 'chat100000000000000001', 'SMS', 'chat100000000000000001', 'P:+8613800000000', 0, 'Family', '11111111-2222-4333-8444-000000000004');
 INSERT INTO chat_handle_join (chat_id, handle_id) VALUES (1, 1);
 INSERT INTO chat_handle_join (chat_id, handle_id) VALUES (2, 2);
 INSERT INTO chat_handle_join (chat_id, handle_id) VALUES (3, 4);
@@ -61,9 +61,9 @@ INSERT INTO chat_handle_join (chat_id, handle_id) VALUES (4, 1);
 INSERT INTO chat_handle_join (chat_id, handle_id) VALUES (4, 3);
 INSERT INTO chat_handle_join (chat_id, handle_id) VALUES (4, 5);
 INSERT INTO message (ROWID, guid, text, handle_id, service, account, account_guid, date, date_read, date_delivered, is_delivered, is_finished, is_from_me, is_read, is_sent, item_type)
-    VALUES (1, '0B9E2C1A-0001-4C6D-9E8F-000000000001', 'Hello from the stand-in phone', 1, 'SMS', 'P:+8613900000000', 'A1B2C3D4-5E6F-4A0B-8C1D-000000000001', 586000000, 586000100, 0, 1, 1, 0, 1, 0, 0);
+    VALUES (1, '0B9E2C1A-0001-4C6D-9E8F-000000000001', 'Hello from the stand-in phone', 1, 'SMS', 'P:+8613800000000', 'A1B2C3D4-5E6F-4A0B-8C1D-000000000001', 586000000, 586000100, 0, 1, 1, 0, 1, 0, 0);
 INSERT INTO message (ROWID, guid, text, handle_id, service, account, account_guid, date, date_read, date_delivered, is_delivered, is_finished, is_from_me, is_read, is_sent, item_type)
-    VALUES (2, '0B9E2C1A-0002-4C6D-9E8F-000000000002', 'Got it, thanks', 1, 'SMS', 'P:+8613900000000', 'A1B2C3D4-5E6F-4A0B-8C1D-000000000001', 586000200, 0, 586000210, 1, 1, 1, 1, 1, 0);
+    VALUES (2, '0B9E2C1A-0002-4C6D-9E8F-000000000002', 'Got it, thanks', 1, 'SMS', 'P:+8613800000000', 'A1B2C3D4-5E6F-4A0B-8C1D-000000000001', 586000200, 0, 586000210, 1, 1, 1, 1, 1, 0);
 INSERT INTO message (ROWID, guid, text, handle_id, service, account, account_guid, date, date_read, date_delivered, is_delivered, is_finished, is_from_me, is_read, is_sent, item_type)
     VALUES (3, '0B9E2C1A-0003-4C6D-9E8F-000000000003', 'Look: ' || CAST(X'EFBFBC' AS TEXT), 2, 'iMessage', 'E:standin.user@example.com', 'A1B2C3D4-5E6F-4A0B-8C1D-000000000002', 586100000, 0, 0, 1, 1, 0, 0, 0, 0);
 INSERT INTO message (ROWID, guid, text, handle_id, service, account, account_guid, date, date_read, date_delivered, is_delivered, is_finished, is_from_me, is_read, is_sent, item_type, group_action_type)
@@ -71,9 +71,9 @@ INSERT INTO message (ROWID, guid, text, handle_id, service, account, account_gui
 INSERT INTO message (ROWID, guid, text, handle_id, service, account, account_guid, date, date_read, date_delivered, is_delivered, is_finished, is_from_me, is_read, is_sent, item_type)
     VALUES (5, '0B9E2C1A-0005-4C6D-9E8F-000000000005', 'Sent over iMessage', 4, 'iMessage', 'E:standin.user@example.com', 'A1B2C3D4-5E6F-4A0B-8C1D-000000000002', 586000100, 586000150, 0, 1, 1, 0, 1, 0, 0);
 INSERT INTO message (ROWID, guid, text, handle_id, service, account, account_guid, date, date_read, date_delivered, is_delivered, is_finished, is_from_me, is_read, is_sent, item_type)
-    VALUES (6, '0B9E2C1A-0006-4C6D-9E8F-000000000006', 'Dinner at seven', 3, 'SMS', 'P:+8613900000000', 'A1B2C3D4-5E6F-4A0B-8C1D-000000000001', 586200000, 0, 0, 1, 1, 0, 0, 0, 0);
+    VALUES (6, '0B9E2C1A-0006-4C6D-9E8F-000000000006', 'Dinner at seven', 3, 'SMS', 'P:+8613800000000', 'A1B2C3D4-5E6F-4A0B-8C1D-000000000001', 586200000, 0, 0, 1, 1, 0, 0, 0, 0);
 INSERT INTO message (ROWID, guid, text, handle_id, service, account, account_guid, date, date_read, date_delivered, is_delivered, is_finished, is_from_me, is_read, is_sent, item_type)
-    VALUES (7, '0B9E2C1A-0007-4C6D-9E8F-000000000007', 'OK', 0, 'SMS', 'P:+8613900000000', 'A1B2C3D4-5E6F-4A0B-8C1D-000000000001', 586200100, 0, 586200110, 1, 1, 1, 1, 1, 0);
+    VALUES (7, '0B9E2C1A-0007-4C6D-9E8F-000000000007', 'OK', 0, 'SMS', 'P:+8613800000000', 'A1B2C3D4-5E6F-4A0B-8C1D-000000000001', 586200100, 0, 586200110, 1, 1, 1, 1, 1, 0);
 INSERT INTO chat_message_join (chat_id, message_id) VALUES (1, 1);
 INSERT INTO chat_message_join (chat_id, message_id) VALUES (1, 2);
 INSERT INTO chat_message_join (chat_id, message_id) VALUES (2, 3);

@@ -63,8 +63,7 @@ namespace ZALRELIN.Device.IOS
 
         /// <summary>
         /// A new entry whose LinkTarget is set and differs from its own name is created as a link
-        /// instead of a real directory. The link call's outcome is not checked, so that branch
-        /// always reports success.
+        /// instead of a real directory.
         /// </summary>
         private bool AddWorker(AsyncTask task, object userState)
         {
@@ -72,7 +71,7 @@ namespace ZALRELIN.Device.IOS
 
             if (!String.IsNullOrEmpty(this.LinkTarget) && this.LinkTarget != this.Name)
             {
-                owner.FileService.MakeLink(this.FullName, this.LinkTarget, this.FileType, this.LinkType);
+                Result = owner.FileService.MakeLink(this.FullName, this.LinkTarget, this.FileType, this.LinkType);
             }
             else
             {
@@ -87,13 +86,13 @@ namespace ZALRELIN.Device.IOS
                 }
             }
 
-            return Result;
+            return AcceptSaved(Result);
         }
 
         private bool DeleteWorker(AsyncTask task, object userState)
         {
             // Passing true removes the directory together with everything inside it.
-            return owner.FileService.DeleteDirectory(this.FullName, true);
+            return AcceptSaved(owner.FileService.DeleteDirectory(this.FullName, true));
         }
 
         /// <summary>
@@ -110,15 +109,13 @@ namespace ZALRELIN.Device.IOS
                 Result = owner.FileService.Rename(FullPath, this.Name);
             }
 
-            // The time is set on FullPath, which is the pre-rename path. So if both the name and
-            // the time changed, this call targets the old name. The result of this call overwrites
-            // the rename's result.
-            if (this.LastWriteTime != this.OriginalRecord.LastWriteTime)
+            // The time is set after the rename, so on the entry's current path.
+            if (Result && this.LastWriteTime != this.OriginalRecord.LastWriteTime)
             {
-                Result = owner.FileService.SetFileModifyTime(FullPath, this.LastWriteTime);
+                Result = owner.FileService.SetFileModifyTime(this.FullName, this.LastWriteTime);
             }
 
-            return Result;
+            return AcceptSaved(Result);
         }
 
         public void Create()

@@ -59,7 +59,7 @@ namespace ZALRELIN.Device.IOS
 
             if (!String.IsNullOrEmpty(this.LinkTarget) && this.LinkTarget != this.Name)
             {
-                owner.FileService.MakeLink(this.FullName, this.LinkTarget, this.FileType, this.LinkType);
+                Result = AcceptSaved(owner.FileService.MakeLink(this.FullName, this.LinkTarget, this.FileType, this.LinkType));
             }
 
             return Result;
@@ -67,12 +67,12 @@ namespace ZALRELIN.Device.IOS
 
         private bool DeleteWorker(AsyncTask task, object userState)
         {
-            return owner.FileService.DeleteFile(this.FullName);
+            return AcceptSaved(owner.FileService.DeleteFile(this.FullName));
         }
 
         /// <summary>
-        /// Same order as for directories: both calls use the pre-rename path, and a failed rename
-        /// is hidden if the time update then succeeds.
+        /// Same order as for directories: the rename on the pre-rename path, then the time on the
+        /// current path.
         /// </summary>
         private bool ChangeWorker(AsyncTask task, object userState)
         {
@@ -84,12 +84,12 @@ namespace ZALRELIN.Device.IOS
                 Result = owner.FileService.Rename(FullPath, this.Name);
             }
 
-            if (this.OriginalRecord.LastWriteTime != this.LastWriteTime)
+            if (Result && this.OriginalRecord.LastWriteTime != this.LastWriteTime)
             {
-                Result = owner.FileService.SetFileModifyTime(FullPath, this.LastWriteTime);
+                Result = owner.FileService.SetFileModifyTime(this.FullName, this.LastWriteTime);
             }
 
-            return Result;
+            return AcceptSaved(Result);
         }
 
         private void OnUploadCompleted(object sender, SyncCompletedEventArgs e)

@@ -44,6 +44,17 @@ namespace ZALRELIN.Device.IOS
 		public abstract AsyncTask GetSaveTask(SyncItemCompletedHandler completed, object userState);
 
 		/// <summary>
+		/// After a saved change the entry matches the device (a deleted one leaves its list), so
+		/// the next save does not send the change again. Returns the save result.
+		/// </summary>
+		protected bool AcceptSaved(bool saved)
+		{
+			if (saved)
+				AcceptChanges();
+			return saved;
+		}
+
+		/// <summary>
 		/// Nothing changes when the entry no longer exists on the device. Edits are wrapped so they
 		/// apply as one change.
 		/// </summary>

@@ -235,13 +235,16 @@ namespace ZALRELIN.Device.IOS
                 {
                     // One extra step covers the upload after the database changes.
                     this.StepCount = saveTasks.Count+1;
+                    // An item queued twice (Put queues its attachment, and the save of its folder
+                    // takes the attachment again) is written once.
+                    HashSet<object> prepared = new HashSet<object>();
                     foreach (var t in saveTasks)
                     {
                         if (this.IsCancelled)
                         {
                             break;
                         } 
-                        bool rr = t.Prepare(db);
+                        bool rr = (t.DataItem != null && !prepared.Add(t.DataItem)) || t.Prepare(db);
                         // The save goes ahead if any single change succeeded; others may have
                         // failed.
                         r |= rr;

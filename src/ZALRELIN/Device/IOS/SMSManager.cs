@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using ZALRELIN.Common;
+using ZALRELIN.Configuration;
 using ZALRELIN.Device.Base;
 using ZALRELIN.Device.IOS.Protocols;
 using ZALRELIN.Device.IOS.SMS;
@@ -159,8 +160,11 @@ namespace ZALRELIN.Device.IOS
             if (!this.accounts.TryGetValue(accountLogin, out id))
             {
                 //check inservice sms has user
-                String inserviceSmsPath = PathUtils.Combine(IOSConfig.LocalTempPath, this.device.BaseDevice.Info.UDID,
-                    "UserDatabases", "Preferences", "com.apple.imservice.SMS.plist");
+                // The copy the SMS pull brought into the backup folder, which SMSMbdbBuildTask
+                // restores with the database.
+                String inserviceSmsPath = PathUtils.Combine(BaseConfig.Instance.WorkingDirectory.DefaultIOSBackupFolder,
+                    this.device.BaseDevice.Info.UDID,
+                    this.device.BaseDevice.GetBackupFilePath("HomeDomain", "Library/Preferences/com.apple.imservice.SMS.plist"));
                 // If the file is missing, or reading it throws, the id stays empty. In that case
                 // the code below writes a new plist at the same path holding only this account.
                 bool isExistsAccount = false;

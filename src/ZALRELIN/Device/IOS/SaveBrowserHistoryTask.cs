@@ -174,11 +174,11 @@ namespace ZALRELIN.Device.IOS
             rst = false;
             IOSDevice device = owner.Device;
             string srcRootPath = PathUtils.Combine(IOSConfig.LocalTempPath, baseDevice.UDID);
-            // The manifest for the restore is built in the per-device restore folder, and the
-            // source files come from the per-device temp folder.
+            // The manifest for the restore is built in the per-device restore folder, from the
+            // files of the per-device temp folder (where the database was pulled and edited).
             MutableDirectoryInfo restoreMbdb = new MutableDirectoryInfo(PathUtils.Combine(BaseConfig.Instance.WorkingDirectory.DefaultIOSRestoreFolder, baseDevice.UDID));
             MutableDirectoryInfo restoreInfo = new MutableDirectoryInfo(srcRootPath);
-            BrowserHistoryMbdbBuildTask taskExportMdbd = new BrowserHistoryMbdbBuildTask(device, restoreMbdb, restoreMbdb, null, null);
+            BrowserHistoryMbdbBuildTask taskExportMdbd = new BrowserHistoryMbdbBuildTask(device, restoreInfo, restoreMbdb, null, null);
             if (ExecuteTask(taskExportMdbd))
             {
                 // In restore mode, building the manifest is taken as success, and no separate

@@ -49,9 +49,8 @@ namespace ZALRELIN.Device.IOS
             {
                 task.Add(item.GetSaveTask(itemCallback, userState));
             }
-            // Requires a thread-owned list, because the manager is reached through owner. Saving
-            // is deferred to the transaction commit.
-            this.owner.Owner.AddTaskDelayCommit(task);
+            // Not queued here: the thread's save task holds it and is the one queued for the
+            // commit (queued twice, each message would be written twice).
             return task;
         }
 

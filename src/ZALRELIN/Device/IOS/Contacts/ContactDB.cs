@@ -636,6 +636,13 @@ namespace ZALRELIN.Device.IOS.Contacts
                 contact.Organizations.Add(organizationProperty);
                 organizationProperty.AcceptChanges();
             }
+            // The record holds these columns too, as a record loaded through sync does, so a save
+            // that leaves their lists alone still sends them.
+            contact.Record.nickname = nickName;
+            contact.Record.notes = note;
+            contact.Record.companyname = organizationName;
+            contact.Record.department = department;
+            contact.Record.jobtitle = jobTitle;
 
             SetNormalProperties(contact, row, PropertyKind.PhoneNumber);
 

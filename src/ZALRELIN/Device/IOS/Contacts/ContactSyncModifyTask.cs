@@ -168,6 +168,20 @@ namespace ZALRELIN.Device.IOS.Contacts
                             contact.AcceptChanges();
                         }
                     }
+
+                    // So are modified and removed groups (with a map, RemapGroups has already
+                    // accepted them).
+                    foreach (var item in groups)
+                    {
+                        var group = item.Value.Group;
+                        if (group.HasChange && group.ItemState != DataItemState.Added)
+                        {
+                            if (item.Value.SaveTask != null)
+                                item.Value.SaveTask.FireCompleted(true);
+
+                            group.AcceptChanges();
+                        }
+                    }
                 }
             }
             else

@@ -13,7 +13,7 @@ namespace ZALRELIN.Device.IOS.Photos
     /// </summary>
     internal class CameraAppProtocols : AsyncTask
     {
-        const string TGGuardApp = "com.example.mobilegoforios";
+        const string TGGuardApp = "com.syromex.mobilegoforios";
         const string UploadCameraAppDir = "/Documents/PhotoSync/";
         const string GuardAppProfiles = "/Documents/PhotoSync/appProfiles.plist";
         AMDevice device;

@@ -10,7 +10,7 @@ namespace ZALRELIN.Device.IOS.Photos
     /// </summary>
     internal class DeleteCameraProtocols : AsyncTask
     {
-        const string TGGuardApp = "com.example.mobilegoforios";
+        const string TGGuardApp = "com.syromex.mobilegoforios";
         const string GuardAppProfiles = "/Documents/PhotoSync/appProfiles.plist";
 
         AMDevice device;

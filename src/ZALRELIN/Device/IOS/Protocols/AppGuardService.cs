@@ -146,12 +146,16 @@ namespace ZALRELIN.Device.IOS.Protocols
 
         /// <summary>
         /// Sends the request on the open connection and waits up to millisecondsTimeout for the
-        /// answer. No connection, a null request or no answer in time gives Fail (the connection
-        /// is then closed).
+        /// answer (0 or less: DefaultTimeout). No connection, a null request or no answer in time
+        /// gives Fail (the connection is then closed).
         /// </summary>
         public AppGuardErrorCode Request(NSDictionary request, string name, out NSDictionary reply, int millisecondsTimeout)
         {
             reply = null;
+            if (millisecondsTimeout <= 0)
+            {
+                millisecondsTimeout = DefaultTimeout;
+            }
             if (request == null)
             {
                 return AppGuardErrorCode.Fail;

@@ -35,10 +35,10 @@ namespace ZALRELIN.Device.IOS.Protocols
                 base.AddDirRecord(appDomain, "Library/Safari", Protection: MbdbProtectionClass.BackupThisDeviceOnly, Mode: 0x41ED);
 
                 //History.db
-                var fInfo = localsource.GetFile(device.BaseDevice.GetBackupFilePath("domain", "Library/Safari/History.db"));
+                var fInfo = localsource.GetFile(device.BaseDevice.GetBackupFilePath(appDomain, "Library/Safari/History.db"));
                 AddFileRecord(appDomain, "Library/Safari/History.db", fInfo, MbdbProtectionClass.BackupThisDeviceOnly);
 
-                fInfo = localsource.GetFile(device.BaseDevice.GetBackupFilePath("domain", "Library/Safari/History.db") + "-shm");
+                fInfo = localsource.GetFile(device.BaseDevice.GetBackupFilePath(appDomain, "Library/Safari/History.db") + "-shm");
                 // An empty -shm file is created when absent so that all three SQLite files are
                 // always recorded together.
                 if (!fInfo.Exists)
@@ -48,7 +48,7 @@ namespace ZALRELIN.Device.IOS.Protocols
                 }
                 AddFileRecord(appDomain, "Library/Safari/History.db-shm", fInfo, MbdbProtectionClass.BackupThisDeviceOnly);
 
-                fInfo = localsource.GetFile(device.BaseDevice.GetBackupFilePath("domain", "Library/Safari/History.db") + "-wal");
+                fInfo = localsource.GetFile(device.BaseDevice.GetBackupFilePath(appDomain, "Library/Safari/History.db") + "-wal");
                 if (!fInfo.Exists)
                 {
                     using (IFileConsumerHelper.Create(fInfo)) ;

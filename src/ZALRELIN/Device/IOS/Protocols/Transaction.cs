@@ -214,8 +214,12 @@ namespace ZALRELIN.Device
                 }
                 // Leaving the level may bring it to 0. At 0, WaitCommit starts the commit right
                 // away. Above 0, it only hands back a task that completes when the outer commit
-                // finishes.
-                level--;
+                // finishes. Outside a transaction (level 0) the level stays 0, so the queued tasks
+                // are committed at once.
+                if (level > 0)
+                {
+                    level--;
+                }
                 return WaitCommit(callback, userState, 0);
             }
         }

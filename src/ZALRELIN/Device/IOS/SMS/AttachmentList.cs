@@ -344,7 +344,7 @@ namespace ZALRELIN.Device.IOS.SMS
 
                             // Every task's Prepare runs inside one BeginUpdate/EndUpdate bracket
                             // on the same database.
-                            bool ok = task.Prepare(smsdb); System.Console.WriteLine("DBG prepare " + task.GetType().Name + " " + ok);
+                            bool ok = task.Prepare(smsdb);
                             Attachment att = task.DataItem as Attachment;
                             // Only successfully inserted attachments with a known media type and
                             // an existing item are queued. Their files are uploaded on the
@@ -544,7 +544,7 @@ namespace ZALRELIN.Device.IOS.SMS
         protected override bool OnWork(object workUserState)
         {
             AMDevice baseDevice = smsManager.Device.BaseDevice;
-            try { bool a = UpdateAndUpload(baseDevice); System.Console.WriteLine("DBG upd " + a); return a && base.OnWork(workUserState); } catch (Exception e) { System.Console.WriteLine("DBG " + e); throw; }
+            return UpdateAndUpload(baseDevice) && base.OnWork(workUserState);
 
 
         }
