@@ -10,7 +10,9 @@ namespace ZALRELIN.Device
     /// states, the way a DataTable keeps its rows: Add puts an item in as Added and reports it,
     /// Remove and Clear delete items (a deleted item stays listed until AcceptChanges drops it),
     /// and GetChanges returns what a save has to send. ListAdd and ListClear fill and empty the
-    /// list while loading, without recording changes. The items are reached through
+    /// list while loading, without recording changes. An item that belongs to another list may be
+    /// shown in this one too (a view): it keeps its list and state, this list's changes, accepts and
+    /// deletes leave it alone, and taking it off only unlists it. The items are reached through
     /// <typeparamref name="TInterface"/>.
     /// </summary>
     public abstract class DataItemList<TItem, TInterface> : IList<TInterface>, ICollection, DataItemListInternal
@@ -257,7 +259,7 @@ namespace ZALRELIN.Device
             foreach (TItem item in Snapshot())
             {
                 DataItem dataItem = item as DataItem;
-                if (dataItem != null && dataItem.HasChange)
+                if (dataItem != null && dataItem.HasChange && !IsForeign(item))
                 {
                     changes.Add(item);
                 }
@@ -273,7 +275,7 @@ namespace ZALRELIN.Device
             foreach (TItem item in Snapshot())
             {
                 DataItem dataItem = item as DataItem;
-                if (dataItem != null)
+                if (dataItem != null && !IsForeign(item))
                 {
                     DataItemState state = dataItem.ItemState;
                     dataItem.AcceptChanges();
@@ -301,7 +303,7 @@ namespace ZALRELIN.Device
             foreach (TItem item in Snapshot())
             {
                 DataItem dataItem = item as DataItem;
-                if (dataItem != null)
+                if (dataItem != null && !IsForeign(item))
                 {
                     dataItem.RejectChanges();
                 }
@@ -400,7 +402,12 @@ namespace ZALRELIN.Device
             }
             OnAddItem(item);
             DataItem dataItem = item as DataItem;
-            if (dataItem != null)
+            if (IsForeign(item))
+            {
+                // An item of another list is only shown here (a view such as the similar photos):
+                // it keeps its list and its state.
+            }
+            else if (dataItem != null)
             {
                 dataItem.Attach(this, track);
             }
@@ -413,7 +420,15 @@ namespace ZALRELIN.Device
         private void Delete(TItem item)
         {
             DataItem dataItem = item as DataItem;
-            if (dataItem != null)
+            if (IsForeign(item))
+            {
+                // Taking an item of another list off this view leaves the item itself alone.
+                lock (syncRoot)
+                {
+                    items.Remove(item);
+                }
+            }
+            else if (dataItem != null)
             {
                 dataItem.Delete();
             }
@@ -425,6 +440,15 @@ namespace ZALRELIN.Device
                 }
                 OnItemChanged(new DataItemChangeEventArgs(DataItemAction.Delete, null));
             }
+        }
+
+        /// <summary>
+        /// True for an item that belongs to another list and is only shown in this one.
+        /// </summary>
+        private bool IsForeign(TItem item)
+        {
+            DataItem dataItem = item as DataItem;
+            return dataItem != null && dataItem.list != null && dataItem.list != this;
         }
 
         private static TItem ToItem(TInterface item)

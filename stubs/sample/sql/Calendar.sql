@@ -1,8 +1,9 @@
 -- device path: /var/mobile/Library/Calendar/Calendar.sqlitedb
 -- Stand-in for the iPhone (there is no device here): the sample calendar database (iOS 9+ layout),
 -- with the tables and columns ZALRELIN.Device.Base.CalendarDB reads and writes: Store, Calendar,
--- CalendarItem (events; entity_type 3 are reminders, left out), Location, Alarm
--- (calendaritem_owner_id), Recurrence. Dates are seconds since 2001-01-01 UTC; start_tz "_float" is a
+-- CalendarItem (events; entity_type 3 are the reminders Base/ReminderDB reads and writes, in the
+-- calendar "Reminders"), Location, Alarm (calendaritem_owner_id), Recurrence; the same events as
+-- sync/com.apple.Calendars.plist. Dates are seconds since 2001-01-01 UTC; start_tz "_float" is a
 -- wall-clock (all-day) time.
 CREATE TABLE _SqliteDatabaseProperties (key TEXT, value TEXT, UNIQUE(key));
 CREATE TABLE Store (ROWID INTEGER PRIMARY KEY AUTOINCREMENT, name TEXT, default_alarm_offset INTEGER, type INTEGER,

@@ -315,7 +315,7 @@ namespace ZALRELIN.Device.IOS
                     string out_filename = UnixPath.ChangeExtension(FileName, "JPG");
                     // The JPEG goes next to the original under the same base name; for example
                     // IMG_0001.HEIC also yields IMG_0001.JPG.
-                    Photos.GetHeifConvertTask conv = new ZALRELIN.Device.IOS.Photos.GetHeifConvertTask(fs, this.Path, storage.GetFile(out_filename), ImageFormat.Jpeg, completed, userState);
+                    Photos.GetHeifConvertTask conv = new ZALRELIN.Device.IOS.Photos.GetHeifConvertTask(fs, this.Path, storage.GetFile(out_filename), ImageFormat.Jpeg, null, null);
                     fs.AddReceiveTask(conv);
                     t.Add(conv);
                 }

@@ -195,9 +195,9 @@ namespace ZALRELIN.Device.IOS
             MutableDirectoryInfo dbRoot = new MutableDirectoryInfo(srcDbFile);
 
 
-            // The restore root serves as both the file source and the storage for the restore
-            // records, so the plist must already sit under the restore folder.
-            RingtonePrefsMbdbBuildTask mbdbTask = new RingtonePrefsMbdbBuildTask(device, restoreRoot, restoreRoot, null, null);
+            // The committed plist is taken from the backup folder and copied into the restore
+            // folder with its record.
+            RingtonePrefsMbdbBuildTask mbdbTask = new RingtonePrefsMbdbBuildTask(device, dbRoot, restoreRoot, null, null);
 
             if (base.ExecuteTask(mbdbTask))
             {

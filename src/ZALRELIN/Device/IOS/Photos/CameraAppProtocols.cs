@@ -271,6 +271,9 @@ namespace ZALRELIN.Device.IOS.Photos
                     {
                         if (result == AppGuardErrorCode.Successed)
                         {
+                            // The app has put it in the camera roll (under an id of its own), so
+                            // it is no longer to be added: the next load lists it from the device.
+                            photo.Photo.ResetNewAdded();
                             photo.FireCompleted(true);
                             break;
                         }

@@ -36,6 +36,7 @@ namespace ZALRELIN.Device.IOS.Protocols
         }
 
         private const short POLLIN = 1;
+        private const int EINTR = 4;
 
         [DllImport("libc", EntryPoint = "poll", SetLastError = true)]
         private static extern int poll([In, Out] PollFd[] fds, UIntPtr nfds, int timeout);
@@ -294,7 +295,15 @@ namespace ZALRELIN.Device.IOS.Protocols
         {
             reply = null;
             PollFd[] fds = new PollFd[] { new PollFd { fd = fd, events = POLLIN } };
-            if (poll(fds, (UIntPtr)1, millisecondsTimeout) <= 0)
+            // A signal (a child process ending, the runtime's own) breaks the wait off with EINTR:
+            // it is waited for again, for the time left.
+            DateTime end = DateTime.UtcNow.AddMilliseconds(millisecondsTimeout);
+            int ready;
+            while ((ready = poll(fds, (UIntPtr)1, Math.Max(0, (int)(end - DateTime.UtcNow).TotalMilliseconds))) < 0
+                && Marshal.GetLastWin32Error() == EINTR)
+            {
+            }
+            if (ready <= 0)
             {
                 return false;
             }
