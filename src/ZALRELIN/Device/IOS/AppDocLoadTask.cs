@@ -67,7 +67,7 @@ namespace ZALRELIN.Device.IOS
 				// EndUpdate runs even when adding the handler throws; the wait and parse also run
 				// here, so a null handler reaches WaitTaskDone.
 				device.BackupManager.EndUpdate();
-				bOk = WaitTaskDone(handler, 1);
+				bOk = WaitTaskDone(handler, 1d);
 				if (bOk) bOk = ParseBackup(baseDevice, handler);
 			}
 

@@ -1,0 +1,74 @@
+using System;
+using System.IO;
+using Xunit;
+using ZALRELIN.Device.IOS.Protocols;
+using ZALRELIN.Serialization;
+
+namespace ZALRELIN.Device.IOS.Tests
+{
+    public class SessionTests : IClassFixture<StandInDevice>
+    {
+        private readonly StandInDevice standIn;
+
+        public SessionTests(StandInDevice standIn)
+        {
+            this.standIn = standIn;
+        }
+
+        private AMDevice Device
+        {
+            get { return ((IOSDevice)standIn.Device).BaseDevice; }
+        }
+
+        [Fact]
+        public void LockdownValuesAreReadAndWrittenBack()
+        {
+            Assert.Equal(new Version(12, 4, 1), Device.OSVersion);
+            Assert.Equal("iPhone10,4", Device.ProductType);
+            Assert.True(Device.SupportAirTraff);
+            Assert.False(Device.BackupWillEncrypt);
+            using (Session session = Device.NewSession)
+            {
+                Assert.True(session.Started);
+                Assert.Equal("Stand-in iPhone", session.GetValue(string.Empty, "DeviceName"));
+                Assert.Equal(76, session.GetDictValue("com.apple.mobile.battery").TryGetValue("BatteryCurrentCapacity", 0));
+                Assert.Null(session.GetValue(string.Empty, "NoSuchKey"));
+
+                Assert.True(session.SetValue(string.Empty, "DeviceName", "Renamed"));
+                Assert.True(session.SetValue("com.apple.mobile.backup", "WillEncrypt", true));
+                Assert.Equal("Renamed", session.GetValue(string.Empty, "DeviceName"));
+            }
+            Assert.True(Device.BackupWillEncrypt);
+            using (Stream file = File.OpenRead(Path.Combine(standIn.Folder, "lockdown.plist")))
+            {
+                Assert.Equal("Renamed", NSDictionary.FromStream(file).TryGetValue("DeviceName", string.Empty));
+            }
+        }
+
+        [Fact]
+        public void ALockedDeviceGetsNoSessionAndPairsOnceUnlocked()
+        {
+            string pairRecord = Path.Combine(standIn.Folder, ".paired");
+            string locked = Path.Combine(standIn.Folder, ".locked");
+            File.Delete(pairRecord);
+            File.WriteAllText(locked, string.Empty);
+            try
+            {
+                using (Session session = Device.NewSession)
+                {
+                    Assert.False(session.Started);
+                }
+                Assert.NotEqual(LockdownErrorCode.Success, Device.StartSession());
+            }
+            finally
+            {
+                File.Delete(locked);
+            }
+            using (Session session = Device.NewSession)
+            {
+                Assert.True(session.Started);
+            }
+            Assert.True(File.Exists(pairRecord));
+        }
+    }
+}
