@@ -13,8 +13,10 @@ all when absent) is answered by "AssetMetrics" with the same "Session", counted 
   UserData     fs/var/mobile/Library less Logs (the phone's databases: contacts, messages, ...)
 Each entry holds _Count, _PhysicalSize and _PurgeableSize (0 here); the top level holds the totals.
 "Pong" (the host's answer to a ping) is taken silently; other commands are logged and not answered.
-A "RequestingSync" of the data class "Photo" is served by atc_photo.py (the photo sync).
+A "RequestingSync" of the data class "Photo" is served by atc_photo.py (the photo sync), one of the data
+class "Media" by atc_media.py (the media library sync: tracks, playlists, ringtones, voice memos).
 """
+import atc_media
 import atc_photo
 import standin
 
@@ -73,5 +75,7 @@ def serve(ch):
                            "Session": session})
         elif command == "RequestingSync" and atc_photo.wants(message):
             atc_photo.sync(ch, message)
+        elif command == "RequestingSync" and atc_media.wants(message):
+            atc_media.sync(ch, message)
         elif command != "Pong":
             standin.log(ch.name, "command not served by the stand-in: %r" % (command,))

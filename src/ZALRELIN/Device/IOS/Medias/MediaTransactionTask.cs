@@ -55,30 +55,18 @@ namespace ZALRELIN.Device.IOS.Medias
         }
 
         /// <summary>
-        /// Builds the insert_track operation from the media record: the base fields, the metadata
-        /// when needMetadata is set, and the location of the file.
+        /// Builds the insert_track operation of the media: the base record (AddBaseMedia: pid,
+        /// dates, title, artwork id, the kind of media), the metadata of the record when
+        /// needMetadata is set, the file size and the location of the file.
         /// </summary>
         internal void InitOperations()
         {
             PlayableMedia media = this.Media;
             PlayableMedia.MediaRecord record = media.Record;
-            NSDictionary op = new NSDictionary();
-            NSDictionary item = new NSDictionary();
+            NSDictionary op = AddBaseMedia(media);
+            NSDictionary item = (NSDictionary)op["item"];
             NSDictionary location = new NSDictionary();
-            op.Add("operation", "insert_track");
-            op.Add("pid", media.SyncId);
-            op.Add("item", item);
             op.Add("location", location);
-            item.Add("date_created", media.AddedTime);
-            item.Add("date_modified", media.ModifiedTime);
-            if (string.IsNullOrEmpty(media.ArtworkId))
-            {
-                media.ArtworkId = GenerateArtWorkID().ToString();
-            }
-            long artworkId;
-            long.TryParse(media.ArtworkId, out artworkId);
-            item.Add("artwork_cache_id", artworkId);
-            AddString(item, "title", record.Title);
             if (this.needMetadata)
             {
                 AddMetadata(item, record);
@@ -87,6 +75,11 @@ namespace ZALRELIN.Device.IOS.Medias
             item.Add("file_size", record.FileSize);
             this.operation = op;
         }
+
+        /// <summary>
+        /// The insert_track record of the media with its base fields, keyed by its SyncId.
+        /// </summary>
+        internal abstract NSDictionary AddBaseMedia(PlayableMedia media);
 
         /// <summary>
         /// Adds the metadata of the record to the "item" dictionary of a track operation (names,

@@ -139,7 +139,7 @@ namespace ZALRELIN.Device.IOS.Medias
     /// <summary>
     /// Builds an insert_track record keyed by SyncId, with item fields nested under "item".
     /// </summary>
-    internal NSDictionary AddBaseMedia(PlayableMedia media)
+    internal override NSDictionary AddBaseMedia(PlayableMedia media)
     {
       var record = new NSDictionary();
       var item = new NSDictionary();
