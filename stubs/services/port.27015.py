@@ -17,12 +17,17 @@ nothing answers. Its photo side works on Media/PhotoData/Photos.sqlite:
                                     camera-roll photo DCIM/100APPLE/IMG_nnnn.<ext>, in the device album
                                     Album (made when missing) if given; 1 when the file is not there
   Complete (State)                  0: the work asked for is done (it is done at once here)
+  AddApplications (Count, Applications: bundle id -> appName, bundle_id, icon, track_id)
+                                    0: the apps to get from the App Store; the request is kept in
+                                    <device>/guard_applications.plist (1 when Count and Applications
+                                    disagree)
   Stop                              (no answer)
 Other requests are logged and answered 1.
 """
 import datetime
 import hashlib
 import os
+import plistlib
 import sqlite3
 import time
 import uuid
@@ -54,6 +59,13 @@ def serve(ch):
             answer["data"] = similar(media, request.get("StartTime"), request.get("EndTime"))
         elif name == "delete_track":
             delete(media, [item.get("uid") for item in request.get("Items", [])])
+        elif name == "AddApplications":
+            applications = request.get("Applications") or {}
+            if request.get("Count") != len(applications):
+                answer["ErrorCode"] = UNKNOWN
+            else:
+                with open(ch.path("guard_applications.plist"), "wb") as f:
+                    plistlib.dump(request, f)
         elif name == "Insert_track":
             source = os.path.join(ch.fs(app.get("Container", "")), "Documents/PhotoSync", request.get("FileName", ""))
             if not app.get("Container") or not os.path.isfile(source):

@@ -481,9 +481,9 @@ namespace ZALRELIN.Device.IOS
                 medias.AcceptChanges();
                 playlists.AcceptChanges();
 
-                artists.Clear();
-                albums.Clear();
-                genres.Clear();
+                artists.ListClear();
+                albums.ListClear();
+                genres.ListClear();
 
                 syncState = SyncState.Synced;
             }

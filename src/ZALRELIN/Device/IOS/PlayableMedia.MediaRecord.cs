@@ -160,11 +160,20 @@ namespace ZALRELIN.Device.IOS
             }
 
             /// <summary>
-            /// Adds the tag or overwrites an existing one.
+            /// Adds the tag or overwrites an existing one. A changed tag goes into a copy of the
+            /// dictionary, so a shallow copy of the record (the accepted data of its item) keeps
+            /// the old tags and the change shows.
             /// </summary>
             protected void SetValue(MediaPropertyKind key, string value)
             {
-                properties[key] = value;
+                string old;
+                if (properties.TryGetValue(key, out old) && old == value)
+                {
+                    return;
+                }
+                PropertyDictionary changed = new PropertyDictionary(properties);
+                changed[key] = value;
+                properties = changed;
             }
 
             public string Title

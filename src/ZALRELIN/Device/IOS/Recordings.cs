@@ -198,7 +198,7 @@ namespace ZALRELIN.Device.IOS
 
         public IAsyncTask GetSaveTask(SyncCompletedHandler allCompleted, SyncItemCompletedHandler itemCompleted, object userState)
         {
-            MultiAsyncTask task = new MultiAsyncTask(allCompleted, userState);
+            this.BeginTransaction();
 
             // Only changed items get save tasks. They are queued on the transaction and run when
             // it is committed.
@@ -207,7 +207,7 @@ namespace ZALRELIN.Device.IOS
                 this.transaction.AddTask(item.GetSaveTask(itemCompleted, userState));
             }
 
-            return task;
+            return this.Commit(allCompleted, userState);
         }
 
         #endregion

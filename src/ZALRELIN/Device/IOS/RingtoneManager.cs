@@ -207,7 +207,7 @@ namespace ZALRELIN.Device.IOS
 
         public IAsyncTask GetSaveTask(SyncCompletedHandler allCompleted, SyncItemCompletedHandler itemCompleted, object userState)
         {
-            MultiAsyncTask allWork = new MultiAsyncTask(allCompleted, userState);
+            BeginTransaction();
             // Each changed ringtone's save task goes into the manager's transaction and runs on
             // its commit.
             foreach (Ringtone ringtone in ringtoneList.GetChanges())
@@ -215,7 +215,7 @@ namespace ZALRELIN.Device.IOS
                 transaction.AddTask(ringtone.GetSaveTask(itemCompleted, userState));
             }
 
-            return allWork;
+            return Commit(allCompleted, userState);
         }
         #endregion
 
