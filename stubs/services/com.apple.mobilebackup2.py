@@ -5,8 +5,10 @@ speak it: DeviceLink version exchange (300), "Hello", then one request ("Backup"
 messages and ends with ["DLMessageProcessMessage", {"ErrorCode": n}].
 
 The phone's files are the device folder's fs/ (the phone's root); backup domains map to it so:
-  HomeDomain            fs/var/mobile, less Media/, Containers/, Library/Caches/ and Library/SMS/Attachments/
-  MediaDomain           fs/var/mobile, only Media/ (less DCIM/ and PhotoData/) and Library/SMS/Attachments/
+  HomeDomain            fs/var/mobile, less Media/, Containers/, Library/Caches/, Library/SMS/Attachments/ and
+                        Library/Recordings/
+  MediaDomain           fs/var/mobile, only Media/ (less DCIM/ and PhotoData/), Library/SMS/Attachments/ and
+                        Library/Recordings/ (the voice memos from iOS 15)
   CameraRollDomain      fs/var/mobile, only Media/DCIM/ and Media/PhotoData/
   WirelessDomain        fs/var/wireless
   SystemPreferencesDomain fs/var/preferences
@@ -56,11 +58,12 @@ def domains(ch):
     mobile = ch.fs("var/mobile")
 
     def home(rel):
-        return not (rel.startswith(("Media/", "Containers/", "Library/Caches/", "Library/SMS/Attachments/")))
+        return not (rel.startswith(("Media/", "Containers/", "Library/Caches/", "Library/SMS/Attachments/",
+                                    "Library/Recordings/")))
 
     def media(rel):
         return (rel.startswith("Media/") and not rel.startswith(("Media/DCIM/", "Media/PhotoData/"))) \
-            or rel.startswith("Library/SMS/Attachments/")
+            or rel.startswith(("Library/SMS/Attachments/", "Library/Recordings/"))
 
     def camera(rel):
         return rel.startswith(("Media/DCIM/", "Media/PhotoData/"))

@@ -31,7 +31,8 @@ namespace ZALRELIN.Device
         HomeVideo = 0x400,
         TVShow = 0x800,
         Ringtone = 0x1000,
-        MtRecording = 0x2000,
+        /// <summary>A voice memo: audio, as the voice memo manager takes the recordings it loads.</summary>
+        MtRecording = Audio,
         Text = 0x4000,
         Sms = 0x8000,
         Location = 0x10000,

@@ -290,7 +290,9 @@ namespace ZALRELIN.Device.IOS
         public IAsyncTask Save(SyncCompletedHandler allCompleted, SyncItemCompletedHandler itemCompleted, object userState)
         {
             AsyncTask a = this.GetSaveTask(allCompleted, itemCompleted, userState);
-            a.Start();
+            this.BeginTransaction();
+            this.transaction.AddTask(a);
+            this.Commit(null, null);
             return a;
         }
 
@@ -349,8 +351,9 @@ namespace ZALRELIN.Device.IOS
             }
 
             AsyncTask saveTask = this.GetSaveTask(new SyncCompletedHandler(this.OnClearAll), null, null);
-            this.AddTaskDelayCommit(saveTask);
-            return task.WaitTaskDone(saveTask);
+            this.BeginTransaction();
+            this.transaction.AddTask(saveTask);
+            return task.WaitTaskDone(this.Commit(null, null));
         }
 
         /// <summary>

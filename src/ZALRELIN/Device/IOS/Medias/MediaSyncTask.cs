@@ -231,11 +231,17 @@ namespace ZALRELIN.Device.IOS.Medias
         /// <summary>
         /// The operation of a task that uploads nothing: delete_&lt;class&gt; with the item's
         /// id, or insert_/update_&lt;class&gt; with the item's data. Null for a task whose item
-        /// class is not known.
+        /// class is not known, and for a system video folder (the video manager's category
+        /// folders, which are no playlists of the device).
         /// </summary>
         private static NSDictionary GetOperation(TransactionTask task)
         {
             object data = task.DataItem;
+            VideoFolder videoFolder = data as VideoFolder;
+            if (videoFolder != null && (videoFolder.Kind == MediaFolderKind.System || videoFolder.Kind == MediaFolderKind.Smart))
+            {
+                return null;
+            }
             string className = task.ItemClassName;
             if (string.IsNullOrEmpty(className))
             {

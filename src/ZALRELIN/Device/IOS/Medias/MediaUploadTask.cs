@@ -51,6 +51,7 @@ namespace ZALRELIN.Device.IOS.Medias
                 dir = MediaUploadTask.RINGONE_UPLOAD_DIR;
                 break;
               case MediaCategoryType.VoiceMemo:
+              case MediaCategoryType.Recording:
                 dir = MediaUploadTask.VOICEMEMO_UPLOAD_DIR;
                 break;
               default:
@@ -195,6 +196,7 @@ namespace ZALRELIN.Device.IOS.Medias
           item.Add("is_ringtone", true);
           break;
         case MediaCategoryType.VoiceMemo:
+        case MediaCategoryType.Recording:
           item.Add("is_voice_memo", true);
           break;
       }
