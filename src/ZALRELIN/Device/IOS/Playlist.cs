@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using ZALRELIN.Device.IOS.Medias;
 using ZALRELIN.Device.IOS.Protocols;
 
@@ -16,12 +17,13 @@ namespace ZALRELIN.Device.IOS
         internal const string ContainerClassName = "container";
 
         private PlaylistManager owner;
-        private List<PlaylistItem> items = new List<PlaylistItem>();
+        private PlaylistItemCollection items;
 
         public Playlist(PlaylistManager owner, PlaylistRecord record)
             : base(record)
         {
             this.owner = owner;
+            this.items = new PlaylistItemCollection(this);
         }
 
         public PlaylistManager Owner
@@ -46,7 +48,8 @@ namespace ZALRELIN.Device.IOS
         }
 
         /// <summary>
-        /// The media of the playlist, in play order.
+        /// The media of the playlist, in play order. Adding, removing or replacing one marks a
+        /// playlist that is on the device modified, so that its next save sends its items.
         /// </summary>
         public IList<PlaylistItem> Items
         {
@@ -75,6 +78,43 @@ namespace ZALRELIN.Device.IOS
             TransactionTask task = new TransactionTask(this.Id, this, null, null, userState, itemCompleted, action);
             task.ItemClassName = ContainerClassName;
             return task;
+        }
+
+        /// <summary>
+        /// The items of a playlist; a change marks the playlist modified.
+        /// </summary>
+        private sealed class PlaylistItemCollection : Collection<PlaylistItem>
+        {
+            private readonly Playlist playlist;
+
+            public PlaylistItemCollection(Playlist playlist)
+            {
+                this.playlist = playlist;
+            }
+
+            protected override void InsertItem(int index, PlaylistItem item)
+            {
+                base.InsertItem(index, item);
+                this.playlist.SetModified();
+            }
+
+            protected override void RemoveItem(int index)
+            {
+                base.RemoveItem(index);
+                this.playlist.SetModified();
+            }
+
+            protected override void SetItem(int index, PlaylistItem item)
+            {
+                base.SetItem(index, item);
+                this.playlist.SetModified();
+            }
+
+            protected override void ClearItems()
+            {
+                base.ClearItems();
+                this.playlist.SetModified();
+            }
         }
 
         /// <summary>

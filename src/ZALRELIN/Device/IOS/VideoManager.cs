@@ -364,10 +364,14 @@ namespace ZALRELIN.Device.IOS
         {
             if (e.Result == SyncResult.Success)
             {
+                foreach (VideoFolder folder in this.folderList)
+                {
+                    folder.Items.AcceptChanges();
+                }
                 this.folderList.AcceptChanges();
-                this.artists.Clear();
-                this.albums.Clear();
-                this.genres.Clear();
+                this.artists.ListClear();
+                this.albums.ListClear();
+                this.genres.ListClear();
                 this.syncState = SyncState.Loaded;
             }
             else
