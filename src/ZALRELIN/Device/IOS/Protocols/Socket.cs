@@ -7,7 +7,7 @@ namespace ZALRELIN.Device.IOS.Protocols
     /// <summary>
     /// The connected stream socket of a started service (AMDServiceConnectionGetSocket), read and
     /// written with the system calls. Lengths go over the wire as 32-bit big-endian values.
-    /// Dispose closes the socket.
+    /// Dispose shuts the socket down and closes it.
     /// </summary>
     public class Socket : IDisposable
     {
@@ -19,6 +19,11 @@ namespace ZALRELIN.Device.IOS.Protocols
 
         [DllImport("libc", EntryPoint = "close")]
         private static extern int close(int socket);
+
+        [DllImport("libc", EntryPoint = "shutdown")]
+        private static extern int shutdown(int socket, int how);
+
+        private const int SHUT_RDWR = 2;
 
         private int fd;
         private readonly object sendLock = new object();
@@ -173,12 +178,19 @@ namespace ZALRELIN.Device.IOS.Protocols
         {
         }
 
+        /// <summary>
+        /// Shuts the connection down before closing it: a thread still blocked in a receive on it
+        /// (a reader loop stopped from another thread) then ends with the end of the stream.
+        /// Closing alone leaves that call waiting, and when a signal restarts it, it reads from
+        /// whatever connection has been given the same descriptor number meanwhile.
+        /// </summary>
         public void Dispose()
         {
             int value = fd;
             fd = 0;
             if (value > 0)
             {
+                shutdown(value, SHUT_RDWR);
                 close(value);
             }
         }
