@@ -212,5 +212,15 @@ namespace ZALRELIN.Device.IOS.Tests
             Assert.False(Directory.Exists(Local("/Downloads/List/Made")));
             Assert.Equal(2, list.Count());
         }
+
+        [Fact]
+        public void ContentsReloadWithoutDoublesAndKeepOnlyTheSearchPattern()
+        {
+            IDeviceFileInfoList list = Files.GetContents(MakeTree("Pattern"), "*.txt");
+            Assert.True(list.Load(null, null).WaitDone());
+            Assert.True(list.Load(null, null).WaitDone());
+
+            Assert.Equal(new[] { "a.txt" }, list.Select(i => ((IOSFileSystemInfo)i).Name));
+        }
     }
 }

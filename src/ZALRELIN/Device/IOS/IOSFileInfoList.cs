@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Text.RegularExpressions;
 
 using ZALRELIN.Device.Base;
 using ZALRELIN.Device.IOS.Protocols;
@@ -89,11 +90,21 @@ namespace ZALRELIN.Device.IOS
 
             IEnumerable<IFileSystemInfo> FileInfos = owner.Owner.FileService.GetFilesInfo(task, this.owner.FullName, FileSystemType.Mobile, false);
             task.OnStepChanged(0.5);
+            this.ListClear();
+            // The search pattern matches the entry's name, * and ? as wildcards, ignoring case; an
+            // empty pattern keeps every entry.
+            Regex Pattern = new Regex("^" + Regex.Escape(String.IsNullOrEmpty(searchPattern) ? "*" : searchPattern)
+                .Replace(@"\*", ".*").Replace(@"\?", ".") + "$", RegexOptions.IgnoreCase);
             
             // Every entry is cast to AFCFileSystemInfo, so the service has to return that type, or
             // enumeration throws.
             foreach (AFCFileSystemInfo file in FileInfos)
             {
+                if (!Pattern.IsMatch(file.Name))
+                {
+                    continue;
+                }
+
                 IOSFileSystemInfo FileSystemInfo;
 
                 if (file.Type == AFCFileType.Directory)
