@@ -66,5 +66,17 @@ namespace ZALRELIN.Device.IOS.Tests
                 Assert.Empty(PhoneNumbers(standIn));
             }
         }
+
+        [Fact]
+        public void ANumberAddedAfterTheLoadTakesAnIdOfItsOwn()
+        {
+            using (StandInDevice standIn = MessagesDevice.Start())
+            {
+                BlockedListManager blocked = Load(standIn);
+                IBlockedCallItem added = blocked.BlockedList.Add("+8613700000009", "137 0000 0009");
+
+                Assert.Same(added, blocked.BlockedList.Find(added.Id));
+            }
+        }
     }
 }

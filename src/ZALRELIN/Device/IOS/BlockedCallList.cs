@@ -108,6 +108,11 @@ namespace ZALRELIN.Device.IOS
 								
 								ListAdd(item);
 								
+								if (item.Id > maxId)
+								{
+									maxId = item.Id;
+								}
+								
 								// Items read from the device are marked unchanged so GetChanges
 								// does not send them back on the next save.
 								item.AcceptChanges();
