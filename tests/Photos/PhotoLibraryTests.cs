@@ -152,5 +152,11 @@ namespace ZALRELIN.Device.IOS.Tests
 
             Assert.False(Manager.Folders.SimilarFolder.GetThumbnail(new MutableFileInfo(Path.Combine(outDir, "none")), new Size(120, 120), null, null).WaitDone());
         }
+
+        [Fact]
+        public void OnlyThePhotoInTheFavoritesAlbumReadsFavorited()
+        {
+            Assert.Equal(new[] { "IMG_0001.TXT" }, Manager.Folders.CameraFolder.Items.Cast<Photo>().Where(p => p.Favorited).Select(p => p.FileName));
+        }
     }
 }

@@ -489,6 +489,8 @@ namespace ZALRELIN.Device.IOS.Photos
             public string originalfilename;
             [Obfuscation]
             public int isadjustments;
+            [Obfuscation]
+            public int favorite;
 
             /// <summary>
             /// Turns an asset row into a photo record. The path is directory and filename joined,
@@ -560,6 +562,10 @@ namespace ZALRELIN.Device.IOS.Photos
                         break;
                 }
                 record.isadjustments = (isadjustments != 0);
+                if (favorite != 0)
+                {
+                    record.state |= IOSPhotoStates.PS_Favorites;
+                }
             }
 
             /// <summary>
@@ -666,7 +672,7 @@ namespace ZALRELIN.Device.IOS.Photos
             selectPhotoFieldsSql = "select DISTINCT asset.Z_PK as id, ZUUID as uid, ZKIND as kind, ZDIRECTORY as directory, ZFILENAME as filename, ZTHUMBNAILINDEX as thumbnailindex, cast(ZDATECREATED as double) as datecreated, cast(ZMODIFICATIONDATE as double) as datemodified, ZSAVEDASSETTYPE as assetype, ZCOMPLETE as complete, addasset.ZORIGINALFILESIZE as filesize, asset.ZLOCATIONDATA as locationdata, addasset.ZORIGINALWIDTH as width, addasset.ZORIGINALHEIGHT as height, ZDURATION as duration, ZORIGINALFILENAME as originalfilename ";
             if (version.Major >= 8)
             {
-                selectPhotoFieldsSql += ", ZTITLE as title, cast(asset.ZADDEDDATE as double) as addeddbTime, ZHASADJUSTMENTS as isadjustments ";
+                selectPhotoFieldsSql += ", ZTITLE as title, cast(asset.ZADDEDDATE as double) as addeddbTime, ZHASADJUSTMENTS as isadjustments, ZFAVORITE as favorite ";
             }
 
             String selectPhotoFrom = 
