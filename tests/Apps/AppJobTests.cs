@@ -141,5 +141,15 @@ namespace ZALRELIN.Device.IOS.Tests
             // The app's own thumbnail is its icon.
             Assert.True(reader.GetThumbnail(new MutableFileInfo(OutFile("reader-app-icon.png")), new Size(60, 60), null, null).WaitDone());
         }
+
+        [Fact]
+        public void GroupDocumentsLandUnderTheirApp()
+        {
+            IAppDocumentList apps = device.AppDocumentManager.Apps;
+            Assert.True(apps.Load(null, null).WaitDone());
+
+            Assert.DoesNotContain(apps.Cast<IAppDocumentItem>(), a => a.AppId.StartsWith("."));
+            Assert.NotNull(((AppDocumentItem)apps.Find(Reader)).Documents.Find("shared.txt"));
+        }
     }
 }

@@ -14,7 +14,7 @@ namespace ZALRELIN.Device.IOS
 	{
 		private AppDocumentManager owner;
 		private static readonly string appDomainPrefix = "AppDomain-";
-		private static readonly string appDomainGrouipPrefix = "AppDomainGroup-group";
+		private static readonly string appDomainGrouipPrefix = "AppDomainGroup-group.";
 		private static readonly string appsSandboxPath = "/var/mobile/Containers/Data/Application/";
 
 		/// <summary>
