@@ -1,17 +1,16 @@
 namespace ZALRELIN.Device.Apple
 {
     using System;
-    using System.Collections;
-    using System.Collections.Generic;
     using System.Drawing;
     using System.IO;
+    using ZALRELIN.Device.IOS;
 
     /// <summary>
     /// One track on the device. Its metadata lives in a MediaRecord. The kinds flags record whether
     /// it was created here (New), is being removed (Deleting) or has an artwork write in flight
     /// (ArtworkChanging). Commit turns the row state into a queued device operation.
     /// </summary>
-    internal class MediaItem : DatabaseItem<MediaItem.MediaRecord>, IMediaProperties, IMediaItem, ITrackInfo, IArtworkManager, IAsyncManager, ICueClient, IDatabaseItem, IRecordHolder, IStoreItem, IDeviceFileAccess
+    internal class MediaItem : DatabaseItem<PlayableMedia.MediaRecord>, IMediaProperties, IMediaItem, ITrackInfo, IArtworkManager, IAsyncManager, ICueClient, IDatabaseItem, IRecordHolder, IStoreItem, IDeviceFileAccess
     {
         private PhysicalDevice device;
 
@@ -54,7 +53,7 @@ namespace ZALRELIN.Device.Apple
         /// Wraps a record already on the device. kinds stays Unloaded, so deletes and updates go
         /// through device operations.
         /// </summary>
-        public MediaItem(PhysicalDevice device, MediaItem.MediaRecord record) : base(record)
+        public MediaItem(PhysicalDevice device, PlayableMedia.MediaRecord record) : base(record)
         {
             this.device = device;
         }
@@ -63,7 +62,7 @@ namespace ZALRELIN.Device.Apple
         /// Swaps the record reference without copying it. kinds and the row state are left as they
         /// were.
         /// </summary>
-        public void SetRecord(MediaItem.MediaRecord record)
+        public void SetRecord(PlayableMedia.MediaRecord record)
         {
             this.mediaRecord = record;
         }
@@ -290,7 +289,7 @@ namespace ZALRELIN.Device.Apple
             {
                 // Writes to whichever field the getter reads, so a read after a write returns the
                 // new value. With SyncId 0, setting 7 changes Id to 7.
-                MediaItem.MediaRecord mediaRecord = this.mediaRecord;
+                PlayableMedia.MediaRecord mediaRecord = this.mediaRecord;
                 if (mediaRecord.SyncId != 0L)
                 {
                     mediaRecord.SyncId = value;
@@ -1100,393 +1099,6 @@ namespace ZALRELIN.Device.Apple
             get
             {
                 return this.mediaRecord.properties;
-            }
-        }
-
-        /// <summary>
-        /// Field storage for one track. Text tags live in properties rather than in fields, so
-        /// Clone's dictionary copy covers them.
-        /// </summary>
-        public class MediaRecord : DatabaseRecord
-        {
-            public long Id;
-            public long SyncId;
-            public string ArtworkId;
-            public long AlbumId;
-            public long ArtistId;
-            public long GenreId;
-            public long FileSize;
-            public System.Drawing.Size Resolution;
-            public double Duration;
-            public int Rating;
-            public int Season;
-            public int Year;
-            public int PlayCountUser;
-            public int PlayCountRecent;
-            public int SampleRate;
-            public int Bitrate;
-            public int BPM;
-            public int TrackNumber;
-            public int TrackCount;
-            public bool Compilation;
-            public int DiscNumber;
-            public int DiscCount;
-            public int EpisodeNumber;
-            public int SkipCountUser;
-            public int SkipCountRecent;
-            public int Volume;
-            public int MediaKind;
-            public int AlbumRating;
-            public int SkipWhenShuffling;
-            public int RememberPlaybackPosition;
-            public int AudioFormat;
-            public ContentSource Source;
-            public bool IsSynced;
-            public string artwork_path;
-            public long artwork_offset;
-            public long artwork_length;
-            public int artwork_format_id;
-            /// <summary>
-            /// Only MimeType, StoreMedium and properties start with values. The other fields keep
-            /// their defaults until set.
-            /// </summary>
-            public string MimeType = string.Empty;
-            public string Path;
-            public string FileName;
-            public string Extension;
-            public string AlbumSort;
-            public string ArtistSort;
-            public string ComposerSort;
-            public string TitleSort;
-            public string AlbumArtistSort;
-            public DateTime AddedTime;
-            public DateTime ModifiedTime;
-            public DateTime PlayedDate;
-            public DateTime SkippedDate;
-            public DateTime PurchasedDate;
-            public DateTime ReleasedDate;
-            public StoreMedium StoreMedium = StoreMedium.Device;
-            public MediaType MediaType;
-            public MediaCategoryType Category;
-            public bool is_video;
-            /// <summary>
-            /// Non-null while an artwork change is queued and not yet completed.
-            /// </summary>
-            public ArtworkSource NewArtworkSource;
-            public PropertyDictionary properties = new PropertyDictionary();
-
-            public MediaRecord()
-            {
-            }
-
-            /// <summary>
-            /// Fills a new record from a file name. "song.mp3" gives Title "song", FileName
-            /// "song.mp3" and Extension "mp3". Any directory part is dropped.
-            /// </summary>
-            public void From(string fileName, MediaCategoryType category)
-            {
-                // Invalid characters become '_' before anything is derived, so Title and FileName
-                // carry the replaced form.
-                fileName = FileNameHelper.ReplaceInvalidChars(fileName, '_');
-                if (string.IsNullOrEmpty(System.IO.Path.GetExtension(fileName)))
-                {
-                    // Thrown before any field is set.
-                    throw new ArgumentException("Error.ExceptionFileExt", "Error.File");
-                }
-                // Id doubles as the SyncId until a non-zero SyncId is set.
-                this.Id = UnixTime.Now();
-                this.Title = System.IO.Path.GetFileNameWithoutExtension(fileName);
-                this.FileName = System.IO.Path.GetFileName(fileName);
-                this.Extension = System.IO.Path.GetExtension(fileName).TrimStart(new char[] { '.' });
-                this.Category = category;
-                // One read of the clock, so AddedTime and ModifiedTime start out equal.
-                DateTime now = DateTime.Now;
-                this.AddedTime = now;
-                this.ModifiedTime = now;
-                this.MimeType = FileCodec.GetMimeTypeFromExtension(this.Extension);
-            }
-
-            public override object Clone()
-            {
-                // The property dictionary is replaced with a copy, so the clone and the original
-                // can't change each other's tags.
-                MediaItem.MediaRecord mediaRecord = (MediaItem.MediaRecord)base.Clone();
-                mediaRecord.properties = new PropertyDictionary(this.properties);
-                return mediaRecord;
-            }
-
-            /// <summary>
-            /// A missing tag reads as an empty string. A stored null reads back as null.
-            /// </summary>
-            protected string GetValue(PropertyKind key)
-            {
-                string str;
-                if (properties.TryGetValue(key, out str))
-                {
-                    return str;
-                }
-                return string.Empty;
-            }
-
-            /// <summary>
-            /// Adds the tag or overwrites an existing one.
-            /// </summary>
-            protected void SetValue(PropertyKind key, string value)
-            {
-                properties[key] = value;
-            }
-
-            public string Title
-            {
-                get
-                {
-                    return this.GetValue(PropertyKind.Title);
-                }
-                set
-                {
-                    this.SetValue(PropertyKind.Title, value);
-                }
-            }
-
-            public string Grouping
-            {
-                get
-                {
-                    return this.GetValue(PropertyKind.Grouping);
-                }
-                set
-                {
-                    this.SetValue(PropertyKind.Grouping, value);
-                }
-            }
-
-            public string Comment
-            {
-                get
-                {
-                    return this.GetValue(PropertyKind.Comment);
-                }
-                set
-                {
-                    this.SetValue(PropertyKind.Comment, value);
-                }
-            }
-
-            public string Copyright
-            {
-                get
-                {
-                    return this.GetValue(PropertyKind.Copyright);
-                }
-                set
-                {
-                    this.SetValue(PropertyKind.Copyright, value);
-                }
-            }
-
-            public string Artist
-            {
-                get
-                {
-                    return this.GetValue(PropertyKind.Artist);
-                }
-                set
-                {
-                    this.SetValue(PropertyKind.Artist, value);
-                }
-            }
-
-            public string Album
-            {
-                get
-                {
-                    return this.GetValue(PropertyKind.Album);
-                }
-                set
-                {
-                    this.SetValue(PropertyKind.Album, value);
-                }
-            }
-
-            public string AlbumArtist
-            {
-                get
-                {
-                    return this.GetValue(PropertyKind.AlbumArtist);
-                }
-                set
-                {
-                    this.SetValue(PropertyKind.AlbumArtist, value);
-                }
-            }
-
-            public string Genre
-            {
-                get
-                {
-                    return this.GetValue(PropertyKind.Genre);
-                }
-                set
-                {
-                    this.SetValue(PropertyKind.Genre, value);
-                }
-            }
-
-            public string Description
-            {
-                get
-                {
-                    return this.GetValue(PropertyKind.Description);
-                }
-                set
-                {
-                    this.SetValue(PropertyKind.Description, value);
-                }
-            }
-
-            public string Composer
-            {
-                get
-                {
-                    return this.GetValue(PropertyKind.Composer);
-                }
-                set
-                {
-                    this.SetValue(PropertyKind.Composer, value);
-                }
-            }
-
-            public string FeedURL
-            {
-                get
-                {
-                    return this.GetValue(PropertyKind.FeedURL);
-                }
-                set
-                {
-                    this.SetValue(PropertyKind.FeedURL, value);
-                }
-            }
-
-            /// <summary>
-            /// Text tags keyed by PropertyKind.
-            /// </summary>
-            public class PropertyDictionary : ClsXmlPropertyDictionary, ICollection, IEnumerable
-            {
-                private Dictionary<PropertyKind, string> properties;
-
-                public PropertyDictionary()
-                {
-                    this.properties = new Dictionary<PropertyKind, string>();
-                }
-
-                public PropertyDictionary(PropertyDictionary source)
-                {
-                    // Copies the entries. The strings are immutable, so the copy is independent.
-                    this.properties = new Dictionary<PropertyKind, string>(source.properties);
-                }
-
-                public ICollection Keys
-                {
-                    get
-                    {
-                        return this.properties.Keys;
-                    }
-                }
-
-                public ICollection Values
-                {
-                    get
-                    {
-                        return  this.properties.Values;
-                    }
-                }
-
-                public string this[PropertyKind key]
-                {
-                    get
-                    {
-                        // Throws KeyNotFoundException for a missing key, unlike GetValue and
-                        // TryGetValue.
-                        return this.properties[key];
-                    }
-                    set
-                    {
-                        this.properties[key] = value;
-                    }
-                }
-
-                public int Count
-                {
-                    get
-                    {
-                        return this.properties.Count;
-                    }
-                }
-
-                public bool IsSynchronized
-                {
-                    get
-                    {
-                        return ((ICollection)this.properties).IsSynchronized;
-                    }
-                }
-
-                public object SyncRoot
-                {
-                    get
-                    {
-                        return ((ICollection)this.properties).SyncRoot;
-                    }
-                }
-
-                internal string GetValue(PropertyKind key)
-                {
-                    string str;
-                    if (this.TryGetValue(key, out str))
-                    {
-                        return str;
-                    }
-                    return string.Empty;
-                }
-
-                public bool TryGetValue(PropertyKind key, out string value)
-                {
-                    return this.properties.TryGetValue(key, out value);
-                }
-
-                public void Add(PropertyKind kind, string value)
-                {
-                    // Throws ArgumentException if the key already exists. The indexer overwrites
-                    // instead.
-                    this.properties.Add(kind, value);
-                }
-
-                public bool Contains(PropertyKind key)
-                {
-                    return this.properties.ContainsKey(key);
-                }
-
-                public IDictionaryEnumerator GetEnumerator()
-                {
-                    return this.properties.GetEnumerator();
-                }
-
-                public void Remove(PropertyKind key)
-                {
-                    // A missing key is ignored.
-                    bool flag = this.properties.Remove(key);
-                }
-
-                public void CopyTo(Array array, int index)
-                {
-                    ((ICollection)this.properties).CopyTo(array, index);
-                }
-
-                IEnumerator IEnumerable.GetEnumerator()
-                {
-                    return ((IEnumerable)this.properties).GetEnumerator();
-                }
             }
         }
     }
