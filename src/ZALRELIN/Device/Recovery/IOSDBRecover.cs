@@ -12,11 +12,12 @@ namespace ZALRELIN.Device.Recovery
     /// Recovers rows of the device's own databases (sms.db, AddressBook.sqlitedb, the call history,
     /// notes, Calendar.sqlitedb, Safari's Bookmarks.db and History.db, voicemail.db) from a folder
     /// that holds a copy of them, under their names or their backup file ids. Deleted rows are read
-    /// from the database file's freelist pages: a page SQLite freed keeps the table-leaf cells it
-    /// held, and a cell whose record has the shape of the asked table (column count and column
-    /// affinities) is a row of that table. Live rows are read through SQLite. Each row is handed to
-    /// the callback as a new T whose properties (or fields) are named like the members of the
-    /// Device.Recovery DR* classes; members T lacks are skipped.
+    /// from the database file's freelist pages, which keep the table-leaf cells they held, from the
+    /// free space of its table-leaf pages, where a deleted row's cell stays, and from the frames of
+    /// a "-wal" log beside it: a cell whose record has the shape of the asked table (column count
+    /// and column affinities) is a row of that table. Live rows are read through SQLite. Each row
+    /// is handed to the callback as a new T whose properties (or fields) are named like the
+    /// members of the Device.Recovery DR* classes; members T lacks are skipped.
     /// </summary>
     public static class IOSDBRecover
     {
@@ -27,7 +28,7 @@ namespace ZALRELIN.Device.Recovery
         public delegate void ScanItemCallBack<T>(T item, int index);
 
         /// <summary>
-        /// Which rows a scan hands out. Deleted rows come from the freelist pages (their item's
+        /// Which rows a scan hands out. Deleted rows come from the freed space (their item's
         /// Deleted is true); Live rows are the table's current rows. The other names are the ones
         /// the callers use for the same two kinds.
         /// </summary>
@@ -175,7 +176,7 @@ namespace ZALRELIN.Device.Recovery
                 List<Row> liveRows = ReadLiveRows(connection, spec.Table, columns);
                 List<Row> deletedRows = new List<Row>();
                 if ((scanType & ScanType.Deleted) != 0)
-                    deletedRows = DropLiveCopies(new FreePageReader(file).ReadRecords(columns, connection), liveRows, columns);
+                    deletedRows = DropLiveCopies(ReadFoundRows(file, columns, connection), liveRows, columns);
 
                 List<Row> rows = new List<Row>();
                 if ((scanType & ScanType.Live) != 0)
@@ -230,7 +231,7 @@ namespace ZALRELIN.Device.Recovery
             }
 
             /// <summary>
-            /// The rows of a table of the database, current ones and those of the freed pages
+            /// The rows of a table of the database, current ones and those of the freed space
             /// (their Deleted set), read once; empty when the table is not there.
             /// </summary>
             public List<Row> Rows(string table)
@@ -246,7 +247,7 @@ namespace ZALRELIN.Device.Recovery
                     {
                         List<Row> live = ReadLiveRows(connection, table, columns);
                         rows.AddRange(live);
-                        rows.AddRange(DropLiveCopies(new FreePageReader(file).ReadRecords(columns, connection), live, columns));
+                        rows.AddRange(DropLiveCopies(ReadFoundRows(file, columns, connection), live, columns));
                     }
                 }
                 foreach (Row row in rows)
@@ -395,22 +396,36 @@ namespace ZALRELIN.Device.Recovery
         }
 
         /// <summary>
-        /// The rows found outside the table (freed pages, log frames) less those that are a copy
-        /// of a live row (same rowid and values: a page emptied by a split or a move, or the log's
-        /// image of a current page) and less repeats.
+        /// The rows of the table's shape the page reader finds in the database file and, when its
+        /// write-ahead log ("-wal") lies beside it, in the log's frames.
+        /// </summary>
+        private static List<Row> ReadFoundRows(string file, List<Column> columns, SQLiteConnection connection)
+        {
+            FreePageReader reader = new FreePageReader(file, file + "-wal");
+            List<Row> rows = reader.ReadRecords(columns, connection);
+            rows.AddRange(reader.ReadWalRecords(columns, connection));
+            return rows;
+        }
+
+        /// <summary>
+        /// The rows found outside the table (freed pages, free space, log frames) less those that
+        /// are a copy of a live row (same rowid and values: a page emptied by a split or a move, or
+        /// the log's image of a current page; same values for a freed cell whose rowid is lost, 0)
+        /// and less repeats.
         /// </summary>
         internal static List<Row> DropLiveCopies(IEnumerable<Row> found, List<Row> liveRows, List<Column> columns)
         {
             Dictionary<long, string> liveKeys = new Dictionary<long, string>();
             foreach (Row row in liveRows)
                 liveKeys[row.RowId] = row.Key(columns);
+            HashSet<string> liveValues = new HashSet<string>(liveKeys.Values);
             List<Row> rows = new List<Row>();
             HashSet<string> seen = new HashSet<string>();
             foreach (Row row in found)
             {
                 string key = row.Key(columns);
                 string liveKey;
-                if (liveKeys.TryGetValue(row.RowId, out liveKey) && liveKey == key)
+                if (liveKeys.TryGetValue(row.RowId, out liveKey) ? liveKey == key : row.RowId == 0 && liveValues.Contains(key))
                     continue;
                 if (seen.Add(row.RowId + "|" + key))
                     rows.Add(row);
@@ -551,12 +566,14 @@ namespace ZALRELIN.Device.Recovery
                 }
             }
 
-            /// <summary>The row's values as one string, to compare rows.</summary>
+            /// <summary>The row's values but the rowid column's as one string, to compare rows.</summary>
             public string Key(List<Column> columns)
             {
                 StringBuilder key = new StringBuilder();
                 foreach (Column column in columns)
                 {
+                    if (column.IsRowId)
+                        continue;
                     object value = Get(column.Name);
                     byte[] bytes = value as byte[];
                     key.Append(bytes != null ? Convert.ToBase64String(bytes) : Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture));
@@ -929,8 +946,9 @@ namespace ZALRELIN.Device.Recovery
         }
 
         /// <summary>
-        /// Reads the table-leaf cells left on the freelist pages of an SQLite database file, and
-        /// those of the page images in the frames of its write-ahead log (the "-wal" file).
+        /// Reads the table-leaf cells left on the freelist pages and in the free space of the
+        /// table-leaf pages of an SQLite database file, and those of the page images in the frames
+        /// of its write-ahead log (the "-wal" file).
         /// </summary>
         internal sealed class FreePageReader
         {
@@ -1029,6 +1047,11 @@ namespace ZALRELIN.Device.Recovery
                 return ReadUInt32(data, offset);
             }
 
+            private int ReadUInt16(int offset)
+            {
+                return (data[offset] << 8) | data[offset + 1];
+            }
+
             private static uint ReadUInt32(byte[] buffer, int offset)
             {
                 return (uint)((buffer[offset] << 24) | (buffer[offset + 1] << 16) | (buffer[offset + 2] << 8) | buffer[offset + 3]);
@@ -1063,12 +1086,17 @@ namespace ZALRELIN.Device.Recovery
                 return leaves;
             }
 
-            /// <summary>The rows of the given shape on the freelist's leaf pages.</summary>
+            /// <summary>
+            /// The rows of the given shape on the freelist's leaf pages and in the free space of
+            /// every table-leaf page (page 1, the schema, is skipped).
+            /// </summary>
             public List<Row> ReadRecords(List<Column> columns, SQLiteConnection connection)
             {
                 List<Row> rows = new List<Row>();
                 foreach (uint page in FreeLeafPages())
                     ReadLeafPage(PageOffset(page), columns, connection, rows);
+                for (uint page = 2; HasPage(page); page++)
+                    ReadFreeSpace(PageOffset(page), columns, connection, rows);
                 return rows;
             }
 
@@ -1098,24 +1126,142 @@ namespace ZALRELIN.Device.Recovery
                     int cell = (data[offset + 8 + 2 * i] << 8) | data[offset + 9 + 2 * i];
                     if (cell < 8 || cell >= usableSize)
                         continue;
-                    Row row = ReadCell(offset, offset + cell, columns, connection);
+                    int next;
+                    Row row = ReadCell(offset + cell, offset + usableSize, columns, connection, out next);
                     if (row != null)
                         rows.Add(row);
                 }
             }
 
-            private Row ReadCell(int pageOffset, int position, List<Column> columns, SQLiteConnection connection)
+            /// <summary>
+            /// The rows of the given shape in the free space of a table-leaf page: the gap between
+            /// its cell pointer array and its cell content area, and the blocks of its freeblock
+            /// chain, where a deleted row's cell stays until the space is used again.
+            /// </summary>
+            private void ReadFreeSpace(int offset, List<Column> columns, SQLiteConnection connection, List<Row> rows)
             {
-                int end = pageOffset + usableSize;
+                if (data[offset] != 0x0D)
+                    return;
+                int cellCount = ReadUInt16(offset + 3);
+                int contentStart = ReadUInt16(offset + 5);
+                ReadFreeBytes(offset, offset + 8 + 2 * cellCount, offset + Math.Min(contentStart == 0 ? 65536 : contentStart, usableSize), columns, connection, rows);
+                HashSet<int> visited = new HashSet<int>();
+                int block = ReadUInt16(offset + 1);
+                while (block >= 8 && block + 4 <= usableSize && visited.Add(block))
+                {
+                    ReadFreeBytes(offset, offset + block, offset + Math.Min(block + ReadUInt16(offset + block + 2), usableSize), columns, connection, rows);
+                    block = ReadUInt16(offset + block);
+                }
+            }
+
+            /// <summary>
+            /// The freed cells from <paramref name="position"/> to <paramref name="end"/> (free
+            /// space of the page at <paramref name="pageOffset"/>): at each byte a whole cell, else
+            /// a cell a freeblock header was written over.
+            /// </summary>
+            private void ReadFreeBytes(int pageOffset, int position, int end, List<Column> columns, SQLiteConnection connection, List<Row> rows)
+            {
+                while (position < end)
+                {
+                    int next;
+                    Row row = ReadCell(position, end, columns, connection, out next) ?? ReadFreedCell(pageOffset, position, end, columns, connection, out next);
+                    if (row != null)
+                        rows.Add(row);
+                    position = row != null ? next : position + 1;
+                }
+            }
+
+            /// <summary>Starts of a freed cell's record after its first four bytes; below 0, that many of its first bytes are lost.</summary>
+            private static readonly int[] FreedRecordStarts = { 0, 1, 2, -1, -2 };
+
+            /// <summary>
+            /// Whether the four bytes at <paramref name="position"/> can be a freeblock header (of
+            /// the page at <paramref name="pageOffset"/>) of a block that ends by
+            /// <paramref name="end"/>: the next block's offset, none or past this block, and the
+            /// block's size.
+            /// </summary>
+            private bool IsFreeblockHeader(int pageOffset, int position, int end)
+            {
+                if (position + 4 > end)
+                    return false;
+                int nextBlock = ReadUInt16(position);
+                int size = ReadUInt16(position + 2);
+                return size >= 4 && position + size <= end
+                    && (nextBlock == 0 || (nextBlock >= position - pageOffset + size && nextBlock < usableSize));
+            }
+
+            /// <summary>
+            /// A freed cell at <paramref name="position"/> whose first four bytes a freeblock header
+            /// overwrote. They held the cell's payload size and rowid (lost: the row's rowid is 0)
+            /// and, when those were short, the record's header size and first serial type: the
+            /// record is taken as starting 0 to 2 bytes after them, else as having lost its header
+            /// size, else also a first serial type NULL (a rowid column's). The block holds the
+            /// cell, then nothing or the freed cells merged with it (a freeblock header of its own
+            /// or a whole cell).
+            /// </summary>
+            private Row ReadFreedCell(int pageOffset, int position, int end, List<Column> columns, SQLiteConnection connection, out int next)
+            {
+                next = position;
+                if (!IsFreeblockHeader(pageOffset, position, end))
+                    return null;
+                end = position + ReadUInt16(position + 2);
+                foreach (int start in FreedRecordStarts)
+                {
+                    int lost = Math.Max(-start, 0);
+                    int record = position + 4 + Math.Max(start, 0);
+                    if (record >= end)
+                        continue;
+                    // A lost header size is the length of the serial types that follow it.
+                    int header = record;
+                    for (int i = lost; lost > 0 && i <= columns.Count; i++)
+                    {
+                        long type;
+                        ReadVarint(ref header, end, out type);
+                    }
+                    if (lost + header - record >= 0x80)
+                        continue;
+                    // The bytes left, behind the lost header size (and first serial type, 0); with
+                    // none lost, the copy overwrites payload[0].
+                    byte[] payload = new byte[lost + end - record];
+                    payload[0] = (byte)(lost + header - record);
+                    Buffer.BlockCopy(data, record, payload, lost, end - record);
+                    int length, following;
+                    Row row = ToRow(DecodeRecord(payload, out length), 0, columns, connection);
+                    int cellEnd = record + length - lost;
+                    if (row != null && (cellEnd == end || (IsFreeblockHeader(pageOffset, cellEnd, end) && cellEnd + ReadUInt16(cellEnd + 2) == end)
+                        || ReadCell(cellEnd, end, columns, connection, out following) != null))
+                    {
+                        next = cellEnd;
+                        return row;
+                    }
+                }
+                return null;
+            }
+
+            /// <summary>
+            /// The cell at <paramref name="position"/> as a row of the given shape, or null;
+            /// <paramref name="next"/> is where the cell ends.
+            /// </summary>
+            private Row ReadCell(int position, int end, List<Column> columns, SQLiteConnection connection, out int next)
+            {
+                next = position;
                 long payloadSize, rowId;
                 if (!ReadVarint(ref position, end, out payloadSize) || !ReadVarint(ref position, end, out rowId))
                     return null;
                 if (payloadSize <= 0 || payloadSize > data.Length)
                     return null;
-                byte[] payload = ReadPayload(position, end, (int)payloadSize);
+                byte[] payload = ReadPayload(ref position, end, (int)payloadSize);
                 if (payload == null)
                     return null;
-                List<object> values = DecodeRecord(payload);
+                int length;
+                List<object> values = DecodeRecord(payload, out length);
+                next = position;
+                return length == payload.Length ? ToRow(values, rowId, columns, connection) : null;
+            }
+
+            /// <summary>The values of a record as a row of the given shape, or null when they don't fit it.</summary>
+            private static Row ToRow(List<object> values, long rowId, List<Column> columns, SQLiteConnection connection)
+            {
                 if (values == null || values.Count != columns.Count)
                     return null;
                 Row row = new Row(connection, rowId, true);
@@ -1131,8 +1277,11 @@ namespace ZALRELIN.Device.Recovery
                 return row;
             }
 
-            /// <summary>The cell's payload: its local part, then the chain of overflow pages.</summary>
-            private byte[] ReadPayload(int position, int end, int size)
+            /// <summary>
+            /// The cell's payload: its local part, then the chain of overflow pages;
+            /// <paramref name="position"/> moves past the local part and the overflow page number.
+            /// </summary>
+            private byte[] ReadPayload(ref int position, int end, int size)
             {
                 int maxLocal = usableSize - 35;
                 int local = size;
@@ -1146,12 +1295,14 @@ namespace ZALRELIN.Device.Recovery
                     return null;
                 byte[] payload = new byte[size];
                 Buffer.BlockCopy(data, position, payload, 0, local);
+                position += local;
                 int copied = local;
                 if (copied < size)
                 {
-                    if (position + local + 4 > end)
+                    if (position + 4 > end)
                         return null;
-                    uint overflow = ReadUInt32(position + local);
+                    uint overflow = ReadUInt32(position);
+                    position += 4;
                     HashSet<uint> visited = new HashSet<uint>();
                     while (copied < size)
                     {
@@ -1167,9 +1318,13 @@ namespace ZALRELIN.Device.Recovery
                 return payload;
             }
 
-            /// <summary>The values of a record (header of serial types, then the body), or null if it is not one.</summary>
-            private List<object> DecodeRecord(byte[] payload)
+            /// <summary>
+            /// The values of the record the payload starts with (header of serial types, then the
+            /// body), or null if it is not one; <paramref name="recordLength"/> is the record's length.
+            /// </summary>
+            private List<object> DecodeRecord(byte[] payload, out int recordLength)
             {
+                recordLength = 0;
                 int position = 0;
                 long headerSize;
                 if (!ReadVarint(payload, ref position, payload.Length, out headerSize) || headerSize < 1 || headerSize > payload.Length)
@@ -1178,7 +1333,8 @@ namespace ZALRELIN.Device.Recovery
                 while (position < headerSize)
                 {
                     long type;
-                    if (!ReadVarint(payload, ref position, (int)headerSize, out type) || type == 10 || type == 11)
+                    if (!ReadVarint(payload, ref position, (int)headerSize, out type) || type == 10 || type == 11
+                        || type < 0 || (type - 12) / 2 > payload.Length)
                         return null;
                     types.Add(type);
                 }
@@ -1207,7 +1363,8 @@ namespace ZALRELIN.Device.Recovery
                         values.Add(encoding.GetString(payload, body, length));
                     body += length;
                 }
-                return body == payload.Length ? values : null;
+                recordLength = body;
+                return values;
             }
 
             /// <summary>Byte lengths of the serial types 0 to 11.</summary>
