@@ -760,8 +760,7 @@ namespace ZALRELIN.Device.IOS.Medias
                 record.Season = this.season_number;
                 record.BPM = this.bpm;
                 record.Year = this.year;
-                // Integer division truncates toward zero, so 215999 ms gives 215 s.
-                record.Duration = this.total_time_ms / 1000;
+                record.Duration = this.total_time_ms / 1000d;
                 record.FileSize = this.file_size;
                 record.PlayCountRecent = this.play_count_recent;
                 record.PlayCountUser = this.play_count_user;
