@@ -250,7 +250,7 @@ namespace ZALRELIN.Device.IOS
             switch (this.ItemState)
             {
                 case DataItemState.Added:
-                    return new MediaUploadTask(this.SyncId, this, null, this.source, null, userState);
+                    return new MediaUploadTask(this.SyncId, this, null, this.source, null, userState, itemCompleted);
                 case DataItemState.Deleted:
                     {
                         TransactionTask task = new TransactionTask(this.Id, this, null, null, userState, itemCompleted, SyncItemAction.Delete);

@@ -26,8 +26,8 @@ namespace ZALRELIN.Device.IOS.Medias
     private bool mediaLoaded;
     private bool mediaLoadOk;
 
-    public MediaUploadTask(object itemId, PlayableMedia media, AsyncTaskWorkCallback workCallback, IFileProvider sourceStream, SyncCompletedHandler completed, object userState)
-      : base(itemId, media, workCallback, sourceStream, completed, userState, null, SyncItemAction.Add)
+    public MediaUploadTask(object itemId, PlayableMedia media, AsyncTaskWorkCallback workCallback, IFileProvider sourceStream, SyncCompletedHandler completed, object userState, SyncItemCompletedHandler itemCompleted)
+      : base(itemId, media, workCallback, sourceStream, completed, userState, itemCompleted, SyncItemAction.Add)
     {
     }
 
