@@ -30,7 +30,9 @@ namespace Syromex.Multimedia.MetaTags
             {
                 stream.Position = 0;
             }
-            return TagLib.File.Create(new StreamAbstraction(fileName, stream));
+            // An .m4r ringtone is an MPEG-4 audio file, which the tag reader knows as .m4a.
+            string mimeType = fileName != null && fileName.EndsWith(".m4r", StringComparison.OrdinalIgnoreCase) ? "taglib/m4a" : null;
+            return TagLib.File.Create(new StreamAbstraction(fileName, stream), mimeType, TagLib.ReadStyle.Average);
         }
 
         /// <summary>
