@@ -118,7 +118,7 @@ namespace ZALRELIN.Device.Base
             switch (action)
             {
             case SyncItemAction.Add:
-                return Insert(table, record);
+                return Insert(table, item);
             case SyncItemAction.Delete:
                 return Db.ExecuteNonQuery("DELETE FROM " + table + " WHERE Z_PK = @id", id);
             case SyncItemAction.Modify:
@@ -131,7 +131,7 @@ namespace ZALRELIN.Device.Base
             switch (item.ItemState)
             {
             case DataItemState.Added:
-                return Insert(table, record);
+                return Insert(table, item);
             case DataItemState.Deleted:
             case DataItemState.Detached:
                 return Db.ExecuteNonQuery("DELETE FROM " + table + " WHERE Z_PK = @id", id);
@@ -141,16 +141,23 @@ namespace ZALRELIN.Device.Base
                 {
                     return Write(table, Values(table, record, false), "Z_PK = @id", id);
                 }
-                return Insert(table, record);
+                return Insert(table, item);
             }
         }
 
         /// <summary>
         /// Adds the memo under the next free row id, which becomes the record's id; its path gets
-        /// the folder the other memos' paths have (or the recordings folder of the system version).
+        /// the item's file name in the folder the other memos' paths have (or the recordings folder
+        /// of the system version). A memo whose file is not at its local path (its put failed) is
+        /// not added.
         /// </summary>
-        private int Insert(string table, BaseIOSRecordingRecord record)
+        private int Insert(string table, BaseRecordingItem<BaseIOSRecordingRecord> item)
         {
+            BaseIOSRecordingRecord record = item.Record;
+            if (!File.Exists(record.Path))
+            {
+                return 0;
+            }
             string entity = table == CloudRecordingTable ? CloudRecordingEntity : RecordingEntity;
             long pk = Math.Max(MaxOf(table, "Z_PK"), EntityMax(entity)) + 1;
             if (string.IsNullOrEmpty(record.UniqueId))
@@ -158,6 +165,7 @@ namespace ZALRELIN.Device.Base
                 record.UniqueId = Guid.NewGuid().ToString().ToUpperInvariant();
             }
             Dictionary<string, object> values = Values(table, record, true);
+            values["ZPATH"] = DevicePath(table, item.FileName);
             values["Z_PK"] = pk;
             int ent = EntityId(entity);
             if (ent >= 0)
@@ -195,7 +203,6 @@ namespace ZALRELIN.Device.Base
             if (adding)
             {
                 values["ZLOCALDURATION"] = record.Duration;
-                values["ZPATH"] = DevicePath(table, record.Path);
                 values["ZUNIQUEID"] = record.UniqueId;
                 values["ZFOLDER"] = record.FolderId == 0 ? (object)DBNull.Value : record.FolderId;
                 values["ZFLAGS"] = record.flags;

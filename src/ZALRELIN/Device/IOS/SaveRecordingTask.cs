@@ -45,7 +45,7 @@ namespace ZALRELIN.Device.IOS
 
                     // Removed items are still listed, flagged isDeleted, so the build step can
                     // drop them from the rebuilt backup.
-                    record.relativePath = UnixPath.Combine("Library/Recordings", UnixPath.GetFileName(item.Path));
+                    record.relativePath = UnixPath.Combine("Library/Recordings", item.FileName);
                     recordingFilesList.Add(record);
                 }
             }
