@@ -172,6 +172,41 @@ namespace ZALRELIN.Device.IOS.Tests
         }
 
         [Fact]
+        public void ASongAddedFromAMissingFileFailsToTheCaller()
+        {
+            using (StandInDevice standIn = new StandInDevice())
+            {
+                MediaManager manager = Load(standIn);
+                PlayableMedia song = new PlayableMedia(manager, "Gone.wav", MediaCategoryType.Music);
+                song.Put(new FileProvider(Path.Combine(standIn.Folder, "Gone.wav")), null, null);
+                ((PlayableMediaList)manager.Medias).Add(song);
+                List<SyncItemCompletedEventArgs> items = new List<SyncItemCompletedEventArgs>();
+
+                manager.Save(null, (sender, e) => items.Add(e), null).WaitDone();
+
+                SyncItemCompletedEventArgs item = Assert.Single(items);
+                Assert.Equal(SyncResult.Failed, item.Result);
+                Assert.Equal("Invalid media file.", item.ErrorText);
+            }
+        }
+
+        [Fact]
+        public void ATrackLengthKeepsItsFractionOfASecond()
+        {
+            using (StandInDevice standIn = new StandInDevice(folder =>
+            {
+                using (SQLiteConnection db = new SQLiteConnection("Data Source=" + Path.Combine(folder, "fs", Library)))
+                {
+                    db.Open();
+                    new SQLiteCommand("update item_extra set total_time_ms = 2600 where item_pid = 1001", db).ExecuteNonQuery();
+                }
+            }))
+            {
+                Assert.Equal(2.6, Load(standIn).FindMedia(1001).Duration);
+            }
+        }
+
+        [Fact]
         public void EditedAndDeletedMediaAreSyncedAndUnusedCategoriesGo()
         {
             using (StandInDevice standIn = new StandInDevice())

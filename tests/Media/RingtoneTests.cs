@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
 using Xunit;
 using ZALRELIN.Device;
 using ZALRELIN.Serialization;
@@ -76,6 +77,32 @@ namespace ZALRELIN.Device.IOS.Tests
                 Assert.Equal(File.ReadAllBytes(source), File.ReadAllBytes(Path.Combine(standIn.Root, "var/mobile/Media", manager.Ringtones.Find(alarm.Id).Path)));
                 Assert.False(File.Exists(Path.Combine(standIn.Root, TonesFolder, "RTAA.m4r")));
                 Assert.Equal(new[] { "RTAB.m4r", "RTZZ.m4r", Path.GetFileName(manager.Ringtones.Find(alarm.Id).Path) }.OrderBy(k => k), Plist(standIn).Keys.OrderBy(k => k));
+            }
+        }
+
+        [Fact]
+        public void AnAddedM4rRingtoneKeepsItsLength()
+        {
+            using (StandInDevice standIn = new StandInDevice())
+            {
+                RingtoneManager manager = Load(standIn, MobileResLoadWay.Default);
+                // An MPEG-4 audio file of 2.6 s: its type and a movie header, no samples.
+                string source = Path.Combine(standIn.Folder, "Alarm.m4r");
+                using (BinaryWriter w = new BinaryWriter(File.Create(source)))
+                {
+                    foreach (int word in new[] { 16, 0x66747970, 0x4D344120, 0, 116, 0x6D6F6F76, 108, 0x6D766864, 0, 0, 0, 1000, 2600 })
+                    {
+                        w.Write(IPAddress.HostToNetworkOrder(word));
+                    }
+                    w.Write(new byte[80]);
+                }
+                ((Ringtone)manager.Ringtones.Add("Alarm.m4r")).Put(new FileProvider(source), null, null);
+
+                IAsyncTask save = manager.Save(null, null);
+                Assert.True(save.WaitDone(), ((AsyncTask)save).ErrorText);
+
+                NSDictionary alarm = Plist(standIn).Values.Cast<NSDictionary>().Single(t => t.TryGetString("Name") == "Alarm");
+                Assert.Equal(2600L, Convert.ToInt64(alarm["Total Time"]));
             }
         }
 

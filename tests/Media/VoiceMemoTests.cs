@@ -64,16 +64,17 @@ namespace ZALRELIN.Device.IOS.Tests
         }
 
         /// <summary>
-        /// An iOS 15 device (another UDID): the memos are in /var/mobile/Library/Recordings, which
-        /// the manager reads and writes through the backup (MediaDomain Library/Recordings).
+        /// An iOS 15 device (another UDID, one per test: a pull of the last seconds is reused): the
+        /// memos are in /var/mobile/Library/Recordings, which the manager reads and writes through
+        /// the backup (MediaDomain Library/Recordings).
         /// </summary>
-        private static StandInDevice Start15()
+        private static StandInDevice Start15(string udid)
         {
             return new StandInDevice(folder =>
             {
                 string lockdown = Path.Combine(folder, "lockdown.plist");
                 File.WriteAllText(lockdown, File.ReadAllText(lockdown).Replace("<string>12.4.1</string>", "<string>15.2</string>")
-                    .Replace("0f1e2d3c4b5a69788796a5b4c3d2e1f00a1b2c3d", "0f1e2d3c4b5a69788796a5b4c3d2e1f00a1b0152"));
+                    .Replace("0f1e2d3c4b5a69788796a5b4c3d2e1f00a1b2c3d", udid));
                 string media = Path.Combine(folder, "fs/var/mobile/Media/Recordings");
                 string library = Path.Combine(folder, "fs/var/mobile/Library/Recordings");
                 Directory.Move(media, library);
@@ -97,7 +98,7 @@ namespace ZALRELIN.Device.IOS.Tests
         [Fact]
         public void FromIOS15MemosListAddAndDeleteThroughTheBackup()
         {
-            using (StandInDevice standIn = Start15())
+            using (StandInDevice standIn = Start15("0f1e2d3c4b5a69788796a5b4c3d2e1f00a1b0152"))
             {
                 RecordingManageriOS15 manager = Load15(standIn);
                 Assert.Equal(new[] { "1|Lecture notes|12.5", "2||3" },
@@ -120,6 +121,28 @@ namespace ZALRELIN.Device.IOS.Tests
                 Assert.Equal("stand-in memo", File.ReadAllText(Path.Combine(standIn.Root, "var/mobile/Library/Recordings/Interview.m4a")));
                 Load15(standIn);
                 Assert.Equal(new[] { null, "Interview" }, manager.Recordings.Cast<RecordingiOS15Item>().Select(m => m.Title));
+            }
+        }
+
+        [Fact]
+        public void FromIOS15AnAddedMemoIsExportedAfterAReloadAndOneWhosePutFailedIsNotAdded()
+        {
+            using (StandInDevice standIn = Start15("0f1e2d3c4b5a69788796a5b4c3d2e1f00a1b1152"))
+            {
+                RecordingManageriOS15 manager = Load15(standIn);
+                string source = Path.Combine(standIn.Folder, "Interview.m4a");
+                File.WriteAllText(source, "stand-in memo");
+                manager.BeginTransaction();
+                Assert.True(((RecordingiOS15Item)manager.Recordings.Add(DateTime.Now, 7, "Interview.m4a", "Interview", "Interview.m4a")).Put(new FileProvider(source), null, null).WaitDone());
+                Assert.False(((RecordingiOS15Item)manager.Recordings.Add(DateTime.Now, 3, "Lost.m4a", "Lost", "Lost.m4a")).Put(new FileProvider(source + ".gone"), null, null).WaitDone());
+                IAsyncTask commit = manager.Commit();
+                Assert.True(commit.WaitDone(), ((AsyncTask)commit).ErrorText);
+
+                Load15(standIn);
+                Assert.Equal(new[] { "Lecture notes", null, "Interview" }, manager.Recordings.Cast<RecordingiOS15Item>().Select(m => m.Title));
+                string exported = Path.Combine(standIn.Folder, "exported.m4a");
+                Assert.True(manager.Recordings.Cast<RecordingiOS15Item>().Last().Get(new MutableFileInfo(exported), null, null).WaitDone());
+                Assert.Equal("stand-in memo", File.ReadAllText(exported));
             }
         }
     }
