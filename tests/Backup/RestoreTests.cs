@@ -5,6 +5,7 @@ using Xunit;
 using ZALRELIN.Common;
 using ZALRELIN.Configuration;
 using ZALRELIN.Device.IOS.Protocols;
+using ZALRELIN.Serialization;
 
 namespace ZALRELIN.Device.IOS.Tests
 {
@@ -64,6 +65,17 @@ namespace ZALRELIN.Device.IOS.Tests
                 }, null, null);
                 Run(wait);
                 Assert.True(connected);
+            }
+        }
+
+        [Fact]
+        public void ARestoreLeavesThePurplebuddyPlistItsBuildTaskWrote()
+        {
+            using (StandInDevice standIn = MessagesDevice.Start())
+            {
+                Assert.True(((BlockedListManager)((IOSDevice)standIn.Device).BlockedListManager).ClearAll(null, null).WaitDone());
+                NSDictionary buddy = NSDictionary.FromFile(Path.Combine(standIn.Root, "var/mobile/Library/Preferences/com.apple.purplebuddy.plist"));
+                Assert.True((bool)buddy["SetupDone"]);
             }
         }
     }

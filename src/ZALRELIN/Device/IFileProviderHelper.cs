@@ -31,13 +31,18 @@ namespace ZALRELIN.Device
 
         /// <summary>
         /// Copies the content into the destination file, then gives it the source's times when the
-        /// source is a file. An existing destination is replaced only with overwrite.
+        /// source is a file. An existing destination is replaced only with overwrite; a copy onto
+        /// the source's own path leaves the file as it is.
         /// </summary>
         public static void CopyTo(this IFileProvider source, IMutableFileInfo destination, bool overwrite)
         {
             if (!overwrite && destination.Exists)
             {
                 throw new IOException("The file '" + destination.FullName + "' already exists.");
+            }
+            if (source.GetFullFileName() == destination.FullName)
+            {
+                return;
             }
 
             IMutableDirectoryInfo parent = destination.Parent;
