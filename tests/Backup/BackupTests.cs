@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data.SQLite;
 using System.IO;
 using System.Linq;
@@ -169,6 +170,35 @@ namespace ZALRELIN.Device.IOS.Tests
 
             Assert.True(check.IsSuccess, check.ErrorText);
             Assert.False(device.BaseDevice.Info.BackupWillEncrypt);
+        }
+
+        /// <summary>
+        /// The backup check asks the step handler of the task that runs it for the password: a
+        /// wrong one is asked again with the reason, and a cancel ends the check with -5.
+        /// </summary>
+        [Fact]
+        public void BackupCheckTakesTheStepHandlersAnswer()
+        {
+            Assert.True(ChangePassword(string.Empty, "secret").IsSuccess);
+            IOSBackupCheckLoadTask check = new IOSBackupCheckLoadTask(device, null, null);
+            AsyncTask load = new AsyncTask((t, s) => t.ExecuteTask(check));
+            List<object> reasons = new List<object>();
+            load.StepChanging += (s, e) =>
+            {
+                reasons.Add(e.StepState);
+                e.StepUserState = "guess";
+                e.Cancel = reasons.Count > 1;
+            };
+            try
+            {
+                Run(load);
+                Assert.Equal(new object[] { string.Empty, "password error" }, reasons);
+                Assert.Equal(-5, check.ErrorCode);
+            }
+            finally
+            {
+                Assert.True(ChangePassword("secret", string.Empty).IsSuccess);
+            }
         }
 
         /// <summary>

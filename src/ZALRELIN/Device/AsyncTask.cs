@@ -184,6 +184,12 @@ namespace ZALRELIN.Device
         /// </summary>
         public event EventHandler Executed;
 
+        /// <summary>
+        /// Raised when this task, or a sub-task it runs, reaches a step that asks the caller; the
+        /// handler's answer is the step's outcome.
+        /// </summary>
+        public event EventHandler<AsyncTaskStepEventArgs> StepChanging;
+
         #endregion
 
         #region State
@@ -1053,14 +1059,35 @@ namespace ZALRELIN.Device
         }
 
         /// <summary>
-        /// Reports that the named step begins; returns false when the task has been cancelled, so
-        /// the step should not run. No state is handed back for the step.
+        /// Reports that the named step begins and asks the <see cref="StepChanging"/> handlers;
+        /// returns false when the task has been cancelled or a handler cancels the step, and hands
+        /// back the handler's state for the step.
         /// </summary>
         public bool OnStepChanging(string stepName, TaskStep step, string reason, bool retry, out object stepUserState)
         {
-            stepUserState = null;
             SetProgress(progress, stepName, true);
-            return !cancelled;
+            AsyncTaskStepEventArgs e = new AsyncTaskStepEventArgs(stepName, step, reason, retry);
+            OnStepChanging(e);
+            stepUserState = e.StepUserState;
+            return !cancelled && !e.Cancel;
+        }
+
+        /// <summary>
+        /// Raises <see cref="StepChanging"/>, then passes the step on to the task that runs this
+        /// one as its sub-task.
+        /// </summary>
+        private void OnStepChanging(AsyncTaskStepEventArgs e)
+        {
+            EventHandler<AsyncTaskStepEventArgs> handler = StepChanging;
+            if (handler != null)
+            {
+                handler(this, e);
+            }
+            AsyncTask p = parent;
+            if (p != null && p.currentChild == this)
+            {
+                p.OnStepChanging(e);
+            }
         }
 
         private void SetProgress(double value)
