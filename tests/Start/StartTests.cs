@@ -1,3 +1,5 @@
+using System.IO;
+using System.Threading.Tasks;
 using Xunit;
 using ZALRELIN.Device;
 
@@ -17,6 +19,20 @@ namespace ZALRELIN.Device.IOS.Tests
                 Assert.True(standIn.Unplug());
                 // Disposing the device releases its native device handle.
                 Assert.False(((ZALRELIN.Device.IOS.IOSDevice)standIn.Device).BaseDevice.IsValid);
+            }
+        }
+
+        [Fact]
+        public void APhonePluggedInLockedConnectsOnceUnlocked()
+        {
+            using (StandInDevice standIn = new StandInDevice(folder =>
+            {
+                string locked = Path.Combine(folder, ".locked");
+                File.WriteAllText(locked, string.Empty);
+                Task.Delay(4000).ContinueWith(t => File.Delete(locked));
+            }))
+            {
+                Assert.True(File.Exists(Path.Combine(standIn.Folder, ".paired")));
             }
         }
     }

@@ -301,7 +301,7 @@ namespace ZALRELIN.Device.IOS.Protocols
         {
             // Unknown is returned when Connect fails. It is also returned once a pairing attempt
             // has begun on a device whose ProductVersion major is 7 or more; beginPaired is
-            // cleared again only by SetArrived or SetUnArrived.
+            // cleared again by SetArrived, SetUnArrived and StartSession.
             AppleMobileDevice.ErrorCodes ret = AppleMobileDevice.ErrorCodes.Unknown;
             if (this.Connect())
             {
@@ -1189,6 +1189,9 @@ namespace ZALRELIN.Device.IOS.Protocols
                 int ret = AppleMobileDevice.AMDeviceStartSession(handle);
                 if (ret != 0 && !IsPaired())
                 {
+                    // Each start pairs as the first one of the arrival does, so a phone that was
+                    // locked on an earlier start is paired once it is unlocked.
+                    beginPaired = false;
                     AppleMobileDevice.ErrorCodes pair = PairWithError();
                     if (pair != AppleMobileDevice.ErrorCodes.Success)
                     {
