@@ -164,8 +164,8 @@ namespace ZALRELIN.Device.IOS.Calendars
         public int triggerduration;
 
         /// <summary>
-        /// The getter ignores the prefix. The setter writes prefix 2, while BuildAlert writes
-        /// "3/Id" straight to owner.
+        /// The getter ignores the prefix. The setter writes prefix 2, the event's, as BuildAlert
+        /// does.
         /// </summary>
         [XmlIgnore]
         [System.Reflection.Obfuscation]

@@ -589,7 +589,7 @@ namespace ZALRELIN.Device.IOS.Calendars
                         // would make an unchanged reminder look modified.
                         DataItemState state = alerm.ItemState;
                         alerm.Record.SyncId = record.Key;
-                        record.owner = new string[] { string.Format(NumberFormatInfo.InvariantInfo, "3/{0}", evt.Id) };
+                        record.owner = new string[] { string.Format(NumberFormatInfo.InvariantInfo, "2/{0}", evt.Id) };
                         // A reminder 15 minutes before the event is sent as -15.
                         record.triggerduration = 0 - (int)alerm.Minutes;
                         KeyValuePair<string, object> kvp = RecordEntity.SetEntity(state, record, RecordEntity.EntityType.DisplayAlarm);
