@@ -9,16 +9,23 @@ Served from the device folder's apps.plist (the installed apps, see standin.Chan
   Install    PackagePath (an .ipa under the AFC root, fs/var/mobile/Media): unzips Payload/<X>.app into
              fs/var/containers/Bundle/Application/<new UUID>/, makes its data container under
              fs/var/mobile/Containers/Data/Application/<new UUID>/ and lists it (a reinstall keeps the
-             data container); progress in PercentComplete
+             data container); progress in PercentComplete. The app's icon, as SpringBoard shows it
+             (icons/<bundle id>.png): the largest of the bundle's icon files its Info.plist names
+             (CFBundleIcons' primary icon, CFBundleIconFiles, CFBundleIconFile; "AppIcon60x60" names
+             AppIcon60x60@2x.png too), else the package's iTunesArtwork; a PNG Xcode stored "crushed"
+             (CgBI) is given back plain. None of them: no icon.
   Uninstall  ApplicationIdentifier: removes the bundle, the container and the entry
   Archive    ApplicationIdentifier: zips the app bundle to fs/var/mobile/Media/ApplicationArchives/<id>.zip
 Errors: ApplicationLookupFailed (no such app), PackageExtractionFailed / PackageInspectionFailed (a bad .ipa).
 """
 import os
 import plistlib
+import re
 import shutil
+import struct
 import uuid
 import zipfile
+import zlib
 
 import standin
 
@@ -53,6 +60,50 @@ def progress(ch, status, percent):
     ch.send_plist({"Status": status, "PercentComplete": percent})
 
 
+def plain_png(data):
+    """A crushed PNG (a CgBI chunk first, IDAT as raw deflate, pixels in BGRA order) as a plain one: the
+    blue and red bytes swapped back in every filtered row (PNG filters work byte by byte on each colour
+    alike, so the swap holds for them) and IDAT deflated with its zlib header; the colours stay as stored.
+    Others stay as they are."""
+    if data[12:16] != b"CgBI":
+        return data
+    chunks, pos = [], 8
+    while pos + 8 <= len(data):
+        length, kind = struct.unpack(">I4s", data[pos:pos + 8])
+        chunks.append((kind, data[pos + 8:pos + 8 + length]))
+        pos += 12 + length
+    header = dict(chunks)[b"IHDR"]
+    width, height = struct.unpack(">II", header[:8])
+    rows = bytearray(zlib.decompress(b"".join(body for kind, body in chunks if kind == b"IDAT"), -15))
+    for row in range(height):
+        start = row * (width * 4 + 1) + 1
+        rows[start:start + width * 4:4], rows[start + 2:start + width * 4:4] = \
+            rows[start + 2:start + width * 4:4], rows[start:start + width * 4:4]
+    out = b"\x89PNG\r\n\x1a\n"
+    for kind, body in [(b"IHDR", header), (b"IDAT", zlib.compress(bytes(rows)))] + \
+            [(kind, body) for kind, body in chunks if kind not in (b"CgBI", b"IHDR", b"IDAT")]:
+        out += struct.pack(">I", len(body)) + kind + body + struct.pack(">I", zlib.crc32(kind + body) & 0xFFFFFFFF)
+    return out
+
+
+def draw_icon(ch, ipa, bundle_dir, info, app_id):
+    """icons/<app id>.png from the package (see the top of this file); removed when it has none."""
+    primary = (info.get("CFBundleIcons") or {}).get("CFBundlePrimaryIcon") or {}
+    names = list(primary.get("CFBundleIconFiles") or []) + list(info.get("CFBundleIconFiles") or []) + \
+        [info.get("CFBundleIconFile") or ""]
+    icons = [n for n in ipa.namelist() for name in names if name and re.fullmatch(
+        re.escape(bundle_dir + re.sub(r"\.png$", "", name)) + r"(@\dx)?(~iphone|~ipad)?(\.png)?", n)]
+    icons = icons or [n for n in ipa.namelist() if n in ("iTunesArtwork", "iTunesArtwork@2x")]
+    path = ch.path("icons", app_id + ".png")
+    if not icons:
+        if os.path.exists(path):
+            os.remove(path)
+        return
+    os.makedirs(ch.path("icons"), exist_ok=True)
+    with open(path, "wb") as f:
+        f.write(plain_png(ipa.read(max(icons, key=lambda n: ipa.getinfo(n).file_size))))
+
+
 def install(ch, package_path):
     package = os.path.join(ch.fs("var/mobile/Media"), (package_path or "").lstrip("/"))
     if not os.path.isfile(package):
@@ -81,6 +132,7 @@ def install(ch, package_path):
                 os.makedirs(os.path.dirname(target), exist_ok=True)
                 with ipa.open(name) as src, open(target, "wb") as dst:
                     shutil.copyfileobj(src, dst)
+            draw_icon(ch, ipa, bundle_dir, info, app_id)
     except zipfile.BadZipFile:
         return error(ch, "PackageExtractionFailed", "The package is not a zip archive")
     progress(ch, "InstallingApplication", 60)
