@@ -17,14 +17,7 @@ namespace ZALRELIN.Device.IOS.Tests
 
         public ContactJobTests()
         {
-            // The host's copy of the pulled databases is shared by the devices of this test run (they
-            // have one UDID); a copy written in the last seconds would not be pulled nor read again.
-            string pulled = Path.Combine(ZALRELIN.Configuration.BaseConfig.Instance.WorkingDirectory.DefaultIOSBackupFolder,
-                ((IOSDevice)standIn.Device).BaseDevice.UDID);
-            if (Directory.Exists(pulled))
-            {
-                Directory.Delete(pulled, true);
-            }
+            PimJobs.ForgetPulledDatabases((IOSDevice)standIn.Device);
         }
 
         public void Dispose()
@@ -108,19 +101,24 @@ namespace ZALRELIN.Device.IOS.Tests
             grace.Save(null, null);
             Commit(manager);
 
-            Assert.Equal("3", grace.Key);
+            // The next free id: the iCloud store's card holds 3.
+            Assert.Equal("4", grace.Key);
             Assert.Equal("Group/2", navy.Key);
-            Assert.Equal(new[] { "3" }, navy.MemberIds);
+            Assert.Equal(new[] { "4" }, navy.MemberIds);
             Assert.False(grace.HasChange);
             NSDictionary records = DeviceRecords();
-            Assert.Equal("Hopper", ((NSDictionary)records["3"])["last name"]);
-            Assert.Equal(new object[] { "3" }, ((NSArray)((NSDictionary)records["Group/2"])["members"]).Cast<object>());
-            NSDictionary lab = (NSDictionary)records["3/3/1"];
+            Assert.Equal("Hopper", ((NSDictionary)records["4"])["last name"]);
+            Assert.Equal(new object[] { "4" }, ((NSArray)((NSDictionary)records["Group/2"])["members"]).Cast<object>());
+            NSDictionary lab = (NSDictionary)records["3/4/1"];
             Assert.Equal(new object[] { "other", "Lab", "+15550101" }, new[] { lab["type"], lab["label"], lab["value"] });
 
-            // Read back from the device, the new card has its numbers under the same labels.
-            Assert.True(manager.Load(MobileResLoadWay.Load, null, null).WaitDone());
-            Assert.Equal("3=+15550100,Lab=+15550101", Phones(manager.Contacts.Find(3)));
+            // Read back from the device, the new card has its numbers under the same labels and its
+            // group, beside the iCloud card.
+            PimJobs.ForgetPulledDatabases((IOSDevice)standIn.Device);
+            Assert.True(manager.Load(null, null).WaitDone());
+            Assert.Equal(new[] { "1", "2", "3", "4" }, manager.Contacts.Select(c => ((Contact)c).Key));
+            Assert.Equal("3=+15550100,Lab=+15550101", Phones(manager.Contacts.Find(4)));
+            Assert.Equal(new[] { "4" }, ((ContactGroup)manager.Groups.Single(g => g.Name == "Navy")).MemberIds);
         }
 
         [Fact]

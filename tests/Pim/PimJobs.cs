@@ -30,6 +30,20 @@ namespace ZALRELIN.Device.IOS.Tests
             Assert.True(e.Result == SyncResult.Success, e.Result + " " + e.ErrorText + " " + e.Error);
         }
 
+        /// <summary>
+        /// Drops the host's copy of the pulled databases, so the next load pulls them again (a copy
+        /// written in the last seconds would be read as it is; the sample devices share one UDID).
+        /// </summary>
+        public static void ForgetPulledDatabases(IOSDevice device)
+        {
+            string pulled = System.IO.Path.Combine(ZALRELIN.Configuration.BaseConfig.Instance.WorkingDirectory.DefaultIOSBackupFolder,
+                device.BaseDevice.UDID);
+            if (System.IO.Directory.Exists(pulled))
+            {
+                System.IO.Directory.Delete(pulled, true);
+            }
+        }
+
         /// <summary>A restore ends with the device rebooting: waits until it is connected again.</summary>
         public static void WaitReboot(IOSDevice device)
         {
