@@ -83,7 +83,7 @@ namespace A
 
         public XJN LL(ZALRELIN.Device.SyncCompletedHandler syncHandle, object userstate)
         {
-            return LL(syncHandle, null, null);
+            return LL(syncHandle, null, userstate);
         }
 
         /// <summary>
