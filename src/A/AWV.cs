@@ -70,9 +70,8 @@ namespace A
 				FQ.AcceptChanges();
 				KQ.AcceptChanges();
 				
-				// The state is Synced if either step succeeded, even when the returned value is
-				// false.
-				syncState = succeeded || loaded ? EIN.Synced : EIN.Syncfailed;
+				// The state is Synced only when the returned value is true.
+				syncState = succeeded ? EIN.Synced : EIN.Syncfailed;
 				
 				return succeeded;
 			}
