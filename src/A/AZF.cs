@@ -35,7 +35,7 @@ namespace A
                     DateTime now = DateTime.Now;
                     // Example: a file written 12 minutes ago is older than 10 minutes, so it is
                     // synced again.
-                    shouldSync = !( (
+                    shouldSync = ( (
                             ( now.Subtract( file.CreationTime ) > maxAge )
                             || ( now.Subtract( file.LastWriteTime ) > maxAge )
                         ) );

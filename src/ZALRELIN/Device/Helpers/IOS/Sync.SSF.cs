@@ -45,7 +45,7 @@ namespace ZALRELIN.Device.Helpers.IOS
                     // last 10 minutes. If either time is older, it is downloaded again.
                     TimeSpan threshold = TimeSpan.FromMinutes(10);
                     DateTime now = DateTime.Now;
-                    open = !(((now - info.CreationTime) >
+                    open = (((now - info.CreationTime) >
                         threshold) ||
                         ((now - info.LastWriteTime) > threshold));
                 }
