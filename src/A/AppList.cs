@@ -63,6 +63,10 @@ namespace A
 				}
 			}
 			base.ListClear();
+			foreach (JRF kept in retained.Values)
+			{
+				base.ListAdd(kept);
+			}
 			operation.ZF();
 			// device.apl() is paired with device.apm() in the finally block, so the pairing holds
 			// even when reading the database throws.
