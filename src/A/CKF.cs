@@ -50,7 +50,7 @@ namespace A
                 TimeSpan allowDif = TimeSpan.FromMinutes(10);
                 DateTime now = DateTime.Now;
                 // 检测最新更改时间。
-                copy = !(
+                copy = (
                     (now - syncFile.CreationTime) > allowDif
                     || (now - syncFile.LastWriteTime) > allowDif);
             }
