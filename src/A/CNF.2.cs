@@ -210,7 +210,7 @@ namespace A
                                     // Removing the match means the carry-over loop below skips
                                     // entries the database still holds.
                                     bool existed = existingGroups.Remove(group.NHB);
-                                    if (0 == group.NHB && false == existed)
+                                    if (0 == group.OHB && false == existed)
                                     {
                                         add = false;
                                     }
@@ -247,7 +247,7 @@ namespace A
                                 if (false == string.IsNullOrEmpty(contact.NHB))
                                 {
                                     bool existed = existingContacts.Remove(contact.NHB);
-                                    if (0 == contact.NHB && false == existed)
+                                    if (0 == contact.PHB && false == existed)
                                     {
                                         add = false;
                                     }
