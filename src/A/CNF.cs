@@ -130,7 +130,7 @@ namespace A
             YEB session = this.device.DE;
             if (!task.QB)
             {
-                if (session.Z)
+                if (session != null && session.Z)
                 {
                     int attempt = 0;
                     // At most two attempts are made, and the loop ends as soon as the task reports
