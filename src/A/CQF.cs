@@ -133,9 +133,17 @@ namespace A
                 // wrapping to a negative size.
                 byte[] array = new byte[checked((int)length)];
                 base.VF(50);
-                // A single Read may return fewer bytes than asked; the whole buffer is written
-                // regardless.
-                stream.Read(array, 0, (int)array.Length);
+                // Read is repeated until the buffer is full; a stream that ends early yields false.
+                int offset = 0;
+                int read;
+                while (offset < array.Length && (read = stream.Read(array, offset, array.Length - offset)) > 0)
+                {
+                    offset += read;
+                }
+                if (offset < array.Length)
+                {
+                    return false;
+                }
                 output.Write(array, 0, (int)array.Length);
                 base.VF(100);
                 result = true;
