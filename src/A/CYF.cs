@@ -139,9 +139,9 @@ namespace A
                     // Photos sums camera roll and photo metrics. For example, 10 items of 5 MB
                     // plus 20 items of 8 MB gives 30 items and 13 MB.
                     m_Photos.CopyFrom(data.Photo.CameraRoll, data.Photo.Photo);
-                    // Videos is the sum of all these media metrics, with iTunesU passed twice, so
-                    // it is counted twice in this total.
-                    m_Videos.CopyFrom(data.Media.Audiobook, data.Media.iTunesU, data.Media.iTunesU, data.Media.Movie, data.Media.Music, data.Media.MusicVideo, data.Media.Podcast, data.Media.TVEpisode, data.Media.HomeVideo);
+                    // Videos is the sum of all these media metrics, each counted once in this
+                    // total.
+                    m_Videos.CopyFrom(data.Media.Audiobook, data.Media.iTunesU, data.Media.iTunesUVideo, data.Media.Movie, data.Media.Music, data.Media.MusicVideo, data.Media.Podcast, data.Media.TVEpisode, data.Media.HomeVideo);
                 }
 
                 m_SyncState = ListSyncState.Trusted;
