@@ -7,7 +7,7 @@ namespace A {
         Audio = 1,
         Video = 2,
         Subtitle = 4,
-        AudioVideo = 6,
+        AudioVideo = 3,
         Artwork = 8,
         AacEncoder = 2097153,
         H264Encoder = 2097154,
