@@ -42,7 +42,7 @@ namespace A
 
         public override string FormatKey()
         {
-            return string.Format(NumberFormatInfo.InvariantInfo, "{0}/{1}", id);
+            return string.Format(NumberFormatInfo.InvariantInfo, "Group/{0}", id);
         }
     }
 }
