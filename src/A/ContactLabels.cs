@@ -51,16 +51,22 @@ namespace A
             customLabelTexts.Add(UPF.GB, "QQ");
             customLabelTexts.Add(UPF.MB, "微信");
             customLabelTexts.Add(UPF.NB, "wangwang");
-            // Known and custom texts share one reverse map through Add, so a text must not appear
-            // twice across both tables, or type initialization fails.
+            // Known and custom texts share one reverse map; a text that appears more than once
+            // keeps the first type listed.
             foreach (KeyValuePair<UPF, string> item in labelTexts)
             {
-                labelTypesByText.Add(item.Value, item.Key);
+                if (!labelTypesByText.ContainsKey(item.Value))
+                {
+                    labelTypesByText.Add(item.Value, item.Key);
+                }
             }
 
             foreach (KeyValuePair<UPF, string> item2 in customLabelTexts)
             {
-                labelTypesByText.Add(item2.Value, item2.Key);
+                if (!labelTypesByText.ContainsKey(item2.Value))
+                {
+                    labelTypesByText.Add(item2.Value, item2.Key);
+                }
             }
 
             labelKeys.Add(UPF.Z, "dda_custom_address_label");
@@ -87,11 +93,14 @@ namespace A
             labelKeys.Add(UPF.PC, "dda_phone_label_pager");
             labelKeys.Add(UPF.QC, "dda_phone_label_mobile");
             labelKeys.Add(UPF.RC, "dda_phone_label_home");
-            // The reverse key map also uses Add. Every label code must be unique, and UPF.JB and
+            // In the reverse key map a shared label code keeps the first type listed; UPF.JB and
             // UPF.PC share "dda_phone_label_pager".
             foreach (KeyValuePair<UPF, string> item3 in labelKeys)
             {
-                labelTypesByKey.Add(item3.Value, item3.Key);
+                if (!labelTypesByKey.ContainsKey(item3.Value))
+                {
+                    labelTypesByKey.Add(item3.Value, item3.Key);
+                }
             }
         }
 
