@@ -92,9 +92,9 @@ namespace A
 
             public override string FormatKey()
             {
-                // The key is formatted as "index/contact:id", for example "3/ABC:17". ParseKey
-                // splits only on '/', so this form does not parse back.
-                return string.Format(NumberFormatInfo.InvariantInfo, "{0}/{1}:{2}", recordIndex, contactKey, id);
+                // The key is formatted as "index/contact/id", for example "3/ABC/17", the form
+                // that ParseKey reads.
+                return string.Format(NumberFormatInfo.InvariantInfo, "{0}/{1}/{2}", recordIndex, contactKey, id);
             }
         }
 
@@ -176,7 +176,7 @@ namespace A
                     // display text, so that text is not repeated as a label.
                     if (!string.Equals(type, this.typeLabel, StringComparison.CurrentCultureIgnoreCase))
                     {
-                        label = this.typeLabel;
+                        label = ContactLabels.GetLabelText(labelType);
                     }
                     else {
                         label = ContactLabels.GetLabelText(labelType);

@@ -170,12 +170,12 @@ namespace ZALRELIN.Device.IOS.Contacts
                     else
                     {
                         this.type = ZALRELIN.Device.Base.PropertyLabelMapping.GetLabelName(ZALRELIN.Device.Base.PropertyLabelId.Free);
-                        // When the name is the Free label name itself, the label is set to the
-                        // name of the mapped id rather than to the raw name.
+                        // The label is the name of the mapped id rather than the raw name, which
+                        // may be the id's digits.
                         if (!string.Equals(this.type, this.name, StringComparison.CurrentCultureIgnoreCase))
                         {
                             // Custom
-                            this.label = this.name;
+                            this.label = ZALRELIN.Device.Base.PropertyLabelMapping.GetLabelName(propertyId);
                         }
                         else
                         {
