@@ -126,7 +126,7 @@ namespace A
 							while (enumerator.MoveNext())
 							{
 								System.Collections.Generic.KeyValuePair<long, FKF> entry = enumerator.Current;
-								if (entry.Value.BU != YVD.I)
+								if (entry.Value.BU != YVD.I && !newItems.ContainsKey(entry.Key))
 								{
 									group.IT.ListAdd(entry.Value);
 								}

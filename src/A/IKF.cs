@@ -127,7 +127,7 @@ namespace A
 							while (enumerator.MoveNext())
 							{
 								System.Collections.Generic.KeyValuePair<long, KKF> entry = enumerator.Current;
-								if (entry.Value.BU != YVD.I)
+								if (entry.Value.BU != YVD.I && !newItems.ContainsKey(entry.Key))
 								{
 									tracks.ListAdd(entry.Value);
 								}

@@ -151,7 +151,7 @@ namespace A
                             }
                             foreach (KeyValuePair<long, QVF> entry in pendingTracks)
                             {
-                                if (entry.Value.FAB != IWH.NN)
+                                if (entry.Value.FAB != IWH.NN && !flaggedTracks.ContainsKey(entry.Key))
                                 {
                                     tracks.ListAdd(entry.Value);
                                 }
