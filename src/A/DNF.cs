@@ -18,7 +18,7 @@ namespace A
             {
                 throw new ArgumentNullException("ipaPath");
             }
-            this.stream = new FileStream(ipaPath, FileMode.Open);
+            this.stream = new FileStream(ipaPath, FileMode.Open, FileAccess.Read);
             this.length = this.stream.Length;
         }
 		/// <summary>
@@ -64,6 +64,7 @@ namespace A
                 }
                 using (Stream artworkStream = FindEntry(archive, "iTunesArtwork"))
                 {
+                    if (artworkStream != null)
                     using (MemoryStream buffer = new MemoryStream())
                     {
                         FYJ.I(artworkStream, buffer);

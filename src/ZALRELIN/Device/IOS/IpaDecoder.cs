@@ -27,8 +27,7 @@ namespace ZALRELIN.Device.IOS
             {
                 throw new ArgumentNullException("filePath");
             }
-            // FileMode.Open without an access argument requests read and write access.
-            source = new FileStream(filePath, FileMode.Open);
+            source = new FileStream(filePath, FileMode.Open, FileAccess.Read);
             packageSize = source.Length;
         }//IpaDecoder
         public IpaDecoder(Stream stream)
