@@ -452,7 +452,7 @@ namespace A
         }
 
         /// <summary>
-        /// Tag status codes are ignored, and the method always returns true.
+        /// Tag status codes are ignored. Returns false when the track cannot be created.
         /// </summary>
         public static bool AddTrack(YQF afcClient, APF.MediaRecord record, MediaCategoryType category)
         {
@@ -469,6 +469,10 @@ namespace A
             // 320000 becomes 320. Values of 1000 or less are passed unchanged.
             int result2 = afcClient.JB(record.SyncId, cluster, fType, flag2, (int)YNK.HB(DateTime.Now), (int)record.FileSize, (int)(record.Duration * 1000.0), record.TrackNumber, record.Year, (record.Bitrate <= 1000) ? record.Bitrate : (record.Bitrate / 1000), record.SampleRate, (int)YNK.HB(record.AddedTime),
                 0, 0, (((int)record.MediaType & 2) != 2) ? 0 : 1, (int)GetTrackKind(record.MediaType, category), (int)YNK.HB(record.ReleasedDate), 0, 0);
+            if (result2 != 0)
+            {
+                return false;
+            }
             int result = afcClient.LB(record.SyncId, cluster, 1, record.Title);
             if (!string.IsNullOrEmpty(record.Artist))
             {
@@ -1165,12 +1169,12 @@ namespace A
         }
 
         /// <summary>
-        /// The extension is looked up without its leading dot. Callers pass Path.GetExtension
-        /// output, which keeps the dot, so those lookups miss and an empty string is returned.
+        /// The extension is looked up without its leading dot, which is removed when present. An
+        /// unknown extension returns an empty string.
         /// </summary>
         public static string GetMimeType(string extension)
         {
-            string text = extension.ToLower();
+            string text = extension.ToLower().TrimStart('.');
             // ToLower never returns null, so this test is always true. A null extension throws on
             // the line above.
             if (text != null)
@@ -1341,6 +1345,10 @@ namespace A
                 using (Stream stream = device.I.DB(databasePath, IYE.Z))
                 {
                     bool v = ExportDatabase(yQF, device.I.Z, device.I, stream);
+                    if (!v)
+                    {
+                        throw new InvalidOperationException("Cannot update the operation for the library database");
+                    }
                 }
                 return yQF;
             }
