@@ -848,6 +848,7 @@ namespace A
                 try
                 {
                     base.ListClear();
+                    result = false;
                     MLF fetch = new MLF(owner, false, null, null);
                     if (task.UE(fetch, null, (NHK)0, task.XF))
                     {
@@ -897,7 +898,7 @@ namespace A
 
         public AGK AB(SyncCompletedHandler completed, object state)
         {
-            return AB(completed, null, null);
+            return AB(completed, null, state);
         }
 
         public AGK AB(SyncCompletedHandler completed, SyncItemCompletedHandler itemCompleted, object state)
