@@ -326,7 +326,7 @@ namespace A
                 case ODI.Small:
                     return DeviceManager.PS.RC.IF(LB, path, completed, userState);
                 case ODI.Large:
-                    return DeviceManager.PS.RC.IF(NEB, path, null, WZF.I);
+                    return DeviceManager.PS.RC.IF(NEB, path, completed, userState);
                 case ODI.SmallWithAppleFormat:
                     sourcePath = RHB;
                     // Only sources that ZQI.I accepts go through JPEG conversion; others are
