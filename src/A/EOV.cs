@@ -344,10 +344,13 @@ namespace A
 				if (state == RKQ.Modified)
 				{
 					EBV oldGroup = this.context.BO.UQ(membership.QY.I);
-					oldGroup.GG();
-					oldGroup.JU.Remove(contactId);
-					oldGroup.YG();
-					this.YV(oldGroup, null);
+					if (oldGroup != null)
+					{
+						oldGroup.GG();
+						oldGroup.JU.Remove(contactId);
+						oldGroup.YG();
+						this.YV(oldGroup, null);
+					}
 				}
 				if (state == RKQ.Modified || state == RKQ.Added)
 				{
