@@ -447,12 +447,20 @@ namespace A
 				case IWH.DB:
 				{
 					// A deletion is queued only when QXH.AB is allowed and the playlist exists on
-					// the device. A deleted playlist that still has QXH.Z set queues nothing of
-					// its own.
+					// the device. A deleted playlist that still has QXH.Z set is accepted locally
+					// and reported as IHK.BB with no device call.
 					bool flag = (OB & QXH.AB) == QXH.AB && (flags & QXH.Z) != QXH.Z;
 					if (flag)
 					{
 						batch.VF(AF(itemCompleted, state, JHK.CB, CEG.I));
+					}
+					else if ((flags & QXH.Z) == QXH.Z)
+					{
+						AU();
+						if (itemCompleted != null)
+						{
+							itemCompleted(this, new SyncItemCompletedEventArgs(state, this, IHK.BB, 0, string.Empty, JHK.CB));
+						}
 					}
 					break;
 				}

@@ -81,6 +81,14 @@ namespace A
                     {
                         task = this.CreateTask(itemCompleted, state, SRN.WL, new SyncCompletedHandler(this.OnDeleted));
                     }
+                    else
+                    {
+                        this.DH();
+                        if ((itemCompleted != null))
+                        {
+                            itemCompleted(this, new SyncItemCompletedEventArgs(state, this, PRN.Z, 0, string.Empty, SRN.WL));
+                        }
+                    }
                     break;
             }
             return task;

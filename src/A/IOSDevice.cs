@@ -407,11 +407,19 @@ namespace A
                     break;
 
                 case YVD.Removed:
-                    // Removal needs RemoveMask and no Pending flag. Otherwise the playlist task
-                    // carries only its item operations.
+                    // Removal needs RemoveMask and no Pending flag. A Pending playlist is accepted
+                    // with YQ and reported as Completed with no device operation.
                     if ((XC & DJH.RemoveMask) == DJH.RemoveMask && (flags & DJH.Pending) != DJH.Pending)
                     {
                         task.UF(CreateOperation(progress, state, FKK.Removed, WQF.I));
+                    }
+                    else if ((flags & DJH.Pending) == DJH.Pending)
+                    {
+                        YQ();
+                        if (progress != null)
+                        {
+                            progress(this, new EKK(state, this, AKK.Completed, 0, string.Empty, FKK.Removed));
+                        }
                     }
                     break;
             }
