@@ -47,11 +47,11 @@ namespace A
 
 		private const string MessageFromSql = "from message left outer join handle on message.handle_id=handle.ROWID left outer join chat_message_join on message.ROWID=chat_message_join.message_id";
 
-		private static string messageQuery;
-		private static string messageQueryV8;
-		private static string messageQueryEx;
-		private static string chatMessageQuery;
-		private static string chatMessageQueryV8;
+		private string messageQuery;
+		private string messageQueryV8;
+		private string messageQueryEx;
+		private string chatMessageQuery;
+		private string chatMessageQueryV8;
 
 		private Dictionary<string, WTF> handleCache = new Dictionary<string, WTF>();
 
@@ -1107,11 +1107,11 @@ namespace A
 		{
 			if (attachments != null)
 			{
-				attachments.Clear();
+				attachments = null;
 			}
 			if (messages != null)
 			{
-				messages.Clear();
+				messages = null;
 			}
 			handleCache.Clear();
 			int num = database.I(cleanupStatements, null);
