@@ -314,6 +314,8 @@ namespace A
 	            {
 	                VPK.Z(VZF.I(171257), UPK.OB);
 	                SyncState = ZGK.CB;
+	                MAB(EventArgs.Empty);
+	                LAB(task.VF(false));
 	                return false;
 	            }
 	            else
