@@ -310,7 +310,7 @@ namespace A
             {
                 // On 8.4 and later the item query joins artwork_token per item, which can produce
                 // several rows for one item. Grouping by item_pid keeps one row per item. The
-                // filtered path below appends only the where clause, without this grouping.
+                // filtered path below appends the same grouping after its where clause.
                 if (TYV.I(deviceVersion, new Version(8, 4)))
                 {
                     sql += GroupByItemPidSql;
@@ -319,7 +319,12 @@ namespace A
             }
             ItemMediaType[] types = GetItemMediaTypes(category);
             string typeList = JoinMediaTypes(types);
-            return database.I<MediaItemRow>(sql + string.Format(MediaTypeFilterSql, typeList));
+            sql += string.Format(MediaTypeFilterSql, typeList);
+            if (TYV.I(deviceVersion, new Version(8, 4)))
+            {
+                sql += GroupByItemPidSql;
+            }
+            return database.I<MediaItemRow>(sql);
         }
         /// <summary> 获取所有专辑实例 </summary>
         /// <returns>专辑实例列表</returns>
