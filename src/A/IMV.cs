@@ -420,9 +420,11 @@ namespace A
                     {
                         bool clearResult = DeleteMediaLibraryWithFileID(2);
                     }
-                    bool result = base.BB(task);
-                    task.DL();
-                    syncTask.DL();
+                    bool result = task != null && base.BB(task);
+                    if (task != null)
+                        task.DL();
+                    if (syncTask != null)
+                        syncTask.DL();
                     if (isRebooted)
                         this.YV.PL = false;
                     this.mediaCategoryType = catrgoryType;
