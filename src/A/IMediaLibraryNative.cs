@@ -18,14 +18,14 @@ namespace A {
 		int GetCount(out int Count);
 
 		/// <summary>
-		/// SizeParamIndex is zero-based over the parameters, so index 2 refers to the third
-		/// parameter rather than Length.
+		/// SizeParamIndex is zero-based over the parameters, so index 1 refers to the second
+		/// parameter, Length.
 		/// </summary>
 		[PreserveSig]
-		int SetGuid([MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] byte[] Guid, int Length);
+		int SetGuid([MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 1)] byte[] Guid, int Length);
 
 		[PreserveSig]
-		int QueryByGuid([MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] byte[] Guid, int Length, A.QueryFlag ReturnType, int StringPidCount);
+		int QueryByGuid([MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 1)] byte[] Guid, int Length, A.QueryFlag ReturnType, int StringPidCount);
 
 		/// <summary>
 		/// A plain string parameter is marshalled as LPWStr for COM by default, whatever the

@@ -20,10 +20,10 @@ namespace A
         Int32 I(out Int32 I);
 
         [MethodImpl(MethodImplOptions.PreserveSig)]
-        Int32 Z([MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] Byte[] I, Int32 Z);
+        Int32 Z([MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 1)] Byte[] I, Int32 Z);
 
         [MethodImpl(MethodImplOptions.PreserveSig)]
-        Int32 DL([MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] Byte[] I, Int32 Z, SPV DL, Int32 LL);
+        Int32 DL([MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 1)] Byte[] I, Int32 Z, SPV DL, Int32 LL);
 
         /// <summary>
         /// The string is marshaled with the default for COM, a BSTR, unless an attribute overrides
