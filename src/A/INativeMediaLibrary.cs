@@ -14,10 +14,10 @@ namespace A {
         [PreserveSig]
         int GetVersion(out int version);
         [PreserveSig]
-        int Open([MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)]
+        int Open([MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 1)]
 			byte[] data, int length);
         [PreserveSig]
-        int OpenWithFormat([MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)]
+        int OpenWithFormat([MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 1)]
 			byte[] data, int length, DatabaseFormat format, int flags);
         /// <summary>
         /// path has no MarshalAs; string parameters on COM interfaces default to BSTR.
