@@ -68,14 +68,25 @@ namespace A
                     pending.Add(existing);
                 }
                 // Only a playlist carrying every bit of UploadExcludeMask counts here. Device rows
-                // with its PersistentId are then not rebuilt below, so it is gone from the list
-                // after the download.
+                // with its PersistentId are then not rebuilt below; the held playlist is put back
+                // instead.
                 if ((existing.XC & DJH.UploadExcludeMask) == DJH.UploadExcludeMask)
                 {
                     excluded.Add(existing.PersistentId, existing);
                 }
             }
             base.ListClear();
+            for (int index = pending.Count - 1; index >= 0; index--)
+            {
+                base.ListAdd(pending[index]);
+            }
+            foreach (Playlist kept in excluded.Values)
+            {
+                if (!pending.Contains(kept))
+                {
+                    base.ListAdd(kept);
+                }
+            }
             task.YF();
             // This is paired with abr in the finally block, so abr still runs if reading the
             // database throws. It is outside the try, so if abq itself throws, abr is not called.
