@@ -70,9 +70,8 @@ namespace A
 
         public ISyncResult Store(SyncCompletedHandler syncCompletedHandler, object syncArg)
         {
-            // The caller's syncArg is dropped here: the stream-null argument and a null per-item
-            // handler are passed instead.
-            return this.Store(syncCompletedHandler, null, DataItemEditItemContext.StreamNullSyncArg);
+            // The caller's syncArg is passed through, with a null per-item handler.
+            return this.Store(syncCompletedHandler, null, syncArg);
         }
 
         public ISyncResult Store(SyncCompletedHandler syncCompletedHandler, SyncItemCompletedHandler syncItemCompletedHandler, object syncArg)

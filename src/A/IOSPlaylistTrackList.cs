@@ -85,7 +85,7 @@ namespace A
 
         public ISyncResult Store(SyncCompletedHandler syncCompletedHandler, object syncArg)
         {
-            // Unlike the playlist list, the caller's syncArg is passed through here.
+            // As in the playlist list, the caller's syncArg is passed through here.
             return this.Store(syncCompletedHandler, null, syncArg);
         }
 
