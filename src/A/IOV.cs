@@ -104,10 +104,18 @@ namespace A {
                 long position = stream.Seek(artwork.HU, SeekOrigin.Begin);
                 byte[] array = JAV.I(checked((int)artwork.ZU));
                 YV(50);
-                // A single Read call is made and its return count is not checked, so the full
-                // buffer is written even if fewer bytes arrived.
-                stream.Read(array, 0, BAV.I(array));
-                output.Write(array, 0, BAV.I(array));
+                // Reads repeat until the buffer is full or the stream ends, and only the bytes
+                // that arrived are written.
+                int count = BAV.I(array);
+                int total = 0;
+                while (total < count) {
+                    int read = stream.Read(array, total, count - total);
+                    if (read <= 0) {
+                        break;
+                    }
+                    total += read;
+                }
+                output.Write(array, 0, total);
                 YV(100);
                 return true;
             } finally {
