@@ -68,10 +68,12 @@ namespace A
                     TQK records = ((ArrayList)response.I)[2] as TQK;
                     if (null == records)
                     {
+                        this.finished = true;
                         return;
                     }
-                    // First pass: tags are created before properties, but a property is dropped
-                    // when its tag has not been seen yet, including a tag from a later page.
+                    // First pass: tags are created; a property whose tag comes later in this page is
+                    // held until the pass ends, but one whose tag is on a later page is dropped.
+                    List<TPF.KPF> pending = new List<TPF.KPF>();
                     foreach (KeyValuePair<string, object> entry in (Dictionary<string, object>)records)
                     {
                         EPF info = GPF.anr(entry);
@@ -86,6 +88,10 @@ namespace A
                                 {
                                     this.AddProperty(tag, property);
                                 }
+                                else
+                                {
+                                    pending.Add(property);
+                                }
                             }
                         }
                         else
@@ -96,6 +102,14 @@ namespace A
                             tag.AU();
                             // Tag NHB values must be unique across all pages, or Add throws.
                             this.tagsById.Add(tag.NHB, tag);
+                        }
+                    }
+                    foreach (TPF.KPF property in pending)
+                    {
+                        QMF tag;
+                        if (this.tagsById.TryGetValue(property.I, out tag))
+                        {
+                            this.AddProperty(tag, property);
                         }
                     }
                     // Second pass, so that groups can link tags created in the first pass of the

@@ -84,13 +84,16 @@ namespace ZALRELIN.Device.IOS.Contacts
                 }
 
                 NSDictionary dict = ((ArrayList)plist.ContentArray)[2] as NSDictionary;
-                if (dict != null)
+                if (dict == null)
                 {
+                    isLoadFinished = true;
+                }
+                else
+                {
+                    // Contacts and properties share one dictionary, so the contacts of the batch
+                    // are stored first and the properties attach to them in a second pass.
                     foreach (KeyValuePair<string, object> pair in dict)
                     {
-                        // Contacts and properties share one dictionary, so a property can only
-                        // attach to a contact already stored in newContactDict, either from an
-                        // earlier batch or earlier in this iteration.
                         if (RecordEntity.GetEntity(pair).EntityType == RecordEntity.EntityType.Contact)
                         {
                             ContactRecord contactRecord = RecordEntity.GetEntity<ContactRecord>(pair);
@@ -103,7 +106,10 @@ namespace ZALRELIN.Device.IOS.Contacts
                             // batches aborts the handler.
                             newContactDict.Add(contact.Key, contact);
                         }
-                        else
+                    }
+                    foreach (KeyValuePair<string, object> pair in dict)
+                    {
+                        if (RecordEntity.GetEntity(pair).EntityType != RecordEntity.EntityType.Contact)
                         {
                             IEntityRecord persitEntity = RecordEntity.GetEntity(pair);
                             ContactRecord.PropertyRecord property = persitEntity as ContactRecord.PropertyRecord;
@@ -141,7 +147,7 @@ namespace ZALRELIN.Device.IOS.Contacts
                         }
                     }
 
-                    // Groups are read in a second pass over the same batch so member lookups see
+                    // Groups are read in a last pass over the same batch so member lookups see
                     // every contact of this batch; members arriving in a later batch are not
                     // linked.
                     foreach (KeyValuePair<string, object> pair in dict)
