@@ -84,11 +84,14 @@ namespace A
 			labelTexts.Add(UPF.PC, "征呼机");
 			labelTexts.Add(UPF.QC, "手机");
 			labelTexts.Add(UPF.RC, "住宅");
-            // The reverse map uses Dictionary.Add, so every text in labelTexts must be unique, or
-            // the static constructor throws and the whole class becomes unusable.
+            // When a text appears more than once in labelTexts, the reverse map keeps the first
+            // code added for it.
             foreach (KeyValuePair<UPF, string> item in labelTexts)
             {
-                labelTypesByText.Add(item.Value, item.Key);
+                if (!labelTypesByText.ContainsKey(item.Value))
+                {
+                    labelTypesByText.Add(item.Value, item.Key);
+                }
             }
         }
 
