@@ -40,7 +40,7 @@ namespace A {
             // transfers.
             lock (owner.JU) {
                 JKN.I(DAV.I(18262), MKN.ERROR);
-                YV = 3;
+                base.YV = 3;
                 RVL afc = connection.I;
                 if (afc != null) {
                     connection.I(ZALRELIN.Device.IOS.Protocols.AMDeviceResKey.AFC);
