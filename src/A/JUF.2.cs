@@ -46,6 +46,7 @@ namespace A
 				bool loaded = true;
 				HUF loader = new HUF(library.IGB, forceReload, true, null, WZF.I);
 				loaded = base.UE(loader, null, (NHK)0, base.XF - 0.2);
+				result = loaded;
 				if (loaded)
 				{
 					string databasePath = loader.VF;
