@@ -20,7 +20,9 @@ namespace A
 	internal class JVF : SRF, ADI, RXH, NBI, DBI, EHK, CHK, VGK, BHK, VXH
 	{
 		internal static string[] I;
-		private static AHK capabilities;
+		// Starts with flag 2 set; LoadMedia sets or clears it from this device's state on every
+		// load.
+		private AHK capabilities = (AHK)3;
 		private MVF categories;
 		private RVF artists = new RVF();
 		private RVF albums = new RVF();
@@ -35,9 +37,6 @@ namespace A
 			strArray[3] = VZF.I(35023);
 			strArray[4] = VZF.I(35030);
 			I = strArray;
-			// Starts with flag 2 set; LoadMedia sets or clears it from the device state on every
-			// load.
-			capabilities = (AHK)3;
 		}
 
 		public JVF(NYF connection) : base(connection)
@@ -160,9 +159,8 @@ namespace A
 						{
 							recordCategory = defaultCategory;
 						}
-						// The item is built with the default category as its owner even when it is
-						// listed under another category.
-						LVF recordItem = new LVF(defaultCategory, record);
+						// The item is built with the category it is listed under as its owner.
+						LVF recordItem = new LVF(recordCategory, record);
 						recordCategory.HBB.ListAdd(recordItem);
 						recordItem.AU();
 						// Metadata entries are deduplicated by id per load; an empty name adds
@@ -188,7 +186,7 @@ namespace A
 					}
 					foreach (LVF queuedItem in queuedItems.Values)
 					{
-						if (queuedItem.FAB == (IWH)1)
+						if (queuedItem.FAB == (IWH)1 || localItems.ContainsKey(queuedItem.TB))
 						{
 							continue;
 						}

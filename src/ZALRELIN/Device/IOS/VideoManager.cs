@@ -144,9 +144,8 @@ namespace ZALRELIN.Device.IOS
                                     // first folder.
                                     folder = firstFolder;
                                 }
-                                // The video always points back to firstFolder, even when it is
-                                // listed under another folder.
-                                Video video = new Video(firstFolder, mediaInfo);
+                                // The video points back to the folder it is listed under.
+                                Video video = new Video(folder, mediaInfo);
                                 folder.Items.ListAdd(video);
                                 video.AcceptChanges();
                                 // Only the first record seen for an Id adds a category, so each
@@ -173,7 +172,7 @@ namespace ZALRELIN.Device.IOS
                         }
                         foreach (Video video in updatedVideos.Values)
                         {
-                            if (video.ItemState != DataItemState.Detached)
+                            if (video.ItemState != DataItemState.Detached && !addedVideos.ContainsKey(video.Id))
                             {
                                 VideoFolder folder;
                                 if (!cateFolderDict.TryGetValue(video.Category, out folder))
