@@ -70,10 +70,10 @@ namespace A
                     // 指示数据接受。
                     YKF mediaPared
                         = new YKF(this, nocopy, null, WZF.I);
-                    // The | operator means a successful init can mark this step as done even when
-                    // parsing fails. The final check also requires initDone.
+                    // The & operator means this step is done only when both init and parsing
+                    // succeed. The final check also requires initDone.
                     done = task.UE(mediaPared, null, default(NHK), task.XF)
-                        | initDone;
+                        & initDone;
                 }
 
                 // Accepted whether or not the load succeeded, so partial data shows no pending
@@ -111,14 +111,14 @@ namespace A
         }
 
         /// <summary>
-        /// On success both lists are cleared and the state is set to Loaded.
+        /// On success both lists accept their changes and the state is set to Loaded.
         /// </summary>
         private void LoadPlayLists(object sender, SyncCompletedEventArgs e)
         {
             if (e.Result == IHK.Success)
             {
-                this.MD.ListClear();
-                this.LD.ListClear();
+                this.MD.AcceptChanges();
+                this.LD.AcceptChanges();
 
                 this.state = ZGK.Loaded;
             }
