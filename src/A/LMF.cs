@@ -56,7 +56,7 @@ namespace A
 
         public MMK LB(BKK callback, object state)
         {
-            return this.LB(callback, null, DOF.I);
+            return this.LB(callback, null, state);
         }
 
         /// <summary>
