@@ -70,7 +70,7 @@ namespace A
         {
             // The save is put on the owner's queue through Schedule rather than started here.
             RLK item = this.CreateSaveOperation(callback, progress, state);
-            this.list.GZ.Schedule(item);
+            this.owner.Schedule(item);
             return item;
         }
 
@@ -108,7 +108,7 @@ namespace A
                 wl = ++this.nextOrder
             };
             NMF nmf2 = item;
-            KMF kmf = this.list.GZ;
+            KMF kmf = this.owner;
             nmf2.WC = ++kmf.nextItemId;
             base.Add(item);
             return item;
