@@ -258,9 +258,9 @@ namespace A
                 }
                 if (updated)
                 {
-                    // This checks that the id is unchanged after the update, so group member lists
-                    // are only rewritten when the old and new ids are the same.
-                    if (oldId.Equals(contact.BT.Z) && ((contact.EH != null) && (contact.EH.Count > 0)))
+                    // This checks that the id changed after the update, so group member lists
+                    // are only rewritten when the old and new ids differ.
+                    if (!oldId.Equals(contact.BT.Z) && ((contact.EH != null) && (contact.EH.Count > 0)))
                     {
                         foreach (HAI membership in (IEnumerable<HAI>) contact.EH)
                         {
@@ -317,6 +317,7 @@ namespace A
                 this.UpdateRowIds(mh, ids);
                 QMF.HMF eh = contact.EH;
                 this.UpdateRowIds(eh, ids);
+                this.UpdateRowIds(contact.DU, ids);
             }
         }
 
@@ -382,13 +383,15 @@ namespace A
                         if (bmf.FAB == IWH.Modified)
                         {
                             // A changed membership removes the contact from the group it had
-                            // before. Unlike the other branches this lookup is not checked for
-                            // null.
+                            // before.
                             RMF oldGroup = this.owner.EH.OD(bmf.JGB.I);
-                            oldGroup.XZ();
-                            oldGroup.NHB.Remove(nHB);
-                            oldGroup.YZ();
-                            this.VF(oldGroup, null);
+                            if (oldGroup != null)
+                            {
+                                oldGroup.XZ();
+                                oldGroup.NHB.Remove(nHB);
+                                oldGroup.YZ();
+                                this.VF(oldGroup, null);
+                            }
                         }
                         RMF newGroup = this.owner.EH.OD(bmf.VH);
                         if (newGroup != null)
