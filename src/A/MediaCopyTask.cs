@@ -740,9 +740,9 @@ namespace A
 				if(localMedia.RM != MediaCategoryType.RECORDER)
 				{
 					bool needId = true;
-					// needId stays true whenever NHB is non-null, so a new id replaces any
-					// existing one; the inner branches run only when NHB is null.
-					if(null == (object)localMedia.NHB)
+					// The NHB is kept when there is no artwork or it holds a non-zero id; with
+					// artwork, a null or all-zero NHB gets a new id.
+					if(null == this._imageData || null != (object)localMedia.NHB)
 					{
 						if(null == this._imageData)
 						{
