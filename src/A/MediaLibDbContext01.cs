@@ -466,7 +466,7 @@ namespace A
 				}
 			}
 
-			foreach (SDF.ADF item in contact.GZ.GetChanges())
+			foreach (SDF.ADF item in contact.JG.GetChanges())
 			{
 				item.GZ = contact.GZ;
 				entry = NEF.I((XVD)item, NEF.MEF.HB);
