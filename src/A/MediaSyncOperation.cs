@@ -206,10 +206,10 @@ namespace A
 			// The sequence number starts at afm.DB * 100 + 1 and is bumped until no plist file
 			// with that number exists, so an existing sync file is never overwritten. Example: DB
 			// = 42 gives Sync_00004201.plist first, then Sync_00004202.plist if that one is taken.
-			// The search stops below 1000000, the largest value the eight-digit {0:D8} format
-			// holds without widening.
+			// The search stops below 100000000, one past the largest value the eight-digit {0:D8}
+			// format holds without widening.
 			this.afq = this.afm.DB * 100 + 1;
-			while (this.afq < 1000000 && !base.RB)
+			while (this.afq < 100000000 && !base.RB)
 			{
 				plistPath = string.Format(NumberFormatInfo.InvariantInfo, plistFormat, new object[]
 				{
@@ -598,7 +598,7 @@ namespace A
 									operations.Add(track.WF);
 								}
 							}
-							else if (DGG.I(((ZTB)current).VF) != null)
+							else if (DGG.I(((ZTB)current).VF) != null && category == FCF.Media)
 							{
 								operation = this.CreateNewPlaylistOperation(VFG.I(((ZTB)current).VF));
 								operations.Add(operation);
