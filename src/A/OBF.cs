@@ -103,7 +103,7 @@ namespace A
                 // After a completed push the lists are emptied so the next pull reloads them.
                 this.RD.ListClear();
                 this.QD.ListClear();
-                this.syncState = RJK.NeedSynced;
+                this.syncState = RJK.NotSynced;
             }
             else
             {
@@ -302,8 +302,7 @@ namespace A
                         using (MFB database = session.DB)
                         {
                             // The item commands run only when the session opens and CB is true.
-                            // Otherwise they are skipped and succ keeps the result of the first
-                            // step.
+                            // Otherwise they are skipped and the flush fails.
                             if (database.CB)
                             {
                                 foreach (QFB command in itemCommands)
@@ -314,7 +313,15 @@ namespace A
                                     succ &= item.KE((RLK)command);
                                 }
                             }
+                            else
+                            {
+                                succ = false;
+                            }
                         }
+                    }
+                    else
+                    {
+                        succ = false;
                     }
                 }
             }
