@@ -39,8 +39,8 @@ namespace A
 			task.YV = 5;
 			if (!this.kj.ZW.I.BL)
 			{
-				// Write access follows the device state at each load; capabilities is static, so
-				// this change applies to every instance.
+				// Write access follows the device state at each load; capabilities is per instance, so
+				// this change applies to this library only.
 				capabilities &= ~KIN.Write;
 			}
 			else
@@ -68,7 +68,7 @@ namespace A
 						{
 							pendingItems.Add(item.NL, item);
 						}
-						if ((item.GL & BNP.Local) == BNP.Local)
+						else if ((item.GL & BNP.Local) == BNP.Local)
 						{
 							localItems.Add(item.NL, item);
 						}
@@ -436,7 +436,7 @@ namespace A
 			DAV.I(23512)
 		};
 
-		private static KIN capabilities = KIN.Read | KIN.Write;
+		private KIN capabilities = KIN.Read | KIN.Write;
 
 		private XIV playlists;
 

@@ -12,8 +12,8 @@ using ZALRELIN.Common;
 namespace ZALRELIN.Device.IOS
 {
     /// <summary>
-    /// Photo library of one iOS device. Albums, favorites, pending transaction tasks and cached
-    /// counts are kept per instance. syncSupports is static, so it is shared by every instance.
+    /// Photo library of one iOS device. Albums, favorites, pending transaction tasks, cached
+    /// counts and syncSupports are kept per instance.
     /// </summary>
     class PhotoManager : IPhotoManager,
         IMobileResManager, IMobileListSync, IMobileSync, IMobileReadSync, IMobileWriteSync,
@@ -47,7 +47,7 @@ namespace ZALRELIN.Device.IOS
         /// formats.
         /// </summary>
         private static string[] ios11supportFileExtensions = { "jpg", "jpeg", "gif", "png", "bmp", "wbmp", "tif", "tiff", "mov", "mp4", "m4v", "3gp", "heic", "heif" ,"cr2","nef","arw"};
-        private static MobileSyncSupports syncSupports = MobileSyncSupports.SupportCreateAirSync | MobileSyncSupports.SupportPartialLoad;
+        private MobileSyncSupports syncSupports = MobileSyncSupports.SupportCreateAirSync | MobileSyncSupports.SupportPartialLoad;
 
         internal PhotoManager(IOSDevice device)
         {
@@ -151,8 +151,6 @@ namespace ZALRELIN.Device.IOS
             syncState = SyncState.Loading;
             Loger.Info("<IOS_Photo> OnLoadWorker");
             bool isSuc = false;
-            // syncSupports is static, so the device loaded most recently decides the air-sync flag
-            // for all instances.
             if (!device.BaseDevice.Info.SupportAirTraffic)
             {
                 syncSupports &= ~MobileSyncSupports.SupportCreateAirSync;

@@ -71,8 +71,8 @@ namespace ZALRELIN.Device.IOS
             // 支持内置录音。
             if (!device.BaseDevice.Info.SupportAirTraffic)
             {
-                // syncSupports is static, so this flag is shared by every RecordingManager. The
-                // load still continues when Read is removed.
+                // syncSupports is per instance, so this flag follows this manager's device only.
+                // The load still continues when Read is removed.
                 syncSupports &= ~MobileSyncSupports.Read;
             }
             else
@@ -358,10 +358,9 @@ namespace ZALRELIN.Device.IOS
         #region ICanEncodeToDevice 成员
 
         /// <summary>
-        /// Static: starts as Read and Write and is shared by all instances. LoadWorker only toggles
-        /// the Read bit.
+        /// Starts as Read and Write, per instance. LoadWorker only toggles the Read bit.
         /// </summary>
-        private static MobileSyncSupports syncSupports = MobileSyncSupports.Read | MobileSyncSupports.Write;
+        private MobileSyncSupports syncSupports = MobileSyncSupports.Read | MobileSyncSupports.Write;
 
         /// <summary>
         /// A new object is built on each call. AAC at 128000 bit/s is 16000 bytes per second, about

@@ -17,9 +17,9 @@ namespace ZALRELIN.Device.IOS
         static readonly string[] supportFileExtensions = { "m4r", "m4a", "mp3", "m4b", "aac" };
 
         /// <summary>
-        /// Static, so every instance reads the value set by whichever LoadWorker ran last.
+        /// Per instance, so each manager reads the value set by its own LoadWorker.
         /// </summary>
-        private static MobileSyncSupports syncSupports = MobileSyncSupports.Unidirectional | MobileSyncSupports.Bidirectional;
+        private MobileSyncSupports syncSupports = MobileSyncSupports.Unidirectional | MobileSyncSupports.Bidirectional;
 
         public RingtoneManager(IOSDevice device)
             : base(device)

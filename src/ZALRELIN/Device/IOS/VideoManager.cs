@@ -55,8 +55,7 @@ namespace ZALRELIN.Device.IOS
         {
             this.syncState = SyncState.Updating;
             task.StepCount = 5;
-            // syncSupports is static, so this flag is shared by every VideoManager and follows
-            // whichever device loaded last.
+            // syncSupports is per instance, so this flag follows this manager's device only.
             if (!this.device.BaseDevice.Info.SupportAirTraffic)
             {
                 syncSupports &= ~MobileSyncSupports.SyncXmp;
@@ -461,7 +460,7 @@ namespace ZALRELIN.Device.IOS
         }
 
         // SyncSupports --------------------------
-        private static MobileSyncSupports syncSupports = MobileSyncSupports.SyncMedia | MobileSyncSupports.SyncXmp;
+        private MobileSyncSupports syncSupports = MobileSyncSupports.SyncMedia | MobileSyncSupports.SyncXmp;
         public MobileSyncSupports SyncSupports
         {
             get { return syncSupports; }
