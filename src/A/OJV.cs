@@ -122,7 +122,7 @@ namespace A
                 }
                 // The local cache folder for this connection is removed only when the device's GY
                 // value is zero.
-                if (((WOB)this.device.DB).GY == 0)
+                if ((connection != null) && (((WOB)this.device.DB).GY == 0))
                 {
                     this.DeleteDirectory(Path.Combine(BIV.I, connection.I));
                 }
@@ -165,7 +165,7 @@ namespace A
                 JVL connection = this.device.BB;
                 // Does nothing if the task is already flagged by ZL or the connection reports it
                 // is not connected.
-                if (!((XJN)task).ZL && connection.Z)
+                if (!((XJN)task).ZL && (connection != null) && connection.Z)
                 {
                     // The loop stops early when ZL is set on the task, so a cancelled load makes
                     // no further attempts.
