@@ -14,7 +14,7 @@ namespace A
         private const string ArtworkFileName = "iTunesArtwork";
         private Stream source;
         private long length;
-        private FRX info;
+        private FRX info = LYV.I;
         private byte[] artwork;
 
         /// <summary>
@@ -28,7 +28,7 @@ namespace A
                 throw new ArgumentNullException(DAV.I(151633));
             }
             // Length is read once here; it is not refreshed if the file changes later.
-            this.source = new FileStream(path, FileMode.Open);
+            this.source = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read);
             this.length = this.source.Length;
         }
 
@@ -211,8 +211,8 @@ namespace A
         {
             bool flag;
             FRX values = LYV.I;
-            // The session is disposed right after the read; without a session the sync fails
-            // without changing the state or the version.
+            // The session is disposed right after the read; without a session the sync fails,
+            // setting the state to Failed without changing the version.
             using (POL pol = this.device.Session)
             {
                 if (pol != null)
@@ -221,6 +221,7 @@ namespace A
                 }
                 else
                 {
+                    this.syncState = EIN.Failed;
                     flag = false;
                     return flag;
                 }
