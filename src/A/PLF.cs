@@ -174,7 +174,13 @@ namespace A
 				// remains. The return values are not checked.
 				this.DeleteDeviceDirectory("/Photos");
 				bool photoDataDeleted = this.DeleteDeviceDirectory("/PhotoData");
-				result = this.RestoreFrom(this.backupPath, "PhotoData");
+				string photoDataBackup = Path.Combine(this.backupPath, "PhotoData");
+				result = !Directory.Exists(photoDataBackup) || this.RestoreFrom(photoDataBackup, "PhotoData");
+				string photosBackup = Path.Combine(this.backupPath, "Photos");
+				if (Directory.Exists(photosBackup))
+				{
+					result &= this.RestoreFrom(photosBackup, "Photos");
+				}
 			}
 			finally
 			{
