@@ -133,6 +133,14 @@ namespace A
         /// <returns>true for success, false otherwise</returns>
         public bool HL(string filePath, bool extended)
         {
+            if (extended)
+            {
+                string[] children = DeviceFiles.QL(filePath);
+                for (int childIndex = 0; childIndex < XAV.I(children); childIndex++)
+                {
+                    HL(children[childIndex], true);
+                }
+            }
             return DeviceFiles.BL(filePath);
         }
 
