@@ -467,6 +467,7 @@ namespace A
             {
                 OUK.I(NUK.High, "There {0} {1} photos in the library but not sucessfully synced.", new object[]
                 {
+                    (failedCount == 1) ? "is" : "are",
                     failedCount
                 });
             }
