@@ -340,9 +340,10 @@ namespace A
 
 					if (WaitForInteractiveDeviceToSynced(all))
 					{
-						// Status packets are served until the job stops or the device cancels; a
-						// null status means the wait ended without data.
-						while (base.AE && !deviceSyncProcessor.IsCanceled)
+						// Status packets are served until the job stops or the device sends a cancel,
+						// status, finishing or sync-complete message; a null status means the wait
+						// ended without data.
+						while (base.AE && !deviceSyncProcessor.IsRunningStateChanged)
 						{
 							TQK status = deviceSyncProcessor.WaitForDeviceNotifyStatus();
 							if (status != null)
