@@ -26,7 +26,7 @@ namespace A
 		/// Filled in with string.Format. {0} takes the list of ItemMediaType integers that
 		/// JoinMediaTypes builds.
 		/// </summary>
-		private const string CountItemsByTypeSql = "select count(*) as count from item where media_type in ({0}))";
+		private const string CountItemsByTypeSql = "select count(*) as count from item where media_type in ({0})";
 
 		private const string MediaTypeFilterSql = " where item.media_type in ({0})";
 

@@ -18,7 +18,7 @@ namespace MediaDevice
         /// </summary>
         private const ZALRELIN.Device.MediaCategoryType LibraryCategories = ZALRELIN.Device.MediaCategoryType.Audio | ZALRELIN.Device.MediaCategoryType.Video | ZALRELIN.Device.MediaCategoryType.Music | ZALRELIN.Device.MediaCategoryType.ITunesU | ZALRELIN.Device.MediaCategoryType.Contacts | ZALRELIN.Device.MediaCategoryType.Calender | ZALRELIN.Device.MediaCategoryType.Image | ZALRELIN.Device.MediaCategoryType.Tvshow;
         private const string CountAllSql = "select count(*) as count from item";
-        private const string CountByTypeSql = "select count(*) as count from item where media_type in ({0}))";
+        private const string CountByTypeSql = "select count(*) as count from item where media_type in ({0})";
         private const string MediaTypeFilter = " where item.media_type in ({0})";
         private const string ItemIdFilter = " where item.item_pid = @id";
         private const string ItemOrSyncIdFilter = " where item.item_pid = @id or item_store.sync_id=@id";
