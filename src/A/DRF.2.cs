@@ -1437,9 +1437,7 @@ namespace A
             {
                 return MediaCategoryType.C;
             }
-            // The 128..2047 range is tested before the 256..511 and 512..1023 ranges below, so any
-            // value from 128 to 2047 maps to G. For example, 300 returns G, never E.
-            if (mediaKind == 12 || mediaKind == 8204 || mediaKind == 8198 || mediaKind == 8196 || (mediaKind >= 128 && mediaKind < 2048))
+            if (mediaKind == 12 || mediaKind == 8204 || mediaKind == 8198 || mediaKind == 8196 || (mediaKind >= 128 && mediaKind < 256))
             {
                 return MediaCategoryType.G;
             }

@@ -1401,7 +1401,7 @@ namespace A
                 return ZALRELIN.Device.MediaCategoryType.CAT_MUSIC;
             }
             else if (nDeviceClass == 12 || nDeviceClass == 8204
-                 || nDeviceClass == 8198 || nDeviceClass == 8196 || nDeviceClass >= 128 && nDeviceClass < 2048)
+                 || nDeviceClass == 8198 || nDeviceClass == 8196 || nDeviceClass >= 128 && nDeviceClass < 256)
             {
                 return ZALRELIN.Device.MediaCategoryType.CAT_AUDIOBOOK;
             }
