@@ -309,9 +309,9 @@ namespace A
                 }
 
                 GEF photoProcess = new GEF(this, firstOption, secondOption, mode);
-                // The OR means the run succeeds if either the album load or the photo step
+                // The AND means the run succeeds only if both the album load and the photo step
                 // succeeded.
-                result |= process.KE(photoProcess, string.Empty, default(TNK), process.VF);
+                result &= process.KE(photoProcess, string.Empty, default(TNK), process.VF);
                 if (result)
                 {
                     this.syncState = RJK.UD;
@@ -356,7 +356,7 @@ namespace A
                 this.photoAlbums.ListClear();
                 this.videoAlbums.ListClear();
 
-                this.syncState = RJK.UD;
+                this.syncState = default(RJK);
             }
             else
             {
