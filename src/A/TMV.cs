@@ -75,7 +75,7 @@ namespace A
         /// </summary>
         public XJN LL(ZALRELIN.Device.SyncCompletedHandler completed, ZALRELIN.Device.SyncItemCompletedHandler itemCompleted, object state) {
             YMN task = BuildSyncTask(completed, itemCompleted, state);
-            owner.JU.AU(task);
+            root.AU(task);
             return task;
         }
 
@@ -115,7 +115,7 @@ namespace A
             HMV item = new HMV(owner, name, detail, kind);
             item.SortOrder = lastSortOrder = lastSortOrder + 1;
             HMV added = item;
-            JMV device = owner.JU;
+            JMV device = root;
             added.NL = device.xe = device.xe + 1;
             Add(item);
             return item;
