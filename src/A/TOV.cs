@@ -32,13 +32,17 @@ namespace A {
         }
 
         /// <summary>
-        /// The pixels are locked only long enough to build the new bitmap. The result shares Scan0
-        /// with the source, so it depends on that memory after unlock and must not outlive the
-        /// source.
+        /// The pixels are locked only long enough to build the new bitmap. The result is copied
+        /// out of the locked pixels, so it does not depend on that memory after unlock.
         /// </summary>
         private static Bitmap YV(Bitmap I, Rectangle Z) {
             System.Drawing.Imaging.BitmapData bitmapData = I.LockBits(Z, ImageLockMode.ReadOnly, I.PixelFormat);
-            Bitmap result = new Bitmap(Z.Width, Z.Height, bitmapData.Stride, bitmapData.PixelFormat, bitmapData.Scan0);
+            Bitmap view = new Bitmap(Z.Width, Z.Height, bitmapData.Stride, bitmapData.PixelFormat, bitmapData.Scan0);
+            if (view.PixelFormat == PixelFormat.Format1bppIndexed || view.PixelFormat == PixelFormat.Format4bppIndexed || view.PixelFormat == PixelFormat.Format8bppIndexed) {
+                view.Palette = I.Palette;
+            }
+            Bitmap result = view.Clone(new Rectangle(0, 0, Z.Width, Z.Height), view.PixelFormat);
+            view.Dispose();
             I.UnlockBits(bitmapData);
             return result;
         }
