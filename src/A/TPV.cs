@@ -68,6 +68,10 @@ namespace A
                 }
             }
             base.ListClear();
+            foreach (ZPV keptPodcast in kept.Values)
+            {
+                base.ListAdd(keptPodcast);
+            }
             task.CV();
             // Paired with ado in the finally block so the device call is balanced even if reading
             // throws.
