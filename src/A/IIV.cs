@@ -205,7 +205,7 @@ namespace A
 
 						foreach (KeyValuePair<long, MIV> p in customPlaylistDict)
 						{
-							if (p.Value.WY != RKQ.Detached)
+							if (p.Value.WY != RKQ.Detached && !systemPlaylistDict.ContainsKey(p.Key))
 							{
 								mMediaItemList.ListAdd(p.Value);
 							}

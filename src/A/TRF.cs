@@ -163,7 +163,7 @@ namespace A
 								// Set-aside items go back in after the phone records, unless
 								// marked Removed, and their groups are added with the same seen-id
 								// maps so no group is listed twice. An item in both maps is added
-								// twice.
+								// once.
 								foreach (KeyValuePair<long, APF> item4 in dictionary)
 								{
 									if (item4.Value.FAB != IWH.Removed)
@@ -176,7 +176,7 @@ namespace A
 								}
 								foreach (KeyValuePair<long, APF> item5 in dictionary2)
 								{
-									if (item5.Value.FAB != IWH.Removed)
+									if (item5.Value.FAB != IWH.Removed && !dictionary.ContainsKey(item5.Key))
 									{
 										mediaItems.ListAdd(item5.Value);
 										AddGroup(item5.Value.OHB, item5.Value.SM, item5.Value.XHB, dictionary3, firstGroups, UVF.Z);

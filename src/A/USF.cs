@@ -319,7 +319,7 @@ namespace A {
 					}
 
 					foreach (KeyValuePair<Int64, ZSF> toCopied in dic_copied) {
-						if (toCopied.Value.FAB != IWH.GC) {
+						if (toCopied.Value.FAB != IWH.GC && !dic_deleted.ContainsKey(toCopied.Key)) {
 							mediaList.ListAdd(toCopied.Value);
 						}
 					}

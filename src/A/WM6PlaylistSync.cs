@@ -131,7 +131,7 @@ namespace A
                     }
                     foreach (KeyValuePair<long, WM6Playlist> pair in deleted)
                     {
-                        if (pair.Value.FAB != IWH.Invalid)
+                        if (pair.Value.FAB != IWH.Invalid && !unsynced.ContainsKey(pair.Key))
                         {
                             m_PlaylistList.ListAdd(pair.Value);
                         }

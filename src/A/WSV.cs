@@ -297,7 +297,7 @@ namespace A
 								foreach (System.Collections.Generic.KeyValuePair<long, NVV> pair in editedTracks)
 								{
 									System.Collections.Generic.KeyValuePair<long, NVV> entry = pair;
-									if (entry.Value.WY != (RKQ)1)
+									if (entry.Value.WY != (RKQ)1 && !localTracks.ContainsKey(entry.Key))
 									{
 										tracks.ListAdd(entry.Value);
 										AddTag(entry.Value.AU, entry.Value.LI, entry.Value.CU, primaryIds, primaryTags, HIV.Z);
