@@ -363,7 +363,7 @@ namespace A {
 		}
 
 		public AGK AF(ZALRELIN.Device.SyncCompletedHandler completed, ZALRELIN.Device.SyncItemCompletedHandler itemCompleted, object state) {
-			RUK batch = new RUK(completed, state);
+			TE();
 
 			ZSF[] changes = mediaList.GetChanges();
 
@@ -373,7 +373,7 @@ namespace A {
 				rm.I(zsfdb.AF(itemCompleted, state));
 			}
 
-			return batch;
+			return VE(completed, state);
 		}
 
 		public AGK XB(ZALRELIN.Device.SyncCompletedHandler completed, object state) {

@@ -108,7 +108,7 @@ namespace A
                     package.ZF();
                     foreach (APF.MediaRecord record in records)
                     {
-                        if (record.MediaType == ZALRELIN.Device.MediaType.PlayList || record.Category == ZALRELIN.Device.MediaCategoryType.Normal)
+                        if (record.MediaType == ZALRELIN.Device.MediaType.PlayList && record.Category == ZALRELIN.Device.MediaCategoryType.Normal)
                         {
                             // Device records are skipped where a local pending copy exists, so
                             // local edits win.
@@ -172,14 +172,14 @@ namespace A
 
         public AGK AF(ZALRELIN.Device.SyncCompletedHandler callback, ZALRELIN.Device.SyncItemCompletedHandler itemCallback, object state)
         {
-            RUK handle = new RUK(callback, state);
+            TE();
             WM6Playlist[] changes = m_PlaylistList.GetChanges();
             for (int i = 0; i < changes.Length; i++)
             {
-                // Each changed playlist's work is queued; the returned handle is not started here.
+                // Each changed playlist's work is queued; VE below runs it.
                 rm.I(changes[i].AF(itemCallback, state));
             }
-            return handle;
+            return VE(callback, state);
         }
 
         public AGK XB(ZALRELIN.Device.SyncCompletedHandler callback, object state)
