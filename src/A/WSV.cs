@@ -217,7 +217,7 @@ namespace A
 									while (primaryEnumerator.MoveNext())
 									{
 										TIV.AIV record = primaryEnumerator.Current;
-										AddTag(record.I, record.qs, string.Empty, primaryIds, secondaryTags, HIV.Z);
+										AddTag(record.I, record.qs, string.Empty, primaryIds, primaryTags, HIV.Z);
 									}
 								}
 								finally
