@@ -109,7 +109,7 @@ namespace A
         
         public AGK AB( ZALRELIN.Device.SyncCompletedHandler callback, object state )
         {
-            return ( this.AB( callback, null, WZF.I ) );
+            return ( this.AB( callback, null, state ) );
         }
 
         public AGK AB( ZALRELIN.Device.SyncCompletedHandler callback, ZALRELIN.Device.SyncItemCompletedHandler itemCallback, object state )
