@@ -228,8 +228,11 @@ namespace A
                     }
 
                     // The container written last replaces the earlier one, which is handed to
-                    // RPV.I first.
-                    RPV.I(container);
+                    // RPV.I first when it is a different container.
+                    if (container != sharedContainer)
+                    {
+                        RPV.I(container);
+                    }
                     container = sharedContainer;
                 }
             }
