@@ -89,9 +89,9 @@ namespace A
             if (this.KE(new ZBF(base.Owner, false, null, null), null, TNK.Normal, 0.9))
             {
                 RZE database = new RZE(base.Owner.Device.PC.I.I, base.DatabasePath);
-                if (database.EB(base.Owner.RD, base.Owner.QD) && this.upload)
+                if (database.EB(base.Owner.RD, base.Owner.QD))
                 {
-                    succ = this.KE(new ACF(base.Owner, null, null), null, TNK.Normal, 0.1);
+                    succ = !this.upload || this.KE(new ACF(base.Owner, null, null), null, TNK.Normal, 0.1);
                 }
             }
 
