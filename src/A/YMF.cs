@@ -289,7 +289,7 @@ namespace A
                 VI = DAI.AB
             };
             // NHB is first filled from the row id; at the end of the method it is overwritten with
-            // the identifier, which is empty unless withDetails is set.
+            // the identifier only when one was read, which needs withDetails to be set.
             account.NHB = UKK.I(row, VZF.I(0x2F43));
             string name = UKK.I(row, VZF.I(0x2F3A));
             string typeInfo = UKK.I(row, VZF.I(0x30E8));
@@ -363,7 +363,10 @@ namespace A
                 }
             }
             account.WI = ZZF.I(account.UI, VZF.I(0x3165));
-            account.NHB = identifier;
+            if (!string.IsNullOrEmpty(identifier))
+            {
+                account.NHB = identifier;
+            }
             return account;
         }
 
