@@ -231,7 +231,7 @@ namespace A
 
         private void RestoreBackups()
         {
-            if (replacesInPlace)
+            if (replacesInPlace && modifiedPhotos != null)
             {
                 foreach (CIV photo in modifiedPhotos.Values)
                 {
@@ -500,9 +500,10 @@ namespace A
         private FRX BuildLibraryPlist()
         {
             FRX plist = new FRX();
+            string uuid = GetLibraryUuid();
             plist.I(DAV.I(146929), libraryVersion);
             plist.I(DAV.I(146960), DAV.I(146983));
-            plist.I(DAV.I(146996), GetLibraryUuid());
+            plist.I(DAV.I(146996), uuid);
             ERX entries = new ERX();
             ((Dictionary<string, object>)plist).Add(DAV.I(147019), entries);
             ((ArrayList)entries).AddRange(photoEntries);

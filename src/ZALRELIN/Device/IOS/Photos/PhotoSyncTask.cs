@@ -533,11 +533,13 @@ namespace ZALRELIN.Device.IOS.Photos
 
         private NSDictionary ToPlist()
         {
+            // The UUID lookup can replace iTunesUserAgent, so it runs before the agent is read.
+            string uuid = QueryDevicePhotoLibUUID();
             NSDictionary plist = new NSDictionary
             {
                 { "iTunesUserAgent", this.iTunesUserAgent},
                 { "libraryKind", "Folder" },
-                { "libraryUUID", QueryDevicePhotoLibUUID() }
+                { "libraryUUID", uuid }
             };
 
             NSArray updates = new NSArray();
