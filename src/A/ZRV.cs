@@ -1554,7 +1554,10 @@ namespace A
                         }
                         break;
                 }
-                asset.sb = DeviceStorage;
+                if (asset.sb != OutsideStorage)
+                {
+                    asset.sb = DeviceStorage;
+                }
                 asset.sg = this.isadjustments;
                 // When the asset has adjustments, its path is rebuilt from a fixed root, the
                 // directory, the base name, a fixed folder and the file name, so the adjusted
