@@ -365,9 +365,10 @@ namespace A
                                         asset.YQ();
                                         updated = true;
                                     }
-                                    else
+                                    else if (attempts <= 3)
                                     {
-                                        // Items after this one get no UE call in this pass.
+                                        // Except on the last pass, items after this one get no UE
+                                        // call in this pass.
                                         retry = true;
                                         this.QE(3000);
                                         break;

@@ -348,10 +348,11 @@ namespace A
                                             item.DH();
                                             updated = true;
                                         }
-                                        else
+                                        else if (attempts <= 3)
                                         {
-                                            // Breaking here leaves the rest of the tasks untouched
-                                            // for this pass. They are handled again on the retry.
+                                            // Except on the last pass, breaking here leaves the
+                                            // rest of the tasks untouched for this pass. They are
+                                            // handled again on the retry.
                                             retry = true;
                                             base.TB(3000);
                                             break;
@@ -636,7 +637,7 @@ namespace A
                     CIV photo = QZV.I(node);
                     if (((XKQ<CIV.FIV>)photo).JU)
                     {
-                        orderedItems.Add(new KRV(photo, photo.WY, 0, photo.JU));
+                        orderedItems.Add(new KRV(photo.AU, photo.WY, 0, photo.JU));
                     }
                 }
                 List<KRV> sortedItems = orderedItems;

@@ -250,7 +250,7 @@ namespace A
         /// </summary>
         private void FreezeDBWriteIfNeeded()
         {
-            if (this.photosSupported)
+            if (this.photosSupported && this.PhotoMap != null)
             {
                 foreach (BWF photo in this.PhotoMap.Values)
                 {
@@ -375,13 +375,13 @@ namespace A
                                             photo.AU();
                                             updated = true;
                                         }
-                                        else
+                                        else if (retryCount <= 3)
                                         {
                                             foundChanges = true;
                                             base.YE(3000);
-                                            // Stops scanning as soon as one record is missing,
-                                            // because the whole database is read again on the next
-                                            // pass.
+                                            // Except on the last pass, stops scanning as soon as
+                                            // one record is missing, because the whole database is
+                                            // read again on the next pass.
                                             break;
                                         }
 
@@ -696,7 +696,7 @@ namespace A
                     BWF photo = JEG.I(child);
                     if (((GTB<BWF.AWF>)photo).NHB)
                     {
-                        entries.Add(new AlbumEntry(photo, photo.FAB, 0, photo.NHB));
+                        entries.Add(new AlbumEntry(photo.OHB, photo.FAB, 0, photo.NHB));
                     }
                 }
 

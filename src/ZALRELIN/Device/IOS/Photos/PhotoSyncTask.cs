@@ -247,7 +247,7 @@ namespace ZALRELIN.Device.IOS.Photos
 
         private void CleanPhotoBackup()
         {
-            if (this.needFixIOS83)
+            if (this.needFixIOS83 && oldPhotoDict != null)
             {
                 foreach (var oldPhoto in oldPhotoDict.Values)
                 {
@@ -364,18 +364,19 @@ namespace ZALRELIN.Device.IOS.Photos
                                             photo.AcceptChanges();
                                             success = true;
                                         }
-                                        else
+                                        else if (loadPhotoDBCount <= 3)
                                         {
-                                            // The device has not indexed this upload yet. The loop
-                                            // stops here, so this task and the ones after it are
-                                            // not fired in this pass. Sleep gives the database
-                                            // time before the next load.
+                                            // The device has not indexed this upload yet. Except
+                                            // on the last load, the loop stops here, so this task
+                                            // and the ones after it are not fired in this pass.
+                                            // Sleep gives the database time before the next load.
                                             shouldLoadData = true;
                                             Sleep(3000);
                                             break;
                                         }
-                                        // This runs only after a matching record was found,
-                                        // because the else branch leaves the loop.
+                                        // Before the last load this runs only after a matching
+                                        // record was found, because the else branch leaves the
+                                        // loop.
                                         photo.ResetNewAdded();
                                     }
                                 }
@@ -702,7 +703,7 @@ namespace ZALRELIN.Device.IOS.Photos
                     {
                         if (photo.ItemExists)
                         {
-                            objectList.Add(new OrderItem(photo, photo.ItemState, 0, photo.IntId));
+                            objectList.Add(new OrderItem(photo.AutoUID, photo.ItemState, 0, photo.IntId));
                         }
                     }
                     objectList.Sort(OrderItem.Comparer);
