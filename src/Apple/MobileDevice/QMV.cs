@@ -71,9 +71,9 @@ namespace Apple.MobileDevice
             // the throttle tick recorded on every completion.
             completed = (ZALRELIN.Device.SyncCompletedHandler)Delegate.Combine(completed, new ZALRELIN.Device.SyncCompletedHandler(OnSyncCompleted));
             YMN sync = new YMN(new OMN(LoadPlaylists), force, completed, state);
-            device.JU.zn.LL(sync);
-            // Stored only after queueing; OnSyncCompleted sets this back to null.
+            // Stored before queueing; OnSyncCompleted sets this back to null.
             pendingSync = sync;
+            device.JU.zn.LL(sync);
             return sync;
         }
 
@@ -193,7 +193,7 @@ namespace Apple.MobileDevice
                                     else
                                     {
                                         playlist = new VMV(this, record);
-                                        foreach (long itemId in database.VL(record.I))
+                                        foreach (long itemId in GetPlaylistItems(database, record, ref ruleCache))
                                         {
                                             SMV entry = new SMV(playlist, itemId, position++);
                                             playlist.IG.ListAdd(entry);
