@@ -73,16 +73,15 @@ namespace A
                 stream.Seek(Header.ChunkOffset, SeekOrigin.Begin);
 
                 var list = new List<ThumbChunk>();
-                // At least one chunk is always read, and reading continues while more than a
-                // header's worth of bytes remains. The header's chunkCount is not used, so the
-                // chunk table must end exactly where the header begins. E.g. 3 chunks take 36
-                // bytes, followed by the 52-byte header.
-                do
+                // Chunks are read while more than a header's worth of bytes remains. The
+                // header's chunkCount is not used, so the chunk table must end exactly where the
+                // header begins. E.g. 3 chunks take 36 bytes, followed by the 52-byte header.
+                while (stream.Length - stream.Position > headerSize)
                 {
                     var chunk = new ThumbChunk();
                     chunk.Read(hdr);
                     list.Add(chunk);
-                } while (stream.Length - stream.Position > headerSize);
+                }
                 Chunks = list.ToArray();
             }
         }

@@ -443,18 +443,15 @@ namespace ZALRELIN
 				int num = Marshal.SizeOf(typeof(UnfairHeader));
 				long num2 = stream.Seek((long)(-(long)num), SeekOrigin.End);
 				this.UnfairHeader.Read(binaryReader);
-				// Entries are read from EntriesOffset until only header-sized bytes remain. The
-				// do/while always reads at least one entry, even when the offset already points at
-				// the header.
+				// Entries are read from EntriesOffset until only header-sized bytes remain.
 				long num3 = stream.Seek((long)this.UnfairHeader.EntriesOffset, SeekOrigin.Begin);
 				List<TemplateFile> list = new List<TemplateFile>();
-				do
+				while (stream.Length - stream.Position > (long)num)
 				{
 					TemplateFile templateFile = default(TemplateFile);
 					templateFile.Read(binaryReader);
 					list.Add(templateFile);
 				}
-				while (stream.Length - stream.Position > (long)num);
 				this.TFs = list.ToArray();
 			}
 		}

@@ -96,15 +96,14 @@ namespace ZALRELIN.Device.IOS
             // until only the trailer's bytes remain.
             stream.Seek(this.thumbEx.SelfOffset, SeekOrigin.Begin);
             List<ThumbNode> nodes = new List<ThumbNode>();
-            // The loop body always runs once, so at least one node is parsed even if the index is
-            // empty; a SelfOffset that leaves a remainder not a multiple of 12 bytes would make
-            // the last read run into the trailer.
-            do
+            // A SelfOffset that leaves a remainder not a multiple of 12 bytes would make the last
+            // read run into the trailer.
+            while (stream.Length - stream.Position > headLen)
             {
                 ThumbNode node = new ThumbNode();
                 node = ThumbNode.Parse(stream);
                 nodes.Add(node);
-            } while (stream.Length - stream.Position > headLen);
+            }
             this.ThumbNodes = nodes.ToArray();
         }
         /// <summary>

@@ -48,13 +48,11 @@ namespace ZALRELIN.Device.IOS.Photos {
                 thumbEx.Read(reader);
                 stream.Seek(thumbEx.SelfOffset, System.IO.SeekOrigin.Begin);
                 List<ThumbNode> nodeList = new List<ThumbNode>();
-                // At least one node is always read, even when the header directly follows the self
-                // offset.
-                do {
+                while (stream.Length - stream.Position > length) {
                     ThumbNode node = new ThumbNode();
                     node.Read(reader);
                     nodeList.Add(node);
-                } while (stream.Length - stream.Position > length);
+                }
                 ThumbNodes = nodeList.ToArray();
             }
         }

@@ -77,11 +77,11 @@ namespace ZALRELIN.Device.IOS.SmartPhone {
             List<ThumbNode> slist = new List<ThumbNode>();
             ThumbNode node;
             // Nodes are read back to back until the position reaches the trailer start.
-            do {
+            while (stream.Position < stream.Length - exInfoLen) {                 //小于尾巴长度
                 node = new ThumbNode();
                 node = ThumbNode.Parse(stream);     //解析映射
                 slist.Add(node);
-            } while (stream.Position < stream.Length - exInfoLen);                 //小于尾巴长度
+            }
             ThumbNodes = slist.ToArray();
 
         }

@@ -67,15 +67,14 @@ namespace Apple.VirtualFileSystem.Connections.Files.Photos
         this.adn.I(reader);
         input.Seek(this.adn.DB, SeekOrigin.Begin);
         List<DXF> list = new List<DXF>();
-        // At least one entry is always read, even when nothing lies between the offset and the
+        // Entries are read only while data lies between the current position and the
         // footer.
-        do
+        while (input.Length - input.Position > footerSize)
         {
           entry = default(DXF);
           entry.I(reader);
           list.Add(entry);
         }
-        while (input.Length - input.Position > footerSize);
         this.adm = list.ToArray();
       }
     }
