@@ -92,7 +92,7 @@ namespace Apple.VirtualFileSystem.Connections.Files.Photos
         }
         else
         {
-          spec.ady = PixelFormat.Format16bppRgb555;
+          spec.ady = PixelFormat.Format16bppRgb565;
           spec.aea = System.Drawing.Imaging.ImageFormat.Bmp;
         }
       }
