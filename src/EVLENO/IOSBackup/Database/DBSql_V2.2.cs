@@ -870,11 +870,11 @@ namespace EVLENO.IOSBackup.Database
         {
             if (this.attachmentList != null)
             {
-                this.attachmentList.Clear();
+                this.attachmentList = null;
             }
             if (this.chatList != null)
             {
-                this.chatList.Clear();
+                this.chatList = null;
             }
             this.sameNumberHandlers.Clear();
             int result = this.sqlite.ExecuteTransaction(clearSqles, null);
