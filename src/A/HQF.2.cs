@@ -35,11 +35,12 @@ namespace A
 
         private static Bitmap CropBitmap(Bitmap source, System.Drawing.Rectangle area)
         {
-            // The new bitmap shares the locked pixel memory and does not copy it, so its pixels
-            // depend on source's buffer after UnlockBits. Callers must keep source alive while
-            // result is in use.
             BitmapData bitmapData = source.LockBits(area, ImageLockMode.ReadOnly, source.PixelFormat);
-            Bitmap result = new Bitmap(area.Width, area.Height, bitmapData.Stride, bitmapData.PixelFormat, bitmapData.Scan0);
+            Bitmap result;
+            using (Bitmap view = new Bitmap(area.Width, area.Height, bitmapData.Stride, bitmapData.PixelFormat, bitmapData.Scan0))
+            {
+                result = view.Clone(new System.Drawing.Rectangle(0, 0, area.Width, area.Height), bitmapData.PixelFormat);
+            }
             source.UnlockBits(bitmapData);
             return result;
         }

@@ -359,6 +359,7 @@ namespace IOSDevice
                 finally
                 {
                     Monitor.Exit(obj2);
+                    device.ServerServices.UnlockServerConn(AMDeviceResKey.FileRelay);
                 }
                 photoSource.SyncState = SyncState.Prepared;
                 photoList.NotifyChanged();
@@ -481,12 +482,16 @@ namespace IOSDevice
 
         /// <summary>
         /// area must lie within the source bounds, or LockBits throws. The result uses the source's
-        /// stride and pixel format.
+        /// pixel format.
         /// </summary>
         private static System.Drawing.Bitmap CropBitmap(System.Drawing.Bitmap source, System.Drawing.Rectangle area)
         {
             BitmapData data = source.LockBits(area, ImageLockMode.ReadOnly, source.PixelFormat);
-            System.Drawing.Bitmap result = new System.Drawing.Bitmap(area.Width, area.Height, data.Stride, data.PixelFormat, data.Scan0);
+            System.Drawing.Bitmap result;
+            using (System.Drawing.Bitmap view = new System.Drawing.Bitmap(area.Width, area.Height, data.Stride, data.PixelFormat, data.Scan0))
+            {
+                result = view.Clone(new System.Drawing.Rectangle(0, 0, area.Width, area.Height), data.PixelFormat);
+            }
             source.UnlockBits(data);
             return result;
         }

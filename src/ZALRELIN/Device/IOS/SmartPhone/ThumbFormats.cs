@@ -643,11 +643,12 @@ namespace ZALRELIN.Device.IOS.SmartPhone
         private static Bitmap CropBitmap(Bitmap src, Rectangle rect)
         {
 
-            // The new bitmap shares the source's pixel memory via Scan0, using the source stride.
-            // Unlocking just after creating it leaves dst pointing into memory that src owns, so
-            // src must outlive the use of dst; callers save it before the source is disposed.
             BitmapData srcData = src.LockBits(rect, ImageLockMode.ReadOnly, src.PixelFormat);
-            Bitmap dst = new Bitmap(rect.Width, rect.Height, srcData.Stride, srcData.PixelFormat, srcData.Scan0);
+            Bitmap dst;
+            using (Bitmap view = new Bitmap(rect.Width, rect.Height, srcData.Stride, srcData.PixelFormat, srcData.Scan0))
+            {
+                dst = view.Clone(new Rectangle(0, 0, rect.Width, rect.Height), srcData.PixelFormat);
+            }
             src.UnlockBits(srcData);
 
             return dst;
