@@ -164,6 +164,15 @@ namespace IOSDevice
           {
             procedure = CreateSyncProcedure(callback, userState, SyncOperation.Delete, null);
           }
+          else
+          {
+            AcceptChanges();
+
+            if (callback != null)
+            {
+              callback(this, new ZALRELIN.Device.SyncItemCompletedEventArgs(userState, this, SyncResult.Success, 0, string.Empty, SyncOperation.Delete));
+            }
+          }
           break;
       }
 
