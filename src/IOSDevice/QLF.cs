@@ -105,7 +105,7 @@ namespace IOSDevice
 
                         bool bResult = mgr.HC(iosFolder);
 
-                        success |= bResult;
+                        success &= bResult;
                         base.ZF();
                     }
                 }
