@@ -220,7 +220,7 @@ namespace IOSDevice
                 CNF sync_list = new CNF(this, forced, readOnly, saveToDatafile);
 
                 bool reloador = worker.UE(sync_list, worker.XF);
-                success |= reloador;
+                success &= reloador;
 
                 if (success && reloador)
                 {
