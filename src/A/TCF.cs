@@ -338,12 +338,12 @@ namespace A
         }
         #region 刷新
         /// <summary>
-        /// RefreshAfter is appended, so the caller's handlers run before it and still see the old
-        /// state. If completed is null, RefreshAfter is the only handler.
+        /// RefreshAfter is put first, so the caller's handlers run after it and see the new state.
+        /// If completed is null, RefreshAfter is the only handler.
         /// </summary>
         public MMK AB(BKK completed, object state)
         {
-            completed += RefreshAfter;
+            completed = new BKK(RefreshAfter) + completed;
             RLK process = new UFF(this, completed, state);
             RunProcess(process);
             return process;

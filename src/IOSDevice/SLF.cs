@@ -241,7 +241,7 @@ namespace IOSDevice
 
         public AGK XB(SyncCompletedHandler completedHandler, object state)
         {
-            completedHandler += this.EX; 
+            completedHandler = new SyncCompletedHandler(this.EX) + completedHandler;
             ITK job = new NQF(this, completedHandler, state);
             OHB(job);
             return job;

@@ -22,7 +22,7 @@ namespace IOSDevice
 
         public AGK Z(SyncCompletedHandler completedHandler, object state)
         {
-            completedHandler += XQ;
+            completedHandler = new SyncCompletedHandler(XQ) + completedHandler;
             ITK job = new JQF(m_device, completedHandler, state);
             m_device.OHB(job);
             return job;
