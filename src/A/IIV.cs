@@ -25,10 +25,10 @@ namespace A
 		};
 
 		/// <summary>
-		/// Static, so the ClearPlaylist bit set or cleared by one sync is seen by every instance of
-		/// this class.
+		/// Held per instance, so the ClearPlaylist bit set or cleared by one sync is seen by this
+		/// instance only.
 		/// </summary>
-		private static KIN mRuleOptions = KIN.LoadMedia | KIN.ClearPlaylist;
+		private KIN mRuleOptions = KIN.LoadMedia | KIN.ClearPlaylist;
 
 		private RIV mMediaItemList;
 		private QMV mPlaylists;

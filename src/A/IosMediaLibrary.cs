@@ -15,10 +15,9 @@ namespace A
         /// </summary>
         private static readonly string[] supportedTypes = new string[12];
         /// <summary>
-        /// Static, so every library instance shares these flags, and LoadLibraryTask toggles KIN.Z
-        /// for all of them on each load.
+        /// Held per instance; LoadLibraryTask toggles KIN.Z for this library on each load.
         /// </summary>
-        private static KIN capabilities = KIN.I | KIN.Z;
+        private KIN capabilities = KIN.I | KIN.Z;
         private OJV device;
 
         private PlaylistCollection playlists;
@@ -140,7 +139,7 @@ namespace A
             return retTask;
         }
         /// <summary>
-        /// Refreshes the shared KIN.Z capability from the device before loading. A failed load logs
+        /// Refreshes the KIN.Z capability from the device before loading. A failed load logs
         /// an error, marks the state EIN.JK and returns false without building albums.
         /// </summary>
         private bool LoadLibraryTask(YMN retTask, object state)

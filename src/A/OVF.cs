@@ -16,7 +16,7 @@ namespace A
 
         internal static readonly string[] I = new string[] { VZF.I(33431),
             VZF.I(35037), VZF.I(35072), VZF.I(35065), VZF.I(35044), VZF.I(35051), VZF.I(35058) };
-        private static AHK capabilities = AHK.SQ;
+        private AHK capabilities = AHK.SQ;
         public OVF(NYF connection) : base(connection)
         {
             tracks = new PVF(this);
@@ -44,7 +44,6 @@ namespace A
         bool LoadMedia(ITK task, object state)
         {
             // The IQ capability bit is switched on or off on every load to match the connection.
-            // The field is static, so every OVF instance shares it.
             if (this.rl.VC.I.EB)
             {
                 capabilities |= AHK.IQ;

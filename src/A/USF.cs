@@ -191,10 +191,10 @@ namespace A {
 	internal class XSF: SRF, WCI, NBI, DBI, EHK, CHK, VGK, BHK, VXH {
 		#region Static
 		internal static string[] I;
-		private static AHK capabilities;
 		#endregion
 
 		private YSF mediaList;
+		private AHK capabilities = (AHK)(EWJ.AB | EWJ.BB);
 
 		public XSF(NYF session): base(session) {
 			mediaList = new YSF(this);
@@ -210,7 +210,6 @@ namespace A {
 					VZF.I(35044)
 			};
 			I = mm;
-			capabilities = (AHK)(EWJ.AB | EWJ.BB);
 		}
 
 		#region BaseConnection 成员
@@ -238,7 +237,6 @@ namespace A {
 
 		/// <summary>
 		/// Synchronized on the instance, so two refreshes never rebuild the list at the same time.
-		/// capabilities is static, though, and is shared across instances.
 		/// </summary>
 		[MethodImplAttribute(MethodImplOptions.Synchronized)]
 		private bool RefreshList(ITK task, object state) {

@@ -18,10 +18,9 @@ namespace A
 
         internal static string[] FileExtensions;
         /// <summary>
-        /// Shared by all instances, so one device's disk state changes the capability seen by every
-        /// device.
+        /// Held per instance, so one device's disk state changes the capability of that device only.
         /// </summary>
-        private static AHK s_capability;
+        private AHK s_capability = AHK.AddRemoveSynchronize;
         private WM6PlaylistList m_PlaylistList;
 
         public WM6PlaylistSync(WM6Device device)
@@ -39,7 +38,6 @@ namespace A
             extensions[3] = VZF.I(35065);
             extensions[4] = VZF.I(35044);
             FileExtensions = extensions;
-            s_capability = AHK.AddRemoveSynchronize;
         }
 
         public AGK Z(ZALRELIN.Device.SyncCompletedHandler callback, object state)

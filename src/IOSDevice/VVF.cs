@@ -25,10 +25,10 @@ namespace IOSDevice
         /// </summary>
         private static string[] supportedFormatsIOS11 = new string[] { VZF.I(123836), VZF.I(146698), VZF.I(146707), VZF.I(123757), VZF.I(146714), VZF.I(146721), VZF.I(146730), VZF.I(146737), VZF.I(35023), VZF.I(35002), VZF.I(35016), VZF.I(35009), VZF.I(146746), VZF.I(146755) };
         /// <summary>
-        /// Static, so every instance shares it; Load clears or sets the Artwork flag for the device
-        /// being loaded, which changes what CB reports for all instances.
+        /// Held per instance; Load clears or sets the Artwork flag for this device, which changes
+        /// what CB reports for this instance only.
         /// </summary>
-        private static AHK features = AHK.Media | AHK.Artwork;
+        private AHK features = AHK.Media | AHK.Artwork;
         private NYF device;
         private WVF contents;
         private HRF collections;
@@ -132,8 +132,8 @@ namespace IOSDevice
         private bool Load(ITK task, object state)
         {
             bool result = false;
-            // Artwork support depends on the device, and features is static, so the flag has to be
-            // set again on every load rather than once.
+            // Artwork support depends on the device, so the flag is set again on every load rather
+            // than once.
             if (!this.device.VC.I.EB)
             {
                 features &= ~AHK.Artwork;
