@@ -304,7 +304,7 @@ namespace Syromex.Device.Wireless.IOS
               }
               this.ParseMediaInfo(mediaRecord, fileName, abstractMetaFile, mediaInfoData);
               mediaRecord.FileSize = mediaStream.Length;
-              if (artwork == null)
+              if (artwork == null || artwork.Length == 0)
               {
                 try
                 {
