@@ -223,6 +223,7 @@ namespace Syromex.Multimedia.IO.Device.iOS
 				catch (Exception e)
 				{
 					JKN.Z(DAV.I(25135), e);
+					result = false;
 				}
 			}
 			return result;
@@ -633,7 +634,7 @@ namespace Syromex.Multimedia.IO.Device.iOS
 			CopyValue(dstController, DAV.I(26129), plinfoList, DAV.I(26670));
 			CopyValue(dstController, DAV.I(26164), plinfoList, DAV.I(26701));
 			bool assignId = true;
-			if (item.JU == null)
+			if (artworkData == null || item.JU != null)
 			{
 				if (artworkData == null)
 				{
