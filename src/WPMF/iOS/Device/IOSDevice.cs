@@ -200,6 +200,7 @@ namespace WPMF.iOS.Device
                     artworkTask.Start();
                 }
                 IOSDatabaseWriteTask writeTask = new IOSDatabaseWriteTask(this._Connection.DeviceInfo, modifiedInfos, this, null, null);
+                writeTask.Start();
                 result = task.WaitFor(writeTask, weight);
                 if (artworkTask != null)
                 {
