@@ -85,6 +85,7 @@ namespace ZALRELIN.Device.Apple
                             // underlying buffer, so the position left after copying doesn't
                             // matter.
                             stream2.Position = 0L;
+                            Directory.CreateDirectory(this.cacheDirectory);
                             using (Stream stream3 = File.Create(this.newCachepath))
                             {
                                 ClsCrossBuffer.CopyBuffer(stream2, stream3);
@@ -213,21 +214,33 @@ namespace ZALRELIN.Device.Apple
                     // once more.
                     if (!iTunesCDB.Save(this.pending_database, this.shell))
                     {
+                        if (object.ReferenceEquals(this.database, this.pending_database))
+                        {
+                            this.database = null;
+                        }
                         iTunesCDB.Delete(this.pending_database);
                         this.pending_database = null;
                         this.cache_reload = true;
                         this.write_pending = false;
-                        if (this.ReloadDatabase(out this.pending_database))
+                        if (!this.ReloadDatabase(out this.pending_database) || !iTunesCDB.Save(this.pending_database, this.shell))
                         {
-                            iTunesCDB.Save(this.pending_database, this.shell);
+                            return;
                         }
                     }
+                    bool flag3;
                     using (Stream stream = this.file.CreateWrite(@"/iTunes_Control/iTunes/iTunesCDB"))
                     {
-                        bool flag3 = iTunesCDB.Save(this.pending_database, this.connAgent.Connect, this.connAgent.DevicePath, stream);
+                        flag3 = iTunesCDB.Save(this.pending_database, this.connAgent.Connect, this.connAgent.DevicePath, stream);
+                    }
+                    if (!flag3)
+                    {
+                        return;
                     }
                     // After this both fields refer to the same instance.
-                    iTunesCDB.Delete(this.database);
+                    if (!object.ReferenceEquals(this.database, this.pending_database))
+                    {
+                        iTunesCDB.Delete(this.database);
+                    }
                     this.database = this.pending_database;
                 }
                 return;
@@ -248,7 +261,7 @@ namespace ZALRELIN.Device.Apple
         {
             get
             {
-                return  this.cache_reload;
+                return  !this.cache_reload;
             }
         }
     }
