@@ -67,9 +67,16 @@ namespace ZALRELIN.Device.Helpers.IOS
                 if (!base.RB)
                 {
                     // The device file is created even when the source stream is empty or missing.
-                    using (Stream destStream = fs.EB(destPath))
+                    try
                     {
-                        success = CopyStream(MediaStream, destStream);
+                        using (Stream destStream = fs.EB(destPath))
+                        {
+                            success = CopyStream(MediaStream, destStream);
+                        }
+                    }
+                    finally
+                    {
+                        CloseStream();
                     }
                 }
                 // A failed copy deletes the partial file, so the device never sees a half-written
