@@ -26,8 +26,8 @@ namespace ZALRELIN.Device.IOS
                 // disposed after the three deletes.
                 SmartFileSystem fs = new SmartFileSystem(this._smartDevice, AFCTYPE.AFC2);
                 ret = fs.DeleteDirectory(cachePath, false);
-                ret = fs.DeleteDirectory(updatePath, false);
-                ret = fs.DeleteDirectory(downloads, false);
+                ret &= fs.DeleteDirectory(updatePath, false);
+                ret &= fs.DeleteDirectory(downloads, false);
                 fs.Dispose();
             }
             else
