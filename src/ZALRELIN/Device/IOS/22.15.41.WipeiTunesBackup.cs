@@ -91,9 +91,9 @@ namespace ZALRELIN.Device.IOS
                 Loger.WriteLine("删除iTunes备份文件时发生错误:" + ex.Message, LogerLevel.Error);
                 eraseResult = -2;
             }
-            // Apart from a cancel, the final value comes only from the two flags. Any -2 set in
-            // the catch block is therefore reassigned here.
-            if (eraseResult != -3)
+            // Apart from a cancel or an error, the final value comes only from the two flags. Any
+            // -2 set in the catch block is kept.
+            if (eraseResult != -3 && eraseResult != -2)
             {
                 if (allSuccess)
                 {
