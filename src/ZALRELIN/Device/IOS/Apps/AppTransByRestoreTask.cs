@@ -166,7 +166,14 @@ namespace ZALRELIN.Device.IOS.Apps
                     {
                         // A successful online answer is cached into the local database so later
                         // runs find it without a request.
-                        trans = RequestAppInfo(app.DisplayName, app.PackageName);
+                        try
+                        {
+                            trans = RequestAppInfo(app.DisplayName, app.PackageName);
+                        }
+                        catch (Exception ex)
+                        {
+                            Loger.WriteLine("RequestAppInfo failed: " + app.PackageName, ex);
+                        }
                         if(trans != null)
                             InsterLocalDb(helper, trans);
                     }
@@ -301,7 +308,7 @@ namespace ZALRELIN.Device.IOS.Apps
             HttpHelper httphelp = HttpHelper.Instance;
             // These are process-wide settings and affect every later request made through
             // ServicePointManager.
-            ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12 | SecurityProtocolType.Tls13;
+            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12 | SecurityProtocolType.Tls13;
             ServicePointManager.ServerCertificateValidationCallback = RemoteCertificateValidationCallback;
             string strResult = httphelp.Get(url);
             JObject json = JsonConvert.DeserializeObject(strResult) as JObject;
