@@ -110,7 +110,7 @@ namespace ZALRELIN.Device.IOS.Apps
                 else
                 {
                     Loger.WriteLine("App Guard is not Installed!", LogLevel.LOG_LEV_ERROR);
-                    OnStepChanged("NoInstallTunesGoiOSGuard", 0, TaskCompletedStatus.SUCCESS);
+                    OnStepChanged("NoInstallTunesGoiOSGuard", 0, TaskCompletedStatus.FAILED);
                 }
             } while (this.CanContinue);
             Loger.WriteLine("End App Ready", LogLevel.LOG_LEV_ERROR);
@@ -294,7 +294,7 @@ namespace ZALRELIN.Device.IOS.Apps
             HttpHelper httphelp = HttpHelper.Instance;
             // This changes process-wide settings for every later ServicePointManager request, not
             // just this call.
-            ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12 | SecurityProtocolType.Tls13;
+            ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12 | SecurityProtocolType.Tls13;
             ServicePointManager.ServerCertificateValidationCallback = RemoteCertificateValidationCallback;
             string strResult = httphelp.Get(url);
             JObject json = JsonConvert.DeserializeObject(strResult) as JObject;
