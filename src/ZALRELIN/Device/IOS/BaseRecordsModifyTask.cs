@@ -51,9 +51,11 @@ namespace ZALRELIN.Device.IOS {
                         if ((resultCmdProtocol[2] as Serialization.NSDictionary) != null) {
                             Serialization.NSDictionary dic = resultCmdProtocol[2] as Serialization.NSDictionary;
                             foreach (var item in recordList) {
+                                if (item.State != DataItemState.Added)
+                                    continue;
 
                                 string key = item.Record.KeyAdd;
-                                // Every record is looked up, not only added ones; a record whose
+                                // Only added records are looked up; a record whose
                                 // add key is not in the reply fails on its own without failing the
                                 // batch.
                                 if (dic.ContainsKey(key)) {
