@@ -99,7 +99,8 @@ namespace ZALRELIN.Device.IOS
         public BookmarkRecord(BookmarkFolderRecord folderRecord)
         {
             this.Type = folderRecord.Type;
-            this.parentuid = folderRecord.parentuid;
+            if (folderRecord.parentuids != null && folderRecord.parentuids.Length > 0)
+                this.parentuid = folderRecord.parentuid;
             this.name = folderRecord.name;
             this.url = String.Empty;
             this.id = folderRecord.Id;
