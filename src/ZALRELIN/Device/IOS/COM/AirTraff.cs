@@ -233,9 +233,13 @@ namespace ZALRELIN.Device.IOS.COM
 				{
 					started=true;
 					// The reader loop must run before waiting, since only it completes the task.
-					// WaitOne here has no timeout and blocks until the device sends "SyncAllowed".
+					// WaitOne here is bounded by CreateXpcConnection_Timeout; without "SyncAllowed" the session is stopped.
 					ThreadPool.QueueUserWorkItem(ReadDataProc);
-					task.WaitOne();
+					if(!task.WaitOne(CreateXpcConnection_Timeout))
+					{
+						Stop();
+						return false;
+					}
 
 					return task.Result;
 				}
