@@ -12,7 +12,7 @@ namespace ZALRELIN.Device.IOS.COM {
     public sealed class CFString : CFType {
         public CFString() { }
         public CFString(string str) {
-            byte[] ascii = Encoding.UTF8.GetBytes(str);
+            byte[] ascii = Encoding.UTF8.GetBytes(str + "\0");
             // The bytes are UTF-8, matching the encoding passed, so non-ASCII text is kept.
             myHandle = CFLibrary.CFStringCreateWithCString(IntPtr.Zero, ascii, CFStringEncoding.UTF8);
         }
