@@ -31,7 +31,7 @@ namespace ZALRELIN.Device.IOS.COM
         public static extern int GetPidID(IntPtr handle, int index , out long pid , out int id);
         [DllImport("@executable_path/../MonoBundle/iMobileDevice.dylib", EntryPoint = "Add", ExactSpelling = true)]
         public static extern int Add(IntPtr handle , long pid , int id , int size);
-        [DllImport("@executable_path/../MonoBundle/iMobileDevice.dylib", EntryPoint = "DllImport", ExactSpelling = true)]
+        [DllImport("@executable_path/../MonoBundle/iMobileDevice.dylib", EntryPoint = "Del", ExactSpelling = true)]
         public static extern int Del(IntPtr handle , int id);
         /// <summary>
         /// The name comes back as a BSTR, which the marshaller converts to a managed string and
