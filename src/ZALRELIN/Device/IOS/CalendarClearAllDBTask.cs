@@ -22,8 +22,8 @@ namespace ZALRELIN.Device.IOS
             bool done = ExecuteTask(new CalendarDownloadDBTask(Owner, SyncLoadKind.skAll, this.ParentTaskStartTime, null, null), null, default(TaskStep), 0.9);
             if (done)
             {
-                CalendarDB dbHelper = new CalendarDB(Owner.Device.BaseDevice.Info.ProductVersion, this.CalendarDBPath);
-                done &= dbHelper.ClearAll();
+                using (CalendarDB dbHelper = new CalendarDB(Owner.Device.BaseDevice.Info.ProductVersion, this.CalendarDBPath))
+                    done &= dbHelper.ClearAll();
                 if (isUploadDBFile)
                     done &= ExecuteTask(new CalendarUploadDBTask(this.Owner, null, null), null, default(TaskStep), 0.1);
                 // Both operands are always evaluated, so the base work runs even when clearing or
