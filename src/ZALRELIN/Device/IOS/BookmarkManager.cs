@@ -338,8 +338,7 @@ namespace ZALRELIN.Device.IOS
 					
 				}
 				// The sync service and bookmark session are disposed after the queued sync tasks
-				// run; if either fails to start, those tasks are skipped and ok keeps its earlier
-				// value.
+				// run; if either fails to start, those tasks are skipped and ok is set to false.
 				if (syncTasks.Count > 0)
 				{
 					using (MobileSyncService syncService = new MobileSyncService(device.BaseDevice))
@@ -358,7 +357,15 @@ namespace ZALRELIN.Device.IOS
 										ok &= task.ExecuteTask(syncTask);
 									}
 								}
+								else
+								{
+									ok = false;
+								}
 							}
+						}
+						else
+						{
+							ok = false;
 						}
 					}
 				}

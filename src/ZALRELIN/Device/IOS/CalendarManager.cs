@@ -323,7 +323,7 @@ namespace ZALRELIN.Device.IOS
                         using (MobileSyncSession session = service.NewContactsSession)
                         {
                             // When the service or session fails to start, the misc tasks are
-                            // skipped, and done keeps its earlier value.
+                            // skipped, and done is set to false.
                             if (session.Started)
                             {
                                 foreach (MobileSyncTask ctask in miscTasks)
@@ -332,7 +332,15 @@ namespace ZALRELIN.Device.IOS
                                     done &= task.ExecuteTask(ctask);
                                 }
                             }
+                            else
+                            {
+                                done = false;
+                            }
                         }
+                    }
+                    else
+                    {
+                        done = false;
                     }
                 }
             }
