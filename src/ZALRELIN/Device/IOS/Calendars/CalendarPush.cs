@@ -246,7 +246,7 @@ namespace ZALRELIN.Device.IOS.Calendars
         public int interval = 1;
 
         /// <summary>
-        /// The setter writes prefix 3, while BuildRecurrence writes "2/Id" straight to owner.
+        /// The setter writes prefix 2, the same "2/Id" form BuildRecurrence writes straight to owner.
         /// </summary>
         [XmlIgnore]
         [System.Reflection.Obfuscation]
@@ -273,7 +273,7 @@ namespace ZALRELIN.Device.IOS.Calendars
             }
             set
             {
-                this.owner = new string[] { string.Format(NumberFormatInfo.InvariantInfo, "{0}/{1}", 3, value) };
+                this.owner = new string[] { string.Format(NumberFormatInfo.InvariantInfo, "{0}/{1}", 2, value) };
             }
         }
 
