@@ -275,8 +275,8 @@ namespace ZALRELIN.Device.IOS.Calendars
         }
 
         /// <summary>
-        /// There is no try/catch here, so a malformed phone ID or an event that is not a
-        /// CalendarEvent stops the remapping of the remaining events.
+        /// A malformed phone ID or an event that is not a CalendarEvent is logged and skipped, so
+        /// the remaining events are still remapped.
         /// </summary>
         void OnSaveCalendarEvent(object sender, SyncCompletedEventArgs e)
         {
@@ -296,19 +296,26 @@ namespace ZALRELIN.Device.IOS.Calendars
                             //需要从后向前枚举，因为保存时进行了Compact操作，原保存事件可能失去意义而不进行保存
                             for (int i = owner.Events.Count - 1; i >= 0; i--)
                             {
-                                CalendarEvent evt = (CalendarEvent)owner.Events[i];
-
-                                if (!string.IsNullOrEmpty(evt.Record.SyncId))
+                                try
                                 {
-                                    string caldavId = dic.TryGetValue(evt.Record.SyncId, string.Empty);
-                                    if (!string.IsNullOrEmpty(caldavId))
-                                    {
-                                        int newIdent = int.Parse(caldavId.Split('/')[1]);
-                                        evt.Id = newIdent;
+                                    CalendarEvent evt = (CalendarEvent)owner.Events[i];
 
-                                        // 同步主键
-                                        evt.AcceptChanges();
+                                    if (!string.IsNullOrEmpty(evt.Record.SyncId))
+                                    {
+                                        string caldavId = dic.TryGetValue(evt.Record.SyncId, string.Empty);
+                                        if (!string.IsNullOrEmpty(caldavId))
+                                        {
+                                            int newIdent = int.Parse(caldavId.Split('/')[1]);
+                                            evt.Id = newIdent;
+
+                                            // 同步主键
+                                            evt.AcceptChanges();
+                                        }
                                     }
+                                }
+                                catch (Exception ex)
+                                {
+                                    Loger.WriteLine("Remap new event Error: ", ex);
                                 }
                             }
                         }

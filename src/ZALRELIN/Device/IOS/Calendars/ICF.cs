@@ -242,15 +242,22 @@ namespace ZALRELIN.Device.IOS.Calendars
                                 foreach (IKH row in calendar.QD)
                                 {
                                     SBF entry = UOF.I(row);
-                                    if (!string.IsNullOrEmpty(entry.AQ.I))
+                                    try
                                     {
-                                        string url = item.GB(entry.AQ.I, string.Empty);
-                                        if (!string.IsNullOrEmpty(url))
+                                        if (!string.IsNullOrEmpty(entry.AQ.I))
                                         {
-                                            int id = int.Parse(url.Split('/')[1]);
-                                            entry.WC = id;
-                                            entry.YQ();
+                                            string url = item.GB(entry.AQ.I, string.Empty);
+                                            if (!string.IsNullOrEmpty(url))
+                                            {
+                                                int id = int.Parse(url.Split('/')[1]);
+                                                entry.WC = id;
+                                                entry.YQ();
+                                            }
                                         }
+                                    }
+                                    catch (Exception ex)
+                                    {
+                                        OUK.I(XNF.I(5019), ex);
                                     }
                                 }
                             }
