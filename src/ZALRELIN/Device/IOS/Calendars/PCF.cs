@@ -157,8 +157,8 @@ namespace ZALRELIN.Device.IOS.Calendars
                 database.DB();
             }
 
-            // The upload result alone decides the return value.
-            result = VF(context, databasePath);
+            // The upload runs only if the database could be opened, and its result then decides the return value.
+            result = result && VF(context, databasePath);
 
             return result;
         }
