@@ -36,9 +36,9 @@ namespace ZALRELIN.Device.IOS
         private readonly static Dictionary<string, string> mincludeDirs = new Dictionary<string, string> {
           #region Media
         {@"Media/DCIM/", ""},
-        {@"PhotoData/Thumbnails/", ""},
-        {@"PhotoData/Metadata/", ""},
-        {@"PhotoData/Mutations/", ""},
+        {@"Media/PhotoData/Thumbnails/", ""},
+        {@"Media/PhotoData/Metadata/", ""},
+        {@"Media/PhotoData/Mutations/", ""},
         #endregion
         };
 
