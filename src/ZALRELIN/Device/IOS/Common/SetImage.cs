@@ -199,8 +199,8 @@ namespace ZALRELIN.Device.IOS.Common
             g.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
             g.CompositingQuality = System.Drawing.Drawing2D.CompositingQuality.HighQuality;
             Brush b = new SolidBrush (Color.FromArgb (255, 255, 255));
-            // The strip starts at y = Height, 5 px in from each side, and is 10 px tall.
-            Rectangle rect1 = new Rectangle (5, sSrcFileImg.Height, sSrcFileImg.Width - 10, 10);
+            // The strip covers the bottom 10 px, 5 px in from each side.
+            Rectangle rect1 = new Rectangle (5, sSrcFileImg.Height - 10, sSrcFileImg.Width - 10, 10);
             g.DrawRectangle (new Pen (b), rect1);
             g.FillRectangle (b, rect1);
             g.DrawImage (sSrcFileImg, 0, 0, sSrcFileImg.Width, sSrcFileImg.Height);
@@ -241,6 +241,8 @@ namespace ZALRELIN.Device.IOS.Common
                         Rectangle r = new Rectangle ((originalWidth - originalHeight) / 2, 0, originalHeight, originalHeight);
                         Rectangle r1 = new Rectangle (0, 0, originalHeight, originalHeight);
                         g.DrawImage (postedImg, r1, r, GraphicsUnit.Pixel);
+                        postedImg.Dispose ();
+                        postedImg = (Image)newImage.Clone ();
                         //原始文件高度变为裁切后的正方形文件高度
                         originalWidth = originalHeight;
                     }
@@ -254,6 +256,8 @@ namespace ZALRELIN.Device.IOS.Common
                         Rectangle r = new Rectangle (0, (originalHeight - originalWidth) / 2, originalWidth, originalWidth);
                         Rectangle r1 = new Rectangle (0, 0, originalWidth, originalWidth);
                         g.DrawImage (postedImg, r1, r, GraphicsUnit.Pixel);
+                        postedImg.Dispose ();
+                        postedImg = (Image)newImage.Clone ();
                         //原始文件高度变为裁切后的正方形文件高度
                         originalHeight = originalWidth;
                     }
@@ -290,7 +294,7 @@ namespace ZALRELIN.Device.IOS.Common
 			System.Drawing.Imaging.Encoder.Quality, (long)quality);
                 eParams.Dispose();
                 g1.Dispose();
-                // The caller's original image is disposed here and replaced by the thumbnail. Any
+                // The image held in postedImg is disposed here and replaced by the thumbnail. Any
                 // other reference to the old image must not be used afterwards.
                 postedImg.Dispose();
                 postedImg = thum;
@@ -380,7 +384,7 @@ namespace ZALRELIN.Device.IOS.Common
                 System.Drawing.Imaging.ImageCodecInfo ece = null;
                 foreach (System.Drawing.Imaging.ImageCodecInfo oInfo in infors)
                 {
-                    if (oInfo.MimeType == "image/jpeg" || oInfo.MimeType == "image/bmp" || oInfo.MimeType == "image/png" || oInfo.MimeType == "image/gif") ece = oInfo;
+                    if (oInfo.MimeType == "image/jpeg") ece = oInfo;
                 }
                 System.Drawing.Imaging.EncoderParameters eParams = new System.Drawing.Imaging.EncoderParameters(1);
                 eParams.Param[0] = new System.Drawing.Imaging.EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long)quality);
@@ -504,7 +508,7 @@ namespace ZALRELIN.Device.IOS.Common
                     System.Drawing.Imaging.ImageCodecInfo bece = null;
                     foreach (System.Drawing.Imaging.ImageCodecInfo callouto in callinfo)
                     {
-                        if (callouto.MimeType == "image/jpeg" || callouto.MimeType == "image/bmp" || callouto.MimeType == "image/png" || callouto.MimeType == "image/gif") bece = callouto;
+                        if (callouto.MimeType == "image/jpeg") bece = callouto;
                     }
                     System.Drawing.Imaging.EncoderParameters eParams = new System.Drawing.Imaging.EncoderParameters(1);
                     eParams.Param[0] = new System.Drawing.Imaging.EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long)quality);
