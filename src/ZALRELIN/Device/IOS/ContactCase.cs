@@ -154,7 +154,7 @@ namespace ZALRELIN.Device.IOS
                     bool end1 = contactDB.EndAddProperty(idddddd, out pid);
                 };
                 (property as IStringProperty).Value = "test.user@mail.example";
-                bool result1 = contactDB.EditProperty(property, new Progress());
+                bool result1 = contactDB.EditProperty(property, progress1);
             }
             finally
             {
@@ -216,7 +216,7 @@ namespace ZALRELIN.Device.IOS
             };
             
             info.Name = "好朋友";
-            bool result = contactDB.EditGroup(info, new Progress());
+            bool result = contactDB.EditGroup(info, progress);
         }
     }
 }
