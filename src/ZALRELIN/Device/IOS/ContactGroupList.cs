@@ -31,9 +31,9 @@ namespace ZALRELIN.Device.IOS
         [CLSCompliant(false)]
         public IAsyncTask Load(SyncCompletedHandler callback, object userState)
         {
-            // OnLoad is appended after the caller's callback. The caller therefore still sees the
-            // previous group state.
-            callback += this.OnLoad;
+            // OnLoad runs before the caller's callback, so the caller sees the updated
+            // group state.
+            callback = new SyncCompletedHandler(this.OnLoad) + callback;
             AsyncTask task = new GroupSyncLoadTask(owner, callback, userState);
 
             // The load is queued with batching and runs only when the transaction commits.
