@@ -44,9 +44,9 @@ namespace ZALRELIN.Device.IOS
             if (array != null && array.Count >= 5 && string.Equals((string)array[4], ContactProtocols.EmptyParameterString))
             {
                 SyncResult = SyncResult.Success;
-                // This is a virtual call, so it runs the most-derived override, such as
-                // MainQueryTask's. A QueryTask that is not derived further just returns here.
-                OnReceived(array);
+                // Tasks derived further, such as MainQueryTask, override this and read the reply
+                // themselves.
+                base.OnReceived(array);
             }
             else
             {
@@ -420,12 +420,15 @@ namespace ZALRELIN.Device.IOS
                     case DataItemState.Modified:
                         {
                             // A moved membership removes the contact from its old group and adds
-                            // it to the new one. Both groups are sent, and the new group is
+                            // it to the new one. Both groups are sent, and either group is
                             // skipped if it cannot be found.
                             ContactGroup group = groups.Find(item.OriginalRecord.id);
-                            group.MemberIds.Remove(id);
-                            group.Record.recordType = ContactRecordType.Group;
-                            task.AddRecord(DataItemState.Modified, group.Record, callback);
+                            if (group != null)
+                            {
+                                group.MemberIds.Remove(id);
+                                group.Record.recordType = ContactRecordType.Group;
+                                task.AddRecord(DataItemState.Modified, group.Record, callback);
+                            }
 
                             ContactGroup newGroup = groups.Find(item.GroupId);
                             if (newGroup != null)
