@@ -176,6 +176,15 @@ namespace ZALRELIN.Device.IOS.Tests
         }
 
         [Fact]
+        public void TheLocalAccountTakesNewContacts()
+        {
+            ContactManager manager = Manager;
+            Assert.True(manager.Load(null, null).WaitDone());
+
+            Assert.True(((ContactAccount)manager.Accounts.Single(a => a.Name == "Local")).CanAdd);
+        }
+
+        [Fact]
         public void ClearAllEmptiesTheDeviceAndTheLists()
         {
             ContactManager manager = Manager;

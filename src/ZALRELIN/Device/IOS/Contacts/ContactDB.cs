@@ -244,10 +244,9 @@ namespace ZALRELIN.Device.IOS.Contacts
                     }
                     break;
             }
-            // Only accounts whose type text is "Phone" may take new contacts. The value compared
-            // is the localized text, whose default is "iDevice", so this does not match the Phone
-            // type by itself.
-            account.CanAdd = account.Type == "Phone" ? true : false;
+            // Only accounts whose type text is the localized Phone type text may take new
+            // contacts.
+            account.CanAdd = account.Type == GetAccountType(AccountType.Phone) ? true : false;
             account.UUID = uuid;
             return account;
         }
@@ -336,12 +335,21 @@ namespace ZALRELIN.Device.IOS.Contacts
             AccountType type = AccountType.Other;
             if (identifier.StartsWith("http://") || identifier.StartsWith("https://"))
             {
-                // If the identifier has no "@" or the host has no "/", Substring throws, and the
-                // exception reaches SelectAccounts, which ends the account list at this point.
+                // An identifier with no "@" is reported as Other; a host with no "/" is taken
+                // whole.
                 int index = identifier.IndexOf("@");
+                if (index < 0)
+                {
+                    email = string.Empty;
+                    return AccountType.Other;
+                }
                 string left = identifier.Substring(0, index);
                 string right = identifier.Substring(index + 1);
-                right = right.Substring(0, right.IndexOf("/"));
+                int slashIndex = right.IndexOf("/");
+                if (slashIndex >= 0)
+                {
+                    right = right.Substring(0, slashIndex);
+                }
                 string[] ss = right.Split(new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
                 foreach (string str in ss)
                 {
