@@ -86,9 +86,8 @@ namespace ZALRELIN.Device.IOS.Contacts
         {
             if (contact != null)
             {
-                // Deleted rows are always added, even when Contains would match them, so only rows
-                // that are not deleted are checked for duplicates.
-                if (contact.Deleted == true || !this.Contains(contact))
+                // Rows that Contains matches to an existing contact are skipped as duplicates.
+                if (!this.Contains(contact))
                 {
                     ContactRecord record = new ContactRecord();
                     // IsRecovered marks rows that came back from deletion, so the UI can tell
