@@ -339,7 +339,8 @@ namespace A
 
             /// <summary>
             /// On reading, the code is chosen from the service first, then the custom label, then
-            /// the type. An unmatched custom label is copied into both service and typeLabel.
+            /// the type. An unmatched custom label is copied into typeLabel, and into service
+            /// when none was set.
             /// </summary>
             public override void OnDeserialization(object sender)
             {
@@ -377,7 +378,10 @@ namespace A
                         }
                         else
                         {
-                            this.service = label;
+                            if (string.IsNullOrEmpty(service))
+                            {
+                                this.service = label;
+                            }
                             this.typeLabel = label;
                         }
                     }

@@ -356,9 +356,12 @@ namespace ZALRELIN.Device.IOS.Contacts
                         }
                         else
                         {
-                            // An unmapped label is kept as the name and the service, so a custom
-                            // IM service survives a round trip.
-                            this.service = this.label;
+                            // An unmapped label is kept as the name, and as the service when none
+                            // was set, so a custom IM service survives a round trip.
+                            if (string.IsNullOrEmpty(this.service))
+                            {
+                                this.service = this.label;
+                            }
                             this.name = this.label;
                         }
 
