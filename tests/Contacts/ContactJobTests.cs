@@ -185,6 +185,47 @@ namespace ZALRELIN.Device.IOS.Tests
         }
 
         [Fact]
+        public void ARemovedNicknameLeavesTheDevice()
+        {
+            ContactManager manager = Manager;
+            Assert.True(manager.Load(MobileResLoadWay.Load, null, null).WaitDone());
+            manager.BeginTransaction();
+            manager.Contacts.Find(1).NickNames.Add("Countess");
+            manager.Contacts.Find(1).Save(null, null);
+            Commit(manager);
+
+            Assert.True(manager.Load(MobileResLoadWay.Load, null, null).WaitDone());
+            manager.BeginTransaction();
+            Contact ada = manager.Contacts.Find(1);
+            ((Contact.StringProperty)ada.NickNames.Single()).Delete();
+            ada.Save(null, null);
+            Commit(manager);
+
+            Assert.Equal(string.Empty, ((NSDictionary)DeviceRecords()["1"]).TryGetString("nickname") ?? string.Empty);
+        }
+
+        [Fact]
+        public void ARelatedNameOfANewContactIsEditedInPlace()
+        {
+            ContactManager manager = Manager;
+            Assert.True(manager.Load(MobileResLoadWay.Load, null, null).WaitDone());
+            manager.BeginTransaction();
+            Contact grace = (Contact)manager.Contacts.Add("Grace", null, "Hopper");
+            grace.RelatedNames.Add("mother", "Mary");
+            grace.Save(null, null);
+            Commit(manager);
+
+            manager.BeginTransaction();
+            grace.FamilyName = "Murray Hopper";
+            ((Contact.NormalProperty)grace.RelatedNames.Single()).Value = "Mary Campbell";
+            grace.Save(null, null);
+            Commit(manager);
+
+            NSDictionary records = DeviceRecords();
+            Assert.Equal(new object[] { "Mary Campbell" }, records.Keys.Where(k => k.StartsWith("23/")).Select(k => ((NSDictionary)records[k])["value"]));
+        }
+
+        [Fact]
         public void ClearAllEmptiesTheDeviceAndTheLists()
         {
             ContactManager manager = Manager;

@@ -263,6 +263,7 @@ namespace ZALRELIN.Device.IOS
             if (contact.NickNames.Modified)
             {
                 bool has = false;
+                contact.Record.nickname = string.Empty;
                 foreach (StringProperty item in contact.NickNames)
                 {
                     switch (item.ItemState)
@@ -272,7 +273,7 @@ namespace ZALRELIN.Device.IOS
                         case DataItemState.Unchanged:
                             {
                                 // Only the first non-deleted nickname is kept. If all are deleted,
-                                // the nickname already on the record is left as it is.
+                                // the nickname is left cleared.
                                 contact.Record.nickname = item.Value;
                                 has = true;
                             }

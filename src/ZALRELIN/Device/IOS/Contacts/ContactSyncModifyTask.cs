@@ -84,15 +84,15 @@ namespace ZALRELIN.Device.IOS.Contacts
             // properties changed.
             if (nsmain.Count > 0)
             {
-                // Built before the main round, so the properties take the contact keys as they
-                // stand before remapping.
-                var nsprop = GetPropEntities();
                 MobileSyncTask.RequestTask mainTask = new MobileSyncTask.RequestTask(syncService
                     , session.GetProcessChangesMessage(nsmain)
                     , OnSaveContact, null);
                 success = base.ExecuteTask(mainTask);
                 if (success)
                 {
+                    // Built after the main round, so the properties take the contact keys as they
+                    // stand after remapping.
+                    var nsprop = GetPropEntities();
                     if (nsprop.Count > 0)
                     {
                         var array = session.GetProcessChangesMessage(nsprop);
@@ -302,6 +302,8 @@ namespace ZALRELIN.Device.IOS.Contacts
                 this.Remap(contact.Dates, remapDict);
                 this.Remap(contact.Notes, remapDict);
                 this.Remap(contact.Groups, remapDict);
+                this.Remap(contact.RelatedNames, remapDict);
+                this.Remap(contact.SocialProfiles, remapDict);
             }
         }
 
@@ -553,6 +555,7 @@ namespace ZALRELIN.Device.IOS.Contacts
             if (contact.NickNames.Modified)
             {
                 bool hasNickName = false;
+                contact.Record.nickname = string.Empty;
                 foreach (IContactStringProperty item in contact.NickNames)
                 {
                     switch (item.ItemState)
