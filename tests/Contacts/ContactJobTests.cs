@@ -185,6 +185,16 @@ namespace ZALRELIN.Device.IOS.Tests
         }
 
         [Fact]
+        public void ALoadRightAfterALoadReadsTheCopyJustPulled()
+        {
+            ContactManager manager = Manager;
+            Assert.True(manager.Load(null, null).WaitDone());
+
+            Assert.True(manager.Load(null, null).WaitDone());
+            Assert.Equal(new[] { "1", "2", "3" }, manager.Contacts.Select(c => ((Contact)c).Key));
+        }
+
+        [Fact]
         public void ARemovedNicknameLeavesTheDevice()
         {
             ContactManager manager = Manager;

@@ -72,7 +72,7 @@ namespace ZALRELIN.Device.IOS.Contacts
         /// </summary>
         protected override bool OnWork(object workUserState)
         {
-            bool bContinue = false;
+            bool bContinue = true;
             IOSDevice device = owner.Device;
             AMDevice amDevice = device.BaseDevice;
             
