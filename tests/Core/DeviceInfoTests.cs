@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using System.IO;
 using Xunit;
@@ -89,6 +90,25 @@ namespace ZALRELIN.Device.IOS.Tests
             // Photos are the camera roll and the synced photos together.
             Assert.Equal(statistics.Cameras.Count + statistics.Pictures.Count, statistics.Photos.Count);
             Assert.True(statistics.UserData.Size > 0);
+        }
+
+        [Fact]
+        public void StatisticsEndFailedWhenTheServiceDoesNotStart()
+        {
+            string noServices = Path.Combine(Path.GetTempPath(), "no-services-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(noServices);
+            Environment.SetEnvironmentVariable("IOS_STANDIN_SERVICES", noServices);
+            try
+            {
+                DataStatistics statistics = new DataStatistics(Device);
+                Assert.False(statistics.Load(null, null).WaitDone());
+                Assert.Equal(SyncState.Fail, statistics.SyncState);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("IOS_STANDIN_SERVICES", null);
+                Directory.Delete(noServices);
+            }
         }
     }
 }

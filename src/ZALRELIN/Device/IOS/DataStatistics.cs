@@ -130,6 +130,10 @@ namespace ZALRELIN.Device.IOS
                 Loger.WriteLine(string.Format("DataStatistics Load Exception:{0}", e.Message), LogLevel.Error);
                 retVal = false;
             }
+            if (this.syncState == SyncState.Syncing)
+            {
+                this.syncState = SyncState.Fail;
+            }
             return retVal;
         }
 
@@ -180,7 +184,7 @@ namespace ZALRELIN.Device.IOS
                 }
                 this.syncState = SyncState.Succeed;
             }
-            return true;
+            return converted != null && converted.Params != null;
 
         }
 
