@@ -104,6 +104,28 @@ namespace ZALRELIN.Device.IOS.Tests
         }
 
         [Fact]
+        public void CancelledSearchGoesIntoNoFurtherFolder()
+        {
+            string folder = MakeTree("Cancel");
+            System.Threading.ManualResetEvent started = new System.Threading.ManualResetEvent(false);
+            IAsyncTask search = null;
+            int pages = 0;
+            search = Files.Search(folder, ".TXT", null, (sender, e) =>
+            {
+                if (System.Threading.Interlocked.Increment(ref pages) == 1)
+                {
+                    started.WaitOne();
+                    search.Cancel();
+                }
+            }, null);
+            started.Set();
+            search.WaitDone();
+
+            // The folder's files and its folder names report; Sub is not searched after the cancel.
+            Assert.Equal(2, pages);
+        }
+
+        [Fact]
         public void ContentsAndDrivesLoadFromTheDevice()
         {
             FileManager2 files = Files;

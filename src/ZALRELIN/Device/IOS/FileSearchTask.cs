@@ -69,8 +69,8 @@ namespace ZALRELIN.Device.IOS
 
         /// <summary>
         /// Searches depth-first: the files of this folder first, then the folder names, then each
-        /// subfolder. There is no depth limit, and cancellation only stops the matching loop, not
-        /// the recursion.
+        /// subfolder. There is no depth limit; cancellation stops the matching loop and the
+        /// recursion into further subfolders.
         /// </summary>
         private void SearchFile(string path)
         {
@@ -89,7 +89,7 @@ namespace ZALRELIN.Device.IOS
             {
                 CompareSearchKey(directorys);
 
-                for (int i = 0; i < directorys.Length; i++)
+                for (int i = 0; i < directorys.Length && !IsCancelled; i++)
                 {
                     SearchFile(directorys[i].Path);
                 }
