@@ -24,12 +24,16 @@ namespace ZALRELIN.Device.IOS
 
 		public string extendedData;
 
+		private static readonly Random idRandom = new Random();
+
 		public AddressRecord()
 		{
-			// A new Random per construction gives a provisional id; it is replaced when a key is
-			// parsed in FromNode.
-			var r = new Random();
-			id = r.Next();
+			// A shared Random gives a provisional id; it is replaced when a key is parsed in
+			// FromNode.
+			lock (idRandom)
+			{
+				id = idRandom.Next();
+			}
 		}
 
 		public override void FromNode(string keyStr, NSDictionary node)

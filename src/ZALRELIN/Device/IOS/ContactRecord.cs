@@ -35,14 +35,18 @@ namespace ZALRELIN.Device.IOS
         public bool favorited;
 
 
+        private static readonly Random idRandom = new Random();
+
         /// <summary>
         /// Starts with a random id so each new record has an id before the device assigns the real
         /// one through RefreshKeyString.
         /// </summary>
         public ContactRecord()
         {
-            Random random = new Random();
-            this.id = random.Next();
+            lock (idRandom)
+            {
+                this.id = idRandom.Next();
+            }
         }
         protected override void RefreshKeyString(string key)
         {

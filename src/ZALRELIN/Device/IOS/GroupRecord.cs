@@ -19,10 +19,14 @@ namespace ZALRELIN.Device.IOS
 
 		public List<string> menbers = new List<string>();
 
+		private static readonly Random idRandom = new Random();
+
 		public GroupRecord()
 		{
-			var r = new Random();
-			id = r.Next();
+			lock (idRandom)
+			{
+				id = idRandom.Next();
+			}
 		}
 
 
