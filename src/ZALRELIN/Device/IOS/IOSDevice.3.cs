@@ -161,8 +161,8 @@ namespace ZALRELIN.Device.IOS
 
         private bool RestoreBackup(AMDeviceInfo deviceInfo, string dataBasePath)
         {
-            // result starts true, and `|=` below can never clear it, so a failing command does not
-            // stop the device restore.
+            // result starts true, and `&=` below clears it when any command fails, so a failing
+            // command stops the device restore.
             bool result = true;
             bool partialRestore = deviceInfo.Properties.SupportsPartialRestore;
             using (DBManager db = BackupUtil.OpenDatabase(deviceInfo, dataBasePath, true))
@@ -197,7 +197,7 @@ namespace ZALRELIN.Device.IOS
                                     }
                                 }
                             }
-                            result |= success;
+                            result &= success;
                             base.PerformOneStep();
                         }
                     }
