@@ -180,20 +180,20 @@ namespace ZALRELIN.Device.IOS
                             // characters 30 and onward remain. The cut is by length only, so the
                             // prefix itself is not checked.
                             string relativePath = StringUtil.TrimChar(devicePath.Remove(0, Math.Min(srcPath.Length, devicePath.Length - 1)), ' ');
-                            // The order of these tests decides the domain. The broader
-                            // "Library/iTunes_Control" test comes first, so the
-                            // "Library/iTunes_Control/iTunes" branch below is never reached.
-                            if (relativePath.StartsWith("Library/iTunes_Control", StringComparison.OrdinalIgnoreCase))
+                            // The order of these tests decides the domain. The narrower
+                            // "Library/iTunes_Control/iTunes" test comes first, ahead of the
+                            // broader "Library/iTunes_Control" branch below.
+                            if (relativePath.StartsWith("Library/iTunes_Control/iTunes", StringComparison.OrdinalIgnoreCase))
                             {
-                                savePath = sharedDir;
+                                savePath = targetDir;
                             }
                             else if (relativePath.StartsWith("Library/ConfigurationProfiles", StringComparison.OrdinalIgnoreCase))
                             {
                                 savePath = targetDir;
                             }
-                            else if (relativePath.StartsWith("Library/iTunes_Control/iTunes", StringComparison.OrdinalIgnoreCase))
+                            else if (relativePath.StartsWith("Library/iTunes_Control", StringComparison.OrdinalIgnoreCase))
                             {
-                                savePath = targetDir;
+                                savePath = sharedDir;
                             }
                             else if (relativePath.StartsWith("shared-prefix", StringComparison.OrdinalIgnoreCase))
                             {
@@ -226,7 +226,7 @@ namespace ZALRELIN.Device.IOS
         /// </summary>
         private void AddToBackupMap(string savePath, string parentRelativePath, Dictionary<string, string> includeParents)
         {
-            string tempParentPath = System.IO.Path.GetDirectoryName(parentRelativePath).Replace("/Documents/", "/Library/");
+            string tempParentPath = System.IO.Path.GetDirectoryName(parentRelativePath).Replace('\\', '/').Replace("/Documents/", "/Library/");
             if (!string.IsNullOrEmpty(tempParentPath))
             {
                 if (!includeParents.ContainsKey(tempParentPath))
