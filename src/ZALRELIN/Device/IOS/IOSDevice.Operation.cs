@@ -428,6 +428,10 @@ namespace ZALRELIN.Device.IOS
             dataClient.TryLock(this, 0d);
             AFCMobileBackupDeviceOperation obj = new AFCMobileBackupDeviceOperation(file.Directory.Session, this.addSrcPath, true, null, AppraisalType.Undefined);
             bool isFinally = base.PerformStep(obj);
+            if (!isFinally)
+            {
+                messages.SyncState = SyncState.Error;
+            }
             if (isFinally)
             {
                 base.PerformOneStep();
