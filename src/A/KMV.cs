@@ -91,11 +91,9 @@ namespace A
                     photoMetrics.QL(assetMetrics.Photo.CameraRoll, assetMetrics.Photo.Photo);
 
                     MediaMetrics media = assetMetrics.Media;
-                    // All-media total is the sum of these parts. iTunesU is listed twice, so it
-                    // counts double.
+                    // All-media total is the sum of these parts.
                     mediaMetrics.QL(new Metrics[] {
                             media.Audiobook,
-                            media.iTunesU,
                             media.iTunesU,
                             media.Movie,
                             media.Music,

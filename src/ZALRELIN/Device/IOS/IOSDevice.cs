@@ -510,7 +510,7 @@ namespace ZALRELIN.Device.IOS
                     // Media storage is the sum of the listed media kinds; kinds reported as null
                     // add nothing.
                     this._media.Init(new ZALRELIN.Device.IOS.Protocols.ATCCommands.Metrics[] {
-                        metricsM.Audiobook, metricsM.iTunesU, metricsM.iTunesU,
+                        metricsM.Audiobook, metricsM.iTunesU,
                         metricsM.Movie, metricsM.Music, metricsM.MusicVideo,
                         metricsM.Podcast, metricsM.TVEpisode, metricsM.HomeVideo });
                 }
