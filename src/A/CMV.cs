@@ -158,7 +158,7 @@ namespace A
 
 		/// <summary>
 		/// Picks a screen size from the class prefix of VC (the letters before its first digit) and
-		/// the major version number. For example, major 5 or 6 in the first class gives 640x1136.
+		/// the number after that prefix (5 in "Abc5,2"). Major 5 or 6 in the first class gives 640x1136.
 		/// Major 3 or 4 in the 149705 class gives 1536x2048. A class that matches nothing gives
 		/// Size.Empty, which callers treat as unknown.
 		/// </summary>
@@ -175,9 +175,11 @@ namespace A
 			
 			System.Drawing.Size mediumScreen = System.Drawing.Size.Empty;
 			
-			System.Version version = iPhoneDevice.ZW.I.I;
-			int majorVersion = version.Major;
-			int minorversion = version.Minor;
+			string productType = VC;
+			int majorVersion = 0;
+			int comma = productType.IndexOf(',');
+			if (comma > OC.Length)
+				int.TryParse(productType.Substring(OC.Length, comma - OC.Length), out majorVersion);
 			
 			Size SCREEN_3G_3Gs_Size = new Size(320, 480);
 			Size SCREEN_4_4S_Size = new Size(640, 960);

@@ -173,7 +173,7 @@ namespace A
         }
 
         /// <summary>
-        /// Screen size inferred from the model family (YEB) and the OS major version. Size.Empty
+        /// Screen size inferred from the model family (YEB) and the hardware generation. Size.Empty
         /// means unknown, and callers treat it as "do not set".
         /// </summary>
         public Size NHB()
@@ -189,10 +189,13 @@ namespace A
             else
             {
                 Size screen = Size.Empty;
-                // The OS version comes from the owner's cached data file. This branch therefore
-                // needs owner.VC and its info to be present.
-                Version iosVersion = owner.VC.I.I;
-                int major = iosVersion.Major;
+                // The major is the hardware generation in the identity string XEB, e.g. 5 for
+                // "Ab5,2".
+                string productType = XEB;
+                int major = 0;
+                int comma = productType.IndexOf(',');
+                if (comma > YEB.Length)
+                    int.TryParse(productType.Substring(YEB.Length, comma - YEB.Length), out major);
                 
                 Size sq_commsmall = new Size(320, 480);
                 Size hg_commport = new Size(640, 960);
@@ -203,7 +206,7 @@ namespace A
                 string model = YEB;
                 if (model != null)
                 {
-                    // Example: for this family, OS major 1 or 2 gives 320x480, 5 or 6 gives
+                    // Example: for this family, generation 1 or 2 gives 320x480, 5 or 6 gives
                     // 640x1136, and any other major gives 640x960.
                     if (model == VZF.I(10678) || model == VZF.I(171059))
                     {

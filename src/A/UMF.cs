@@ -165,10 +165,12 @@ namespace A
 				return new Size(240, 320);
 			}
 			Size empty = Size.Empty;
-			// This needs a connection whose PC.I is available, because it is dereferenced without
-			// a check.
-			Version version = deviceConnection.PC.I.I;
-			int major = version.Major;
+			// The major is the hardware generation in IOSProductType, e.g. 5 for "Xy5,2".
+			string productType = IOSProductType;
+			int major = 0;
+			int comma = productType.IndexOf(',');
+			if (comma > IOSProductPrefix.Length)
+				int.TryParse(productType.Substring(IOSProductPrefix.Length, comma - IOSProductPrefix.Length), out major);
 			Size item = new Size(320, 480);
 			Size item2 = new Size(640, 960);
 			Size item3 = new Size(640, 1136);

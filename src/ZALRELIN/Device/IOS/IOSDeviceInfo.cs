@@ -199,10 +199,13 @@ namespace ZALRELIN.Device.IOS
                 return new Size(240, 320);
 
             Size size = Size.Empty;
-            // The size is chosen from the product family and the major number of the reported
-            // ProductVersion.
-            System.Version version = this.device.BaseDevice.Info.ProductVersion;
-            int Major = version.Major;
+            // The size is chosen from the product family and the hardware generation number in
+            // ProductType, e.g. 5 for "iPhone5,2".
+            string productType = this.ProductType;
+            int Major = 0;
+            int comma = productType.IndexOf(',');
+            if (comma > Product.Length)
+                int.TryParse(productType.Substring(Product.Length, comma - Product.Length), out Major);
             Size size_320_480 = new Size(320, 480);
             Size size_640_960 = new Size(640, 960);
             Size size_640_1136 = new Size(640, 1136);
