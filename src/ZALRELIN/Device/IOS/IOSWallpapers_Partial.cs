@@ -394,7 +394,7 @@ namespace ZALRELIN.Device.IOS
 
         public IAsyncTask Save(SyncCompletedHandler callback, object userStat)
         {
-            return Save(callback, null, null);
+            return Save(callback, null, userStat);
         }
 
         public IAsyncTask Save(SyncCompletedHandler completed, SyncItemCompletedHandler itemCallback, object userState)

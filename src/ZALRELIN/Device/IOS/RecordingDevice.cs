@@ -751,7 +751,7 @@ namespace ZALRELIN.Device.IOS
         //返回null表示失败
         public IAsyncTask Save(SyncCompletedHandler callback, Object userStat)
         {
-            return Save(callback, null, null);
+            return Save(callback, null, userStat);
         }
 
         public new IAsyncTask Save(SyncCompletedHandler completed, SyncItemCompletedHandler itemCallback, Object userState)

@@ -145,7 +145,7 @@ namespace ZALRELIN.Device.IOS
 
         public IAsyncTask Save(SyncCompletedHandler callback, object userStat)
         {
-            return this.Save(callback, null, null);
+            return this.Save(callback, null, userStat);
         }
 
         public IAsyncTask Save(SyncCompletedHandler completed, SyncItemCompletedHandler itemCallback, object userState)
