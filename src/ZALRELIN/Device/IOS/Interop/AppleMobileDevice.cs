@@ -230,13 +230,30 @@ namespace ZALRELIN.Device.IOS.Interop
         [DllImport("/System/Library/PrivateFrameworks/MobileDevice.framework/MobileDevice", CallingConvention = CallingConvention.Cdecl, EntryPoint = "AFCFileRefUnlock")]
         public static extern AFCErrorCode AFCFileRefUnlock(IntPtr conn, long handle);
 
+        [DllImport("/System/Library/PrivateFrameworks/MobileDevice.framework/MobileDevice", CallingConvention = CallingConvention.Cdecl, EntryPoint = "AFCKeyValueRead")]
+        static extern int AFCKeyValueReadPtr(IntPtr dict, out IntPtr key, out IntPtr value);
+
         /// <summary>
-        /// This overload marshals the native out parameter straight into a managed Dictionary,
-        /// which interop has no default marshaller for. The IntPtr overload below is the one that
-        /// returns the raw handle.
+        /// This overload opens the native info handle through the IntPtr overload below, copies its
+        /// key/value pairs into a managed Dictionary and closes the handle.
         /// </summary>
-        [DllImport("/System/Library/PrivateFrameworks/MobileDevice.framework/MobileDevice", CallingConvention = CallingConvention.Cdecl, EntryPoint = "AFCFileInfoOpen")]
-        public static extern AFCErrorCode AFCFileInfoOpen(IntPtr conn, string path, out Dictionary<string, string> dict);
+        public static AFCErrorCode AFCFileInfoOpen(IntPtr conn, string path, out Dictionary<string, string> dict)
+        {
+            dict = null;
+            IntPtr info;
+            AFCErrorCode ret = AFCFileInfoOpen(conn, path, out info);
+            if (ret == AFCErrorCode.NoError && info != IntPtr.Zero)
+            {
+                dict = new Dictionary<string, string>();
+                IntPtr key, value;
+                while (AFCKeyValueReadPtr(info, out key, out value) == 0 && key != IntPtr.Zero && value != IntPtr.Zero)
+                {
+                    dict[Marshal.PtrToStringAnsi(key)] = Marshal.PtrToStringAnsi(value);
+                }
+                AFCKeyValueClose(info);
+            }
+            return ret;
+        }
 
         [DllImport("/System/Library/PrivateFrameworks/MobileDevice.framework/MobileDevice", CallingConvention = CallingConvention.Cdecl, EntryPoint = "AFCFileInfoOpen")]
         public static extern AFCErrorCode AFCFileInfoOpen(IntPtr conn, string path, out IntPtr dict);
