@@ -419,7 +419,7 @@ namespace ZALRELIN.Device.IOS.Interop
             BlockCount >>= 6;
             Sequence &= 63;
             BlockCount++;
-            if (Sequence > 56)
+            if (Sequence >= 56)
                 BlockCount++;
             N = BlockCount;
             N <<= 6;
@@ -452,9 +452,13 @@ namespace ZALRELIN.Device.IOS.Interop
             Buffer[N - 2] = (byte)temp2;
             Buffer[N - 1] = (byte)BitCount;
 
+            i = 0;
             do
             {
-                CalcArtworkPathIn(Buffer, Hash);
+                byte[] Block = new byte[64];
+                System.Array.Copy(Buffer, (int)i, Block, 0, 64);
+                CalcArtworkPathIn(Block, Hash);
+                i += 64;
                 BlockCount--;
             } while (BlockCount != 0);
             for (i = 0; i < 5; i++)
