@@ -199,15 +199,14 @@ namespace ZALRELIN.Device.IOS.Interop
 	    }
 
         /// <summary>
-        /// Returns the result of the encrypted-backup check, not of ClearPassword, and Oldpass is
-        /// never passed on; -35 is only logged here.
+        /// Returns the result of ClearPassword with Oldpass passed on; -35 is only logged here.
         /// </summary>
         public static int ClearPasswordByiTunes(ITunesBackup iBackup,  string uuid, string Oldpass)
         {
             int ret = -1;
             try
             {
-                ret = iBackup.IsEncryBackup(uuid);
+                ret = iBackup.ClearPassword(uuid, Oldpass);
                 if (ret == -35)
                 {
                     Common.Loger.WriteLine("ClearPassword error is -35", LogLevel.STATUS);
