@@ -20,7 +20,7 @@ namespace ZALRELIN.Device.IOS.Interop
         int PrintfSize(out int size);
 
         [PreserveSig]
-        int Printf([MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] byte[] buffer, int size);
+        int Printf([MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 1)] byte[] buffer, int size);
 
         [PreserveSig]
         int Parse([MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] byte[] buffer, int size, iTunesCDBVersion cdbVersion, int itunescdb);
