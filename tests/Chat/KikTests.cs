@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -87,6 +88,29 @@ namespace ZALRELIN.Device.IOS.Tests
             Assert.Equal(0, manager.Threads.Count);
             Assert.Equal(0, manager.MsgCount);
             Assert.Equal(before, File.ReadAllBytes(database));
+        }
+
+        [Fact]
+        public void SavingAChangedChatAndMessageHandsEachItemToItsHandler()
+        {
+            KikManager manager = new KikManager(device);
+            Assert.True(manager.Threads.Load(null, null).WaitDone());
+            KikThread ada = manager.Threads.Find(1);
+            KikThread grace = manager.Threads.Find(2);
+            Assert.True(ada.Load(null, null).WaitDone());
+            KikMsgItem message = ada.Items.OfType<KikMsgItem>().First();
+            List<object> saved = new List<object>();
+            SyncItemCompletedHandler done = (sender, e) => { lock (saved) saved.Add(e.Item); };
+
+            manager.BeginTransaction();
+            message.Delete();
+            message.Save(done, null);
+            Assert.True(((IMsgThreadList)manager.Threads).Remove(grace));
+            grace.Save(done, null);
+            Assert.True(manager.Commit().WaitDone());
+
+            Assert.Contains(message, saved);
+            Assert.Contains(grace, saved);
         }
     }
 }

@@ -10,7 +10,7 @@ namespace ZALRELIN.Device.IOS.Kik
         private KikMsgItem owner;
 
         public SaveKikItemTask(KikMsgItem owner, SyncItemCompletedHandler completed, object userstate)
-            : base(null, completed, userstate)
+            : base(owner, completed, userstate)
         {
             this.owner = owner;
         }

@@ -11,7 +11,7 @@ namespace ZALRELIN.Device.IOS.Viber
     {
         private ViberCallItem owner;
         public SaveViberCallItemTask(ViberCallItem owner, SyncItemCompletedHandler completed, object userstate)
-            : base(null, completed, userstate)
+            : base(owner, completed, userstate)
         {
             this.owner = owner;
         }
@@ -30,7 +30,7 @@ namespace ZALRELIN.Device.IOS.Viber
     {
         private ViberThread owner;
         public SaveViberThreadTask(ViberThread owner, SyncItemCompletedHandler completed, object userstate)
-            : base(null, completed, userstate)
+            : base(owner, completed, userstate)
         {
             this.owner = owner;
         }
