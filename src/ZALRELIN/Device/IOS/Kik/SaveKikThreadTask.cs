@@ -11,7 +11,7 @@ namespace ZALRELIN.Device.IOS.Kik
         private KikThread owner;
 
         public SaveKikThreadTask(KikThread owner, SyncItemCompletedHandler completed, object userstate)
-            : base(null, completed, userstate)
+            : base(owner, completed, userstate)
         {
             this.owner = owner;
         }
