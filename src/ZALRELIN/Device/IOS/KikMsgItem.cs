@@ -96,10 +96,9 @@ namespace ZALRELIN.Device.IOS
         {
             get
             {
-                // Reads the message's own id, not a thread id: any id of zero or more is returned
-                // unchanged, and the thread id is used only for a negative one.
+                // Returns the owning thread's id; the message's own id is used only when there is no thread.
                 var id = this.Record.id;
-                if (id >= 0)
+                if (id >= 0 && this.thread == null)
                 {
                     return id;
                 }

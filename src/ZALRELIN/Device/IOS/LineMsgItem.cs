@@ -101,8 +101,8 @@ namespace ZALRELIN.Device.IOS
         
         
         /// <summary>
-        /// Reads and writes the same record id field as Id. The thread's id is used only when that
-        /// value is negative.
+        /// Writes the same record id field as Id. Reads the owning thread's id; the record id is used
+        /// only when there is no thread.
         /// </summary>
         public int ThreadId
         {
@@ -113,7 +113,7 @@ namespace ZALRELIN.Device.IOS
             get
             {
                 int threadId = this.Record.id;
-                if (threadId >= 0)
+                if (threadId >= 0 && thread == null)
                 {
                     return threadId;
                 }
