@@ -49,8 +49,8 @@ namespace ZALRELIN.Device.IOS
                 result.Add(item.GetSaveTask(itemCallback, userState));
             }
 
-            // This uses the owning thread, which is null for a list built from the manager.
-            owner.Owner.AddTaskDelayCommit(result);
+            // This uses the manager, which is set for both kinds of list.
+            this.smsManager.AddTaskDelayCommit(result);
 
             return result;
         }

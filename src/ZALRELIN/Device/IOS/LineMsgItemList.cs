@@ -73,7 +73,7 @@ namespace ZALRELIN.Device.IOS
             {
                 task.Add(item.GetSaveTask(itemCallback, userState));
             }
-            owner.Owner.AddTaskDelayCommit(task);
+            this.smsManager.AddTaskDelayCommit(task);
             return task;
         }
 

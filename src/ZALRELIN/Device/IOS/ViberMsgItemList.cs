@@ -69,7 +69,7 @@ namespace ZALRELIN.Device.IOS
 
 		#region 保存
 		/// <summary>
-		/// Saves each changed message through one MultiAsyncTask and queues it with the thread's
+		/// Saves each changed message through one MultiAsyncTask and queues it with the list's
 		/// manager for delayed commit.
 		/// </summary>
 		public override AsyncTask GetSaveTask(SyncCompletedHandler allCompleted, SyncItemCompletedHandler itemCallback, object userState)
@@ -80,7 +80,7 @@ namespace ZALRELIN.Device.IOS
 				task.Add(item.GetSaveTask(itemCallback, userState));
 			}
 
-			owner.Owner.AddTaskDelayCommit(task);
+			this.smsManager.AddTaskDelayCommit(task);
 
 			return task;
 		}
