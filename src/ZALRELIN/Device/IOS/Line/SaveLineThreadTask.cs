@@ -9,7 +9,7 @@ namespace ZALRELIN.Device.IOS.Line {
         }
 
         public SaveLineThreadTask(LineThread owner, SyncItemCompletedHandler completed, object userstate)
-            : base(null, completed, userstate) {
+            : base(owner, completed, userstate) {
             this.owner = owner;
         }
 
