@@ -170,8 +170,13 @@ namespace ZALRELIN.Device.IOS
             bool bRetVal = true;
             using (SqliteHelper helper = new SqliteHelper(manifestdbpath))
             {
+                byte[] content = GetManifestFileContent(helper, key, destpath, srcHash);
+                if (content == null)
+                {
+                    return false;
+                }
                 bRetVal = helper.ExecuteNonQuery(UPDATE_SQL,
-                    new SQLiteParameter("@file", GetManifestFileContent(helper, key, destpath, srcHash)),
+                    new SQLiteParameter("@file", content),
                     new SQLiteParameter("@fileID", key)) > 0;
             }
             return bRetVal;
@@ -185,8 +190,7 @@ namespace ZALRELIN.Device.IOS
                 // literal. A null key becomes an empty string and matches no row.
                 string selectSql = string.Format("SELECT file FROM Files where fileID='{0}'", (key ?? string.Empty).Replace("'", "''"));
                 byte[] file = ExecuteQueryBlob(helper, selectSql);
-                // A missing row yields null, which is bound as the file parameter. The UPDATE then
-                // affects no row, and ModifyNode returns false.
+                // A missing row yields null. ModifyNode then skips the UPDATE and returns false.
                 if (file != null)
                 {
                     byte[] hash = IOSUtils.GetBytesHash(destpath);
