@@ -230,6 +230,20 @@ namespace ZALRELIN.Device.IOS.Tests
         }
 
         [Fact]
+        public void AnUnchangedMediaFlaggedLocalIsReloadedFromTheLibrary()
+        {
+            using (StandInDevice standIn = new StandInDevice())
+            {
+                MediaManager manager = Load(standIn);
+                manager.FindMedia(1001).Attributes |= PlayableMediaAttributes.Local;
+
+                Load(standIn);
+                Assert.Equal("Morning Light", manager.FindMedia(1001).Title);
+                Assert.False(manager.FindMedia(1001).HasChange);
+            }
+        }
+
+        [Fact]
         public void PlaylistsAreAddedAndChanged()
         {
             using (StandInDevice standIn = new StandInDevice())

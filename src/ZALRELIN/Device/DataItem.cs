@@ -242,7 +242,7 @@ namespace ZALRELIN.Device
         }
 
         /// <summary>
-        /// Leaves the list without a state change being recorded (ListClear).
+        /// Leaves the list as a Detached item, without a state change being recorded.
         /// </summary>
         internal void Detach()
         {

@@ -166,7 +166,7 @@ namespace ZALRELIN.Device
                 DataItem dataItem = item as DataItem;
                 if (dataItem != null && dataItem.list == this)
                 {
-                    dataItem.Detach();
+                    dataItem.list = null;
                 }
             }
         }

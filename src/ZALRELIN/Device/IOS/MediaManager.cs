@@ -114,7 +114,7 @@ namespace ZALRELIN.Device.IOS
             {
                 task.IncStep();
                 Loger.WriteLine(device.DeviceInfo.DisplayName+" MediaManage Begin Load");
-                // Media flagged Local or iTunesU are pulled aside by Id before the list is
+                // Changed media flagged Local or iTunesU are pulled aside by Id before the list is
                 // cleared. Records with the same Id are then skipped from the database, so an
                 // in-memory pending item wins over its device copy. Both dictionaries use Add, so
                 // two listed media with the same Id and flag would throw here.
@@ -125,11 +125,13 @@ namespace ZALRELIN.Device.IOS
                 for (int i = medias.Count-1; i >= 0; i--)
                 {
                     PlayableMedia media = (PlayableMedia)medias[i];
-                    if ((media.Attributes & PlayableMediaAttributes.Local) == PlayableMediaAttributes.Local)
+                    if ((media.Attributes & PlayableMediaAttributes.Local) == PlayableMediaAttributes.Local
+                        && media.ItemState != DataItemState.NotChanged)
                     {
                         iTunesItems.Add(media.Id, media);
                     }
-                    if ((media.Attributes & PlayableMediaAttributes.iTunesU) == PlayableMediaAttributes.iTunesU)
+                    if ((media.Attributes & PlayableMediaAttributes.iTunesU) == PlayableMediaAttributes.iTunesU
+                        && media.ItemState != DataItemState.NotChanged)
                     {
                         iTunesULibItems.Add(media.Id, media);
                     }
@@ -235,7 +237,7 @@ namespace ZALRELIN.Device.IOS
 
                                 foreach (KeyValuePair<Int64, PlayableMedia> pair in iTunesULibItems)
                                 {
-                                    if (pair.Value.ItemState != DataItemState.NotChanged)
+                                    if (pair.Value.ItemState != DataItemState.NotChanged && !iTunesItems.ContainsKey(pair.Key))
                                     {
                                         medias.ListAdd(pair.Value);
 
