@@ -367,9 +367,9 @@ namespace ZALRELIN.Device.IOS.Medias
                 sb.Append(selectMediasSql);
             }
 
-            // An exact VideoAudio request reads every row. Any other request is limited to the
-            // database media types mapped from the flags.
-            if (types == MediaCategoryType.VideoAudio)
+            // A request that covers all of VideoAudio reads every row. Any other request is limited
+            // to the database media types mapped from the flags.
+            if ((types & MediaCategoryType.VideoAudio) == MediaCategoryType.VideoAudio)
             {
                 if (ios8_4)
                 {
