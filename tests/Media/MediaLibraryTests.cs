@@ -207,6 +207,29 @@ namespace ZALRELIN.Device.IOS.Tests
         }
 
         [Fact]
+        public void ALogLeftBesideTheLocalCopyIsNotReplayedOverANewerLibrary()
+        {
+            using (StandInDevice standIn = new StandInDevice())
+            {
+                // The log of an earlier load that renamed 1001; the phone has none now.
+                string copy = Path.Combine(standIn.Folder, "earlier.sqlitedb");
+                File.Copy(Path.Combine(standIn.Root, Library), copy);
+                using (SQLiteConnection db = new SQLiteConnection("Data Source=" + copy))
+                {
+                    db.Open();
+                    new SQLiteCommand("pragma journal_mode = wal", db).ExecuteNonQuery();
+                    new SQLiteCommand("pragma wal_autocheckpoint = 0", db).ExecuteNonQuery();
+                    new SQLiteCommand("update item_extra set title = 'Old Title' where item_pid = 1001", db).ExecuteNonQuery();
+                    string local = Path.Combine(IOSConfig.LocalTempPath, ((IOSDevice)standIn.Device).BaseDevice.UDID, "Media");
+                    Directory.CreateDirectory(local);
+                    File.Copy(copy + "-wal", Path.Combine(local, "MediaLibrary.sqlitedb-wal"), true);
+                }
+
+                Assert.Equal("Morning Light", Load(standIn).FindMedia(1001).Title);
+            }
+        }
+
+        [Fact]
         public void EditedAndDeletedMediaAreSyncedAndUnusedCategoriesGo()
         {
             using (StandInDevice standIn = new StandInDevice())

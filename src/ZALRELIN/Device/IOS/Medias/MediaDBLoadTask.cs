@@ -59,6 +59,8 @@ namespace ZALRELIN.Device.IOS.Medias
                 if (!IsCancelled && ExecuteTask(asc.GetFileTask(dbPath, localDBPath, null, null)))
                 {
                     IncStep();
+                    if (File.Exists(localDBWalPath)) File.Delete(localDBWalPath);
+                    if (File.Exists(localDBShmPath)) File.Delete(localDBShmPath);
                     // The WAL and SHM files are optional; a missing one counts as success, but a
                     // failed copy of an existing one does not.
                     if (!IsCancelled && (!asc.FileExists(dbWalPath) || ExecuteTask(asc.GetFileTask(dbWalPath, localDBWalPath, null, null))))

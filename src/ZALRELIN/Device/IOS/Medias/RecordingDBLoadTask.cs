@@ -103,6 +103,8 @@ namespace ZALRELIN.Device.IOS.Medias
                     ExecuteTask(iface.GetFileTask(dbPath, this.localDBPath, null, null)))
                 {
                     IncStep();
+                    if (File.Exists(localWalPath)) File.Delete(localWalPath);
+                    if (File.Exists(localShmPath)) File.Delete(localShmPath);
                     // The -wal and -shm files are optional: if they are absent on the device the
                     // step passes, but if they exist their download must succeed. Without them,
                     // recent writes would be missing from the local copy.

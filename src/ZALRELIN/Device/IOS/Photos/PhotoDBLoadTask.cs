@@ -100,6 +100,8 @@ namespace ZALRELIN.Device.IOS.Photos
                         if (ExecuteTask(fs.GetFileTask(deviceDBPath, localDBPath, null, null)))
                         {
                             base.IncStep();
+                            if (File.Exists(walPath)) File.Delete(walPath);
+                            if (File.Exists(shmPath)) File.Delete(shmPath);
                             if (!IsCancelled)
                             {
                                 // The wal and shm files are optional; only a failed copy of a file
