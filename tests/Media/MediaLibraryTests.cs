@@ -377,5 +377,19 @@ namespace ZALRELIN.Device.IOS.Tests
                 Assert.Equal(new[] { "1003" }, Rows(standIn, "select item_pid from item where item_pid = 1003"));
             }
         }
+
+        [Fact]
+        public void AnEmptiedLibraryIsLeftAsItIsWithoutAnArchiveToRepairIt()
+        {
+            using (StandInDevice standIn = new StandInDevice())
+            {
+                MediaManager manager = Load(standIn);
+                File.WriteAllBytes(Path.Combine(standIn.Root, Library), new byte[0]);
+                manager.FindMedia(1003).Delete();
+
+                Assert.False(manager.Save(null, null).WaitDone());
+                Assert.True(File.Exists(Path.Combine(standIn.Root, "var/mobile/Media/iTunes_Control/iTunes/iTunesPrefs")));
+            }
+        }
     }
 }

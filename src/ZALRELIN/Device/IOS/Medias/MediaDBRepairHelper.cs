@@ -141,9 +141,13 @@ namespace ZALRELIN.Device.IOS.Medias
                 try
                 {
                     // Unzipping comes first, so a missing archive is known before anything on the
-                    // device is deleted. Note that an empty folder result does not stop the
+                    // device is deleted. An empty folder result stops the repair before the
                     // deletions that follow.
                     tempFolder = this.UnzipVirginFiles();
+                    if (string.IsNullOrEmpty(tempFolder))
+                    {
+                        return false;
+                    }
                     this.ClearDeviceFiles(MediaDBRepairHelper.iTunesControlPath);
                     this.DeleteDeviceFiles(iTunesCDBFiles);
                     this.DeleteDeviceFiles(MediaLibraryFiles);
