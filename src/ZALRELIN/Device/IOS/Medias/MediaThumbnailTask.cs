@@ -121,9 +121,18 @@ namespace ZALRELIN.Device.IOS.Medias
                 artStream.Seek(media.artwork_offset, SeekOrigin.Begin);
                 byte[] bytes = new byte[media.artwork_length];
                 ReportStepProgress(50);
-                // A single Read call may return fewer bytes than asked; the whole buffer is
-                // written regardless.
-                artStream.Read(bytes, 0, bytes.Length);
+                // A single Read call may return fewer bytes than asked, so reading repeats until
+                // the whole buffer is filled.
+                int total = 0;
+                while (total < bytes.Length)
+                {
+                    int read = artStream.Read(bytes, total, bytes.Length - total);
+                    if (read <= 0)
+                    {
+                        return false;
+                    }
+                    total += read;
+                }
                 destStream.Write(bytes, 0, bytes.Length);
                 ReportStepProgress(100);
                 return true;
