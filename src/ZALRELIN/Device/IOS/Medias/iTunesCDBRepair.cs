@@ -79,8 +79,9 @@ namespace ZALRELIN.Device.IOS.Medias
             {
                 this.hasRepairCDB = true;
                 // The read copy is released before the rebuild because the rebuilt index replaces
-                // it; itunesCDBRead is still the released reference when repair returns.
+                // it; itunesCDBRead is cleared once it has been released.
                 Interop.iTunesCDBHelper.DestroyiTunesCDB(this.itunesCDBRead);
+                this.itunesCDBRead = null;
 
                 itunescdb = Interop.iTunesCDBHelper.RepairCDB(this.mediaDB, this.device, ITUNESCDB_PATH);
                 // A null result from the helper keeps the index marked damaged, so the return
@@ -130,7 +131,13 @@ namespace ZALRELIN.Device.IOS.Medias
                                 // GetBuffer may return a larger array than the data, so the
                                 // explicit length limits parsing to the bytes actually read; only
                                 // a zero result counts as a valid parse.
-                                return itunesCDB.Parse(bytes, (int)inStream.Length, Interop.iTunesCDBVersion.iOS, 1) == 0;
+                                if (itunesCDB.Parse(bytes, (int)inStream.Length, Interop.iTunesCDBVersion.iOS, 1) == 0)
+                                {
+                                    return true;
+                                }
+
+                                Interop.iTunesCDBHelper.DestroyiTunesCDB(itunesCDB);
+                                itunesCDB = null;
                             }
                         }
                     }
@@ -263,6 +270,10 @@ namespace ZALRELIN.Device.IOS.Medias
                     // once, and the changes are applied again to the rebuilt copy.
                     if (!Interop.iTunesCDBHelper.ModifyCDByDB(this.itunesCDBWrite, this.mediaDB))
                     {
+                        if (this.itunesCDBRead == this.itunesCDBWrite)
+                        {
+                            this.itunesCDBRead = null;
+                        }
                         Interop.iTunesCDBHelper.DestroyiTunesCDB(this.itunesCDBWrite);
                         this.itunesCDBWrite = null;
                         this.cdbDamaged = true;
@@ -273,8 +284,12 @@ namespace ZALRELIN.Device.IOS.Medias
                         }
                     }
 
-                    // The device file is overwritten even when the retry repair fails; in that
-                    // case itunesCDBWrite is null when it is passed to the helper.
+                    // The device file is left untouched when the retry repair fails.
+                    if (this.itunesCDBWrite == null)
+                    {
+                        return;
+                    }
+
                     using (Stream outStream = this.fileservice.Create(ITUNESCDB_PATH))
                     {
                         // The serialized index is tied to the device model and the lower-case
@@ -282,7 +297,10 @@ namespace ZALRELIN.Device.IOS.Medias
                         Interop.iTunesCDBHelper.ReadCDBContent(this.itunesCDBWrite, this.device.Info.ProductType, this.device.UDID.ToLower(), outStream);
                     }
 
-                    Interop.iTunesCDBHelper.DestroyiTunesCDB(this.itunesCDBRead);
+                    if (this.itunesCDBRead != this.itunesCDBWrite)
+                    {
+                        Interop.iTunesCDBHelper.DestroyiTunesCDB(this.itunesCDBRead);
+                    }
                     // After a successful write the read and write references point to the same
                     // object.
                     this.itunesCDBRead = this.itunesCDBWrite;
