@@ -450,11 +450,13 @@ namespace ZALRELIN.Device.IOS
 
 			OnProgressChanged((( this.m_SendList.Count - this.m_Source.Count) *100) / m_SendList.Count);
 
-			m_ErrorText = task.ErrorText;
+			// The group result keeps an earlier failure; a later successful task does not replace it.
+			if( task.SyncResult != SyncResult.Successed || this.m_SyncResult == SyncResult.Successed || ( this.m_SendList.Count - this.m_Source.Count) <= 1)
+			{
+				m_ErrorText = task.ErrorText;
 
-			// The group result takes the last finished task's result, so a failed task followed by
-			// a successful one ends as success.
-			this.m_SyncResult = task.SyncResult;
+				this.m_SyncResult = task.SyncResult;
+			}
 
 			if( task.SyncResult == SyncResult.Cancel)
 			{
