@@ -64,15 +64,15 @@ namespace ZALRELIN.Device.IOS
         {
             base.OnAfterBackupFile(e);
 
-            // Before the iOS 9 database loads, needAttachmentFiles is never null, so the else
-            // branch never runs; ids seen before LoadNotesAttachments are counted there against
-            // the fresh list.
+            // Every id is also recorded, so ids seen before LoadNotesAttachments are counted there
+            // against the fresh list.
             if (needAttachmentFiles != null)
             {
                 if (needAttachmentFiles.ContainsKey(e.FileID))
                 {
                     backupedAttachmentCount++;
                 }
+                attachmentFileIds.Add(e.FileID);
             }
             else
             {
@@ -100,7 +100,8 @@ namespace ZALRELIN.Device.IOS
                 // "<root><uuid>/...".
                 Notes9AppSandboxName = e.FileName.Substring(Notes9AppSandboxRoot.Length, 36);
             }
-            else if (e.FileName.StartsWith(Notes9AppSandboxRoot))
+            else if (e.FileName.StartsWith(Notes9AppSandboxRoot)
+                && e.FileName.Length >= Notes9AppSandboxRoot.Length + 37)
             {
                 IPathService pathUtils = storage.PathUtils;
                 // Skips the root, the 36-character UUID and its slash to get the path relative to
