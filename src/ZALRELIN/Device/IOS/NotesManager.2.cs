@@ -311,7 +311,7 @@ namespace ZALRELIN.Device.IOS
                                 {
                                     attacherPath = string.Concat("Accounts/LocalAccount/", attacherPath);
                                     fileId = BackupService.GetBackupFileId("AppDomainGroup-group.com.apple.notes", attacherPath);
-                                    fileId = PathUtils.CombineExtension(fileId, Extension);
+                                    fileId = PathUtils.CombineExtension(fileId, ext);
                                 }
                             }
                              string test = PathUtils.Combine(new string[] { IOSConfig.LocalTempPath, this.owner.Owner.Owner.Device.BaseDevice.UDID, "UserDatabases", "Notes", "Previews", fileId });
