@@ -54,9 +54,14 @@ namespace ZALRELIN.Device.IOS.Protocols
 
         protected override bool OnCheckIncBackupFile(string domain, string fileName, string hashFileName)
         {
+            ZALRELIN.Device.IOS.MBFileRecord record = new ZALRELIN.Device.IOS.MBFileRecord();
+            record.key = hashFileName;
+            record.Domain = domain;
+            record.Path = fileName;
+            record.Fileytype = MbdbFileType.File;
             foreach (BackupHandler handler in handlers)
             {
-                if (handler.OnCheckIncBackupFile(domain, fileName, hashFileName, FileSystemType.File))
+                if (handler.OnCheckIncBackupFile(record))
                 {
                     return true;
                 }
