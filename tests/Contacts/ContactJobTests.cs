@@ -236,6 +236,22 @@ namespace ZALRELIN.Device.IOS.Tests
         }
 
         [Fact]
+        public void AnIPhoneLabelReachesTheDeviceAsItsText()
+        {
+            ContactManager manager = Manager;
+            Assert.True(manager.Load(MobileResLoadWay.Load, null, null).WaitDone());
+            manager.BeginTransaction();
+            Contact ada = manager.Contacts.Find(1);
+            // 12: the label id of iPhone.
+            ada.PhoneNumbers.Add(12, "+15550177");
+            ada.Save(null, null);
+            Commit(manager);
+
+            NSDictionary iphone = (NSDictionary)DeviceRecords()["3/1/3"];
+            Assert.Equal(new object[] { "other", "iPhone" }, new[] { iphone["type"], iphone["label"] });
+        }
+
+        [Fact]
         public void ClearAllEmptiesTheDeviceAndTheLists()
         {
             ContactManager manager = Manager;

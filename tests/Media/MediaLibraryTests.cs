@@ -230,6 +230,22 @@ namespace ZALRELIN.Device.IOS.Tests
         }
 
         [Fact]
+        public void AnEditOfAMediaFlaggedLocalIsKeptThroughAReload()
+        {
+            using (StandInDevice standIn = new StandInDevice())
+            {
+                MediaManager manager = Load(standIn);
+                manager.FindMedia(1001).Title = "Dawn";
+                manager.FindMedia(1001).Attributes |= PlayableMediaAttributes.Local;
+
+                Load(standIn);
+                IAsyncTask save = manager.Save(null, null);
+                Assert.True(save.WaitDone(), ((AsyncTask)save).ErrorText);
+                Assert.Equal(new[] { "Dawn" }, Rows(standIn, "select title from item_extra where item_pid = 1001"));
+            }
+        }
+
+        [Fact]
         public void EditedAndDeletedMediaAreSyncedAndUnusedCategoriesGo()
         {
             using (StandInDevice standIn = new StandInDevice())
@@ -263,6 +279,20 @@ namespace ZALRELIN.Device.IOS.Tests
                 Load(standIn);
                 Assert.Equal("Morning Light", manager.FindMedia(1001).Title);
                 Assert.False(manager.FindMedia(1001).HasChange);
+            }
+        }
+
+        [Fact]
+        public void AChangedMediaFlaggedLocalAndITunesUIsListedOnce()
+        {
+            using (StandInDevice standIn = new StandInDevice())
+            {
+                MediaManager manager = Load(standIn);
+                manager.FindMedia(1001).Title = "Dawn";
+                manager.FindMedia(1001).Attributes |= PlayableMediaAttributes.Local | PlayableMediaAttributes.iTunesU;
+
+                Load(standIn);
+                Assert.Single(Medias(manager), m => m.Id == 1001);
             }
         }
 

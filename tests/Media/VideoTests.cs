@@ -60,6 +60,20 @@ namespace ZALRELIN.Device.IOS.Tests
         }
 
         [Fact]
+        public void AVideoMarkedNewAddedAndUpdatedIsListedOnceAfterAReload()
+        {
+            using (StandInDevice standIn = new StandInDevice())
+            {
+                VideoManager manager = Load(standIn);
+                Video movie = (Video)((VideoFolderList)manager.Folders).Find("Movies").Items.Find(1005);
+                movie.Attributes |= MediaAttributes.IsNewAdded | MediaAttributes.IsUpdated;
+
+                Load(standIn);
+                Assert.Equal("Movies:Sample Movie", Folders(manager)[0]);
+            }
+        }
+
+        [Fact]
         public void ClearAllDeletesEveryVideoAndKeepsTheFolders()
         {
             using (StandInDevice standIn = new StandInDevice())
