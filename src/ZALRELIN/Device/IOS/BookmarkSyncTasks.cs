@@ -68,18 +68,17 @@ namespace ZALRELIN.Device.IOS
 			base.OnCompleted(e);
 		}
 		/// <summary>
-		/// If the sync service does not start, nothing is sent and the result depends only on the
-		/// base work.
+		/// If the sync service does not start, nothing is sent and false is returned.
 		/// </summary>
 		protected override bool OnWork(object workUserState)
 		{
-			bool isSuccess = true;
+			bool isSuccess = false;
 			MobileSyncService syncService = base.SyncService;
 			if (syncService.Start())
 			{
 				using (MobileSyncSession session = syncService.NewBookmarksSession)
 				{
-					isSuccess &= SyncSaveBookmarks(base.SyncService, session);
+					isSuccess = SyncSaveBookmarks(base.SyncService, session);
 				}
 			}
 			return isSuccess && base.OnWork(workUserState);

@@ -5,6 +5,7 @@ using ZALRELIN.Device.IOS.Protocols;
 using ZALRELIN.Common;
 using System.Collections;
 using System.IO;
+using System.Linq;
 
 namespace ZALRELIN.Device.IOS
 {
@@ -295,14 +296,14 @@ namespace ZALRELIN.Device.IOS
 
         private bool SaveBySync()
         {
-            bool r = true;
+            bool r = false;
             MobileSyncService syncService = base.SyncService;
             if (syncService.Start())
             {
                 using (MobileSyncSession session = syncService.NewNotesSession)
                 {
-                    // If the service cannot start, nothing is saved and true is still returned.
-                    r &= SyncSaveNote(base.SyncService, session);
+                    // If the service cannot start, nothing is saved and false is returned.
+                    r = SyncSaveNote(base.SyncService, session);
                 }
             }
             return r;
@@ -349,13 +350,14 @@ namespace ZALRELIN.Device.IOS
                                                     int id = 0;
                                                     try
                                                     {
-                                                        id = Int32.Parse(newSyncID.Split('/')[1]);
+                                                        string tail = newSyncID.Substring(newSyncID.LastIndexOf('/') + 1).Trim();
+                                                        id = Int32.Parse(new string(tail.TakeWhile(Char.IsDigit).ToArray()));
                                                     }
                                                     catch
                                                     {
-                                                        // If parsing fails a random id is used so the item
-                                                        // still gets an id.
-                                                        id = new Random().Next();
+                                                        // If parsing fails the error is passed on and logged
+                                                        // below, and the item keeps its id.
+                                                        throw;
                                                     }
                                                     item.Record.id = id;
                                                     item.AcceptChanges();

@@ -92,19 +92,18 @@ namespace ZALRELIN.Device.IOS.Calendars
 
         #region WorkTask Sync Entry Point
         /// <summary>
-        /// If the sync service does not start, nothing is sent and the result stays true, so
-        /// success then depends only on the base work.
+        /// If the sync service does not start, nothing is sent and false is returned.
         /// </summary>
         protected override bool OnWork(object workUserState)
         {
-            bool result = true;
+            bool result = false;
             using (MobileSyncService syncService = SyncService)
             {
                 if (syncService.Start())
                 {
                     using (MobileSyncSession session = syncService.NewCalendarSession)
                     {
-                        result &= this.SyncSaveCalendar(SyncService, session);
+                        result = this.SyncSaveCalendar(SyncService, session);
                     }
                 }
             }
