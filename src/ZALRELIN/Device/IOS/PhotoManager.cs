@@ -270,7 +270,7 @@ namespace ZALRELIN.Device.IOS
                 {
                     double photoWeight = (double)nopuTasks.Count / (double)taskCount;
                     PhotoSyncTask psTask = new PhotoSyncTask(device.BaseDevice, nopuTasks, this, null, null);
-                    isSuc = task.WaitTaskDone(psTask, photoWeight);
+                    isSuc &= task.WaitTaskDone(psTask, photoWeight);
                 }
             }
             else if (delCameraTask != null)
