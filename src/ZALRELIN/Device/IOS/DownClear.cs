@@ -130,9 +130,8 @@ namespace ZALRELIN.Device.IOS
                     if (b)
                         ret = true;
 
-                    // Once one delete has succeeded, ret stays true, so later files are reported
-                    // even if their own delete fails.
-                    if (ret && contentChanged != null)
+                    // A file is reported only when its own delete succeeded.
+                    if (b && contentChanged != null)
                         contentChanged(this, file);
 
                     if (j + percent < 100)

@@ -127,7 +127,7 @@ namespace ZALRELIN.Device.IOS
                             if (b)
                                 ret = true;
 
-                            if (ret && contentChanged != null)
+                            if (b && contentChanged != null)
                                 contentChanged(this, file);
 
                             // Starting from 30, progress rises by 70/n per file but stays below

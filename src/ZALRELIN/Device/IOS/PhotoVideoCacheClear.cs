@@ -67,8 +67,8 @@ namespace ZALRELIN.Device.IOS
 
         public bool DelPhotoVideoCache(RubbishFileList dellist, IProgress progress, CleanContentChangedHandler contentChanged, CleaningItemChangedHandler showChange)
         {
-            // ret starts as true, so Success is reported even when every delete fails, and an
-            // empty list also returns true.
+            // ret starts as true, so an empty list returns true; otherwise it is true only when
+            // at least one delete succeeds, as in the other cleaners.
             bool ret = true;
             if (m_fileSystem == null)
             {
@@ -87,6 +87,7 @@ namespace ZALRELIN.Device.IOS
                 // The bar stops at 98 until the final 100.
                 int percent = dellist.Count / 100;
                 int j = 0;
+                ret = false;
                 foreach (RubbishFileInfo file in dellist)
                 {
                     if (showChange != null)
@@ -100,7 +101,7 @@ namespace ZALRELIN.Device.IOS
                     if (b)
                         ret = true;
 
-                    if (ret && contentChanged != null)
+                    if (b && contentChanged != null)
                         contentChanged(this, file);
                     if (j >= percent)
                     {
