@@ -46,6 +46,14 @@ namespace ZALRELIN.Device.IOS.Photos
                         result = DeleteByWia();
                     }
                 }
+                foreach (var item in tasks)
+                {
+                    if (!item.IsCompleted)
+                    {
+                        SyncResult str = result ? SyncResult.Success : SyncResult.Error;
+                        item.FireCompleted(new SyncCompletedEventArgs(item.UserState, IsCancelled ? SyncResult.Cancel : str));
+                    }
+                }
             }
             else
             {
@@ -139,8 +147,8 @@ namespace ZALRELIN.Device.IOS.Photos
                                         DeleteCameraPhotoTask deleteTask = (DeleteCameraPhotoTask)taskObject;
                                         deleteTask.ErrorCode = errors[deleteIndex];
                                         // A task completes here only when the file is also gone
-                                        // from the device file service; others stay open for the
-                                        // app path to finish.
+                                        // from the device file service; others stay open to be
+                                        // completed after this step.
                                         if (deleteTask.ErrorCode == 0
                                             && !device.BaseDevice.FileService.FileExists(deleteTask.Photo.Path))
                                         {
