@@ -740,7 +740,7 @@ namespace ZALRELIN.Device.IOS.Photos
                 " where ZTRASHEDSTATE = 0 and ZAVALANCHEUUID = @burstsuuid group by ZAVALANCHEUUID order by asset.ZSORTTOKEN ASC";
 
             selectCameraAllImport = selectPhotosSql +
-                " where ZTRASHEDSTATE = 0 and addasset.ZIMPORTSESSIONID is not null";
+                (version.Major >= 8 ? " where ZTRASHEDSTATE = 0 and addasset.ZIMPORTSESSIONID is not null" : " where addasset.ZIMPORTSESSIONID is not null");
                 
             // The subquery yields the first ZIMPORTSESSIONID when rows are ordered by Z_PK
             // descending, i.e. the session of the newest attribute row that has one.
