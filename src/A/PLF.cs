@@ -127,8 +127,13 @@ namespace A
 				        this.DeleteLocalDirectory(this.backupPath);
 				        bool photoDataCopied = this.BackupDirectory("/PhotoData", this.backupPath);
 				        bool photosCopied = this.BackupDirectory("/Photos", this.backupPath);
-				        // Set after both copies return, whatever their per-file results were.
+				        // Set after both copies return, so that a failed or discarded copy is deleted.
 				        this.hasBackup = true;
+				        if (!photoDataCopied || !photosCopied || this.discardRequested)
+				        {
+				            this.I();
+				            return false;
+				        }
 				        Trace.WriteLine("Photo Library Backup Done");
 				        return true;
 				    }
@@ -140,8 +145,7 @@ namespace A
 				}
 				finally
 				{
-					// A discard requested during the copy is applied here, after the copy or an
-					// exception, and never in the middle of it.
+					// A discard requested during the copy stops it, and is applied here.
 					if (this.discardRequested)
 					{
 						this.discardRequested = false;
@@ -283,6 +287,10 @@ namespace A
 
 				while (i < files.Length)
 				{
+					if (this.discardRequested)
+					{
+						return false;
+					}
 					string file = files[i];
 					string localFile = Path.Combine(localPath, Path.GetFileName(file));
 					try
@@ -308,6 +316,10 @@ namespace A
 
 				for (int j = 0; j < directories.Length; j++)
 				{
+					if (this.discardRequested)
+					{
+						return false;
+					}
 					string directory = directories[j];
 					bool excluded = this.IsExcluded(directory);
 					if (!excluded)
@@ -320,6 +332,7 @@ namespace A
 						catch (Exception ex2)
 						{
 							Trace.WriteLine(string.Format("PhotoLibrary_BackupDirsFailed", directory, targetPath) + ex2.Message);
+							result = false;
 						}
 					}
 				}

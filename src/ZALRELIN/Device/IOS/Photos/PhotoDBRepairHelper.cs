@@ -103,10 +103,14 @@ namespace ZALRELIN.Device.IOS.Photos
                         // Any old backup is removed first so files from two runs never mix.
                         ClearFolder(backupPath);
 
-                        CopyFilesFromDevice(iOSPhotosPath, backupPath);
-                        CopyFilesFromDevice(iOSPhotoDataPath, backupPath);
+                        bool copied = CopyFilesFromDevice(iOSPhotosPath, backupPath);
+                        copied &= CopyFilesFromDevice(iOSPhotoDataPath, backupPath);
 
                         hasBackup = true;
+                        if (!copied || isCancelled) {
+                            DeleteBackup();
+                            return false;
+                        }
                         Trace.WriteLine("Backup Photo Library Completed: " );
                         return true;
                     }
@@ -214,6 +218,8 @@ namespace ZALRELIN.Device.IOS.Photos
 
                 // 拷贝子文件
                 foreach (string sfile in fileSystem.GetFiles(sourceFolder)) {
+                    if (isCancelled)
+                        return false;
                     string dfile = Path.Combine(destFolder, Path.GetFileName(sfile));
                     try {
                         using (Stream sourceStream = fileSystem.OpenRead(sfile)){
@@ -232,6 +238,8 @@ namespace ZALRELIN.Device.IOS.Photos
 
                 // 拷贝子文件夹
                 foreach (string sfolder in fileSystem.GetDirectories(sourceFolder)) {
+                    if (isCancelled)
+                        return false;
                     if (IsSkipFolder(sfolder))
                         continue;
 
@@ -243,6 +251,7 @@ namespace ZALRELIN.Device.IOS.Photos
                     }
                     catch(Exception ex){
                         Trace.WriteLine(string.Format("Copy folder from device {0} to pc {1} error: ", sfolder, dfolder) + ex.Message);
+                        r = false;
                     }
                 }
             }
