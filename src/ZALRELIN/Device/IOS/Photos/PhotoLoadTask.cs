@@ -104,11 +104,11 @@ namespace ZALRELIN.Device.IOS.Photos {
                         // newItems stays null when this folder had no pending photos.
                         folderNewItems.TryGetValue(fRecord.uid, out newItems);
 
-                        // Folders are indexed by Id here, yet the pending set was keyed by folder
-                        // UID, so re-adding only matches when the two values agree.
+                        // Folders are indexed by UID here, matching the key of the pending set, so
+                        // pending photos can be re-added to their folder.
                         PhotoFolder folder = new PhotoFolder(owner, fRecord);
                         folderList.ListAdd(folder);
-                        photoFolders.Add(folder.Id, folder);
+                        photoFolders.Add(folder.UID, folder);
 
                         // 遍历数据库来获取文件夹下照片文件列表
                         // 添加照片子项
