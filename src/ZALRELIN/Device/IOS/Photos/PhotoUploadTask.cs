@@ -129,11 +129,13 @@ namespace ZALRELIN.Device.IOS.Photos {
                             || !OSUtils.IsWindows
                             || IsAnimationImage(uploadImage)
                         ) {
+                        // Rewound so that a second copied format gets the whole source too.
+                        sourceStream.Position = 0;
                         CopyStream(sourceStream, destStream);
                         thumbNode.id = thumbFormat.id;
-                        // A copied original is always recorded at offset 0 with the full source
-                        // length, whatever has already been written before it.
-                        thumbNode.offset = 0;
+                        // A copied original is recorded at the current offset with the full source
+                        // length.
+                        thumbNode.offset = (uint)offset;
                         thumbNode.size = (uint)sourceStream.Length;
                         offset += thumbNode.size;
                     } else {
