@@ -356,7 +356,10 @@ namespace ZALRELIN.Device.IOS.Photos
                     break;
                 }
             }
-            camerclient.Close();
+            if (camerclient != null)
+            {
+                camerclient.Close();
+            }
 
             ZALRELIN.Common.Loger.WriteLine("End upload camera photos", ZALRELIN.Common.LogLevel.Debug);
 

@@ -249,7 +249,10 @@ namespace ZALRELIN.Device.IOS.Photos
                     }
                 }
             }
-            camerclient.Close();
+            if (camerclient != null)
+            {
+                camerclient.Close();
+            }
 
             ZALRELIN.Common.Loger.WriteLine("End delete camera photos", ZALRELIN.Common.LogLevel.Debug);
             return result;

@@ -23,6 +23,7 @@ namespace ZALRELIN.Device.IOS.Photos
 
         private AppGuardService camerclient;
         private AFCFileService fileSystem;
+        private NSDictionary searchResultPacket;
 
         public SimilarPhotoProtocols(AMDevice device, PhotoParam param, SyncCompletedHandler completed, object userState)
             : base(completed, userState)
@@ -239,6 +240,7 @@ namespace ZALRELIN.Device.IOS.Photos
                     Loger.WriteLine("Search similar photo denied", LogLevel.Debug);
                     OnStepChanged("SearchSimilarPhotoDenied", TaskStep.Unknow, 0.1, 0, errCode == AppGuardErrorCode.Success ? TaskCompletedStatus.Completed : TaskCompletedStatus.Error);
                     errCode = GetSearchResult();
+                    resultPacket = searchResultPacket;
                     if (errCode== AppGuardErrorCode.Success)
                     {
                         OnStepChanged("SearchSimilarPhotoDeniedSuccess", TaskStep.Unknow, 0, 0, TaskCompletedStatus.Completed);
@@ -252,7 +254,7 @@ namespace ZALRELIN.Device.IOS.Photos
                 // the result, with every entry stored as its string form.
                 if (resultPacket != null)
                 {
-                    NSArray archieveArray = new NSArray();
+                    NSArray archieveArray = null;
                     try
                     {
                         archieveArray = resultPacket.TryGetArray("data", archieveArray);
@@ -288,8 +290,11 @@ namespace ZALRELIN.Device.IOS.Photos
                     }
                 }
             }
-            // Closed on every path; this throws if no client was ever created.
-            camerclient.Close();
+            // Closed on every path when a client exists.
+            if (camerclient != null)
+            {
+                camerclient.Close();
+            }
             Loger.WriteLine("End search similar photos", LogLevel.Debug);
             return errCode;
         }
@@ -307,6 +312,7 @@ namespace ZALRELIN.Device.IOS.Photos
                 {
                     NSDictionary resultPacket;
                     errCode = camerclient.Request(SearchCompleteState(), "SimilarPhoto", out resultPacket, 2000);
+                    searchResultPacket = resultPacket;
                     if (errCode != AppGuardErrorCode.Error_SimilarSearching)
                     {
                         break;
