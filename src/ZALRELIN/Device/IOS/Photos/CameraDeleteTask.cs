@@ -28,7 +28,7 @@ namespace ZALRELIN.Device.IOS.Photos
             OnStepChanged("GuardReadyComplete", TaskStep.Unknow, reasult == AppGuardErrorCode.Success ? TaskCompletedStatus.Completed : TaskCompletedStatus.Error);
             do
             {
-                if (reasult != AppGuardErrorCode.Success)
+                if (reasult != AppGuardErrorCode.Success && reasult != AppGuardErrorCode.Error_IniyialPhotoDenined)
                 {
                     break;
                 }

@@ -26,7 +26,7 @@ namespace ZALRELIN.Device.IOS.Photos
             // otherwise or the task is cancelled.
             do
             {
-                if (errCode != AppGuardErrorCode.Success)
+                if (errCode != AppGuardErrorCode.Success && errCode != AppGuardErrorCode.PhotoAccessDenied)
                 {
                     break;
                 }
