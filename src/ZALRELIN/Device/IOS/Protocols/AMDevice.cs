@@ -207,22 +207,24 @@ namespace ZALRELIN.Device.IOS.Protocols
             // always return false. This is the same boundary HasAtcBackDoor uses.
             if (this.OSVersion >= new Version(8, 4, 1))
             {
-                Service afc = new AFCFileService(this);
+                AFCFileService afc = new AFCFileService(this);
+                bool started = false;
                 try
                 {
                     // A throwing Start is only logged, so the error code it left is still checked
                     // below.
-                    afc.Start();
+                    started = afc.Start();
                 }
                 catch (Exception e)
                 {
                     Loger.WriteLine("IOS Device IsAuth Error:" + e, LogLevel.Error);
                 }
                 bool isauth = false;
-                if (afc.ErrorCode == unchecked((int)0xE800001A))
+                if (started || afc.ErrorCode == unchecked((int)0xE800001A))
                 {
                     isauth = true;
                 }
+                afc.Dispose();
                 return isauth;
             }
             return false;
@@ -828,7 +830,7 @@ namespace ZALRELIN.Device.IOS.Protocols
                 }
                 object lockObject;
                 // Each key gets one lock object that lives as long as this device instance. Calls
-                // from BeginLockRes re-enter syncObject, which Monitor allows.
+                // from BeginLockRes take syncObject only while looking up the lock object.
                 if (!resLocks.TryGetValue(key, out lockObject))
                 {
                     lockObject = new object();
@@ -848,7 +850,6 @@ namespace ZALRELIN.Device.IOS.Protocols
             // value, so callers locking overlapping sets always take the shared locks in the same
             // order. A combined flag member also matches and enters the same locks again, which
             // Monitor allows because it is reentrant.
-            lock (syncObject)
             {
                 foreach (AMDeviceResKey key in Enum.GetValues(typeof(AMDeviceResKey)))
                 {
