@@ -69,15 +69,18 @@ namespace ZALRELIN.Device.IOS.Protocols
 				bool temp2 = device.FileService.DeleteDirectory(photoDataThumbnailsDir);
 				bool temp3 = device.FileService.Rename(backupPhotoDataThumbailsDir, photoDataThumbnailsDir);
 				// The result reflects the Sync rename and the database copies only. The Thumbnails
-				// rename and the plist copies are ignored.
+				// rename and the plist copies are ignored, and so is a -shm or -wal file the backup
+				// does not hold.
 				result = device.FileService.Rename(backupPhotoDataSyncDir, photoDataSyncDir);
 				result &= CopyHandleException(parentTask, device, "PhotoLibrary_MGBAK/Photos.sqlite", "PhotoData/Photos.sqlite");
-				result &= CopyHandleException(parentTask, device, "PhotoLibrary_MGBAK/Photos.sqlite-shm", "PhotoData/Photos.sqlite-shm");
-				result &= CopyHandleException(parentTask, device, "PhotoLibrary_MGBAK/Photos.sqlite-wal", "PhotoData/Photos.sqlite-wal");
+				result &= CopyHandleException(parentTask, device, "PhotoLibrary_MGBAK/Photos.sqlite-shm", "PhotoData/Photos.sqlite-shm")
+					|| !device.FileService.FileExists("PhotoLibrary_MGBAK/Photos.sqlite-shm");
+				result &= CopyHandleException(parentTask, device, "PhotoLibrary_MGBAK/Photos.sqlite-wal", "PhotoData/Photos.sqlite-wal")
+					|| !device.FileService.FileExists("PhotoLibrary_MGBAK/Photos.sqlite-wal");
 
 				CopyHandleException(parentTask, device, "PhotoLibrary_MGBAK/CurrentLibraryUUID.plist", "Photos/Sync/CurrentLibraryUUID.plist");
 				CopyHandleException(parentTask, device, "PhotoLibrary_MGBAK/PhotoLibrary.plist.lastsynced", "Photos/Sync/PhotoLibrary.plist.lastsynced");
-				bool temp4 = Delete(parentTask, device);
+				bool temp4 = result && Delete(parentTask, device);
 			}
 			return result;
 		}
