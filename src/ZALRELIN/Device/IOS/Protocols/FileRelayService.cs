@@ -179,7 +179,7 @@ namespace ZALRELIN.Device.IOS.Protocols
                 int read;
                 int hasReadCount = 0;
                 // Each odc header is 76 ASCII bytes. A short read ends the archive.
-                while (!IsCancelled && (read = stream.Read(buffer, 0, 76)) >= 76)
+                while (!IsCancelled && (read = ReadFully(stream, buffer, 76)) >= 76)
                 {
 
                     this.allreaded += read;
@@ -197,7 +197,7 @@ namespace ZALRELIN.Device.IOS.Protocols
                     if (count > 0)
                     {
                         payload = Convert.ToInt64(headerBuffer.Substring(65, 11), 8);
-                        if (stream.Read(buffer, 0, count) != count)
+                        if (ReadFully(stream, buffer, count) != count)
                             break;
                         this.allreaded += count;
                         // Skips the first byte and the trailing NUL of the name, so "./var/x\0"
@@ -367,6 +367,17 @@ namespace ZALRELIN.Device.IOS.Protocols
 
                 }
                 return result;
+            }
+
+            private static int ReadFully(Stream stream, byte[] buffer, int count)
+            {
+                int total = 0;
+                int read;
+                while (total < count && (read = stream.Read(buffer, total, count - total)) > 0)
+                {
+                    total += read;
+                }
+                return total;
             }
 
             private bool IsUnderDestPath(string fullName)
