@@ -97,9 +97,8 @@ namespace ZALRELIN.Device.IOS.Protocols
             {
                 while (reader.Read())
                 {
-                    // GetString throws on a NULL column, and this query does not filter out a NULL
-                    // ZIDENTIFIER.
-                    var namedir = reader.GetString(0);
+                    // A NULL ZIDENTIFIER is read as null and the row skipped.
+                    var namedir = reader.IsDBNull(0) ? null : reader.GetString(0);
                     var filename = reader.GetString(1);
                     if (!string.IsNullOrEmpty(namedir) && !string.IsNullOrEmpty(filename))
                     {
@@ -125,7 +124,7 @@ namespace ZALRELIN.Device.IOS.Protocols
             {
                 while (reader.Read())
                 {
-                    var filename = reader.GetString(0);
+                    var filename = reader.IsDBNull(0) ? null : reader.GetString(0);
                     if (!string.IsNullOrEmpty(filename))
                     {
                         var fullname = System.IO.UnixPath.Combine("Previews", filename + ".png");
