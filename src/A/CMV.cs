@@ -456,10 +456,10 @@ namespace A
                         region = string.Empty;
                         try
                         {
-                            // Splits the locale at the first '-' or '_'. For example, "en_GB"
+                            // Splits the locale at the last '-' or '_'. For example, "en_GB"
                             // gives the language part "en" and the region "GB". A separator at
                             // index 0 means no split, so the region stays empty.
-                            separator = locale.IndexOfAny(new char[] { '-', '_' });
+                            separator = locale.LastIndexOfAny(new char[] { '-', '_' });
                             if (separator > 0)
                             {
                                 region = locale.Substring(separator + 1, locale.Length - separator - 1);

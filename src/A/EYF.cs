@@ -481,10 +481,10 @@ namespace A
 	                        
 	                        try
 	                        {
-	                            // Splits a locale such as "en_US" or "en-US" into language "en"
-	                            // and region "US". A separator at index 0 is ignored, so nothing
-	                            // is split off.
-	                            int seperator = country_code.IndexOfAny(new char[] { '-', '_' });
+	                            // Splits a locale such as "en_US" or "en-US" at the last '-' or
+	                            // '_' into language "en" and region "US". A separator at index 0
+	                            // is ignored, so nothing is split off.
+	                            int seperator = country_code.LastIndexOfAny(new char[] { '-', '_' });
 	                            if (seperator > 0)
 	                            {
 	                                region = country_code.Substring(seperator + 1, country_code.Length - seperator - 1);

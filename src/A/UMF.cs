@@ -448,13 +448,12 @@ namespace A
 								try
 								{
 									// "en-GB" gives culture "en" and region GB. For a three-part
-									// name such as "zh-Hans-CN", "Hans" is not a region, so
-									// RegionInfo throws and the catch resets the culture.
+									// name such as "zh-Hans-CN", the region is the last part, CN.
 									string[] array = locale.Split(new char[] { '-' });
 									if (array.Length >= 2)
 									{
 										currentCulture = CultureInfo.GetCultureInfo(array[0]);
-										RegionInfo region = new RegionInfo(array[1]);
+										RegionInfo region = new RegionInfo(array[array.Length - 1]);
 										if (region != null)
 										{
 											base.Country = region.NativeName;

@@ -454,11 +454,11 @@ namespace ZALRELIN.Device.IOS
 
                         try
                         {
-                            // A locale such as "zh_CN" or "en-US" is split at the first '-' or
-                            // '_'. The part after it is the region, and it is passed to RegionInfo
-                            // to get the native country name. If the separator is at index 0 or is
-                            // missing, no region is taken.
-                            int index = region.IndexOfAny(new char[] { '-', '_' });
+                            // A locale such as "zh_CN", "en-US" or "zh-Hans_CN" is split at the
+                            // last '-' or '_'. The part after it is the region, and it is passed to
+                            // RegionInfo to get the native country name. If the separator is at
+                            // index 0 or is missing, no region is taken.
+                            int index = region.LastIndexOfAny(new char[] { '-', '_' });
                             if (index > 0)
                             {
                                 speciFier = region.Substring(index + 1, region.Length - index - 1);

@@ -75,10 +75,9 @@ namespace ZALRELIN.Device.IOS.Protocols
                     string? s = string.Empty;
                     try
                     {
-                        // The region is taken from the text after the first '-' or '_'. For
-                        // example, "fr_FR" gives "FR", and "zh-Hans-CN" gives "Hans-CN", which
-                        // RegionInfo rejects, so an error is logged and the region stays null.
-                        int index = Locale.IndexOfAny(new char[] { '-', '_' });
+                        // The region is taken from the text after the last '-' or '_'. For
+                        // example, "fr_FR" gives "FR", and "zh-Hans-CN" gives "CN".
+                        int index = Locale.LastIndexOfAny(new char[] { '-', '_' });
                         if (index > 0)
                         {
                             s = Locale.Substring(index + 1, Locale.Length - index - 1);
@@ -166,8 +165,8 @@ namespace ZALRELIN.Device.IOS.Protocols
             }
 
             // The fallback is built from scratch only when reading from the device failed. Here a
-            // null TwoLetterRegionName throws on ToUpper, and a null Language or Locale is added
-            // as a null value.
+            // null TwoLetterRegionName leaves the countries list empty, and a null Language or
+            // Locale is added as a null value.
             if (buddyDict == null)
             {
                 buddyDict = new NSDictionary();
@@ -181,7 +180,10 @@ namespace ZALRELIN.Device.IOS.Protocols
                 dict1.Add("at", DateTime.Now);
                 NSArray list1 = new NSArray();
                 dict1.Add("countries", list1);
-                list1.Add(TwoLetterRegionName.ToUpper());
+                if (!string.IsNullOrEmpty(TwoLetterRegionName))
+                {
+                    list1.Add(TwoLetterRegionName.ToUpper());
+                }
 
                 buddyDict.Add("Language", Language);
                 buddyDict.Add("Locale", Locale);
