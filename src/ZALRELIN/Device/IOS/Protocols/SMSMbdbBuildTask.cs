@@ -29,7 +29,7 @@ namespace ZALRELIN.Device.IOS.Protocols
             }
             else
             {
-                mobileRootPath = VarMobilePath;
+                mobileRootPath = PrivateVarMobilePath;
             }
         }
 
