@@ -626,7 +626,7 @@ namespace ZALRELIN.Device.IOS
         {
             foreach (IRecordingMedia recording in this)
             {
-                if (recording.Id == id)
+                if (Object.Equals(recording.Id, id))
                 {
                     return recording;
                 }
