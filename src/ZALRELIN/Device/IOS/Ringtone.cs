@@ -467,7 +467,7 @@ namespace ZALRELIN.Device.IOS
                                     // existing-file check will miss files that are already stored.
                                     string destdir = pathUtils.GetDirectoryName(pathUtils.ReplacePathInvalidChars(pathUtils.Combine(kv.Value, path.Substring(kv.Key.Length)), '_')).TrimStart(pathUtils.DirectorySeparatorChar);
                                     string extend = System.IO.UnixPath.GetExtension(pathUtils.ReplacePathInvalidChars(path, '_'));
-                                    string encryName = ZALRELIN.Common.HashHelper.ComputeSHA1(path, Encoding.Unicode, true);
+                                    string encryName = ZALRELIN.Common.HashHelper.ComputeSHA1(VarMobilePath + path, Encoding.Unicode, true);
                                     string outName;
                                     if (!string.IsNullOrEmpty(extend))
                                     {
