@@ -39,7 +39,7 @@ namespace ZALRELIN.Device.IOS.SMS
         /// <summary>重载工作函数。</summary>
         protected override bool OnWork(object workUserState)
         {
-            bool success = true;
+            bool success = false;
             StepCount = 2;
 
             // Clearing first means a reload replaces the list instead of appending, and a failed
@@ -85,8 +85,8 @@ namespace ZALRELIN.Device.IOS.SMS
                 }
             }
 			
-            // success starts true and is never set false, so SyncState always ends as Success once
-            // this point is reached.
+            // success is set only after the attachment table has been read, so any earlier failure
+            // ends as Failed.
             if (success)
                 owner.SyncState = SyncState.Success;
             else
