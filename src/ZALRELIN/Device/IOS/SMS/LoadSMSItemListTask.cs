@@ -37,9 +37,9 @@ namespace ZALRELIN.Device.IOS.SMS {
             if (isSuccess) {
                 this.IncStep();
                 LoadSMSDBTask task = new LoadSMSDBTask(ownerThread.Owner, this.loadKind, true, null, null);
-                // If the database task fails, isSuccess stays true from the contact step, so the
-                // list is marked Loaded even though it is empty.
-                if (ExecuteTask(task)) {
+                // If the database task fails, isSuccess becomes false and the list is marked Failed.
+                isSuccess = ExecuteTask(task);
+                if (isSuccess) {
                     string smsDBPath = task.SMSDBPath;
                     string smsRootPath = task.SMSRootPath;
 

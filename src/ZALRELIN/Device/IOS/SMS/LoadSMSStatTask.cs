@@ -33,7 +33,8 @@ namespace ZALRELIN.Device.IOS.SMS {
                 LoadSMSDBTask task = new LoadSMSDBTask(owner.Owner, loadKind, false, null, null);
                 // The database fetch gets the remaining weight less 0.1, which is left for the
                 // count.
-                if (ExecuteTask(task, null, (TaskStep)0, this.RemainWeight - 0.1)) {
+                isSucc = ExecuteTask(task, null, (TaskStep)0, this.RemainWeight - 0.1);
+                if (isSucc) {
                     string smsDBPath = task.SMSDBPath;
                     string smsRootPath = task.SMSRootPath;
 
@@ -41,8 +42,7 @@ namespace ZALRELIN.Device.IOS.SMS {
                 }
             }
             
-            // If the database task fails, isSucc stays true from the contact step, so a skipped
-            // count still reports success.
+            // If the database task fails, isSucc becomes false and the task fails.
             return isSucc;
         }
 
