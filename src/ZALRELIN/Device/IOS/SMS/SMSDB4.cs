@@ -541,6 +541,7 @@ namespace ZALRELIN.Device.IOS.SMS {
                         break;
                 }
                 this.flags = (int)tmpFlags;
+                this.read = (tmpFlags != SMSFlags.None);
             
                 this.version = 0;
                 this.UIFlags = 0;
@@ -758,11 +759,10 @@ namespace ZALRELIN.Device.IOS.SMS {
 
                     GroupMemberTable tmpGroupMemberTable = new GroupMemberTable();
                     foreach (string number in thread.Numbers) {
-                        // The lookup uses tmpGroupTable.ROWID, which is the thread's id from
-                        // before the insert, not groupId. A matching row found here replaces the
-                        // reused object. From then on, a number with no match writes over that
-                        // found object's fields.
-                        IList<GroupMemberTable> datas = this.QueryGroupMembers(tmpGroupTable.ROWID, number);
+                        // The lookup uses groupId, the id of the group just inserted. A matching
+                        // row found here replaces the reused object. From then on, a number with
+                        // no match writes over that found object's fields.
+                        IList<GroupMemberTable> datas = this.QueryGroupMembers(groupId, number);
                         if (datas != null && datas.Count > 0) {
                             tmpGroupMemberTable = datas[0];
                         } else {

@@ -565,7 +565,7 @@ namespace ZALRELIN.Device.IOS.SMS
                             // and address already exists.
                             foreach (string number in thread.Numbers)
                             {
-                                IList<GroupMemberTable> members = QueryGroupMembers(group.ROWID, number);
+                                IList<GroupMemberTable> members = QueryGroupMembers(groupId, number);
                                 if (members != null && members.Count > 0)
                                 {
                                     member = members[0];
