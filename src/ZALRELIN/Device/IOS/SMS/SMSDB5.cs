@@ -353,9 +353,9 @@ namespace ZALRELIN.Device.IOS.SMS
                     items.Add(record);
                 }
             }
-            // With a single id the SQL order is kept. Results from several queries are interleaved
+            // With a single query the SQL order is kept. Results from several queries are interleaved
             // by CompareSmsItem.
-            if (thread.Record.Ids.Count > 1)
+            if (thread.Record.Ids.Count > 1 || thread.IsMadrid)
             {
                 items.Sort(CompareSmsItem);
             }
@@ -409,7 +409,7 @@ namespace ZALRELIN.Device.IOS.SMS
                 {
                     while (reader.Read())
                     {
-                        string fileName = reader.GetString(0);
+                        string fileName = reader.IsDBNull(0) ? null : reader.GetString(0);
                         if (string.IsNullOrEmpty(fileName))
                         {
                             continue;
