@@ -439,7 +439,7 @@ namespace ZALRELIN.Device.IOS.SMS {
 				string sql = "select filename from attachment";
 				using (var sr = this.helper.ExecuteReader (sql)) {
 					while (sr.Read ()) {
-						var s = sr.GetString (0);
+						var s = sr.IsDBNull (0) ? null : sr.GetString (0);
 						if (!string.IsNullOrEmpty (s))
 							rs.Add (s);
 					}
