@@ -189,9 +189,9 @@ namespace ZALRELIN.Device.IOS
                                 }
                             }
                         }
-                        // An empty login that matches no LoginAs entry is not added to the loaded
-                        // plist here; it falls through to the fresh-plist path below.
-                        if (!isExistsAccount && !String.IsNullOrEmpty(accountLogin))
+                        // A login, empty or not, that matches no LoginAs entry is added to the
+                        // loaded plist here.
+                        if (!isExistsAccount)
                         {
                             id = NewAccount(inserviceSmsPath, inserviceSms, accountLogin);
                             isExistsAccount = true;
