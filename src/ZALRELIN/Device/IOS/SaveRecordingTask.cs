@@ -125,9 +125,9 @@ namespace ZALRELIN.Device.IOS
         bool UploadFilesByBackup(AMDevice baseDevice, string dbPath)
         {
             if (!InitRecording()) return false;
-            // If the build task fails, this stays true and the method still reports success, with
-            // no restore run.
-            bool success = true;
+            // If the build task fails, this stays false and the method reports failure, with no
+            // restore run.
+            bool success = false;
 
             IOSDevice device = owner.Device;
             string sourceFolder = PathUtils.Combine(BaseConfig.Instance.WorkingDirectory.DefaultIOSBackupFolder, baseDevice.UDID);
