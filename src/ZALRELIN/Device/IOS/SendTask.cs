@@ -376,7 +376,19 @@ namespace ZALRELIN.Device.IOS
                 // With no resolver, loading the reply does not fetch external entities or DTDs.
                 xmlcmd.XmlResolver = null;
 
-                xmlcmd.Load(reader);
+                try
+                {
+                    xmlcmd.Load(reader);
+                }
+                catch (XmlException)
+                {
+                    OnProgressChanged( 70);
+                    this.m_ErrorText = "Send Or Receive Error";
+                    this.m_SyncResult = SyncResult.Failed;
+                    Loger.WriteLine(this.m_ErrorText, LogerLevel.Debug);
+                    FireComplete();
+                    return;
+                }
 
                 if ((Loger.LogerLevel & LogerLevel.Debug) == LogerLevel.Debug)
                 {
@@ -400,12 +412,17 @@ namespace ZALRELIN.Device.IOS
 		/// </summary>
 		public void FireComplete()
 		{
-            this.m_CompletedSynchronously = true;
+			ManualResetEvent syncEvent;
+			lock(this.m_SyncRoot)
+			{
+				this.m_CompletedSynchronously = true;
+				syncEvent = m_syncEvent;
+			}
 		    OnProgressChanged( 100);
 			OnComplete( System.EventArgs.Empty);
-			if( m_syncEvent != null)
+			if( syncEvent != null)
 			{
-				m_syncEvent.Set();
+				syncEvent.Set();
 			}			
 		}
 		

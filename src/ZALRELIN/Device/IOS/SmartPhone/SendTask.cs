@@ -247,7 +247,19 @@ namespace ZALRELIN.Device.IOS.SmartPhone
                 // With no resolver, external entities and DTD references in the reply are not
                 // fetched.
                 doc.XmlResolver = null;
-                doc.Load( reader );
+                try
+                {
+                    doc.Load( reader );
+                }
+                catch ( XmlException )
+                {
+                    OnProgressChanged( 70 );
+                    errorText = "Send Or Receive Error";
+                    syncResult = SyncResult.Exception;
+                    Loger.WriteLine( errorText, LogerLevel.Debug );
+                    FireComplete();
+                    return;
+                }
                 if ( ( Loger.LogerLevel & LogerLevel.Debug ) == LogerLevel.Debug )
                 {
                     Loger.WriteLine( string.Format( "Socket Send Command {0}", doc.InnerXml ), LogerLevel.Debug );
@@ -263,15 +275,21 @@ namespace ZALRELIN.Device.IOS.SmartPhone
 
         public void FireComplete()
         {
-            // The flag is set before the handle is signalled; a handle created between these steps
-            // by AsyncWaitHandle already sees the flag and starts signalled.
-            this.isCompleted = true;
+            // The flag is set and the handle read under the lock, so a handle created by
+            // AsyncWaitHandle is either signalled here or already sees the flag and starts
+            // signalled.
+            ManualResetEvent handle;
+            lock ( SyncRoot )
+            {
+                this.isCompleted = true;
+                handle = this.waitEvent;
+            }
             OnProgressChanged( 100 );
             OnComplete( EventArgs.Empty );
             // Only signal the handle if a waiter ever asked for one.
-            if ( this.waitEvent != null )
+            if ( handle != null )
             {
-                this.waitEvent.Set();
+                handle.Set();
             }
 
         }
