@@ -134,9 +134,8 @@ namespace ZALRELIN.Device.IOS
 						item.Send(this, writer);
 						writer.Flush();
 
-						// GetBuffer returns the whole internal buffer, which can be longer than
-						// the written XML and end in zero bytes.
-						byte[] dt = this.OnSendDataCompleted(stream.GetBuffer());
+						// ToArray copies only the written XML, without the unused buffer tail.
+						byte[] dt = this.OnSendDataCompleted(stream.ToArray());
 						bool sent = Send(dt);
 
 						// A reply is still read after a failed send when the session needs a back
@@ -172,19 +171,24 @@ namespace ZALRELIN.Device.IOS
 					}
 				}
 			}
-			// Cancelled or disconnected sends return false without calling item.Receive.
+			// Cancelled or disconnected sends are told with a null reader and return false.
+			item.Receive(this, null);
 			return false;
 		}
 
 		private void worker_TaskExecuting(object sender, CommadExecuteArgs e)
 		{
 			ExecuteCommand cmd = e.Commmad as ExecuteCommand;
-			if (cmd != null)
+			if (cmd != null && cmd.Session == this)
 			{
 				SendItemCancelEventArgs args = new SendItemCancelEventArgs(cmd.SendItem, false);
 				OnSending(args);
 
-				e.Cancel = args.Cancel;
+				if (args.Cancel)
+				{
+					e.Cancel = true;
+					cmd.SendItem.Receive(this, null);
+				}
 			}
 
 
@@ -237,6 +241,10 @@ namespace ZALRELIN.Device.IOS
 			public ISendItem SendItem
 			{
 				get { return sendItem; }
+			}
+			public SessionBase Session
+			{
+				get { return session; }
 			}
 			public void Execute()
 			{

@@ -72,6 +72,11 @@ namespace ZALRELIN.Device.IOS.SmartPhone
 				get { return item; }
 			}
 
+			public SessionBase Session
+			{
+				get { return session; }
+			}
+
 			public void Execute()
 			{
 				session.DirectSend(item);
@@ -122,11 +127,12 @@ namespace ZALRELIN.Device.IOS.SmartPhone
 			CancelEventArgs arg = new CancelEventArgs(false);
 			item.BeginSend(this, arg);
 
-			if (arg.Cancel)
+			// Cancelled or disconnected sends are told with a null reader and return false.
+			if (arg.Cancel || !Connected)
+			{
+				item.Receive(this, null);
 				return false;
-
-			if (!Connected)
-				 return false;
+			}
 
 			using (MemoryStream sendStream = new MemoryStream())
 			{
@@ -174,13 +180,19 @@ namespace ZALRELIN.Device.IOS.SmartPhone
 		#region ISendItem Member
 		void Worker_TaskExecuting(object sender, CommadExecuteArgs e)
 		{
-			if (e.Commmad is SendCommand)
+			SendCommand cmd = e.Commmad as SendCommand;
+			if (cmd != null && cmd.Session == this)
 			{
-				// A Sending handler can veto a queued item just before it runs by setting Cancel,
-				// which is passed back to the worker.
-				SendItemCancelEventArgs ee = new SendItemCancelEventArgs(((SendCommand)e.Commmad).CmdItem, false);
+				// A Sending handler can veto a queued item of this session just before it runs by
+				// setting Cancel, which is passed back to the worker; the item is told with a null
+				// reader.
+				SendItemCancelEventArgs ee = new SendItemCancelEventArgs(cmd.CmdItem, false);
 				onSending(ee);
-				e.Cancel = ee.Cancel;
+				if (ee.Cancel)
+				{
+					e.Cancel = true;
+					cmd.CmdItem.Receive(this, null);
+				}
 			}
 		}
 		#endregion
