@@ -57,7 +57,7 @@ namespace ZALRELIN.Device.IOS.SmartPhone
         /// up: get photo video total size 
         /// 2014-10-13 modified for searching Photo video total size, left join to join, because found that photo delete not invoke album inner delete photo
         /// </summary>
-        public static string SQL_5x_GetPVTotalSize = "select SUM(b.ZORIGINALFILESIZE) AS totalSize from ZADDITIONALASSETATTRIBUTES b INNER join (select * from Z_6ASSETS where Z_6ALBUMS IN ( select Z_PK from ZGENERICALBUM where ZKIND = 1000 OR ZKIND = 2)) a  on b.ZASSET = a.Z_11ASSETS";
+        public static string SQL_5x_GetPVTotalSize = "select SUM(b.ZORIGINALFILESIZE) AS totalSize from ZADDITIONALASSETATTRIBUTES b INNER join (select distinct Z_11ASSETS from Z_6ASSETS where Z_6ALBUMS IN ( select Z_PK from ZGENERICALBUM where ZKIND = 1000 OR ZKIND = 2)) a  on b.ZASSET = a.Z_11ASSETS";
 
 
         /// <summary>
@@ -65,7 +65,7 @@ namespace ZALRELIN.Device.IOS.SmartPhone
         /// up: get photo video total size 
         /// 2014-10-13 modified for searching Photo video total size, left join to join, because found that photo delete not invoke album inner delete photo
         /// </summary>
-        public static string SQL_6x_GetPVTotalSize = "select SUM(b.ZORIGINALFILESIZE) AS totalSize from ZADDITIONALASSETATTRIBUTES b INNER join (select * from Z_8ASSETS where Z_8ALBUMS IN ( select Z_PK from ZGENERICALBUM where ZKIND = 1000 OR ZKIND = 2)) a  on b.ZASSET = a.Z_14ASSETS";
+        public static string SQL_6x_GetPVTotalSize = "select SUM(b.ZORIGINALFILESIZE) AS totalSize from ZADDITIONALASSETATTRIBUTES b INNER join (select distinct Z_14ASSETS from Z_8ASSETS where Z_8ALBUMS IN ( select Z_PK from ZGENERICALBUM where ZKIND = 1000 OR ZKIND = 2)) a  on b.ZASSET = a.Z_14ASSETS";
 
         /// <summary>
         /// 5S/5C/5/6/6P 
