@@ -29,11 +29,10 @@ namespace ZALRELIN.Device.IOS.SmartPhone
 			public static string EditContactSql = @"UPDATE ABPerson SET [StoreID]=@StoreID,[Birthday]=@Birthday,[Organization]=@Company,[CreationDate]=@CreateTime,[Department]=@Department,[Last]=@FamilyName,[LastPhonetic]=@FamilyPronunciation,[First]=@GivenName,[FirstPhonetic]=@GivenPronunciation,[JobTitle]=@JobTitle,[Middle]=@MiddleName,[Nickname]=@NickName,[Note]=@Notes,[Prefix]=@Prefix,[Suffix]=@Suffix WHERE [ROWID]=@contactId";
 			/// <summary>
 			/// Removes the person, their group memberships, their multi-value entries and their
-			/// multi-values. The entry delete compares parent_id with a scalar subquery, so if the
-			/// contact has several ABMultiValue rows, only the entries under the first UID returned
-			/// are removed.
+			/// multi-values. The entry delete matches parent_id against every UID of the contact's
+			/// ABMultiValue rows.
 			/// </summary>
-			public static string DeleteContactSql = @"DELETE FROM ABPerson WHERE [ROWID]=@contactId;DELETE FROM ABGroupMembers WHERE [member_id]=@contactId;DELETE FROM ABMultiValueEntry WHERE parent_id=(SELECT UID FROM ABMultiValue WHERE record_id=@contactId);DELETE FROM ABMultiValue WHERE record_id=@contactId;";
+			public static string DeleteContactSql = @"DELETE FROM ABPerson WHERE [ROWID]=@contactId;DELETE FROM ABGroupMembers WHERE [member_id]=@contactId;DELETE FROM ABMultiValueEntry WHERE parent_id IN (SELECT UID FROM ABMultiValue WHERE record_id=@contactId);DELETE FROM ABMultiValue WHERE record_id=@contactId;";
 			public static string GetContactPropertyTotal = @"SELECT COUNT(*) as totalCount FROM ABPerson";
 			public static string GetContactPropertySql = @"Select [ROWID] as id,[StoreID] as account,[First] as GivenName,[Middle] as middleName,[Last] as familyName "
 									   + @",[CreationDate] as createTime,[ModificationDate] as modifyTime,[Prefix] as prefix,[Suffix] as suffix,[FirstPhonetic] as givenPronunciation"
@@ -198,7 +197,8 @@ namespace ZALRELIN.Device.IOS.SmartPhone
 						{
 							foreach (OperationInfo operation in _operationStack)
 							{
-								operation.Progress.FireComplete();
+								if (operation.Progress != null)
+									operation.Progress.FireComplete();
 							}
 						}
 						finally
@@ -597,14 +597,15 @@ namespace ZALRELIN.Device.IOS.SmartPhone
 		}
 
 		/// <summary>
-		/// This edit queues no progress. If it is the only edit in a batch, HasOperation stays
-		/// false and the phone database is not replaced.
+		/// This edit has no progress, so it queues an operation without one. The phone database
+		/// is then replaced even when it is the only edit in a batch.
 		/// </summary>
 		public bool DeleteGroup(int groupId)
 		{
 			SuspendSync();
 			try
 			{
+				_operationStack.Add(new OperationInfo(null));
 				bool bflag = false;
 				#region processing editing
 				using (SqliteHelper sqlhelper = new SqliteHelper(this._device.FileRelayService.LocalContactPath))
@@ -1095,8 +1096,9 @@ namespace ZALRELIN.Device.IOS.SmartPhone
 				{
 					while (dr.Read())
 					{
-						// Each matching row overwrites the last one, and the identifier is not
-						// used as a filter. The result is the last row for this contact and kind.
+						// Rows whose identifier differs from the requested one are skipped.
+						if (Convert.ToInt32(dr["identifier"]) != id.Identifier)
+							continue;
 						if (id.Kind == PropertyKind.Date)
 						{
 							propertyInfo = new CDatePropertyInfo(id, dr["label"] == DBNull.Value || Convert.ToInt32(dr["label"]) == 0 ? string.Empty : labelslist[Convert.ToInt32(dr["label"]) - 1] as string, int.MinValue, IFTime.getDateTimeFromInt64((int)Convert.ToDouble(dr["value"] as string)));
@@ -1163,9 +1165,9 @@ namespace ZALRELIN.Device.IOS.SmartPhone
 					parameters[0].Value = property.Id.ContactId;
 					parameters[1].Value = getDBPropertyKindFromPropertyKind(property.Id.Kind);
 					parameters[2].Value = property.Id.Identifier;
-					// The label is written unchanged into the numeric label column. The reader
-					// treats this column as a 1-based index into the label table.
-					parameters[3].Value = property.Label;
+					// The label is written as its 1-based index into the label table, which is
+					// how the reader treats this column. 0 means no label.
+					parameters[3].Value = getDBLabelIndex(property.Label);
 					if (property.Id.Kind == PropertyKind.Date)
 						parameters[4].Value = IFTime.getInt64FromDateTime((property as IDateProperty).Value).ToString();
 					else
@@ -1341,6 +1343,19 @@ namespace ZALRELIN.Device.IOS.SmartPhone
 			return keyString;
 		}
 
+		SubPropertyKind getSubPropertyKindFromKey(object key)
+		{
+			if (key is string)
+				return getSubPropertyKindFromDB(key as string);
+			IList keys = getDBsubPropertyList();
+			int index = key == DBNull.Value ? 0 : Convert.ToInt32(key);
+			if (index > 0 && index <= keys.Count)
+				foreach (SubPropertyKind kind in Enum.GetValues(typeof(SubPropertyKind)))
+					if (getDBSubPropertyKindFromSubPropertyKind(kind).ToLower() == keys[index - 1] as string)
+						return kind;
+			return SubPropertyKind.City;
+		}
+
 		/// <summary>
 		/// Key names from ABMultivalueEntryKey, lower-cased and in table order. A key's 1-based
 		/// position in this list is the number stored in ABMultiValueEntry.key.
@@ -1469,6 +1484,17 @@ namespace ZALRELIN.Device.IOS.SmartPhone
 			return sl;
 		}
 
+		int getDBLabelIndex(string label)
+		{
+			if (string.IsNullOrEmpty(label))
+				return 0;
+			IList labels = getDBPropertyLabelList();
+			int index = labels.IndexOf(label.ToLower());
+			if (index < 0)
+				index = labels.IndexOf("_$!<" + label.ToLower() + ">!$_");
+			return index + 1;
+		}
+
 		IPropertyLabel findLabel(string name)
 		{
 			IPropertyLabel label = null;
@@ -1519,10 +1545,10 @@ namespace ZALRELIN.Device.IOS.SmartPhone
 				{
 					while (dr.Read())
 					{
-						string s = dr["value"] as string;
+						string s = dr["value"] as string ?? string.Empty;
 						if (!this.IsLabelMatchKey(s))
 						{
-							ISubProperty sInfo = new CSubPropertyInfo(id, this.getSubPropertyKindFromDB(dr["key"] as string), s);
+							ISubProperty sInfo = new CSubPropertyInfo(id, this.getSubPropertyKindFromKey(dr["key"]), s);
 
 							arrayInfo.Add(sInfo);
 						}
@@ -1562,10 +1588,10 @@ namespace ZALRELIN.Device.IOS.SmartPhone
 				{
 					while (dr.Read())
 					{
-						string s = dr["value"] as string;
+						string s = dr["value"] as string ?? string.Empty;
 						if (!this.IsLabelMatchKey(s))
 						{
-							ISubProperty sInfo = new CSubPropertyInfo(propertyId, this.getSubPropertyKindFromDB(dr["key"] as string), s);
+							ISubProperty sInfo = new CSubPropertyInfo(propertyId, kind, s);
 						
 							return sInfo;
 						}
@@ -1576,7 +1602,7 @@ namespace ZALRELIN.Device.IOS.SmartPhone
 		}
 
 		/// <summary>
-		/// Like DeleteGroup, this queues no progress, so on its own it does not trigger a
+		/// Like the other edits, this queues its progress, so on its own it triggers a
 		/// write-back.
 		/// </summary>
 		public bool DeleteSubProperty(IPropertyId id, SubPropertyKind kind, IProgress progress)
@@ -1584,6 +1610,7 @@ namespace ZALRELIN.Device.IOS.SmartPhone
 			SuspendSync();
 			try
 			{
+				_operationStack.Add(new OperationInfo(progress));
 				bool bflag = false;
 				#region 删除sub property
 				using (SqliteHelper sqlhelper = new SqliteHelper(this._device.FileRelayService.LocalContactPath))
@@ -1737,12 +1764,13 @@ namespace ZALRELIN.Device.IOS.SmartPhone
 			SuspendSync();
 			try
 			{
+				_operationStack.Add(new OperationInfo(progress));
 				bool bflag = false;
 				#region 编辑label
 				using (SqliteHelper sqlhelper = new SqliteHelper(this._device.FileRelayService.LocalContactPath))
 				{
 					SqliteParameter[] parameters = new SqliteParameter[] { 
-						new SqliteParameter("@value",DbType.Int32)};
+						new SqliteParameter("@value",DbType.String)};
 					parameters[0].Value = label.LabelName;
 					// This inserts a label row rather than updating one, so each call adds another
 					// row.
@@ -1764,6 +1792,7 @@ namespace ZALRELIN.Device.IOS.SmartPhone
 			SuspendSync();
 			try
 			{
+				_operationStack.Add(new OperationInfo(progress));
 				bool bflag = false;
 				#region 删除label
 				using (SqliteHelper sqlhelper = new SqliteHelper(this._device.FileRelayService.LocalContactPath))
