@@ -157,7 +157,7 @@ namespace ZALRELIN.Device.IOS.SmartPhone
             public DateTime Birthday
             {
                 get { return dataTime; }
-                set { dataTime = value; }
+                set { dataTime = value; useBirthday = value != DateTime.MinValue; }
             }
 
             /// <summary>
@@ -210,7 +210,7 @@ namespace ZALRELIN.Device.IOS.SmartPhone
                 if (contact == null)
                     throw new ArgumentNullException("contact");
 
-                this.dataTime = contact.Birthday;
+                this.Birthday = contact.Birthday;
                 this.company = contact.Company;
                 this.createTime = contact.CreateTime;
                 this.department = contact.Department;
