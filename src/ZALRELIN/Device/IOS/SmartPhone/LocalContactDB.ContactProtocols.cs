@@ -154,7 +154,7 @@ namespace ZALRELIN.Device.IOS.SmartPhone
             public static bool ParsePropertyKey(string keyStr, out int typeId, out int ownerid, out int id)
             {
                 string[] parameters = keyStr.Split('/');
-                bool retValue = true;
+                bool retValue = parameters.Length == 3;
                 typeId = -1;
                 ownerid = -1;
                 id = -1;
