@@ -121,6 +121,10 @@ namespace ZALRELIN.Device.IOS.SmartPhone
                         else
                         {
                             type = ((int)cate).ToString();
+                            if (string.IsNullOrEmpty(label))
+                            {
+                                label = type;
+                            }
                         }
 
                     }
