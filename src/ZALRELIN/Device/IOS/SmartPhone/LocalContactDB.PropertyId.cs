@@ -57,8 +57,8 @@ namespace ZALRELIN.Device.IOS.SmartPhone
 			}
             public override bool Equals(object obj)
             {
-                // A non-IPropertyId argument makes this cast throw instead of returning false.
-                IPropertyId other = (IPropertyId)obj;
+                // A non-IPropertyId argument returns false.
+                IPropertyId other = obj as IPropertyId;
                 if (other == null)
                     return false;
 
