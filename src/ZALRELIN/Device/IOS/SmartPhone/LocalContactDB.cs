@@ -15,7 +15,7 @@ namespace ZALRELIN.Device.IOS.SmartPhone
 
 		#region Initialize
 		
-		private int m_LastRefreshTick = 0;
+		private int m_LastRefreshTick = Environment.TickCount - REFRESH_INTERVAL;
         const int REFRESH_INTERVAL = 500;
         private int m_LastSyncId = 0;
         private int m_SuspendCount = 0;
@@ -72,12 +72,14 @@ namespace ZALRELIN.Device.IOS.SmartPhone
                 }
             }
 
+            m_LastRefreshTick = Environment.TickCount;
             try
             {
                 // The store is emptied before the session starts, so a failed sync leaves it empty
                 // rather than holding stale records.
                 db.Clear();
-                mSync.Start(ContactProtocols.NAMESPACE, DateTime.Now.ToString("%d-%02d-%02d %02d:%02d:%02d +%02d00"),
+                m_PreProperty = null;
+                mSync.Start(ContactProtocols.NAMESPACE, NSPropertyList.DateTimeToString(DateTime.Now),
                              106, out m_SyncType, out m_AnchorId);
                 // Async returning true ends the refresh early as a failure; the finally block
                 // still closes the session.
@@ -259,6 +261,7 @@ namespace ZALRELIN.Device.IOS.SmartPhone
 
                 if (!RemapIdentifiers())
                     return false;
+                m_Operations.Clear();
             }
             return true;
         }
@@ -419,14 +422,15 @@ namespace ZALRELIN.Device.IOS.SmartPhone
         }
 
         /// <summary>
-        /// One-entry cache of the last property looked up, matched by hash value only, so two
-        /// different ids with the same hash return the cached one.
+        /// One-entry cache of the last property looked up, matched by hash value and then by id
+        /// equality.
         /// </summary>
         private Property GetPropertyCache(IPropertyId id)
         {
             if (m_PreProperty != null)
             {
-                if (CalcPropertyIdHashCode(m_PreProperty.Id) == CalcPropertyIdHashCode(id))
+                if (CalcPropertyIdHashCode(m_PreProperty.Id) == CalcPropertyIdHashCode(id)
+                    && m_PreProperty.Id.Equals(new PropertyId(id)))
                 {
                     return m_PreProperty;
                 }
@@ -554,9 +558,9 @@ namespace ZALRELIN.Device.IOS.SmartPhone
                         break;
                     default:
                         pro.ItemState = ItemState.Delete;
-                        // Dictionary.Add throws if this property is already queued, for example
-                        // after an earlier edit.
-                        m_Operations.Add(pro, new Operation(progress, pro));
+                        // An operation already queued for this property, for example after an
+                        // earlier edit, is replaced.
+                        m_Operations[pro] = new Operation(progress, pro);
                         break;
                 }
 
@@ -713,8 +717,9 @@ namespace ZALRELIN.Device.IOS.SmartPhone
                      case ItemState.Modify:
                          break;
                  }
-                 // Add throws on a second edit of the same contact before the queue is flushed.
-                 m_Operations.Add(temp, new Operation(progress,temp));
+                 // A second edit of the same contact rides on the operation already queued.
+                 if (!m_Operations.ContainsKey(temp))
+                     m_Operations.Add(temp, new Operation(progress,temp));
                  return true;
              }
 
