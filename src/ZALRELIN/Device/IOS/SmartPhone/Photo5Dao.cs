@@ -150,6 +150,15 @@ namespace ZALRELIN.Device.IOS.SmartPhone
         private const string SqlDeleteAlbum =
             "delete from [ZGENERICALBUM] where [ZGENERICALBUM].[Z_PK] = @id";
 
+        private const string SqlDeleteAlbumLinks5 =
+            "delete from [Z_6ASSETS] where [Z_6ASSETS].[Z_6ALBUMS] = @id";
+
+        private const string SqlDeleteAlbumLinks6 =
+            "delete from [Z_8ASSETS] where [Z_8ASSETS].[Z_8ALBUMS] = @id";
+
+        private const string SqlDeleteAlbumLinks7 =
+            "delete from [Z_11ASSETS] where [Z_11ASSETS].[Z_11ALBUMS] = @id";
+
         private const string SqlGetAlbumPhotos5 =
             "select [ZGENERICASSET].[Z_PK] as [id]" +
             ", [ZKIND] as [kind]" +
@@ -657,7 +666,7 @@ namespace ZALRELIN.Device.IOS.SmartPhone
                 // leaves both untouched.
                 cmd = new string[] 
             {
-                SqlDeletePhotoLinks5,
+                SqlDeleteAlbumLinks5,
                 SqlDeleteAlbum
             };
             }
@@ -665,7 +674,7 @@ namespace ZALRELIN.Device.IOS.SmartPhone
             {
                 cmd = new string[] 
             {
-                SqlDeletePhotoLinks6,
+                SqlDeleteAlbumLinks6,
                 SqlDeleteAlbum
             };
             }
@@ -673,7 +682,7 @@ namespace ZALRELIN.Device.IOS.SmartPhone
             {
                 cmd = new string[] 
             {
-                SqlDeletePhotoLinks7,
+                SqlDeleteAlbumLinks7,
                 SqlDeleteAlbum
             };
             }
@@ -1214,8 +1223,8 @@ namespace ZALRELIN.Device.IOS.SmartPhone
                     }
                 }
             }
-            // A FormatException from reading dates is logged here. In that case dt keeps the album
-            // result from the first query.
+            // A FormatException from reading dates is logged here. In that case dt is cleared so
+            // no photo row is parsed.
             try
             {
                 dt = sqliteHelper.ExecuteDataTable(SqlGetMaxPhotoUid);
@@ -1223,6 +1232,7 @@ namespace ZALRELIN.Device.IOS.SmartPhone
             catch (FormatException ex)
             {
                 Loger.WriteLine(string.Format("GetPhoto DateTime Ex:{0}", ex), LogerLevel.Warn);
+                dt = null;
             }
             if (dt != null)
             {
