@@ -402,7 +402,8 @@ namespace ZALRELIN.Device.IOS
 		{
 			if( !m_CompletedSynchronously)
 			{
-				this.AsyncWaitHandle.WaitOne( millisecondsTimeout,false);					
+				if( !this.AsyncWaitHandle.WaitOne( millisecondsTimeout,false))
+					return false;
 			}
 
 			return this.SyncResult == SyncResult.Successed;

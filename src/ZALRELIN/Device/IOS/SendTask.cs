@@ -489,14 +489,15 @@ namespace ZALRELIN.Device.IOS
 		}
 
 		/// <summary>
-		/// A timeout of -1 waits forever. The result reflects SyncResult at return time, so a
-		/// timed-out wait reports whatever state the task has then.
+		/// A timeout of -1 waits forever. A wait that times out returns false, otherwise the result
+		/// reflects SyncResult.
 		/// </summary>
 		public bool WaitDone( int millisecondsTimeout)
 		{
 			if( this.m_CompletedSynchronously == false)
 			{
-				this.AsyncWaitHandle.WaitOne( millisecondsTimeout, false);					
+				if( !this.AsyncWaitHandle.WaitOne( millisecondsTimeout, false))
+					return false;
 			}
 
 			return this.SyncResult == SyncResult.Successed;

@@ -349,8 +349,8 @@ namespace ZALRELIN.Device.IOS.SmartPhone
         }
 
         /// <summary>
-        /// A timeout of -1 waits without limit; the result only reflects SyncResult, so a timed-out
-        /// wait on a task still marked Success returns true.
+        /// A timeout of -1 waits without limit; a wait that times out returns false, otherwise the
+        /// result reflects SyncResult.
         /// </summary>
         public bool WaitDone( int millisecondsTimeout )
         {
@@ -359,7 +359,8 @@ namespace ZALRELIN.Device.IOS.SmartPhone
             if ( !isCompleted )
             {
                 WaitHandle hand = this.AsyncWaitHandle;
-                hand.WaitOne( millisecondsTimeout, false );
+                if ( !hand.WaitOne( millisecondsTimeout, false ) )
+                    return false;
             }
             return this.SyncResult == SyncResult.Success;
         }
