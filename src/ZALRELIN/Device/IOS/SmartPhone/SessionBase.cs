@@ -144,7 +144,7 @@ namespace ZALRELIN.Device.IOS.SmartPhone
 				XmlWriter xw = XmlWriter.Create(sendStream, xwSet);
 				item.Send(this, xw);
 				xw.Flush();
-				byte[] buffer = ENCRYPT(sendStream.GetBuffer());
+				byte[] buffer = ENCRYPT(sendStream.ToArray());
 
 				// When AutoWaitReceive is true, a reply is still read even if the send failed.
 				// Otherwise the item gets Receive with null to signal the failure.
