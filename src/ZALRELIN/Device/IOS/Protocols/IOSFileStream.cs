@@ -21,7 +21,7 @@ namespace ZALRELIN.Device.IOS.Protocols
             this.fileService = fileService;
             // The parent directory is created first because opening for write fails when it is
             // missing; a read leaves the device as it is.
-            string dir = Path.GetDirectoryName(path);
+            string dir = UnixPath.GetDirectoryName(path);
             bool b = openMode == AFCFileMode.ReadOnly || this.fileService.DirectoryExists(dir);
             if (!b)
             {

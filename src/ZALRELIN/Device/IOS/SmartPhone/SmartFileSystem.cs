@@ -411,6 +411,7 @@ namespace ZALRELIN.Device.IOS.SmartPhone
 				// A missing parent folder is created before opening, so a write can target a new
 				// path. Whether the create succeeds is not checked.
 				string dirPath = Path.GetDirectoryName(path);
+				if (dirPath != null) dirPath = dirPath.Replace('\\', '/');
 				bool directoryExist = fileSystem.DirectoryExists(dirPath);
 				if(!directoryExist)
                 {
@@ -535,12 +536,11 @@ namespace ZALRELIN.Device.IOS.SmartPhone
                     switch (origin)
                     {
                         case System.IO.SeekOrigin.Begin:
-                            // Begin and Current offsets are both moved by startOffset, so a
-                            // caller's offset counts from the start of the range.
+                            // Begin offsets are moved by startOffset, so a caller's offset
+                            // counts from the start of the range. Current offsets are relative.
                             offset += this.startOffset;
                             break;
                         case System.IO.SeekOrigin.Current:
-                            offset += this.startOffset;
                             break;
                         case System.IO.SeekOrigin.End:
                             // Seeking from the end.
