@@ -521,6 +521,8 @@ namespace ZALRELIN.Device.IOS.SmartPhone
                 // 分配缓冲区数据
                 System.IntPtr pixelData = Marshal.AllocCoTaskMem((int)srcStream.Length);
                 byte* pPixelData = (byte*)pixelData.ToPointer();
+                try
+                {
                 // The stream wraps the native buffer so that the file bytes land in the memory the
                 // Bitmap reads directly.
                 using (UnmanagedMemoryStream tempStream = new UnmanagedMemoryStream(pPixelData, srcStream.Length, srcStream.Length, FileAccess.ReadWrite))
@@ -532,8 +534,13 @@ namespace ZALRELIN.Device.IOS.SmartPhone
                     }
 
                     byte[] bytes = new byte[srcStream.Length];
-                    int readCount = srcStream.Read(bytes, 0, bytes.Length);
-                    tempStream.Write(bytes, 0, readCount);
+                    int readCount = 0;
+                    int n;
+                    while (readCount < bytes.Length && (n = srcStream.Read(bytes, readCount, bytes.Length - readCount)) > 0)
+                    {
+                        readCount += n;
+                    }
+                    tempStream.Write(bytes, 0, bytes.Length);
 
                     Rectangle img = new Rectangle(0, 0, thumbFormat.BlockWidth, thumbFormat.BlockHeight);
                     // The stride is Width × 2 with no row padding, which matches how the rows are
@@ -569,8 +576,12 @@ namespace ZALRELIN.Device.IOS.SmartPhone
                         }
                     }
                 }
-                // Freed after the Bitmap that refers to the buffer has been disposed.
-                Marshal.FreeCoTaskMem(pixelData);
+                }
+                finally
+                {
+                    // Freed after the Bitmap that refers to the buffer has been disposed.
+                    Marshal.FreeCoTaskMem(pixelData);
+                }
             }
 
 
@@ -597,12 +608,18 @@ namespace ZALRELIN.Device.IOS.SmartPhone
             // 分配缓冲区数据
             System.IntPtr pixelData = Marshal.AllocCoTaskMem((int)thumbNode.size);
             byte* pPixelData = (byte*)pixelData.ToPointer();
-
+            try
+            {
             using (UnmanagedMemoryStream tempStream = new UnmanagedMemoryStream(pPixelData, thumbNode.size, thumbNode.size, FileAccess.ReadWrite))
             {
                 byte[] bytes = new byte[thumbNode.size];
-                int readCount = srcStream.Read(bytes, 0, bytes.Length);
-                tempStream.Write(bytes, 0, readCount);
+                int readCount = 0;
+                int n;
+                while (readCount < bytes.Length && (n = srcStream.Read(bytes, readCount, bytes.Length - readCount)) > 0)
+                {
+                    readCount += n;
+                }
+                tempStream.Write(bytes, 0, bytes.Length);
 
                 Rectangle img = new Rectangle(0, 0, thumbFormat.BlockWidth, thumbFormat.BlockHeight);
                 using (Bitmap bmp = new Bitmap(img.Width, img.Height, img.Width * 2, PixelFormat.Format16bppRgb555, pixelData))
@@ -629,8 +646,11 @@ namespace ZALRELIN.Device.IOS.SmartPhone
                     }
                 }
             }
-
-            Marshal.FreeCoTaskMem(pixelData);
+            }
+            finally
+            {
+                Marshal.FreeCoTaskMem(pixelData);
+            }
             return true;
         }
 
