@@ -546,9 +546,12 @@ namespace ZALRELIN.Device.IOS
             if (ringtonePrefs == null)
             {
                 // If a load found the path but could not parse the file, this tries once more.
-                // When it still yields null, the loop below throws on the first ringtone that has
-                // a UID.
+                // When it still yields null, the save reports failure.
                 ringtonePrefs = RingtonePrefs.FromFile(springboardPath);
+            }
+            if (ringtonePrefs == null)
+            {
+                return false;
             }
 
             // Whichever ringtone comes later in the list wins a slot that several ringtones claim.
