@@ -71,9 +71,9 @@ namespace ZALRELIN.Device.IOS.Viber
             ViberThread thread = null;
             if (null != chat)
             {
-                // Because Find returns false, this branch runs for every chat. A chat whose id
-                // matches an existing thread gets its messages added to that thread, and any other
-                // chat gets a new thread.
+                // Because Find returns false, this branch runs for every chat. A live chat whose id
+                // matches an existing thread gets the messages that thread lacks; a deleted chat, for
+                // which Find is not called, or a chat with no match gets a new thread.
                 if (chat.Deleted == true || Find(chat, out thread) == false)
                 {
                     if (null == thread)
@@ -87,6 +87,11 @@ namespace ZALRELIN.Device.IOS.Viber
 
                     foreach (DRViberMessage m in chat.Messages)
                     {
+                        // A live message the thread already holds (same row id) is not added again.
+                        if (!m.Deleted && thread.Items.Find(m.RowID) != null)
+                        {
+                            continue;
+                        }
                         BaseViberMessageRecord tm = new BaseViberMessageRecord();
                         m.Fill(tm);
                         ViberMsgItem tmsgItem = new ViberMsgItem(thread, tm);
