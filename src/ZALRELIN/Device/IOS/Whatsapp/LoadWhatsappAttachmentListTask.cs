@@ -56,10 +56,14 @@ namespace ZALRELIN.Device.IOS.Whatsapp
                     else
                     {
                         // A missing database marks the list SyncFailed. When the database task
-                        // fails instead, the list stays Busy.
+                        // fails instead, the list is marked SyncFailed too.
                         owner.SyncState = SyncState.SyncFailed;
                     }
                 }
+            }
+            else
+            {
+                owner.SyncState = SyncState.SyncFailed;
             }
 
             return success && base.OnWork(workUserState);
