@@ -32,9 +32,17 @@ namespace ZALRELIN.Device.IOS
 
         public void DeleteFillData()
         {
-            if (this.m_src_afs != null)
+            try
             {
-                bool succ = this.m_src_afs.DeleteDirectory(c_phopedir, false);
+                SmartFileSystem afs = this.m_src_afs;
+                if (afs != null)
+                {
+                    bool succ = afs.DeleteDirectory(c_phopedir, false);
+                }
+            }
+            catch (Exception e)
+            {
+                Loger.WriteLine("异常:" + e.Message, LogerLevel.Error);
             }
         }
 
@@ -69,7 +77,7 @@ namespace ZALRELIN.Device.IOS
 
             // The stop flag is reset so a new run can start after an earlier cancellation.
             this.m_IsStopted = false;
-            bool result = true, result1 = true;
+            bool result = true, result1 = true, allWritten = true;
 
             //复写文件
             m_src_afs.SetStopWriteFile(m_IsStopted);
@@ -240,9 +248,10 @@ namespace ZALRELIN.Device.IOS
                         else
                             curFileName = c_phopedir + @"/Google_00001_" + i.ToString();
 
-                        // result holds only the outcome of the latest write. The loop does not
+                        // allWritten records whether any write failed. The loop does not
                         // stop when a write fails.
-                        result = WriteONEFile(curFileName, fillType, needWriteFileLength, progress, pro, i, FillIdx, pFill);
+                        if (!WriteONEFile(curFileName, fillType, needWriteFileLength, progress, pro, i, FillIdx, pFill))
+                            allWritten = false;
                     }
 
 
@@ -318,6 +327,7 @@ namespace ZALRELIN.Device.IOS
             }
             // This point is reached after normal completion, a stop or an exception. The delete
             // below makes sure the fill directory is removed in every case.
+            result = result && allWritten;
             progress.OnProgress(90);
             result1 = true;
 
