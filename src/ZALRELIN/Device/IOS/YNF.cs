@@ -82,7 +82,7 @@ namespace ZALRELIN.Device.IOS
             {
                 while (reader.Read())
                 {
-					string d = reader.GetString(0);
+					string d = Convert.ToString(reader.GetValue(0));
 					string id = reader.GetString(1);
 					// A row is skipped when either column is null or empty, so only complete paths
 					// are added.
@@ -109,7 +109,7 @@ namespace ZALRELIN.Device.IOS
                 {
                     // Only the row id builds the MMS name; the file_name column is read but never
                     // used.
-                    string d = reader.GetString(0);
+                    string d = Convert.ToString(reader.GetValue(0));
 					if(!string.IsNullOrEmpty(d))
 					{
 						string id = RPK.Combine(VZF.I(21953), ZAG.Concat(d, VZF.I(22465)));
