@@ -219,7 +219,7 @@ namespace ZALRELIN.Device.IOS.iPod
 
                 if (m_bisshuffle)
                 {
-                    bExport = CopyFromFileToNewPath(m_strTempiTunesSD, m_strDeviTunesSD);
+                    bExport &= CopyFromFileToNewPath(m_strTempiTunesSD, m_strDeviTunesSD);
                 }
                 if (m_bArtworkInit && !m_bisshuffle)
                 {
@@ -234,10 +234,10 @@ namespace ZALRELIN.Device.IOS.iPod
                         {
                             System.IO.FileInfo file = new System.IO.FileInfo(fileName);
                             string strDevPath = Path.Combine(m_strDeviArtWorkDB, file.Name);
-                            bExport = CopyFromFileToNewPath(fileName, strDevPath);
+                            bExport &= CopyFromFileToNewPath(fileName, strDevPath);
                         }
                     }
-                    bExport = CopyFromFileToNewPath(m_strTempArtWorkDBPath, m_strDeviTunesDB);
+                    bExport &= CopyFromFileToNewPath(m_strTempArtWorkDBPath, m_strDeviTunesDB);
                 }
             }
             catch (Exception)
@@ -905,6 +905,30 @@ namespace ZALRELIN.Device.IOS.iPod
                 newDictionary.Add("operation", "delete_track");
                 newDictionary.Add("pid", media.Id);
                 int newindex = m_operations.Add(newDictionary);
+                if (m_itunesCDB != null)
+                {
+                    iTunesCDBHelper.DeleteiPodMedia(m_itunesCDB, media.Id);
+                    if (m_bisshuffle)
+                    {
+                        iTunesSDHelper.DelMediaFromiTunesSD(this.m_iTunesSD, (media as iPodMedia));
+                    }
+                    int playlistnum;
+                    if (m_itunesCDB.GetPlayListCount(out playlistnum) == 0)
+                    {
+                        for (int i = 0; i < playlistnum; i++)
+                        {
+                            long playlistpid;
+                            if (m_itunesCDB.GetPlayListPid(i, out playlistpid) == 0)
+                            {
+                                iTunesCDBHelper.RemoveMediaFromPlaylist(m_itunesCDB, playlistpid, media.Id);
+                            }
+                        }
+                    }
+                    iTunesCDBHelper.RemoveMediaFromDefaultPlaylist(m_itunesCDB, media.Id);
+                    DeletePathFromFileSystem(media.Path);
+                    long mediaId = media.Id;
+                    m_iPodMediaList.RemoveAll(p => p.Id == mediaId);
+                }
             }
             return true;
         }
@@ -1995,6 +2019,16 @@ namespace ZALRELIN.Device.IOS.iPod
                     catch (Exception ex)
                     {
                         Loger.WriteLine("MediaDB performSync() error is :" + ex.Message, LogerLevel.Error);
+                        foreach (Operation operation in this.operations)
+                        {
+                            operation.Progress.SyncResult = SyncResult.Error;
+                            operation.Progress.FireComplete();
+                        }
+                        foreach (UploadOperation operation in this.uploadOperations)
+                        {
+                            operation.Progress.SyncResult = SyncResult.Error;
+                            operation.Progress.FireComplete();
+                        }
                     }
                     finally
                     {
@@ -2096,7 +2130,6 @@ namespace ZALRELIN.Device.IOS.iPod
             try
             {
                 SuspendSync();
-                id = IOSUtils.GenerateRandomLongId();
                 playlist = new PlayListBase(id, title, string.Empty, DateTime.Now, false, false, null, null);
                 IPlayListInfo playlistInfo = playlist;
                 if (m_itunesCDB != null)
