@@ -443,9 +443,9 @@ namespace ZALRELIN.Device.IOS.iPod
                                     Loger.WriteLine("Find Dev info", LogerLevel.Error);
                                     GetDevInfoFromExtendedSysInfoXml(drive.Name);           //for iPod
                                     Loger.WriteLine("Find Dev End", LogerLevel.Error);
-                                    Loger.WriteLine("_firewireId:" + _firewireId.ToLower() + " strPSN:" + strPSN.ToLower(), LogerLevel.Error);
+                                    Loger.WriteLine("_firewireId:" + _firewireId + " strPSN:" + strPSN.ToLower(), LogerLevel.Error);
 
-                                    if (_firewireId.ToLower() == strPSN.ToLower())
+                                    if (_firewireId != null && _firewireId.ToLower() == strPSN.ToLower())
                                     {
                                         Loger.WriteLine("Return Ok", LogerLevel.Error);
                                         return drive.Name;
