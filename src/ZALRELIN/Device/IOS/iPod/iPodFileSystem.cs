@@ -55,27 +55,30 @@ namespace ZALRELIN.Device.IOS.iPod
             
             try
             {
-                // File.Exists is false for folders and missing files, so those return true with
-                // only Path and Name set and Type and Size left at their defaults.
+                // File.Exists is false for folders, so those return true with only Path and Name
+                // set and Type and Size left at their defaults. A missing path returns false.
                 if (File.Exists(MapDevPath))
                 {
                     FileInfo file = new FileInfo(MapDevPath);
 
-                    // This matches the whole attribute value, so only a value of exactly Directory
-                    // or Normal gets through. Any combination, such as Archive or ReadOnly,
-                    // reaches the default case, and the method logs and returns false.
-                    switch (file.Attributes)
+                    // Only the Directory flag is tested, so other flags such as Archive or
+                    // ReadOnly do not change the type.
+                    switch (file.Attributes & FileAttributes.Directory)
                     {
                         case FileAttributes.Directory:
                             info.Type = FileType.Folder;
                             break;
-                        case FileAttributes.Normal:
+                        case 0:
                             info.Type = FileType.File;
                             break;
                         default:
                             throw new ArgumentException("File type：" + file.Attributes.ToString());                            
                     }
                     info.Size = file.Length;
+                }
+                else if (!Directory.Exists(MapDevPath))
+                {
+                    return false;
                 }
                 return true;
             }
@@ -115,7 +118,7 @@ namespace ZALRELIN.Device.IOS.iPod
                 switch (type)
                 {
                     case OpenMode.Additional:
-                        stream = new FileStream(MapDevPath,FileMode.Append,FileAccess.ReadWrite);                       
+                        stream = new FileStream(MapDevPath,FileMode.Append,FileAccess.Write);                       
                         break;
                     // None is handled the same as ReadOnly. FileShare.ReadWrite lets the file be
                     // opened while another handle is still writing to it.
