@@ -176,12 +176,12 @@ namespace ZALRELIN.Device.IOS
                                 {
                                     // Single quotes are doubled so a file name containing an
                                     // apostrophe does not break the DataTable filter expression.
-                                    exresult = string.Format("location='{0}' AND ext='XML'", cmfile.Replace("'", "''"));
+                                    exresult = string.Format("location='{0}'", cmfile.Replace("'", "''"));
                                     result = folderResults.Select(exresult);
 
                                     if (result == null || result.Length == 0)
                                     {
-                                        result = folderResults.Select(string.Format("location='{0}' AND ext='XML'", file.Replace("'", "''")));
+                                        result = folderResults.Select(string.Format("location='{0}'", file.Replace("'", "''")));
                                     }
                                 }
                                 catch (Exception ex)
@@ -360,7 +360,10 @@ namespace ZALRELIN.Device.IOS
                             try
                             {
                                 string ipath2 = IOSUtils.SafeGetStr(dr, "location");
-                                allpaths.Add(ipath2);
+                                if (!string.IsNullOrEmpty(ipath2))
+                                {
+                                    allpaths.Add(ipath2);
+                                }
 
                                 string ipath21 = string.Empty;
                                 if (ipath2.StartsWith("/"))
@@ -567,6 +570,7 @@ namespace ZALRELIN.Device.IOS
                             break;
                         }
 
+                        bret2 = false;
                         if (!string.IsNullOrEmpty(info.FilePath))
                         {
                             //删除搜索的到垃圾
@@ -577,9 +581,8 @@ namespace ZALRELIN.Device.IOS
                             }
                         }
 
-                        // Once any delete has succeeded, bret stays true, so later items are
-                        // reported as changed even when their own delete fails.
-                        if (bret && contentChanged != null)
+                        // An item is reported as changed only when its own delete succeeded.
+                        if (bret2 && contentChanged != null)
                         {
                             contentChanged(this, info);
                         }
@@ -595,10 +598,11 @@ namespace ZALRELIN.Device.IOS
                     }
 
                     //删除并重建目录
+                    if (!m_bCancel)
                     try
                     {
                         // The photo cache folder is emptied by deleting and recreating it; this
-                        // runs even when the loop was cancelled.
+                        // is skipped when the loop was cancelled.
                         m_fs.DeleteDirectory(ZALRELINDefines.IOS_DATABSE_DCIM_FOLDER, false);
                         Loger.WriteLine("清理sync清理程序个数为.", LogerLevel.Error);
                         m_fs.CreateDirectory(ZALRELINDefines.IOS_DATABSE_DCIM_FOLDER);
