@@ -49,8 +49,8 @@ namespace ZALRELIN.Device
         }
 
         /// <summary>
-        /// Nothing in this class subscribes this handler, so the sync state changes here only
-        /// through the setter or Clear.
+        /// Chained into the sync operation, so the sync state follows the result of each sync
+        /// as well as the setter and Clear.
         /// </summary>
         private void OnCompleted(object sender, SyncCompletedEventArgs e)
         {
@@ -82,7 +82,9 @@ namespace ZALRELIN.Device
         public ITK GetSyncOperationInner(
             SyncCompletedHandler completedHandler, SyncItemCompletedHandler itemCompletedHandler, object asyncState)
         {
-            RUK mainSyncOp = new RUK(completedHandler, asyncState);
+            SyncCompletedHandler handler = new SyncCompletedHandler(OnCompleted);
+            handler += completedHandler;
+            RUK mainSyncOp = new RUK(handler, asyncState);
             NoteAttachment track;
             NoteAttachment[] changes = base.GetChanges();
             for(int i = 0 ; i <changes.Length; i++)
