@@ -728,8 +728,8 @@ namespace ZALRELIN.Wrapper.Device
 				{
 					while (reader.Read())
 					{
-						string account_id = reader.GetString(0);
-						// Empty or null-free account ids are skipped so that only named accounts
+						string account_id = reader.IsDBNull(0) ? null : reader.GetString(0);
+						// Null or empty account ids are skipped so that only named accounts
 						// are returned.
 						if (string.IsNullOrEmpty(account_id))
 						{
