@@ -288,8 +288,8 @@ namespace ZALRELIN
 						double degrees = new DKN(prop.Value).I;
 						double minutes = new DKN(prop.Value, 8).I;
 						double seconds = new DKN(prop.Value, 16).I;
-						double latitude = ((seconds / 60.0 + minutes) / 60.0 + degrees) * (!refGpsLati.Equals('E') ? -1 : 1);
-						base.YV.PR = latitude;
+						double longitude = ((seconds / 60.0 + minutes) / 60.0 + degrees) * (!refGpsLati.Equals('E') ? -1 : 1);
+						base.YV.OR = longitude;
 					}
 				}
 
@@ -311,8 +311,8 @@ namespace ZALRELIN
 						double degrees = new DKN(prop.Value).I;
 						double minutes = new DKN(prop.Value, 8).I;
 						double seconds = new DKN(prop.Value, 16).I;
-						double longitude = ((seconds / 60.0 + minutes) / 60.0 + degrees) * (!refGpsLon.Equals('N') ? -1 : 1);
-						base.YV.OR = longitude;
+						double latitude = ((seconds / 60.0 + minutes) / 60.0 + degrees) * (!refGpsLon.Equals('N') ? -1 : 1);
+						base.YV.PR = latitude;
 					}
 				}
 			}
