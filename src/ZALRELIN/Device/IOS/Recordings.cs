@@ -239,9 +239,8 @@ namespace ZALRELIN.Device.IOS
                 this.transaction.AddTask(item.GetSaveTask(null, null));
             }
 
-            // Returns true only on OS major version 13 or later, after the commit succeeds and the
-            // database clear runs. On earlier versions the result is false even after a successful
-            // commit.
+            // Returns true when the commit succeeds. On OS major version 13 or later the database
+            // clear must also succeed.
             if (task.WaitTaskDone(this.Commit(this.OnClearAll, null)))
             {
                 // 清空数据库
@@ -255,6 +254,8 @@ namespace ZALRELIN.Device.IOS
                     ClearRecordingDBTask clearRecordingDBTask = new ClearRecordingDBTask(this.device.BaseDevice, recordingDBLoadTask, this.OnClearAll, null, true);
                     return task.ExecuteTask(clearRecordingDBTask);
                 }
+
+                return true;
             }
 
             return false;
