@@ -63,6 +63,20 @@ namespace ZALRELIN.Device.IOS.Tests
             }
         }
 
+        [Fact]
+        public void ClearAllRemovesTheMemosAndReportsSuccess()
+        {
+            using (StandInDevice standIn = new StandInDevice())
+            {
+                RecordingManager manager = Load(standIn);
+                IAsyncTask clear = manager.ClearAll(null, null);
+                Assert.True(clear.WaitDone(), ((AsyncTask)clear).ErrorText);
+
+                Assert.Empty(Load(standIn).Voicememos);
+                Assert.False(File.Exists(Path.Combine(standIn.Root, Recordings, "20190601 101010.m4a")));
+            }
+        }
+
         /// <summary>
         /// An iOS 15 device (another UDID, one per test: a pull of the last seconds is reused): the
         /// memos are in /var/mobile/Library/Recordings, which the manager reads and writes through
@@ -121,6 +135,17 @@ namespace ZALRELIN.Device.IOS.Tests
                 Assert.Equal("stand-in memo", File.ReadAllText(Path.Combine(standIn.Root, "var/mobile/Library/Recordings/Interview.m4a")));
                 Load15(standIn);
                 Assert.Equal(new[] { null, "Interview" }, manager.Recordings.Cast<RecordingiOS15Item>().Select(m => m.Title));
+            }
+        }
+
+        [Fact]
+        public void FromIOS15AMemoIsFoundByTheIdTheListGives()
+        {
+            using (StandInDevice standIn = Start15("0f1e2d3c4b5a69788796a5b4c3d2e1f00a1b2152"))
+            {
+                RecordingManageriOS15 manager = Load15(standIn);
+                RecordingiOS15Item lecture = manager.Recordings.Cast<RecordingiOS15Item>().First();
+                Assert.Same(lecture, ((IRecordingManager)manager).Recordings.Find(lecture.Id));
             }
         }
 
