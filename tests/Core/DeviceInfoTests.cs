@@ -1,8 +1,10 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Threading;
 using Xunit;
 using ZALRELIN.Device;
+using ZALRELIN.Device.IOS.Protocols;
 using ZALRELIN.Serialization;
 
 namespace ZALRELIN.Device.IOS.Tests
@@ -109,6 +111,32 @@ namespace ZALRELIN.Device.IOS.Tests
                 Environment.SetEnvironmentVariable("IOS_STANDIN_SERVICES", null);
                 Directory.Delete(noServices);
             }
+        }
+
+        [Fact]
+        public void AJobHoldingAResourceReleasesItWhileAnotherWaitsForIt()
+        {
+            AMDevice device = Device.BaseDevice;
+            ManualResetEvent held = new ManualResetEvent(false);
+            Thread holder = new Thread(() =>
+            {
+                device.BeginLockRes(AMDeviceResKey.Notes);
+                held.Set();
+                // The waiter is in BeginLockRes by now.
+                Thread.Sleep(500);
+                device.EndLockRes(AMDeviceResKey.Notes);
+            });
+            Thread waiter = new Thread(() =>
+            {
+                held.WaitOne();
+                device.BeginLockRes(AMDeviceResKey.Notes);
+                device.EndLockRes(AMDeviceResKey.Notes);
+            });
+            holder.IsBackground = waiter.IsBackground = true;
+            holder.Start();
+            waiter.Start();
+            Assert.True(holder.Join(10000), "the holder could not release the resource");
+            Assert.True(waiter.Join(10000), "the waiter never got the resource");
         }
     }
 }
