@@ -86,6 +86,30 @@ namespace ZALRELIN.Device.IOS.Tests
         }
 
         [Fact]
+        public void AnImportIsSyncedWholeWhenTheDeviceAsksForTwoCopiedFormats()
+        {
+            // Two separate-file formats without a size: off Windows each gets the picture as it is,
+            // one block after the other, and the trailer indexes both.
+            string lockdown = Path.Combine(standIn.Folder, "lockdown.plist");
+            File.WriteAllText(lockdown, File.ReadAllText(lockdown).Replace("<key>com.apple.mobile.iTunes</key>\n\t<dict>",
+                "<key>com.apple.mobile.iTunes</key>\n\t<dict><key>ImageSpecifications</key><array>"
+                + "<dict><key>FormatId</key><integer>4040</integer><key>SeparateFile</key><true/></dict>"
+                + "<dict><key>FormatId</key><integer>4035</integer><key>SeparateFile</key><true/></dict></array>"));
+            string source = Path.Combine(standIn.Folder, "Sunset.png");
+            using (Bitmap bitmap = new Bitmap(20, 10))
+            {
+                bitmap.Save(source, ImageFormat.Png);
+            }
+
+            manager.BeginTransaction();
+            Photo photo = (Photo)manager.Folders.LibraryFolder.Items.Add("Sunset.png");
+            photo.Put(new FileProvider(source), null, null);
+            Assert.True(manager.Commit().WaitDone());
+
+            Assert.Equal(File.ReadAllBytes(source), File.ReadAllBytes(MediaFile(photo.Path)));
+        }
+
+        [Fact]
         public void AnEmptySourceIsNotImported()
         {
             string source = Path.Combine(standIn.Folder, "Empty.png");
