@@ -1,7 +1,10 @@
+using System.Collections.Generic;
+using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using Xunit;
 using ZALRELIN.Device;
+using ZALRELIN.Serialization;
 
 namespace ZALRELIN.Device.IOS.Tests
 {
@@ -47,6 +50,18 @@ namespace ZALRELIN.Device.IOS.Tests
         }
 
         [Fact]
+        public void TheMessageListFailsWhenThePhoneGivesNoDatabase()
+        {
+            using (StandInDevice standIn = MessagesDevice.Start(folder => File.Delete(Path.Combine(folder, "fs", SmsDb))))
+            {
+                SMSManager sms = ((IOSDevice)standIn.Device).SmsManager;
+
+                Assert.False(sms.AllSms.GetLoadTask(MobileResLoadWay.Normal, null, null).Start(true));
+                Assert.Equal(SyncState.Failed, sms.AllSms.SyncState);
+            }
+        }
+
+        [Fact]
         public void AnEditedMessageIsWrittenToThePhone()
         {
             using (StandInDevice standIn = MessagesDevice.Start())
@@ -59,6 +74,64 @@ namespace ZALRELIN.Device.IOS.Tests
 
                 Assert.True(sms.Commit().WaitDone());
                 Assert.Equal(new[] { "1|Hello again" }, MessagesDevice.Rows(standIn, SmsDb, "select ROWID, text from message where ROWID = 1"));
+            }
+        }
+
+        [Fact]
+        public void AMessageInAChatWithoutAccountKeepsThePhonesAccounts()
+        {
+            // The iMessage chat names no account: saving it asks for the account of an empty
+            // login, which must join the phone's message accounts, not replace them.
+            using (StandInDevice standIn = MessagesDevice.Start(folder =>
+            {
+                using (SQLiteConnection connection = new SQLiteConnection("Data Source=" + Path.Combine(folder, "fs", SmsDb)))
+                {
+                    connection.Open();
+                    using (SQLiteCommand command = new SQLiteCommand("update chat set account_login = null where ROWID = 2", connection))
+                    {
+                        command.ExecuteNonQuery();
+                    }
+                }
+            }))
+            {
+                SMSManager sms = Load(standIn);
+                sms.BeginTransaction();
+                SmsThread friend = sms.Threads.Find(new[] { "friend@example.com" });
+                friend.Items.Add(SmsType.iMessage, "friend@example.com", "Are you there?");
+                friend.Save(null, null);
+
+                Assert.True(sms.Commit().WaitDone());
+                NSDictionary accounts = NSDictionary.FromFile(Path.Combine(standIn.Root, "var/mobile/Library/Preferences/com.apple.imservice.SMS.plist")).TryGetDict("Accounts");
+                List<string> logins = new List<string>();
+                foreach (KeyValuePair<string, object> account in accounts)
+                {
+                    logins.Add(((NSDictionary)account.Value).TryGetString("LoginAs"));
+                }
+                Assert.Contains("P:+8613800000000", logins);
+                Assert.Contains("E:standin.user@example.com", logins);
+            }
+        }
+
+        [Fact]
+        public void AnEditReachesAPhoneWhoseLocaleNamesAScript()
+        {
+            // The restore that writes the edit adds the setup assistant's record, whose guessed
+            // country comes from the region of the locale: CN from zh-Hans_CN.
+            using (StandInDevice standIn = MessagesDevice.Start(folder =>
+            {
+                string lockdown = Path.Combine(folder, "lockdown.plist");
+                File.WriteAllText(lockdown, File.ReadAllText(lockdown).Replace("<string>zh_CN</string>", "<string>zh-Hans_CN</string>"));
+            }))
+            {
+                SMSManager sms = Load(standIn);
+                SmsThread thread = sms.Threads.Find(1);
+                sms.BeginTransaction();
+                ((SmsItem)thread.Items.Find(1)).Body = "Hello again";
+                thread.Save(null, null);
+
+                Assert.True(sms.Commit().WaitDone());
+                NSDictionary buddy = NSDictionary.FromFile(Path.Combine(standIn.Root, "var/mobile/Library/Preferences/com.apple.purplebuddy.plist"));
+                Assert.Equal(new object[] { "CN" }, buddy.TryGetDict("GuessedCountry").TryGetArray("countries").Cast<object>());
             }
         }
 
