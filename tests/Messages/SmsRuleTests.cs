@@ -95,6 +95,39 @@ namespace ZALRELIN.Device.IOS.Tests
             }
         }
 
+        [Fact]
+        public void AnEditedIOS4MessageKeepsItsReadState()
+        {
+            using (StandInDevice standIn = MessagesDevice.Start(folder => SetProductVersion(folder, "4.3.5")))
+            {
+                IOSDevice device = (IOSDevice)standIn.Device;
+                string db = Path.Combine(standIn.Folder, "sms.db");
+                using (SQLiteConnection connection = new SQLiteConnection("Data Source=" + db))
+                {
+                    connection.Open();
+                    using (SQLiteCommand command = new SQLiteCommand(File.ReadAllText(Path.Combine(StandInDevice.RepositoryRoot, "tests", "Messages", "sms4.sql")), connection))
+                    {
+                        command.ExecuteNonQuery();
+                    }
+                }
+
+                using (ZALRELIN.Device.IOS.SMS.ISMSDB smsdb = SMSUtils.GetSMSDB(device.BaseDevice, db, false))
+                {
+                    // The received message was read and the other was sent: neither is unread.
+                    SmsThread thread = new SmsThread(device.SmsManager, smsdb.GetThreads().Single());
+                    foreach (IOSSmsRecord record in smsdb.GetItems(thread))
+                    {
+                        SmsItem item = new SmsItem(thread, record);
+                        item.AcceptChanges();
+                        item.Body += "!";
+                        Assert.Equal(1, smsdb.UpdateMsg(item));
+                    }
+
+                    Assert.Equal(0, smsdb.GetThreads().Single().unreadcount);
+                }
+            }
+        }
+
         /// <summary>
         /// The device of another iOS version is another device (UDID): a device that comes back
         /// keeps the information it was first read with.
