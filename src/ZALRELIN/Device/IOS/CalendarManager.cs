@@ -72,33 +72,33 @@ namespace ZALRELIN.Device.IOS
                 Loger.Info("<IOS_Calender> OnLoadWorker ");
                 this.Calendars.ListClear();
                 this.Events.ListClear();
-                Boolean scsd1 = false;
+                Boolean libraryLoaded = false;
                 // The library load is skipped while the device is in backup mode. It is also
                 // skipped when loadWay excludes the library.
                 if (!device.BackupManager.InBackupMode && MobileResLoadWayHelper.IsUnknownOrInclude(loadWay, MobileResLoadWay.Library))
                 {
                     CalendarLoadSyncTask loadTask = new CalendarLoadSyncTask(this, null, null);
-                    scsd1 = task.ExecuteTask(loadTask, null, default(TaskStep), 0.05); 
+                    libraryLoaded = task.ExecuteTask(loadTask, null, default(TaskStep), 0.05); 
                 }
-                Boolean scsd2 = false;
+                Boolean databaseLoaded = false;
                 if (MobileResLoadWayHelper.IsUnknownOrInclude(loadWay, MobileResLoadWay.Database))
                 {
                     // The database load requires the contact manager to load first, and that load
                     // takes 0.9 of the progress weight.
-                    scsd2 = device.ContactManager.EnsureLoadNoBackupMode(task, default(SyncLoadKind), 0.9);
-                    if (scsd2)
+                    databaseLoaded = device.ContactManager.EnsureLoadNoBackupMode(task, default(SyncLoadKind), 0.9);
+                    if (databaseLoaded)
                     {
                         CalendarLoadDBTask taskDB = new CalendarLoadDBTask(this, loadKind, loadWay, null, null);
                         // A database failure is masked when the library load succeeded, so either
                         // source alone counts as a successful load.
-                        scsd2 = task.ExecuteTask(taskDB, null, default(TaskStep), task.RemainWeight) || scsd1;
+                        databaseLoaded = task.ExecuteTask(taskDB, null, default(TaskStep), task.RemainWeight) || libraryLoaded;
                     }
                 }
                 // Loaded items are accepted here, so they are not seen as pending changes at the
                 // next save.
                 this.Calendars.AcceptChanges();
                 this.Events.AcceptChanges();
-                if (scsd2 || scsd1)
+                if (databaseLoaded || libraryLoaded)
                 {
                     this.syncState = SyncState.Normal;
                 }
@@ -107,7 +107,7 @@ namespace ZALRELIN.Device.IOS
                    this.syncState = SyncState.Failure;
                 }
                 Loger.Info("<IOS_Calender> OnLoadWorker Calendars.Count:" + Calendars.Count + ",Events.Count:" + Events.Count);
-                return scsd2 || scsd1;
+                return databaseLoaded || libraryLoaded;
             }
         }
 
