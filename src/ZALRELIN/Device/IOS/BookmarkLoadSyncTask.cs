@@ -96,16 +96,16 @@ namespace ZALRELIN.Device.IOS
                             switch (type)
                             {
                                 case RecordEntity.EntityType.Bookmark:
-                                    BookmarkEntityRecord _temp1 = (BookmarkEntityRecord)serializer.Deserialize((NSDictionary)kv.Value, typeof(BookmarkEntityRecord));
-                                    _temp1.Key = kv.Key;
+                                    BookmarkEntityRecord bookmarkRecord = (BookmarkEntityRecord)serializer.Deserialize((NSDictionary)kv.Value, typeof(BookmarkEntityRecord));
+                                    bookmarkRecord.Key = kv.Key;
                                     // Dictionary.Add throws on a duplicate Id, for example when
                                     // the same record comes back in both replies.
-                                    bookmarkRecordList.Add(_temp1.Id, _temp1);
+                                    bookmarkRecordList.Add(bookmarkRecord.Id, bookmarkRecord);
                                     break;
                                 case RecordEntity.EntityType.BookmarkFolder:
-                                    BookmarkEntityRecord _temp2 = (BookmarkEntityRecord)serializer.Deserialize((NSDictionary)kv.Value, typeof(BookmarkEntityRecord));
-                                    _temp2.Key = kv.Key;
-                                    bookmarkRecordList.Add(_temp2.Id, _temp2);
+                                    BookmarkEntityRecord folderRecord = (BookmarkEntityRecord)serializer.Deserialize((NSDictionary)kv.Value, typeof(BookmarkEntityRecord));
+                                    folderRecord.Key = kv.Key;
+                                    bookmarkRecordList.Add(folderRecord.Id, folderRecord);
                                     break;
                             }
                         }
