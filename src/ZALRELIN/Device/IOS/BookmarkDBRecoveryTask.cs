@@ -62,13 +62,13 @@ namespace ZALRELIN.Device.IOS
             {
                 if ((item.Deleted == true) || (owner.Bookmarks.Find(item.RowID) == null))
                 {
-                    BaseIOSBookmarkRecord _item = new BaseIOSBookmarkRecord();
-                    item.Fill(_item);
-                    if (!Find(_item))
+                    BaseIOSBookmarkRecord record = new BaseIOSBookmarkRecord();
+                    item.Fill(record);
+                    if (!Find(record))
                     {
-                        Bookmark _temp = new Bookmark(owner, _item);
-                        owner.Bookmarks.ListAdd(_temp);
-                        _temp.AcceptChanges();
+                        Bookmark bookmark = new Bookmark(owner, record);
+                        owner.Bookmarks.ListAdd(bookmark);
+                        bookmark.AcceptChanges();
                     }
                 }
             }
