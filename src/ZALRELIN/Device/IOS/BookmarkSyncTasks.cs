@@ -179,27 +179,27 @@ namespace ZALRELIN.Device.IOS
 				}
 				else if (bookmark.Type == BookmarkType.Folder)
 				{
-					BookmarkEntityRecord entity2 = new BookmarkEntityRecord();
-					entity2.Key = bookmark.SyncId;
-					entity2.name = bookmark.Title;
+					BookmarkEntityRecord folderEntity = new BookmarkEntityRecord();
+					folderEntity.Key = bookmark.SyncId;
+					folderEntity.name = bookmark.Title;
 					// The folder titled BookmarksBar, in any case, is always sent at position -2,
 					// whatever its stored position is.
 					if (bookmark.Title.Equals("BookmarksBar", StringComparison.OrdinalIgnoreCase))
 					{
-						entity2.position = -2;
+						folderEntity.position = -2;
 					}
 					else
 					{
-						entity2.position = bookmark.Position;
+						folderEntity.position = bookmark.Position;
 					}
 					bookmark.Record.syncId = bookmark.SyncId;
 					// Folders with no parent leave parentuid unset, so the parent array stays
 					// null.
 					if (!string.IsNullOrEmpty(bookmark.ParentSyncId))
 					{
-						entity2.parentuid = bookmark.ParentSyncId;
+						folderEntity.parentuid = bookmark.ParentSyncId;
 					}
-					KeyValuePair<string, object> entityKV = RecordEntity.SetEntity(bookmark.ItemState, entity2, RecordEntity.EntityType.BookmarkFolder);
+					KeyValuePair<string, object> entityKV = RecordEntity.SetEntity(bookmark.ItemState, folderEntity, RecordEntity.EntityType.BookmarkFolder);
 					recordEntities.Add(entityKV.Key, entityKV.Value);
 				}
 			}
