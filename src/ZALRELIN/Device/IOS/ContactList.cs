@@ -19,7 +19,7 @@ namespace ZALRELIN.Device.IOS
         /// <summary>
         /// This is static, so it is shared by every list and holds the last generated id.
         /// </summary>
-        private static int rainid;
+        private static int randomId;
 
 		/// <summary>
 		/// 初始化ContactList
@@ -194,8 +194,8 @@ namespace ZALRELIN.Device.IOS
 			Contact contact = new Contact(this.owner);
             // A new Random is seeded from a fresh Guid hash on every call, which gives a
             // non-negative int.
-            rainid = new Random(Guid.NewGuid().GetHashCode()).Next();
-            contact.Id = rainid;
+            randomId = new Random(Guid.NewGuid().GetHashCode()).Next();
+            contact.Id = randomId;
 			Add(contact);
 			return contact;
 		}
