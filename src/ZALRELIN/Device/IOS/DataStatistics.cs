@@ -146,7 +146,7 @@ namespace ZALRELIN.Device.IOS
             }
 
             PListSerializer pls = new PListSerializer();
-            var converted = (AirCommand<AssetMetrics>)pls.Deserialize((NSDictionary)command, 
+            var converted = (AirCommand<AssetMetrics>)pls.Deserialize(command, 
                 typeof(AirCommand<AssetMetrics>));
             if (converted != null)
             {
