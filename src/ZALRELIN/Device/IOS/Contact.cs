@@ -896,13 +896,13 @@ namespace ZALRELIN.Device.IOS
 							id=Base.IMServiceMapping.GetLabelId(label);
 							// -1 means the label was not recognised, so the service is left as
 							// passed in rather than looked up.
-							if(id!=(Base.PropertyLabelId)(-1))
+							if(id!=Base.PropertyLabelId.Unknown)
 								service=Base.IMServiceMapping.GetIMService(id);
 						}
 						else
 							id=Base.IMServiceMapping.GetLabelId(type);
 						//any Known labael;
-						if(id!=0 && id!=(Base.PropertyLabelId)(-1))
+						if(id!=0 && id!=Base.PropertyLabelId.Unknown)
 							Name=( ((int)id).ToString());
 						else  if(string.IsNullOrEmpty(label))
 							Name=( ((int)id).ToString());
