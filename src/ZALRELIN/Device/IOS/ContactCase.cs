@@ -15,13 +15,13 @@ namespace ZALRELIN.Device.IOS
         /// </summary>
         private void TestRead()
         {
-            IContactDB ImplementView = ContactFactory.GetInstance();
+            IContactDB contactDB = ContactFactory.GetInstance();
             // Refreshes from the device before any read, so the loops below see its current data.
-            bool flag = ((IBatchDB)ImplementView).Refresh(true, new Progress());
+            bool sync = ((IBatchDB)contactDB).Refresh(true, new Progress());
 
-            foreach (IContactInfo c in ImplementView.GetContacts())
+            foreach (IContactInfo c in contactDB.GetContacts())
             {
-                foreach (IProperty pro in ImplementView.GetPropertys(c.Id))
+                foreach (IProperty pro in contactDB.GetPropertys(c.Id))
                 {
                     switch (pro.Id.Kind)
                     {
@@ -54,7 +54,7 @@ namespace ZALRELIN.Device.IOS
 
                             // A Social property's values sit in sub-properties, so they are read
                             // per property id rather than from the property itself.
-                            foreach (ISubProperty sp in ImplementView.GetSubPropertys(pro.Id))
+                            foreach (ISubProperty sp in contactDB.GetSubPropertys(pro.Id))
                             {
                                 switch (sp.Kind)
                                 {
@@ -70,7 +70,7 @@ namespace ZALRELIN.Device.IOS
                             break;
 
                         case PropertyKind.StreetAddress:
-                            foreach (ISubProperty sp in ImplementView.GetSubPropertys(pro.Id))
+                            foreach (ISubProperty sp in contactDB.GetSubPropertys(pro.Id))
                             {
                                 switch (sp.Kind)
                                 {
@@ -95,16 +95,16 @@ namespace ZALRELIN.Device.IOS
             }
 
             List<IContactInfo> contactInfoList = new List<IContactInfo>();
-            foreach (IContactGroupInfo g in ImplementView.GetGroups())
+            foreach (IContactGroupInfo g in contactDB.GetGroups())
             {
-                foreach (int id in ImplementView.GetGroupMembers(g.Id))
+                foreach (int id in contactDB.GetGroupMembers(g.Id))
                 {
-                    IContactInfo c = ImplementView.GetContact(id);
+                    IContactInfo c = contactDB.GetContact(id);
                     contactInfoList.Add(c);
                 }
             }
             List<IPropertyLabel> pplist = new List<IPropertyLabel>();
-            foreach (IPropertyLabel ppl in ImplementView.GetPropertyLabels())
+            foreach (IPropertyLabel ppl in contactDB.GetPropertyLabels())
             {
                 pplist.Add(ppl);
             }
@@ -143,15 +143,15 @@ namespace ZALRELIN.Device.IOS
 
                 IProperty property;
                 Progress progress1 = new Progress();
-                IPropertyId idddddd;
+                IPropertyId propertyId;
                 // This follows the same pattern as the contact: the property is opened here and
                 // closed in progress1's Complete handler.
-                bool begin1 = contactDB.BeginAddProperty(info.Id, PropertyKind.EmailAddress, out idddddd);
-                property = contactDB.GetProperty(idddddd);
+                bool begin1 = contactDB.BeginAddProperty(info.Id, PropertyKind.EmailAddress, out propertyId);
+                property = contactDB.GetProperty(propertyId);
                 progress1.Complete += delegate(object sender, EventArgs e)
                 {
                     IPropertyId pid;
-                    bool end1 = contactDB.EndAddProperty(idddddd, out pid);
+                    bool end1 = contactDB.EndAddProperty(propertyId, out pid);
                 };
                 (property as IStringProperty).Value = "test.user@mail.example";
                 bool result1 = contactDB.EditProperty(property, progress1);
@@ -183,12 +183,12 @@ namespace ZALRELIN.Device.IOS
             IPropertyId newPropertyId;
             IProperty property;
             IPropertyId newPropertyIds;
-            bool flag1 = contactDB.BeginAddProperty(contactInfo.Id, PropertyKind.StreetAddress, out newPropertyIds);
+            bool begin = contactDB.BeginAddProperty(contactInfo.Id, PropertyKind.StreetAddress, out newPropertyIds);
             property = contactDB.GetProperty(newPropertyIds);
 
             // The add is closed immediately, before any sub-property is attached. The
             // sub-properties below are then added to an already-ended property.
-            bool flag = contactDB.EndAddProperty(newPropertyIds, out newPropertyId);
+            bool end = contactDB.EndAddProperty(newPropertyIds, out newPropertyId);
             ISubProperty subPro;
             bool sub = contactDB.AddSubProperty(property.Id, SubPropertyKind.Country, out subPro);
             subPro.Value = "中国";
