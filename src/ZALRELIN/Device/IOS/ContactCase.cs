@@ -160,7 +160,7 @@ namespace ZALRELIN.Device.IOS
             {
                 contactDB.PerformSync();
             }
-            // Reached only if no step threw. info is assigned at line 113, inside the try.
+            // Reached only if no step threw. info is assigned inside the try.
             return info.Id;
         }
         private void TestEdit()
