@@ -185,7 +185,7 @@ namespace ZALRELIN.Device.IOS
 
             // A live record whose RowID is already listed is skipped. Deleted records go on to the
             // content check below.
-            if (!(bool)item.Deleted && Find(item.RowID) != null)
+            if (!item.Deleted && Find(item.RowID) != null)
             {
                 return;
             }
@@ -215,7 +215,7 @@ namespace ZALRELIN.Device.IOS
                 return;
             }
 
-            if (!(bool)item.Deleted && Find(item.RowID) != null)
+            if (!item.Deleted && Find(item.RowID) != null)
             {
                 return;
             }
