@@ -42,7 +42,7 @@ namespace ZALRELIN.Device.IOS
         {
             get
             {
-                return (long)devFileInfo.Length;
+                return devFileInfo.Length;
             }
         }
 
