@@ -13,7 +13,7 @@ namespace ZALRELIN.Device.IOS
         private AMDevice device;
 
         public CalllogBackupHandler(AMDevice device)
-            : base((IDictionary<string, string>)dbfiles, dbincludedirs, BackupHandler.CompleteWhith.NeedFiles)
+            : base(dbfiles, dbincludedirs, BackupHandler.CompleteWhith.NeedFiles)
         {
             this.device = device;
 
