@@ -42,15 +42,15 @@ namespace ZALRELIN.Device.IOS
 			Clear();
 			IStorageSpaceInfo info = infos.Memory;
 			if(info.MountState == StorageMountState.Mounted)
-				Add(new IOSDriveInfo(owner, info as IStorageSpaceInfo));
+				Add(new IOSDriveInfo(owner, info));
 
 			info = infos.Card;
 			if(info.MountState == StorageMountState.Mounted)
-				Add(new IOSDriveInfo(owner, info as IStorageSpaceInfo));
+				Add(new IOSDriveInfo(owner, info));
 
 			info = infos.ExternalCard;
 			if(info.MountState == StorageMountState.Mounted)
-				Add(new IOSDriveInfo(owner, info as IStorageSpaceInfo));
+				Add(new IOSDriveInfo(owner, info));
 
 			syncState = SyncState.Ready;
 			// Bumped on every successful load so readers can spot a changed list.
