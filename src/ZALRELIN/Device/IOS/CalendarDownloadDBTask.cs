@@ -23,21 +23,21 @@ namespace ZALRELIN.Device.IOS
         /// </summary>
         protected override bool OnWork(object workUserState)
         {
-            bool result;
+            bool needDownload;
             FileInfo f = new FileInfo(CalendarDBPath);
             if (f.Exists && f.Length > 0)
             {
                 //检查最后更新时间是否低于手机备份的时间
-                result = f.LastWriteTime < parentTaskStartTime - TimeSpan.FromSeconds(10);                
+                needDownload = f.LastWriteTime < parentTaskStartTime - TimeSpan.FromSeconds(10);                
             }
             else
             {//不存在必须下载
-                result = true;
+                needDownload = true;
             }
 
             // When the local copy is current nothing is fetched and the step counts as done.
-            bool done = !result;
-            if (result)
+            bool done = !needDownload;
+            if (needDownload)
             {
                 AMDevice device = this.Owner.Device.BaseDevice;
                 string tempFolder = PathUtils.Combine(IOSConfig.LocalTempPath, device.UDID);
