@@ -175,11 +175,11 @@ namespace ZALRELIN.Device.IOS
         {
             // Archive path on the device for this app, e.g.
             // "/ApplicationArchives/com.kik.chat.zip".
-            string waA = "/ApplicationArchives/" + PackageName + ".zip";
+            string archivePath = "/ApplicationArchives/" + PackageName + ".zip";
             AMDevice dev = this.Owner.Device.BaseDevice;
-            if (dev.FileService.FileExists(waA))
+            if (dev.FileService.FileExists(archivePath))
             {
-                return dev.FileService.Open(waA, mode, options);
+                return dev.FileService.Open(archivePath, mode, options);
             }
             // Without an existing archive, one is created by a blocking backup and then opened; if
             // that fails, a not-found exception is thrown.
@@ -187,9 +187,9 @@ namespace ZALRELIN.Device.IOS
             task.Start();
             if (task.WaitDone())
             {
-                return dev.FileService.Open(waA, mode, options);
+                return dev.FileService.Open(archivePath, mode, options);
             }
-            throw new MobileFileNotFoundException(waA);
+            throw new MobileFileNotFoundException(archivePath);
         }
 
         #endregion
