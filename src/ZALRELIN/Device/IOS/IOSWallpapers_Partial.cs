@@ -479,14 +479,14 @@ namespace ZALRELIN.Device.IOS
         {
             Size = source.Length;
             AsyncTask task = new FileMediaHelper(Path).PutSync(source, completed, userState);
-            SyncItemCompletedHandler pcdh = delegate(object sender, SyncItemCompletedEventArgs e)
+            SyncItemCompletedHandler saveCompleted = delegate(object sender, SyncItemCompletedEventArgs e)
             {
                 if (!e.Cancelled)
                 {
                     task.WaitDone();
                 }
             };
-            Owner.AddTaskDelayCommit(GetSaveTask(pcdh, null));
+            Owner.AddTaskDelayCommit(GetSaveTask(saveCompleted, null));
             return task;
         }
 
