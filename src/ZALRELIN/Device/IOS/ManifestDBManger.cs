@@ -330,16 +330,16 @@ namespace ZALRELIN.Device.IOS
                 nsAttKey.Add("NS.size", 3);
             }
 
-            NSDictionary pgb = new NSDictionary();
-            pgb.Add("NS.size", 3);
+            NSDictionary classRef = new NSDictionary();
+            classRef.Add("NS.size", 3);
 
-            NSDictionary pgi = new NSDictionary();
-            pgi.Add("NS.size", 2);
+            NSDictionary filePathRef = new NSDictionary();
+            filePathRef.Add("NS.size", 2);
 
             NSDictionary nsAtt = new NSDictionary();
             nsAtt.Add("NSProtectionClass", nsAttKey);
             nsAtt.Add("NSPOSIXError", IOSUtils.DateTimeTo1970(record.TimeCreated));
-            nsAtt.Add("$class", pgb);
+            nsAtt.Add("$class", classRef);
             nsAtt.Add("NSFileGroupOwnerAccountName", 501);
             nsAtt.Add("NSFileGroupOwnerAccountID", record.inode);
             nsAtt.Add("NSFileModificationDate", IOSUtils.DateTimeTo1970(record.TimeModify));
@@ -356,7 +356,7 @@ namespace ZALRELIN.Device.IOS
                 nsAtt.Add("NSFileType", 3);
             }
 
-            nsAtt.Add("NSFilePath", pgi);
+            nsAtt.Add("NSFilePath", filePathRef);
             nsAtt.Add("NSFileSize", record.FileLength);
             nsAtt.Add("NSFileOwnerAccountName", 501);
 
@@ -364,9 +364,9 @@ namespace ZALRELIN.Device.IOS
             int ee = classes.Add("NSMutableString");
             int ff = classes.Add("NSObject");
 
-            NSDictionary pgr = new NSDictionary();
-            pgr.Add("$classes", classes);
-            pgr.Add("$classname", "NSMutableString");
+            NSDictionary classDescription = new NSDictionary();
+            classDescription.Add("$classes", classes);
+            classDescription.Add("$classname", "NSMutableString");
 
             NSArray objectsArray = new NSArray();
             int aa = objectsArray.Add("$null");
@@ -378,7 +378,7 @@ namespace ZALRELIN.Device.IOS
                 // from the device.
                 int fff = objectsArray.Add(IOSUtils.GetBytesHash(realPath));
             }
-            int dgrg = objectsArray.Add(pgr);
+            int dgrg = objectsArray.Add(classDescription);
 
             return objectsArray;
         }
