@@ -361,24 +361,24 @@ namespace ZALRELIN.Device.IOS
             nsAtt.Add("NSFileOwnerAccountName", 501);
 
             NSArray classes = new NSArray();
-            int ee = classes.Add("NSMutableString");
-            int ff = classes.Add("NSObject");
+            classes.Add("NSMutableString");
+            classes.Add("NSObject");
 
             NSDictionary classDescription = new NSDictionary();
             classDescription.Add("$classes", classes);
             classDescription.Add("$classname", "NSMutableString");
 
             NSArray objectsArray = new NSArray();
-            int aa = objectsArray.Add("$null");
-            int bb = objectsArray.Add(nsAtt);
-            int cc = objectsArray.Add(record.Path);
+            objectsArray.Add("$null");
+            objectsArray.Add(nsAtt);
+            objectsArray.Add(record.Path);
             if (bHash)
             {
                 // The hash is computed from the copy of the file stored on the PC at realPath, not
                 // from the device.
-                int fff = objectsArray.Add(IOSUtils.GetBytesHash(realPath));
+                objectsArray.Add(IOSUtils.GetBytesHash(realPath));
             }
-            int dgrg = objectsArray.Add(classDescription);
+            objectsArray.Add(classDescription);
 
             return objectsArray;
         }
