@@ -29,7 +29,7 @@ namespace ZALRELIN.Device.IOS
         {
             // Collects this directory's own pending operation together with the save tasks of any
             // loaded children, so one returned task covers the whole subtree.
-            MultiAsyncTask Results = new MultiAsyncTask((SyncCompletedHandler) null, (object) null);
+            MultiAsyncTask Results = new MultiAsyncTask(null, null);
             AsyncTask Task;
 
             // An Unchanged directory adds no operation of its own, but its loaded children may
