@@ -613,7 +613,7 @@ namespace ZALRELIN.Device.IOS
                 // The starting set is a fixed group of categories. HomeVideo and TVShowRental are
                 // removed only if they were in it. Custom and Voice are added when the device
                 // reports them.
-                MediaCategoryType mcs = (MediaCategoryType)(MediaCategoryType.Music | MediaCategoryType.Software | MediaCategoryType.Podcast | MediaCategoryType.Application | MediaCategoryType.Video | MediaCategoryType.iTunesU | MediaCategoryType.Book); // 8067
+                MediaCategoryType mcs = MediaCategoryType.Music | MediaCategoryType.Software | MediaCategoryType.Podcast | MediaCategoryType.Application | MediaCategoryType.Video | MediaCategoryType.iTunesU | MediaCategoryType.Book; // 8067
                 if (!this.HomeVideosSupported)
                 {
                     mcs = mcs & (~MediaCategoryType.HomeVideo);
