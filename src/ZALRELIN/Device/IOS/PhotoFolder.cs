@@ -54,7 +54,7 @@ namespace ZALRELIN.Device.IOS
                     this.attrs |= MediaAttributes.CompoundMediaFolder;
                     // Card albums become readable and thumbnail candidates only on device major
                     // version 8 or later; other categories get no attributes at all.
-                    if (Convert.ToInt32(owner.Device.BaseDevice.Info.ProductVersion.Major) >= 8)
+                    if (owner.Device.BaseDevice.Info.ProductVersion.Major >= 8)
                         this.attrs |= MediaAttributes.ThumbnailCandidate | MediaAttributes.Read;
                     break;
             }
