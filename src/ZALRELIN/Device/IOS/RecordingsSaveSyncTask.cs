@@ -56,7 +56,7 @@ namespace ZALRELIN.Device.IOS
         }
         protected override bool OnWork(object workUserState)
         {
-            return UpdateAndUpload((AMDevice)owner.Device.BaseDevice) && base.OnWork(workUserState);
+            return UpdateAndUpload(owner.Device.BaseDevice) && base.OnWork(workUserState);
         }
         bool UpdateAndUpload(AMDevice baseDevice)
         {
