@@ -170,8 +170,7 @@ namespace ZALRELIN.Device.IOS
 
         private SyncItemAsyncTask GetSaveTask(SyncItemCompletedHandler completed, object userState, SyncItemAction action, SyncCompletedHandler onSave)
         {
-            TransactionTask task = new TransactionTask(UID, this, OnSaveWorker, onSave, userState, completed, action);
-            return task;
+            return new TransactionTask(UID, this, OnSaveWorker, onSave, userState, completed, action);
         }
 
         private SyncItemAsyncTask GetDeleteCameraPhotoTask(SyncItemCompletedHandler completed, object userState)
