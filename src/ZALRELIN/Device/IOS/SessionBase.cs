@@ -79,7 +79,7 @@ namespace ZALRELIN.Device.IOS
 		{
 			if (this.sync == null)
 			{
-				return Send2(item);
+				return DoSend(item);
 			}
 			else
 			{
@@ -115,7 +115,7 @@ namespace ZALRELIN.Device.IOS
 
 		#endregion
 
-		private bool Send2(ISendItem item)
+		private bool DoSend(ISendItem item)
 		{
 			item.Session = this;
 			CancelEventArgs ca = new CancelEventArgs(false);
@@ -248,7 +248,7 @@ namespace ZALRELIN.Device.IOS
 			}
 			public void Execute()
 			{
-				session.Send2(sendItem);
+				session.DoSend(sendItem);
 			}
 			public override bool Equals(object obj)
 			{
