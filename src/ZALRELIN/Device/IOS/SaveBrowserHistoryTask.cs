@@ -124,16 +124,16 @@ namespace ZALRELIN.Device.IOS
             Boolean rst = false;
             // These names end in "-shm" and "-wal" and are uploaded to the remote paths with the
             // same suffixes.
-            string wal_file_path = bookmarksDBPath + "-shm";
-            string wal_file_path_2 = bookmarksDBPath + "-wal";
+            string bookmarksDBShm = bookmarksDBPath + "-shm";
+            string bookmarksDBWal = bookmarksDBPath + "-wal";
             List<TransactionTask> tasks = new List<TransactionTask>();
             //  /../Applications/com.apple.mobilesafari/Library/Safari/History.db
             //  /../Applications/com.apple.mobilesafari/Library/Safari/History.db-wal
             //  /../Applications/com.apple.mobilesafari/Library/Safari/History.db-shm
             tasks.Add(new LibraryUploadTask(bookmarksDBPath, "/../Applications/com.apple.mobilesafari/Library/Safari/History.db", null, null));
-            if (File.Exists(wal_file_path))
+            if (File.Exists(bookmarksDBShm))
             {
-                tasks.Add(new LibraryUploadTask(wal_file_path, "/../Applications/com.apple.mobilesafari/Library/Safari/History.db-shm", null, null));
+                tasks.Add(new LibraryUploadTask(bookmarksDBShm, "/../Applications/com.apple.mobilesafari/Library/Safari/History.db-shm", null, null));
             }
             else
             {
@@ -141,9 +141,9 @@ namespace ZALRELIN.Device.IOS
                 // so the device always receives all three files.
                 tasks.Add(new LibraryUploadTask(new MemoryStream(), true, "/../Applications/com.apple.mobilesafari/Library/Safari/History.db-shm", null, null));
             }
-            if (File.Exists(wal_file_path_2))
+            if (File.Exists(bookmarksDBWal))
             {
-                tasks.Add(new LibraryUploadTask(wal_file_path_2, "/../Applications/com.apple.mobilesafari/Library/Safari/History.db-wal", null, null));
+                tasks.Add(new LibraryUploadTask(bookmarksDBWal, "/../Applications/com.apple.mobilesafari/Library/Safari/History.db-wal", null, null));
             }
             else
             {
