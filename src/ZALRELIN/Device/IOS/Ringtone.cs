@@ -264,10 +264,10 @@ namespace ZALRELIN.Device.IOS
 
             // A plist that does not exist locally is skipped without error. The task still returns
             // true, so the restore goes ahead without the file.
-            IMutableFileInfo file3 = localsource.GetFile(device.BaseDevice.GetBackupFilePath(domain, "Library/Preferences/com.apple.springboard.plist"));
-            if (file3.Exists)
+            IMutableFileInfo springboardPlist = localsource.GetFile(device.BaseDevice.GetBackupFilePath(domain, "Library/Preferences/com.apple.springboard.plist"));
+            if (springboardPlist.Exists)
             {
-                AddFileRecord(domain, "Library/Preferences/com.apple.springboard.plist", file3, MbdbProtectionClass.BackgroundOnly, true, (ushort)MbdbMode.File_600);
+                AddFileRecord(domain, "Library/Preferences/com.apple.springboard.plist", springboardPlist, MbdbProtectionClass.BackgroundOnly, true, (ushort)MbdbMode.File_600);
             }
 
 
