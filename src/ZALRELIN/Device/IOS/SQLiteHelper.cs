@@ -661,23 +661,23 @@ namespace ZALRELIN.Device.IOS
                 FileStream fs = new FileStream(dbpath, FileMode.Open);
                 byte[] data = new byte[fs.Length];
 
-                long percentLeft = fs.Length;
+                long bytesLeft = fs.Length;
 
                 // For files that fit in an int, the first Read fills the buffer, Position reaches
                 // Length and the loop runs once. The return value of Read is not checked.
                 while (fs.Position < fs.Length)
                 {
-                    if (percentLeft > int.MaxValue)
+                    if (bytesLeft > int.MaxValue)
                     {
                         fs.Read(data, 0, int.MaxValue);
-                        percentLeft = int.MaxValue;
+                        bytesLeft = int.MaxValue;
                     }
                     else
-                        fs.Read(data, 0, (int)percentLeft);
+                        fs.Read(data, 0, (int)bytesLeft);
 
                     // Seeking to the current position leaves the stream where it is.
                     long seek_position = fs.Seek(fs.Position, SeekOrigin.Begin);
-                    percentLeft = fs.Length - percentLeft;
+                    bytesLeft = fs.Length - bytesLeft;
 
                 }
 
