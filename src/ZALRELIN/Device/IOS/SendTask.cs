@@ -459,11 +459,11 @@ namespace ZALRELIN.Device.IOS
 
         internal void OnProgressChanged(int progressPercentage)
 		{
-			ProgressChangedEventHandler P = this.m_ProgressChangedHandler;
+			ProgressChangedEventHandler ProgressChanged = this.m_ProgressChangedHandler;
 			
-			if( P != null)
+			if( ProgressChanged != null)
 			{
-				P(this, new ProgressChangedEventArgs( progressPercentage, this.m_UserState));
+				ProgressChanged(this, new ProgressChangedEventArgs( progressPercentage, this.m_UserState));
 			}
 		}
 		#endregion
