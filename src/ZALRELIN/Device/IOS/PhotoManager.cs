@@ -246,16 +246,16 @@ namespace ZALRELIN.Device.IOS
                 /*uploadTasks里同时存在camera下的照片时会导致characterlist的步数未完成 */
                 List<TransactionTask> puTasks = new List<TransactionTask>();
                 List <TransactionTask> nopuTasks = new List< TransactionTask>();
-                foreach (TransactionTask task1 in uploadTasks)
+                foreach (TransactionTask uploadTask in uploadTasks)
                 {
-                    PhotoUploadTask task2 = task1 as PhotoUploadTask;
-                    if (task2 != null && task2.Photo.Folder.Category == MediaFolderCategory.Camerals)
+                    PhotoUploadTask photoUploadTask = uploadTask as PhotoUploadTask;
+                    if (photoUploadTask != null && photoUploadTask.Photo.Folder.Category == MediaFolderCategory.Camerals)
                     {
-                        puTasks.Add(task1);
+                        puTasks.Add(uploadTask);
                     }
                     else
                     {
-                        nopuTasks.Add(task1);
+                        nopuTasks.Add(uploadTask);
                     }
                 }
 
