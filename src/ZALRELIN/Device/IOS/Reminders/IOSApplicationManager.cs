@@ -165,36 +165,36 @@ namespace ZALRELIN.Device.IOS.Reminders
         protected override bool OnWork(object workUserState)
         {
             string path = this.RemindersDBPath;
-            bool flag;
+            bool needsFetch;
             FileInfo info = new FileInfo(path);
             if (info.Exists && (info.Length > 0L))
             {
                 // A file written before the parent task started counts as stale and is fetched
                 // again.
-                flag = info.LastWriteTime < base.ParentTaskStartTime;
+                needsFetch = info.LastWriteTime < base.ParentTaskStartTime;
             }
             else
             {
-                flag = true;
+                needsFetch = true;
             }
-            bool flag2 = !flag;
-            if (flag)
+            bool success = !needsFetch;
+            if (needsFetch)
             {
                 Protocols.AMDevice baseDevice = this.owner.Device.BaseDevice;
-                string str2 = PathUtils.Combine(IOSConfig.LocalTempPath, baseDevice.UDID);
-                GetUserDatabasesTask task = new GetUserDatabasesTask(this.owner.Device, Protocols.AMDeviceResKey.WFAppDomain, str2);
+                string localFolder = PathUtils.Combine(IOSConfig.LocalTempPath, baseDevice.UDID);
+                GetUserDatabasesTask task = new GetUserDatabasesTask(this.owner.Device, Protocols.AMDeviceResKey.WFAppDomain, localFolder);
                 // After a fetch, success depends on the fetch task. Otherwise the existing copy
                 // counts as success.
-                flag2 = base.ExecuteTask(task, 1);
+                success = base.ExecuteTask(task, 1);
                 // FileInfo caches Exists and Length. Without Refresh, the state from before the
                 // fetch would be reported.
                 info.Refresh();
             }
-            if (flag2 && info.Exists)
+            if (success && info.Exists)
             {
                 this.owner.DBSize = info.Length;
             }
-            return (flag2 && info.Exists);
+            return (success && info.Exists);
         }
         #endregion
     }
