@@ -74,8 +74,7 @@ namespace ZALRELIN.Device.IOS.Protocols
         /// </summary>
         public static string GetBackupFileName(string domain, string filePath)
         {
-            string str = HashHelper.ComputeSHA1(domain + "-" + filePath, Encoding.UTF8, false);
-            return str;
+            return HashHelper.ComputeSHA1(domain + "-" + filePath, Encoding.UTF8, false);
         }
 
         /// <summary>
