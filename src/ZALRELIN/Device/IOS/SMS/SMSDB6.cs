@@ -749,8 +749,7 @@ namespace ZALRELIN.Device.IOS.SMS {
 		}
 
 		private object QueryChatByGuid (string guid) {
-			object rs = this.helper.ExecuteScalar ("select ROWID from chat where guid=@guid", new SQLiteParameter ("@guid", guid));
-			return rs;
+			return this.helper.ExecuteScalar ("select ROWID from chat where guid=@guid", new SQLiteParameter ("@guid", guid));
 		}
 
 		private IList <DBThreadRecord> QueryThreads () {
