@@ -23,10 +23,8 @@ namespace ZALRELIN.Device.IOS.Whatsapp
 
         public static IWhatsappMsgDB GetWhatsappDB(AMDevice device, string dbPath, bool needCheckCreateDB)
         {
-            IWhatsappMsgDB result;
             Version v = device.Info.ProductVersion;
-            result = new WhatsappMsgDB(dbPath, v, needCheckCreateDB);
-            return result;
+            return new WhatsappMsgDB(dbPath, v, needCheckCreateDB);
         }
 
         /// <summary>
