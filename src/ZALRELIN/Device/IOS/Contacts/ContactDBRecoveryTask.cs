@@ -71,7 +71,7 @@ namespace ZALRELIN.Device.IOS.Contacts
         {
             foreach (IContact c in owner.Contacts)
             {
-                if ((bool)contact.Deleted == false && c.Id == contact.RowID || (bool)contact.Deleted == true && c.FamilyName == contact.LastName && c.GivenName == contact.FirstName && c.MiddleName == contact.MidddleName)
+                if (contact.Deleted == false && c.Id == contact.RowID || contact.Deleted == true && c.FamilyName == contact.LastName && c.GivenName == contact.FirstName && c.MiddleName == contact.MidddleName)
                 {
                     return true;
                 }
