@@ -1128,7 +1128,7 @@ namespace ZALRELIN.Device.IOS.SMS
                         var dict = new NSDictionary();
                         // The thread time is stored as 1970-epoch seconds, so DBThreadRecord.Fill
                         // can show a time for a chat that has no messages yet.
-                        dict.Add("CKPlaceholderTimeSince1970Property", (double)DateTimeUtils.ToEpoch1970(thread.Time));
+                        dict.Add("CKPlaceholderTimeSince1970Property", DateTimeUtils.ToEpoch1970(thread.Time));
                         this.properties = PListHelper.ToPlist( dict);
                     }
                 }
@@ -1148,7 +1148,7 @@ namespace ZALRELIN.Device.IOS.SMS
                     dict.Add("CKChatPreviousAccountsDictionaryKey", dict2);
                     if (thread.Time != default(DateTime))
                     {
-                        dict.Add("CKPlaceholderTimeSince1970Property", (double)DateTimeUtils.ToEpoch1970(thread.Time));
+                        dict.Add("CKPlaceholderTimeSince1970Property", DateTimeUtils.ToEpoch1970(thread.Time));
                     }
                     // Keyed by service_name, which is "Madrid" here only when the thread is
                     // Madrid.
@@ -1158,7 +1158,7 @@ namespace ZALRELIN.Device.IOS.SMS
                 else if (thread.Time != default(DateTime))
                 {
                     var dict = new NSDictionary();
-                    dict.Add("CKPlaceholderTimeSince1970Property", (double)DateTimeUtils.ToEpoch1970(thread.Time));
+                    dict.Add("CKPlaceholderTimeSince1970Property", DateTimeUtils.ToEpoch1970(thread.Time));
                     this.properties = PListHelper.ToPlist(dict);
                 }
                 // Participants are stored as a plist array of the numbers. This is the form
