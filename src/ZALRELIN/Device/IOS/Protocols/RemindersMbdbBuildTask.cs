@@ -25,7 +25,7 @@ namespace ZALRELIN.Device.IOS.Protocols {
 
             IMutableFileInfo fi = localsource.GetFile(device.BaseDevice.GetBackupFilePath(RemindersDomain, "Library/Calendar/Calendar.sqlitedb"));
             // 33188 is octal 100644, a regular file readable by all and writable by the owner.
-            AddFileRecord(RemindersDomain, "Library/Calendar/Calendar.sqlitedb", fi, MbdbProtectionClass.UntilFirstAuthenticate, true, (ushort)33188);
+            AddFileRecord(RemindersDomain, "Library/Calendar/Calendar.sqlitedb", fi, MbdbProtectionClass.UntilFirstAuthenticate, true, 33188);
 
             // The -shm and -wal companions are always recorded; a missing one is created empty
             // first, then refreshed so its size and existence are current.
@@ -35,7 +35,7 @@ namespace ZALRELIN.Device.IOS.Protocols {
                 }
                 fi.Refresh();
             }
-            AddFileRecord(RemindersDomain, "Library/Calendar/Calendar.sqlitedb-shm", fi, MbdbProtectionClass.UntilFirstAuthenticate, true, (ushort)33188);
+            AddFileRecord(RemindersDomain, "Library/Calendar/Calendar.sqlitedb-shm", fi, MbdbProtectionClass.UntilFirstAuthenticate, true, 33188);
 
             fi = localsource.GetFile(device.BaseDevice.GetBackupFilePath(RemindersDomain, "Library/Calendar/Calendar.sqlitedb") + "-wal");
             if (!fi.Exists) {
@@ -43,7 +43,7 @@ namespace ZALRELIN.Device.IOS.Protocols {
                 }
                 fi.Refresh();
             }
-            AddFileRecord(RemindersDomain, "Library/Calendar/Calendar.sqlitedb-wal", fi, MbdbProtectionClass.UntilFirstAuthenticate, true, (ushort)33188);
+            AddFileRecord(RemindersDomain, "Library/Calendar/Calendar.sqlitedb-wal", fi, MbdbProtectionClass.UntilFirstAuthenticate, true, 33188);
         }
     }
 }
