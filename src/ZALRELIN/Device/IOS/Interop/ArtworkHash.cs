@@ -480,21 +480,21 @@ namespace ZALRELIN.Device.IOS.Interop
 
         private static uint SW32(uint x)
         {
-            return (((uint)(x) & 0x000000ff) << 24) |
-                                 (((uint)(x) & 0x0000ff00) << 8) |
-            (((uint)(x) & 0x00ff0000) >> 8) |
-            (((uint)(x) & 0xff000000) >> 24);
+            return ((x & 0x000000ff) << 24) |
+                                 ((x & 0x0000ff00) << 8) |
+            ((x & 0x00ff0000) >> 8) |
+            ((x & 0xff000000) >> 24);
         }
         private static UInt64 SW64(UInt64 x)
         {
-            return (((UInt64)(x) & 0x00000000000000ff) << 56) |
-                (((UInt64)(x) & 0x000000000000ff00) << 40) |
-                (((UInt64)(x) & 0x0000000000ff0000) << 24) |
-                (((UInt64)(x) & 0x00000000ff000000) << 8) |
-                (((UInt64)(x) & 0x000000ff00000000) >> 8) |
-                (((UInt64)(x) & 0x0000ff0000000000) >> 24) |
-                (((UInt64)(x) & 0x00ff000000000000) >> 40) |
-                (((UInt64)(x) & 0xff00000000000000) >> 56);
+            return ((x & 0x00000000000000ff) << 56) |
+                ((x & 0x000000000000ff00) << 40) |
+                ((x & 0x0000000000ff0000) << 24) |
+                ((x & 0x00000000ff000000) << 8) |
+                ((x & 0x000000ff00000000) >> 8) |
+                ((x & 0x0000ff0000000000) >> 24) |
+                ((x & 0x00ff000000000000) >> 40) |
+                ((x & 0xff00000000000000) >> 56);
         }
 
 
@@ -503,11 +503,11 @@ namespace ZALRELIN.Device.IOS.Interop
         /// </summary>
         private static uint _rotl(UInt32 value, int bits)
         {
-            return (((uint)value) << ((int)bits)) | (((uint)value) >> (32 - (int)bits));
+            return (value << bits) | (value >> (32 - bits));
         }
         private static uint _rotr(UInt32 value, int bits)
         {
-            return (((uint)value) >> (int)bits) | (((uint)value) << (32 - (int)bits));
+            return (value >> bits) | (value << (32 - bits));
         }
     }
 }
