@@ -840,8 +840,7 @@ namespace ZALRELIN.Device.IOS.Photos
                         assets.Add(obj.UID);
                     }
 
-                    NSDictionary obj2 = GetAlbumSyncItem(favoriteFolder.UID, favoriteFolder.Title, assets, subclass, favoriteFolder.KeyPhotoId);
-                    albumList.Add(obj2);
+                    albumList.Add(GetAlbumSyncItem(favoriteFolder.UID, favoriteFolder.Title, assets, subclass, favoriteFolder.KeyPhotoId));
                 }
             }
             return albumList;
