@@ -52,19 +52,19 @@ namespace ZALRELIN.Device.IOS.Protocols
 				throw new System.ArgumentOutOfRangeException(nameof(size));
 			if (!this.CanRead)
 				throw new System.NotSupportedException("net_writeonlystream");
-			int num;
+			int bytesRead;
 			Socket socket = this.socket;
 			if (socket == null)
 				throw new System.IO.IOException("net_io_readfailure net_io_connectionclosed");
 			try
 			{
-				num = socket.Receive(buffer, offset, size);
+				bytesRead = socket.Receive(buffer, offset, size);
 			}
 			catch
 			{
 				throw new System.IO.IOException("net_io_readfailure");
 			}
-			return num;
+			return bytesRead;
 		}
 
 		public override void Write(byte[] buffer, int offset, int size)
