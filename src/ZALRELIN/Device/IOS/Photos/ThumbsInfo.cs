@@ -184,13 +184,13 @@ namespace ZALRELIN.Device.IOS.Photos {
         public static ThumbFormat From(NSDictionary dict) {
             ThumbFormat fmt = new ThumbFormat();
             fmt.id = dict.TryGetValue("FormatId", 0);
-            int num;
+            int argb;
             // Colours are read as hex ARGB. For example, "FF000000" is opaque black.
-            if (int.TryParse(dict.TryGetValue("BackColor", string.Empty), System.Globalization.NumberStyles.HexNumber, System.Globalization.CultureInfo.InvariantCulture, out num)) {
-                fmt.BackColor = Color.FromArgb(num);
+            if (int.TryParse(dict.TryGetValue("BackColor", string.Empty), System.Globalization.NumberStyles.HexNumber, System.Globalization.CultureInfo.InvariantCulture, out argb)) {
+                fmt.BackColor = Color.FromArgb(argb);
             }
-            if (int.TryParse(dict.TryGetValue("BorderColor", string.Empty), System.Globalization.NumberStyles.HexNumber, System.Globalization.CultureInfo.InvariantCulture, out num)) {
-                fmt.borderColor = Color.FromArgb(num);
+            if (int.TryParse(dict.TryGetValue("BorderColor", string.Empty), System.Globalization.NumberStyles.HexNumber, System.Globalization.CultureInfo.InvariantCulture, out argb)) {
+                fmt.borderColor = Color.FromArgb(argb);
             }
             fmt.width = dict.TryGetValue("RenderWidth", 0);
             fmt.height = dict.TryGetValue("RenderHeight", 0);
