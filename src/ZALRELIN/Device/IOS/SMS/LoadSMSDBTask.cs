@@ -54,7 +54,7 @@ namespace ZALRELIN.Device.IOS.SMS {
                 if (needMakeBackup) {
                     string dbpath = PathUtils.Combine(IOSConfig.LocalTempPath, baseDevice.UDID);
                     GetUserDatabasesTask dataBaseTask = new GetUserDatabasesTask(owner.Device, AMDeviceResKey.MobileSMS, dbpath, null, null);
-                    isSuccess = ExecuteTask(dataBaseTask, null, (TaskStep)0, 1d);
+                    isSuccess = ExecuteTask(dataBaseTask, null, TaskStep.None, 1d);
 
                     // The attachment file list from the fresh pull is saved for the thread loader.
                     owner.attachmentFiles = dataBaseTask.AttachmentFiles;

@@ -33,7 +33,7 @@ namespace ZALRELIN.Device.IOS.SMS {
                 LoadSMSDBTask task = new LoadSMSDBTask(owner.Owner, loadKind, false, null, null);
                 // The database fetch gets the remaining weight less 0.1, which is left for the
                 // count.
-                isSucc = ExecuteTask(task, null, (TaskStep)0, this.RemainWeight - 0.1);
+                isSucc = ExecuteTask(task, null, TaskStep.None, this.RemainWeight - 0.1);
                 if (isSucc) {
                     string smsDBPath = task.SMSDBPath;
                     string smsRootPath = task.SMSRootPath;

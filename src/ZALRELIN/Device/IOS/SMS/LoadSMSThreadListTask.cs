@@ -39,7 +39,7 @@ namespace ZALRELIN.Device.IOS.SMS {
                 if (isSuccess) {
                     // load sms
                     LoadSMSDBTask task = new LoadSMSDBTask(owner.Owner, SyncLoadKind.Reload, true, null, null);
-                    isSuccess = ExecuteTask(task, null, (TaskStep)0, RemainWeight - 0.2);
+                    isSuccess = ExecuteTask(task, null, TaskStep.None, RemainWeight - 0.2);
                     if (isSuccess) {
                         string smsDBPath = task.SMSDBPath;
                         string smsRootPath = task.SMSRootPath;
