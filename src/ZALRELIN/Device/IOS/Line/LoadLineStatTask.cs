@@ -18,7 +18,7 @@ namespace ZALRELIN.Device.IOS.Line {
         protected override bool OnWork(object userstate) {
 
             LoadLineDBTask task = new LoadLineDBTask(owner.Owner, null, null);
-            if (ExecuteTask(task, null, (TaskStep)0, this.RemainWeight - 0.1)) {
+            if (ExecuteTask(task, null, TaskStep.None, this.RemainWeight - 0.1)) {
                 LoadLineCount(owner.Owner.Device.BaseDevice, task.DBPath, this.RemainWeight);
             }
 

@@ -39,7 +39,7 @@ namespace ZALRELIN.Device.IOS.Line {
                 LoadLineDBTask task = new LoadLineDBTask(owner.Owner, null, null);
                 // The database copy step gets the remaining weight less 0.2, which leaves 0.1 for
                 // the parse and 0.1 for deleted recovery.
-                if (ExecuteTask(task, null, (TaskStep)0, RemainWeight - 0.2)) {
+                if (ExecuteTask(task, null, TaskStep.None, RemainWeight - 0.2)) {
                     isSuccess = LoadLine(baseDevice, RemainWeight - 0.1);
                     // Deleted recovery runs only on iOS versions below 12, and it runs even if
                     // LoadLine returned false, as long as the database task succeeded.
