@@ -3,36 +3,36 @@ using System.Globalization;
 namespace IOSDevice
 {
   /// <summary>
-  /// A four-sided spacing value. While _allWidthHeight is true, all sides read from _pseudoWidth.
+  /// A four-sided spacing value. While _all is true, all sides read from _top.
   /// Setting any single side clears that mode.
   /// </summary>
   internal struct Size
   {
-    private bool _allWidthHeight;
-    private int _width;
-    private int _height;
-    private int _pseudoWidth;
-    private int _pseudoHeight;
+    private bool _all;
+    private int _bottom;
+    private int _left;
+    private int _top;
+    private int _right;
     public static readonly Size Empty;
 
-    public Size(int dimension)
+    public Size(int all)
     {
-      _allWidthHeight = true;
-      _width = _height = _pseudoWidth = _pseudoHeight = dimension;
+      _all = true;
+      _bottom = _left = _top = _right = all;
     }
 
     /// <summary>
     /// Turns on the uniform mode when all four sides are equal. For example, (3,3,3,3) gives All ==
     /// 3.
     /// </summary>
-    public Size(int height, int pseudoWidth, int pseudoHeight, int width)
+    public Size(int left, int top, int right, int bottom)
     {
-      _pseudoWidth  = pseudoWidth;
-      _height       = height;
-      _pseudoHeight = pseudoHeight;
-      _width        = width;
+      _top    = top;
+      _left   = left;
+      _right  = right;
+      _bottom = bottom;
 
-      _allWidthHeight = (_pseudoWidth == _height && _pseudoWidth == _pseudoHeight && _pseudoWidth == _width);
+      _all = (_top == _left && _top == _right && _top == _bottom);
     }
 
     static Size()
@@ -47,9 +47,9 @@ namespace IOSDevice
     {
       get
       {
-        if (_allWidthHeight)
+        if (_all)
         {
-          return _pseudoWidth;
+          return _top;
         }
         else
         {
@@ -58,85 +58,85 @@ namespace IOSDevice
       }
       set
       {
-        if (!_allWidthHeight || (_pseudoWidth != value))
+        if (!_all || (_top != value))
         {
-          _allWidthHeight = true;
+          _all = true;
 
-          _width = _height = _pseudoWidth = _pseudoHeight = value;
+          _bottom = _left = _top = _right = value;
         }
       }
     }
 
-    public int Width
+    public int Bottom
     {
       get
       {
-        if (_allWidthHeight)
+        if (_all)
         {
-          return _pseudoWidth;
+          return _top;
         }
         else
         {
-          return _width;
+          return _bottom;
         }
       }
       set
       {
         // Turning off the uniform mode keeps the other stored sides, and they hold the old uniform
         // value.
-        if (_allWidthHeight || (_width != value))
+        if (_all || (_bottom != value))
         {
-          _allWidthHeight = false;
+          _all = false;
 
-          _width = value;
+          _bottom = value;
         }
       }
     }
 
-    public int Height
+    public int Left
     {
       get
       {
-        if (_allWidthHeight)
+        if (_all)
         {
-          return _pseudoWidth;
+          return _top;
         }
         else
         {
-          return _height;
+          return _left;
         }
       }
       set
       {
-        if (_allWidthHeight || (_height != value))
+        if (_all || (_left != value))
         {
-          _allWidthHeight = false;
+          _all = false;
 
-          _height = value;
+          _left = value;
         }
       }
     }
 
-    public int PseudoHeight
+    public int Right
     {
       get
       {
-        if (_allWidthHeight)
+        if (_all)
         {
-          return _pseudoWidth;
+          return _top;
         }
         else
         {
-          return _pseudoHeight;
+          return _right;
         }
       }
       set
       {
-        if (_allWidthHeight || (_pseudoHeight != value))
+        if (_all || (_right != value))
         {
-          _allWidthHeight = false;
+          _all = false;
 
-          _pseudoHeight = value;
+          _right = value;
         }
       }
     }
@@ -144,36 +144,36 @@ namespace IOSDevice
     /// <summary>
     /// Always returns the stored field, because in uniform mode it holds the shared value.
     /// </summary>
-    public int PseudoWidth
+    public int Top
     {
       get
       {
-        return _pseudoWidth;
+        return _top;
       }
       set
       {
-        if (_allWidthHeight || (_pseudoWidth != value))
+        if (_all || (_top != value))
         {
-          _allWidthHeight = false;
+          _all = false;
 
-          _pseudoWidth = value;
+          _top = value;
         }
       }
     }
 
-    public int TotalHeight
+    public int Horizontal
     {
       get
       {
-        return (Height + PseudoHeight);
+        return (Left + Right);
       }
     }
 
-    public int TotalWidth
+    public int Vertical
     {
       get
       {
-        return (PseudoWidth + Width);
+        return (Top + Bottom);
       }
     }
 
@@ -194,12 +194,12 @@ namespace IOSDevice
 
     public static Size operator +(Size left, Size right)
     {
-      return new Size(left.Height + right.Height, left.PseudoWidth + right.PseudoWidth, left.PseudoHeight + right.PseudoHeight, left.Width + right.Width);
+      return new Size(left.Left + right.Left, left.Top + right.Top, left.Right + right.Right, left.Bottom + right.Bottom);
     }
 
     public static Size operator -(Size left, Size right)
     {
-      return new Size(left.Height - right.Height, left.PseudoWidth - right.PseudoWidth, left.PseudoHeight - right.PseudoHeight, left.Width - right.Width);
+      return new Size(left.Left - right.Left, left.Top - right.Top, left.Right - right.Right, left.Bottom - right.Bottom);
     }
 
     /// <summary>
@@ -207,8 +207,8 @@ namespace IOSDevice
     /// </summary>
     public static bool operator ==(Size left, Size right)
     {
-      if (left.Height == right.Height && left.PseudoWidth == right.PseudoWidth && left.PseudoHeight == right.PseudoHeight)
-        return (left.Width == right.Width);
+      if (left.Left == right.Left && left.Top == right.Top && left.Right == right.Right)
+        return (left.Bottom == right.Bottom);
 
       return false;
     }
@@ -220,7 +220,7 @@ namespace IOSDevice
 
     public override int GetHashCode()
     {
-      return Height ^ RotateLeft(PseudoWidth, 8) ^ RotateLeft(PseudoHeight, 16) ^ RotateLeft(Width, 24);
+      return Left ^ RotateLeft(Top, 8) ^ RotateLeft(Right, 16) ^ RotateLeft(Bottom, 24);
     }
 
     /// <summary>
@@ -236,7 +236,7 @@ namespace IOSDevice
 
     public override string ToString()
     {
-      return "{" + "Height=" + Height.ToString(CultureInfo.CurrentCulture) + ", " + "PseudoWidth=" + PseudoWidth.ToString(CultureInfo.CurrentCulture) + ", " + "PseudoHeight=" + PseudoHeight.ToString(CultureInfo.CurrentCulture) + ", " + "Width=" + Width.ToString(CultureInfo.CurrentCulture) + "}";
+      return "{" + "Height=" + Left.ToString(CultureInfo.CurrentCulture) + ", " + "PseudoWidth=" + Top.ToString(CultureInfo.CurrentCulture) + ", " + "PseudoHeight=" + Right.ToString(CultureInfo.CurrentCulture) + ", " + "Width=" + Bottom.ToString(CultureInfo.CurrentCulture) + "}";
     }
 
     private void ClearAll()
@@ -244,24 +244,24 @@ namespace IOSDevice
       All = 0;
     }
 
-    private void ClearHeight()
+    private void ClearLeft()
     {
-      Height = 0;
+      Left = 0;
     }
 
-    private void ClearWidth()
+    private void ClearBottom()
     {
-      Width = 0;
+      Bottom = 0;
     }
 
-    private void ClearPseudoWidth()
+    private void ClearTop()
     {
-      PseudoWidth = 0;
+      Top = 0;
     }
 
-    private void ClearPseudoHeight()
+    private void ClearRight()
     {
-      PseudoHeight = 0;
+      Right = 0;
     }
   }
 }
