@@ -2,7 +2,7 @@ namespace ZALRELIN.Device
 {
     /// <summary>
     /// The kind of step a task reports when it runs a sub-task or changes step; 0 is "no
-    /// particular step" (the callers pass (TaskStep)0 and default(TaskStep)).
+    /// particular step" (the callers pass TaskStep.None and default(TaskStep)).
     /// </summary>
     public enum TaskStep
     {
