@@ -724,7 +724,7 @@ namespace A
         {
             return database.I(DeleteChatStatements, new SQLiteParameter[]
             {
-            new SQLiteParameter("@message_id", chat.NL)
+            new SQLiteParameter("@chat_id", chat.NL)
             });
         }
 
