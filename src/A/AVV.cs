@@ -111,27 +111,27 @@ namespace A
 
             {
                 "com.apple.calendars.DisplayAlarm",
-                JVV.XL
-            },
-
-            {
-                "com.apple.calendars.AudioAlarm",
                 JVV.NL
             },
 
             {
-                "com.apple.calendars.Recurrence",
+                "com.apple.calendars.AudioAlarm",
                 JVV.IL
             },
 
             {
-                "com.apple.calendars.Calendar",
+                "com.apple.calendars.Recurrence",
                 JVV.JL
             },
 
             {
-                "com.apple.calendars.Event",
+                "com.apple.calendars.Calendar",
                 JVV.SL
+            },
+
+            {
+                "com.apple.calendars.Event",
+                JVV.XL
             }
         };
 
@@ -187,27 +187,27 @@ namespace A
             },
 
             {
-                JVV.XL,
+                JVV.NL,
                 "com.apple.calendars.DisplayAlarm"
             },
 
             {
-                JVV.NL,
+                JVV.IL,
                 "com.apple.calendars.AudioAlarm"
             },
 
             {
-                JVV.IL,
+                JVV.JL,
                 "com.apple.calendars.Recurrence"
             },
 
             {
-                JVV.JL,
+                JVV.SL,
                 "com.apple.calendars.Calendar"
             },
 
             {
-                JVV.SL,
+                JVV.XL,
                 "com.apple.calendars.Event"
             }
         };
@@ -344,28 +344,28 @@ namespace A
             /// </summary>
             PL = 23,
             /// <summary>
+            /// com.apple.calendars.Calendar
+            /// 日历
+            /// </summary>
+            SL = 30,
+            /// <summary>
             /// com.apple.calendars.Event
             /// 日历事件
             /// </summary>
-            SL = 30,
+            XL = 31,
             /// <summary>
             /// com.apple.calendars.DisplayAlarm
             /// 显示提醒
             /// </summary>
-            XL = 31,
+            NL = 32,
             /// <summary>
             /// com.apple.calendars.AudioAlarm
             /// 声音提醒
             /// </summary>
-            NL = 32,
+            IL = 33,
             /// <summary>
             /// com.apple.calendars.Recurrence
             /// 重复事件
-            /// </summary>
-            IL = 33,
-            /// <summary>
-            /// com.apple.calendars.Calendar
-            /// 日历
             /// </summary>
             JL = 34
         }
