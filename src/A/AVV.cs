@@ -91,22 +91,22 @@ namespace A
 
             {
                 "com.apple.contacts.IM",
-                JVV.OL
-            },
-
-            {
-                "com.apple.contacts.Date",
-                JVV.PL
-            },
-
-            {
-                "com.apple.contacts.Related Name",
                 JVV.VL
             },
 
             {
-                "com.apple.contacts.URL",
+                "com.apple.contacts.Date",
                 JVV.BL
+            },
+
+            {
+                "com.apple.contacts.Related Name",
+                JVV.PL
+            },
+
+            {
+                "com.apple.contacts.URL",
+                JVV.OL
             },
 
             {
@@ -167,22 +167,22 @@ namespace A
             },
 
             {
-                JVV.OL,
+                JVV.VL,
                 "com.apple.contacts.IM"
             },
 
             {
-                JVV.PL,
+                JVV.BL,
                 "com.apple.contacts.Date"
             },
 
             {
-                JVV.VL,
+                JVV.PL,
                 "com.apple.contacts.Related Name"
             },
 
             {
-                JVV.BL,
+                JVV.OL,
                 "com.apple.contacts.URL"
             },
 
@@ -213,8 +213,8 @@ namespace A
         };
 
         /// <summary>
-        /// Several record types share one data class (phone, e-mail, IM and date all map to
-        /// WOV.FVV), so the data type alone cannot recover the record type.
+        /// Several record types share one data class (phone, e-mail, URL and related name all map
+        /// to WOV.FVV), so the data type alone cannot recover the record type.
         /// </summary>
         private static Dictionary<JVV, Type> recordTypeToDataType = new Dictionary<JVV, Type>
         {
@@ -324,23 +324,23 @@ namespace A
             /// </summary>
             QL = 5,
             /// <summary>
-            /// com.apple.contacts.URL
-            /// 相关链接
+            /// com.apple.contacts.Date
+            /// 关键日期
             /// </summary>
             BL = 12,
-            /// <summary>
-            /// com.apple.contacts.Related Name
-            /// 关联联系人
-            /// </summary>
-            VL = 13,
             /// <summary>
             /// com.apple.contacts.IM
             /// 聊天终端
             /// </summary>
+            VL = 13,
+            /// <summary>
+            /// com.apple.contacts.URL
+            /// 相关链接
+            /// </summary>
             OL = 22,
             /// <summary>
-            /// com.apple.contacts.Date
-            /// 关键日期
+            /// com.apple.contacts.Related Name
+            /// 关联联系人
             /// </summary>
             PL = 23,
             /// <summary>
