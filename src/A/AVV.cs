@@ -389,7 +389,7 @@ namespace A
         {
             // A record with no EntityName reads as an empty string, which matches nothing and
             // gives JVV.I.
-            string recordType = PTV.I(record.Value).OL("EntityName", string.Empty);
+            string recordType = PTV.I(record.Value).OL(AVV.fg, string.Empty);
             foreach (KeyValuePair<JVV, string> current in AVV.recordTypeToName)
             {
                 bool flag = current.Value.Equals(recordType, StringComparison.OrdinalIgnoreCase);
@@ -464,7 +464,7 @@ namespace A
         /// </summary>
         public static MVV abt(KeyValuePair<string, object> record)
         {
-            string readType = PTV.I(record.Value).OL("EntityName", string.Empty);
+            string readType = PTV.I(record.Value).OL(AVV.fg, string.Empty);
             Type readDataType = AVV.abs(readType);
             bool flag = readDataType != null;
             MVV result;
