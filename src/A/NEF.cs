@@ -91,19 +91,19 @@ namespace A {
                             MEF.EB},
                     {
                             "com.apple.calendars.DisplayAlarm",
-                            MEF.JB},
-                    {
-                            "com.apple.calendars.AudioAlarm",
                             MEF.KB},
                     {
-                            "com.apple.calendars.Recurrence",
+                            "com.apple.calendars.AudioAlarm",
                             MEF.LB},
                     {
-                            "com.apple.calendars.Calendar",
+                            "com.apple.calendars.Recurrence",
                             MEF.MB},
                     {
+                            "com.apple.calendars.Calendar",
+                            MEF.IB},
+                    {
                             "com.apple.calendars.Event",
-                            MEF.IB}};
+                            MEF.JB}};
             entityNamesByType = new Dictionary<MEF, string>() {
                     {
                             MEF.Z,
@@ -133,19 +133,19 @@ namespace A {
                             MEF.EB,
                             "com.apple.contacts.URL"},
                     {
-                            MEF.JB,
+                            MEF.KB,
                             "com.apple.calendars.DisplayAlarm"},
                     {
-                            MEF.KB,
+                            MEF.LB,
                             "com.apple.calendars.AudioAlarm"},
                     {
-                            MEF.LB,
+                            MEF.MB,
                             "com.apple.calendars.Recurrence"},
                     {
-                            MEF.MB,
+                            MEF.IB,
                             "com.apple.calendars.Calendar"},
                     {
-                            MEF.IB,
+                            MEF.JB,
                             "com.apple.calendars.Event"}};
             // Several entities share one class: phone, email, IM and date entries all become
             // AFF.VEF. The class alone therefore does not identify the entity; the record's
@@ -180,19 +180,19 @@ namespace A {
                             typeof(AFF.XEF)},
                     {
                             MEF.JB,
-                            typeof(IPF)},
+                            Type.GetTypeFromHandle(IPF.I())},
                     {
                             MEF.KB,
-                            typeof(KPF)},
+                            Type.GetTypeFromHandle(KPF.I())},
                     {
                             MEF.LB,
-                            typeof(KPF)},
+                            Type.GetTypeFromHandle(KPF.I())},
                     {
                             MEF.MB,
-                            typeof(MPF)},
+                            Type.GetTypeFromHandle(MPF.I())},
                     {
                             MEF.IB,
-                            typeof(GPF)}};
+                            Type.GetTypeFromHandle(GPF.I())}};
         }
         
         /// <summary>
