@@ -79,16 +79,16 @@ namespace A {
                             MEF.DB},
                     {
                             "com.apple.contacts.IM",
-                            MEF.GB},
-                    {
-                            "com.apple.contacts.Date",
-                            MEF.HB},
-                    {
-                            "com.apple.contacts.Related Name",
                             MEF.FB},
                     {
-                            "com.apple.contacts.URL",
+                            "com.apple.contacts.Date",
                             MEF.EB},
+                    {
+                            "com.apple.contacts.Related Name",
+                            MEF.HB},
+                    {
+                            "com.apple.contacts.URL",
+                            MEF.GB},
                     {
                             "com.apple.calendars.DisplayAlarm",
                             MEF.KB},
@@ -121,16 +121,16 @@ namespace A {
                             MEF.DB,
                             "com.apple.contacts.Street Address"},
                     {
-                            MEF.GB,
+                            MEF.FB,
                             "com.apple.contacts.IM"},
                     {
-                            MEF.HB,
+                            MEF.EB,
                             "com.apple.contacts.Date"},
                     {
-                            MEF.FB,
+                            MEF.HB,
                             "com.apple.contacts.Related Name"},
                     {
-                            MEF.EB,
+                            MEF.GB,
                             "com.apple.contacts.URL"},
                     {
                             MEF.KB,
@@ -147,8 +147,8 @@ namespace A {
                     {
                             MEF.JB,
                             "com.apple.calendars.Event"}};
-            // Several entities share one class: phone, email, IM and date entries all become
-            // AFF.VEF. The class alone therefore does not identify the entity; the record's
+            // Several entities share one class: phone, email, URL and related-name entries all
+            // become AFF.VEF. The class alone therefore does not identify the entity; the record's
             // EntityName does. MEF.I has no entry.
             recordTypesByEntity = new Dictionary<MEF, Type>() {
                     {
