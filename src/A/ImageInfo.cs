@@ -54,15 +54,15 @@ namespace A
             {
                 WEB wc = vp.I;
                 // Photos get the fixed thumbnail name "to.thm", and every other type gets a name
-                // built from its LC value. base.UF is replaced by the value these helpers return,
-                // and the code below reads that replaced value.
+                // built from its LC value. The name goes to thumbPath; base.UF stays the source.
+                string thumbPath;
                 if (base.UF.AD == ZALRELIN.Device.MediaType.Photo)
-                    base.UF = COF.I(ThumbFolder, base.UF, "to.thm");
+                    thumbPath = COF.I(ThumbFolder, base.UF, "to.thm");
                 else
-                    base.UF = MQF.I(ThumbFolder, base.UF, XNF.I(685), base.UF.LC);
+                    thumbPath = MQF.I(ThumbFolder, base.UF, XNF.I(685), base.UF.LC);
                 using (var stream = YYJ.HC(((JMF)this).UF.PB(FileOptions.RandomAccess)))
                 {
-                    using (Stream thmStream = wc.EB(((JMF)this).UF))
+                    using (Stream thmStream = wc.EB(thumbPath))
                     {
                         // Audio takes the ID3 path, and any other type is decoded as an image.
                         switch (base.UF.AD)
