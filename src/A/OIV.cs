@@ -246,9 +246,9 @@ namespace A
 				// Only a successful write accepts the changes; on failure the marks stay and the
 				// state becomes Failed.
 				this.playlists.AcceptChanges();
-				this.artists.Clear();
-				this.albums.Clear();
-				this.genres.Clear();
+				this.artists.AcceptChanges();
+				this.albums.AcceptChanges();
+				this.genres.AcceptChanges();
 				this.kl = EIN.Loaded;
 			}
 			else
