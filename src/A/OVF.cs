@@ -260,13 +260,16 @@ namespace A
         }
 
         /// <summary>
-        /// Runs after the reload. The tracks list is cleared first, and the albums, artists and
-        /// additions are each given GF before their changes are queued. Changes are queued in this
-        /// order: albums, artists, tracks, additions. Genres are not written back.
+        /// Runs after the reload. The tracks, additions, albums and artists are each given GF
+        /// before their changes are queued. Changes are queued in this order: albums, artists,
+        /// tracks, additions. Genres are not written back.
         /// </summary>
         bool SaveChanges(ITK task, object state)
         {
-            this.tracks.Clear();
+            foreach (QVF track in this.tracks)
+            {
+                track.GF();
+            }
             foreach (JXF media in additions)
             {
                 media.GF();
