@@ -311,8 +311,8 @@ namespace A
         }
 
         /// <summary>
-        /// On result MQ, the changes are accepted and the artist, album and genre lists are
-        /// emptied. Any other result leaves the changes pending and sets the state to WR.
+        /// On result MQ, the changes of the tracks, additions and the artist, album and genre lists
+        /// are accepted. Any other result leaves the changes pending and sets the state to WR.
         /// </summary>
         void OnSyncCompleted(object sender, SyncCompletedEventArgs e)
         {
@@ -320,9 +320,9 @@ namespace A
             {
                 tracks.AcceptChanges();
                 additions.AcceptChanges();
-                artists.Clear();
-                albums.Clear();
-                genres.Clear();
+                artists.AcceptChanges();
+                albums.AcceptChanges();
+                genres.AcceptChanges();
                 this.rn = ZGK.AR;
             }
             else
