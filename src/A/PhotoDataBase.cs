@@ -764,7 +764,9 @@ namespace A
                     }
                 case EYH.None:
                     {
-                        return sqlDb.I<AssetRow>(filteredAssetSql, new SQLiteParameter[] { new SQLiteParameter(VZF.I(156955), DbType.AnsiString) });
+                        // 0 is the value of AssetType.Type0. It goes in as an object, since a bare
+                        // 0 picks the DbType overload and binds no value.
+                        return sqlDb.I<AssetRow>(filteredAssetSql, new SQLiteParameter[] { new SQLiteParameter(VZF.I(156955), (object)0) });
                     }
                 case EYH.Deleted:
                     {
