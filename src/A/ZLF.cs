@@ -136,11 +136,13 @@ namespace A
                                 }
                             }
                         }
+                        // The records are read before the clear, so a failed read leaves the list
+                        // as it was.
+                        ICollection<BMF.AMF> records = database.DB();
                         // From here the list holds only what is re-added below. Snapshot playlists
                         // whose id is not found in the records, and that have no pending flags,
                         // are dropped.
                         base.ListClear();
-                        ICollection<BMF.AMF> records = database.DB();
                         int total = records.Count;
                         int processed = 0;
                         task.YF();
