@@ -163,7 +163,7 @@ namespace ZALRELIN.Device.IOS.SmartPhone
 					using (MemoryStream readStream = new MemoryStream(receiveStream))
 					{
 						XmlReaderSettings xrSet = new XmlReaderSettings();
-						xrSet.ProhibitDtd = false;
+						xrSet.DtdProcessing = DtdProcessing.Ignore;
 						xrSet.XmlResolver = null;
 						xrSet.CheckCharacters = true;
 						XmlReader xr = XmlReader.Create(readStream, xrSet);
