@@ -125,7 +125,7 @@ namespace Apple.VirtualFileSystem.Connections.Files.Photos
       return this.hasThumbFile;
     }
 
-    public string FileName => string.Format("Solium_{0}_{1}.rgb", this.ads + this.adu.EB, this.adt + this.adu.DB);
+    public string FileName => string.Format("Solium_{0}_{1}.rgb", this.ads + this.adu.DB, this.adt + this.adu.EB);
 
     public string ThumbFileName => string.Format("Solium_{0}_thumb.rgb", this.adr);
 
