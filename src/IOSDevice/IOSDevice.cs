@@ -199,23 +199,26 @@ namespace IOSDevice
 
         /// <summary>
         /// Sends a single request. The messages are disposed in finally, and base.ThreadProc runs
-        /// only if the request succeeded.
+        /// only if the request succeeded. With no session, nothing is requested.
         /// </summary>
         protected override bool ThreadProc(object tag)
         {
             bool result = false;
             ServiceConnection session = this.Session;
-            MessageSet messages = session.Messages;
-            try
+            if (session != null)
             {
-                DeviceServiceExporter.Request request = new DeviceServiceExporter.Request(session, messages.First, new SyncProgressHandler(this.OnProgress), TaskOwner.Default);
-                result = this.WaitTask(request);
-            }
-            finally
-            {
-                if (messages != null)
+                MessageSet messages = session.Messages;
+                try
                 {
-                    messages.Dispose();
+                    DeviceServiceExporter.Request request = new DeviceServiceExporter.Request(session, messages.First, new SyncProgressHandler(this.OnProgress), TaskOwner.Default);
+                    result = this.WaitTask(request);
+                }
+                finally
+                {
+                    if (messages != null)
+                    {
+                        messages.Dispose();
+                    }
                 }
             }
             return result && base.ThreadProc(tag);
