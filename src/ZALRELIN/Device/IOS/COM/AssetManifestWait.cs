@@ -96,8 +96,8 @@ namespace ZALRELIN.Device.IOS.COM
 
 						if(autoSetFileError)
 						{
-							// Photo assets are also reported with the Media type.
-							airTraff.SendFileError(AirTraffType.Media,assetID);
+							// Photo assets are reported with the Photo type.
+							airTraff.SendFileError(AirTraffType.Photo,assetID);
 						}
 					}
 					catch
