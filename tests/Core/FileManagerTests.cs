@@ -236,6 +236,23 @@ namespace ZALRELIN.Device.IOS.Tests
         }
 
         [Fact]
+        public void ALinkMadeInANewFolderIsSavedAfterIt()
+        {
+            FileManager2 files = Files;
+            Assert.True(files.CreateDirectory("/Downloads/Nest"));
+            IOSFileInfoList list = (IOSFileInfoList)new IOSDirectoryInfo(files, null, "/Downloads/Nest").Contents;
+            Assert.True(list.Load(null, null).WaitDone());
+
+            files.BeginTransaction();
+            IOSFileInfoList outer = (IOSFileInfoList)((IOSDirectoryInfo)list.AddDirectory("Outer")).Contents;
+            outer.AddLink("Link", "/Downloads", FileSystemType.Directory, FileLinkType.SymbolicLink);
+            IAsyncTask save = list.Save(null, null);
+            Assert.True(files.Commit(-1, null, null).WaitDone());
+            Assert.True(save.WaitDone());
+            Assert.Equal(new[] { "Link" }, Directory.GetFileSystemEntries(Local("/Downloads/Nest/Outer")).Select(Path.GetFileName));
+        }
+
+        [Fact]
         public void ContentsReloadWithoutDoublesAndKeepOnlyTheSearchPattern()
         {
             IDeviceFileInfoList list = Files.GetContents(MakeTree("Pattern"), "*.txt");

@@ -164,8 +164,7 @@ namespace ZALRELIN.Device.IOS
                 Tasks.Add(Task);
             }
 
-            // The combined task is queued here, and Save queues it again.
-            owner.Owner.AddTaskDelayCommit(Tasks);
+            // Only built here; Save, or the directory save that holds it, queues it.
             return Tasks;
         }
 
