@@ -98,5 +98,27 @@ namespace ZALRELIN.Device.IOS.Tests
 
             Assert.Equal("F,E,F,E,", order);
         }
+
+        [Fact]
+        public void AMultiTaskRunWaitsForItsLastTaskWhenAnEarlierOneReportsLate()
+        {
+            ManualResetEvent slowHandler = new ManualResetEvent(false), secondRuns = new ManualResetEvent(false);
+            ManualResetEvent secondEnds = new ManualResetEvent(false);
+            AsyncTask first = new AsyncTask((t, s) => true, null, (s, e) => slowHandler.WaitOne(5000), null);
+            first.Start();
+            while (!first.IsCompleted) Thread.Sleep(5);
+            MultiAsyncTask run = new MultiAsyncTask(null, null);
+            run.Add(first);
+            run.Add(new AsyncTask((t, s) => { secondRuns.Set(); return secondEnds.WaitOne(5000); }, null, null, null));
+            run.Start();
+            Assert.True(secondRuns.WaitOne(5000));
+
+            // The first task, run elsewhere, reports Complete only now, while the second runs.
+            slowHandler.Set();
+            Assert.True(first.WaitDone(5000));
+            Assert.False(run.IsCompleted);
+            secondEnds.Set();
+            Assert.True(run.WaitDone(5000));
+        }
     }
 }

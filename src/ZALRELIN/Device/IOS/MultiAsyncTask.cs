@@ -109,8 +109,10 @@ namespace ZALRELIN.Device.IOS
 		private void InnerTask_Complete(object sender, EventArgs e)
 		{
 
-			ICmdAsyncTask innerTask = currentTask;
-			int nextIndex = m_currentIndex + 1;
+			// The sender, not currentTask: a task started elsewhere may report after Executed has
+			// already moved on to the next task.
+			ICmdAsyncTask innerTask = (ICmdAsyncTask)sender;
+			int nextIndex = m_tasks.IndexOf(innerTask) + 1;
 
 			// Progress is the share of tasks finished. For example, finishing the second of four
 			// tasks gives 2 * 100 / 4 = 50.
