@@ -111,6 +111,6 @@ namespace ZALRELIN.Device.IOS
         public string VersionName
         { get { return Xml.NSDictionary.TryGetString(dataDic, "CFBundleVersion"); } }
         public long PackageSize
-        { get { return 0; } }
+        { get { return packageSize; } }
     }//class IpaDecoder
 }//namespace ZALRELIN.Device.IOS
