@@ -1503,8 +1503,10 @@ namespace ZALRELIN.Device.IOS.Photos
                     return connection.ExecuteDataList<PhotoInfo>(selectAlbumPhotosSql,
                         new SQLiteParameter("@savedassettype", 256));
                 case MediaFolderCategory.None:
+                    // 0 is AssetType.None, passed as an object: a bare 0 picks the DbType overload,
+                    // which binds no value.
                     return connection.ExecuteDataList<PhotoInfo>(selectAlbumPhotosSql,
-                        new SQLiteParameter("@savedassettype", DbType.AnsiString));
+                        new SQLiteParameter("@savedassettype", (object)0));
                 case MediaFolderCategory.RecentlyDeleted:
                     return connection.ExecuteDataList<PhotoInfo>(selectRecentlyDeletedPhotos);
                 case MediaFolderCategory.Camera:
