@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using Xunit;
 using ZALRELIN.Device;
@@ -30,6 +31,27 @@ namespace ZALRELIN.Device.IOS.Tests
                 PimJobs.Succeeds(c => manager.Load(c, null));
                 Assert.Equal(new[] { "Mono", "SQLite docs" }, manager.Histories.Select(h => h.Title).OrderBy(t => t));
                 Assert.Equal(new DateTime(2019, 8, 1, 12, 0, 0), manager.Histories.Single(h => h.Title == "Mono").VisitTime.ToUniversalTime());
+            }
+        }
+
+        [Fact]
+        public void AnIOS6DeviceLoadsTheHistoryOfItsHomeFolder()
+        {
+            using (StandInDevice standIn = new StandInDevice(folder =>
+            {
+                // Another iOS version is another device (UDID); below iOS 7 History.plist is in the home folder.
+                string lockdown = Path.Combine(folder, "lockdown.plist");
+                File.WriteAllText(lockdown, File.ReadAllText(lockdown).Replace("<string>12.4.1</string>", "<string>6.1.3</string>")
+                    .Replace("0f1e2d3c4b5a69788796a5b4c3d2e1f00a1b2c3d", "0f1e2d3c4b5a69788796a5b4c3d2e1f00a1b0613"));
+                string safari = Path.Combine(folder, "fs", "var", "mobile", "Library", "Safari");
+                Directory.CreateDirectory(safari);
+                File.WriteAllText(Path.Combine(safari, "History.plist"), "<plist version=\"1.0\"><dict><key>WebHistoryDates</key><array><dict>" +
+                    "<key></key><string>https://www.mono-project.com/</string><key>title</key><string>Mono</string></dict></array></dict></plist>");
+            }))
+            {
+                BrowserHistoryManager manager = (BrowserHistoryManager)((IOSDevice)standIn.Device).BrowserHistoryManager;
+                PimJobs.Succeeds(c => manager.Load(c, null));
+                Assert.Equal(new[] { "Mono" }, manager.Histories.Select(h => h.Title));
             }
         }
 

@@ -54,16 +54,20 @@ namespace ZALRELIN.Device.IOS
 		{
 			string localpath = PathUtils.Combine(IOSConfig.LocalTempPath, device.UDID);
 			string dbPath;
-			// Before major version 8 this looks for the major version 7 file name, while the
-			// backup handler uses a third name below version 7.
+			// Major version 8 and up, major version 7, and earlier versions each look for the file
+			// name the backup handler fetches for them.
 			if (device.Info.ProductVersion.Major >= 8)
 			{
 				//ios 8 clour 浏览器历史记录 db
 				dbPath = PathUtils.Combine(localpath, device.GetBackupFilePath("e74113c185fd8297e140cfcf9c99436c5cc06b57"));
 			}
-			else
+			else if (device.Info.ProductVersion.Major >= 7)
 			{
 				dbPath = PathUtils.Combine(localpath, device.GetBackupFilePath("ed50eadf14505ef0b433e0c4a380526ad6656d3a"));
+			}
+			else
+			{
+				dbPath = PathUtils.Combine(localpath, device.GetBackupFilePath("1d6740792a2b845f4c1e6220c43906d7f0afe8ab"));
 			}
 			return dbPath;
 		}
