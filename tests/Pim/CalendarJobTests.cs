@@ -80,6 +80,23 @@ namespace ZALRELIN.Device.IOS.Tests
         }
 
         [Fact]
+        public void AnAllDayEventEndsOnItsLastDay()
+        {
+            using (StandInDevice standIn = new StandInDevice())
+            {
+                CalendarManager manager = (CalendarManager)((IOSDevice)standIn.Device).CalendarManager;
+                CommitYoga(standIn, manager, yoga =>
+                {
+                    yoga.AllDay = true;
+                    yoga.StartTime = new DateTime(2019, 8, 1);
+                    yoga.EndTime = new DateTime(2019, 8, 2);
+                });
+
+                Assert.Equal(new DateTime(2019, 8, 1, 23, 59, 59), ((NSDictionary)SyncRecords(standIn)["2/5"])["end date"]);
+            }
+        }
+
+        [Fact]
         public void ClearAllRemovesEveryCalendarRecordOfTheDevice()
         {
             using (StandInDevice standIn = new StandInDevice())

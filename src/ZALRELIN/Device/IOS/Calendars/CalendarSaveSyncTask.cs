@@ -448,22 +448,23 @@ namespace ZALRELIN.Device.IOS.Calendars
                                 record.timezone = owner.Device.DeviceInfo.TimeZone;
                                 if (record.enddate > record.startdate)
                                 {
-                                    //判断秒数是否被整除（86400000 = 3600 * 24 * 1000）
-                                    if ((int)(record.enddate - record.startdate).TotalSeconds % 86400000 == 0)
+                                    //判断秒数是否被整除（86400 = 3600 * 24）
+                                    if ((int)(record.enddate - record.startdate).TotalSeconds % 86400 == 0)
                                     {
                                         record.enddate = record.enddate.AddSeconds(-1); //结束时间减1秒
                                     }
                                 }
 
                                 // All-day times are resent with their local ticks marked as UTC.
-                                // This drops the earlier UTC conversion and the 100-year cap.
+                                // This drops the earlier UTC conversion, the 100-year cap and the
+                                // second taken off above.
                                 record.startdate = new DateTime(evt.StartTime.Ticks, DateTimeKind.Utc);
                                 record.enddate = new DateTime(evt.EndTime.Ticks, DateTimeKind.Utc);
 
                                 if (record.enddate > record.startdate)
                                 {
-                                    //判断秒数是否被整除（86400000 = 3600 * 24 * 1000）
-                                    if ((int)(record.enddate - record.startdate).TotalSeconds % 86400000 == 0)
+                                    //判断秒数是否被整除（86400 = 3600 * 24）
+                                    if ((int)(record.enddate - record.startdate).TotalSeconds % 86400 == 0)
                                     {
                                         record.enddate = record.enddate.AddSeconds(-1); //结束时间减1秒
                                     }
