@@ -102,8 +102,8 @@ namespace ZALRELIN.Device.IOS
         }
 
         /// <summary>
-        /// The base device is released first, then a media transaction is rolled back if one
-        /// exists, then each created manager is disposed and its field set to null. Managers never
+        /// A media transaction is rolled back first if one exists, then each created manager is
+        /// disposed and its field set to null, and the base device is released last. Managers never
         /// created are still null and are skipped.
         /// </summary>
         protected void Dispose(bool disposing)
@@ -111,7 +111,6 @@ namespace ZALRELIN.Device.IOS
             if (disposing)
             {
                 var device = connection.BaseDevice;
-                if (device != null) device.Dispose();
 
                 // Reads the field rather than the MediaTransaction getter, so disposal never
                 // creates a new transaction.
