@@ -1,10 +1,13 @@
 using System;
+using System.Data.SQLite;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using Xunit;
 using ZALRELIN.Device;
+using ZALRELIN.Device.Base.Photos;
+using ZALRELIN.Device.IOS.Protocols;
 
 namespace ZALRELIN.Device.IOS.Tests
 {
@@ -167,6 +170,29 @@ namespace ZALRELIN.Device.IOS.Tests
             Assert.Empty(manager.Folders.LibraryFolder.Items);
             Assert.Empty(Album("Beach").Items);
             Assert.Equal(5, manager.PhotoCount);
+        }
+
+        [Fact]
+        public void GetOfALivePhotoClipLoadedFromTheBackupExportsTheClipsBackupFile()
+        {
+            using (SQLiteConnection db = new SQLiteConnection("Data Source=" + MediaFile("PhotoData/Photos.sqlite")))
+            {
+                db.Open();
+                new SQLiteCommand("UPDATE ZGENERICASSET SET ZKINDSUBTYPE = 2 WHERE ZFILENAME = 'IMG_0002.PNG'", db).ExecuteNonQuery();
+            }
+            Assert.True(manager.Load(MobileResLoadWay.Backup, null, null).WaitDone());
+            Photo live = manager.Folders.CameraFolder.Items.Cast<Photo>().Single(p => p.FileName == "IMG_0002.PNG");
+            Assert.True(live.IsLivePhoto);
+            foreach (string path in new[] { live.Path, live.LivePhotoPath })
+            {
+                string backupFile = ((IOSDevice)standIn.Device).BackupInfo.GetBackupFilePath(BackupService.GetBackupFileId("CameraRollDomain", "Media/" + path));
+                Directory.CreateDirectory(Path.GetDirectoryName(backupFile));
+                File.WriteAllText(backupFile, "backup of " + path);
+            }
+
+            string target = Path.Combine(standIn.Folder, "IMG_0002.MOV");
+            Assert.True(live.Get(new MutableFileInfo(target), IOSPhotoFileType.PhotoMovie, null, null).WaitDone());
+            Assert.Equal("backup of DCIM/100APPLE/IMG_0002.MOV", File.ReadAllText(target));
         }
 
         [Fact]

@@ -257,7 +257,7 @@ namespace ZALRELIN.Device.IOS
                 return PhotoManager.Device.FileManager.GetBackupFile(localPath, path, storage, completed, userState);
             }
             else if ((this.PhotoManager.loadWay & PhotoLoadWay.Backup) == PhotoLoadWay.Backup)
-                return PhotoManager.Device.FileManager.GetBackupFile(BackupPath, path, storage, completed, userState);
+                return PhotoManager.Device.FileManager.GetBackupFile(GetBackupPath(path), path, storage, completed, userState);
             else
                 return PhotoManager.Device.FileManager.GetFile(path, storage, completed, userState);
         }
