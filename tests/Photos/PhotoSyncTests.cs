@@ -191,8 +191,10 @@ namespace ZALRELIN.Device.IOS.Tests
             }
 
             string target = Path.Combine(standIn.Folder, "IMG_0002.MOV");
-            Assert.True(live.Get(new MutableFileInfo(target), IOSPhotoFileType.PhotoMovie, null, null).WaitDone());
+            int completions = 0;
+            Assert.True(live.Get(new MutableFileInfo(target), IOSPhotoFileType.PhotoMovie, delegate { completions++; }, null).WaitDone());
             Assert.Equal("backup of DCIM/100APPLE/IMG_0002.MOV", File.ReadAllText(target));
+            Assert.Equal(1, completions);
         }
 
         [Fact]

@@ -387,7 +387,7 @@ namespace ZALRELIN.Device.IOS
                 //get livepicture
                 case IOSPhotoFileType.PhotoMovie:
                 {                
-                    return GetFile(this.LivePhotoPath, storage, null, null);
+                    return GetFile(this.LivePhotoPath, storage, completed, userState);
                 }
                 //get adjusted
                 case IOSPhotoFileType.PhotoAdjOrigin:
