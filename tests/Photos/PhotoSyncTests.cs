@@ -198,6 +198,21 @@ namespace ZALRELIN.Device.IOS.Tests
         }
 
         [Fact]
+        public void TwoSavesInsideATransactionBothEndWithItsCommit()
+        {
+            Album("Beach").Delete();
+            manager.BeginTransaction();
+            IAsyncTask2 first = (IAsyncTask2)manager.Save(null, null);
+            IAsyncTask2 second = (IAsyncTask2)manager.Save(null, null);
+            Assert.True(manager.Commit().WaitDone());
+
+            Assert.True(first.WaitDone(20000));
+            Assert.True(second.WaitDone(20000));
+            Reload();
+            Assert.Null(Album("Beach"));
+        }
+
+        [Fact]
         public void ClearAllEmptiesWhatTheComputerSyncedAndKeepsTheCameraRoll()
         {
             Assert.True(manager.ClearAll(null, null).WaitDone());

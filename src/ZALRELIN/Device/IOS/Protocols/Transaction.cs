@@ -344,9 +344,10 @@ namespace ZALRELIN.Device
             }
             else
             {
-                // Nested commits share one waiter until it has completed. After that, a new one is
+                // Nested commits share one waiter until it has completed (the callback and
+                // userState of the later calls are not attached to it). After that, a new one is
                 // created for the next round.
-                if (waitCommitTask == null || !waitCommitTask.IsCompleted)
+                if (waitCommitTask == null || waitCommitTask.IsCompleted)
                 {
                     waitCommitTask = new AsyncTask(callback, userState);
                 }
