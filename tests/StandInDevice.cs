@@ -67,6 +67,19 @@ namespace ZALRELIN.Device.IOS.Tests
             }
         }
 
+        /// <summary>
+        /// The device of another iOS version is another device (UDID): a device that comes back
+        /// keeps the information it was first read with.
+        /// </summary>
+        internal static void SetProductVersion(string folder, string version)
+        {
+            string lockdown = Path.Combine(folder, "lockdown.plist");
+            string udid = "0f1e2d3c4b5a69788796a5b4c3d2e1f00a1b" + version.Replace(".", string.Empty).PadLeft(4, '0');
+            File.WriteAllText(lockdown, File.ReadAllText(lockdown)
+                .Replace("<string>12.4.1</string>", "<string>" + version + "</string>")
+                .Replace("0f1e2d3c4b5a69788796a5b4c3d2e1f00a1b2c3d", udid));
+        }
+
         public string Folder { get; private set; }
 
         public IMobileDevice Device { get; private set; }

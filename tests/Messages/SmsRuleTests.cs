@@ -70,7 +70,7 @@ namespace ZALRELIN.Device.IOS.Tests
         [InlineData("5.1.1", "sms5.sql", typeof(SMSDB5))]
         public void TheOSVersionPicksTheDatabaseLayout(string version, string layout, Type expected)
         {
-            using (StandInDevice standIn = MessagesDevice.Start(folder => SetProductVersion(folder, version)))
+            using (StandInDevice standIn = MessagesDevice.Start(folder => StandInDevice.SetProductVersion(folder, version)))
             {
                 IOSDevice device = (IOSDevice)standIn.Device;
                 string db = Path.Combine(standIn.Folder, "sms.db");
@@ -98,7 +98,7 @@ namespace ZALRELIN.Device.IOS.Tests
         [Fact]
         public void AnEditedIOS4MessageKeepsItsReadState()
         {
-            using (StandInDevice standIn = MessagesDevice.Start(folder => SetProductVersion(folder, "4.3.5")))
+            using (StandInDevice standIn = MessagesDevice.Start(folder => StandInDevice.SetProductVersion(folder, "4.3.5")))
             {
                 IOSDevice device = (IOSDevice)standIn.Device;
                 string db = Path.Combine(standIn.Folder, "sms.db");
@@ -126,19 +126,6 @@ namespace ZALRELIN.Device.IOS.Tests
                     Assert.Equal(0, smsdb.GetThreads().Single().unreadcount);
                 }
             }
-        }
-
-        /// <summary>
-        /// The device of another iOS version is another device (UDID): a device that comes back
-        /// keeps the information it was first read with.
-        /// </summary>
-        private static void SetProductVersion(string folder, string version)
-        {
-            string lockdown = Path.Combine(folder, "lockdown.plist");
-            string udid = "0f1e2d3c4b5a69788796a5b4c3d2e1f00a1b" + version.Replace(".", string.Empty).PadLeft(4, '0');
-            File.WriteAllText(lockdown, File.ReadAllText(lockdown)
-                .Replace("<string>12.4.1</string>", "<string>" + version + "</string>")
-                .Replace("0f1e2d3c4b5a69788796a5b4c3d2e1f00a1b2c3d", udid));
         }
     }
 }

@@ -39,10 +39,8 @@ namespace ZALRELIN.Device.IOS.Tests
         {
             using (StandInDevice standIn = new StandInDevice(folder =>
             {
-                // Another iOS version is another device (UDID); below iOS 7 History.plist is in the home folder.
-                string lockdown = Path.Combine(folder, "lockdown.plist");
-                File.WriteAllText(lockdown, File.ReadAllText(lockdown).Replace("<string>12.4.1</string>", "<string>6.1.3</string>")
-                    .Replace("0f1e2d3c4b5a69788796a5b4c3d2e1f00a1b2c3d", "0f1e2d3c4b5a69788796a5b4c3d2e1f00a1b0613"));
+                // Below iOS 7, History.plist is in the home folder.
+                StandInDevice.SetProductVersion(folder, "6.1.3");
                 string safari = Path.Combine(folder, "fs", "var", "mobile", "Library", "Safari");
                 Directory.CreateDirectory(safari);
                 File.WriteAllText(Path.Combine(safari, "History.plist"), "<plist version=\"1.0\"><dict><key>WebHistoryDates</key><array><dict>" +
