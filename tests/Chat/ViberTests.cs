@@ -66,6 +66,18 @@ namespace ZALRELIN.Device.IOS.Tests
         }
 
         [Fact]
+        public void ThreadIdOfAMessageIsItsConversationsId()
+        {
+            ViberThread team = LoadThread(2);
+            ViberMsgItem item = team.Items.OfType<ViberMsgItem>().First();
+            int id = item.Id;
+
+            Assert.Equal(2, item.ThreadId);
+            item.ThreadId = team.Id;
+            Assert.Same(item, team.Items.Find(id));
+        }
+
+        [Fact]
         public void CallLogsLoadReadsTheCalls()
         {
             Assert.True(manager.CallLogs.Load(null, null).WaitDone());

@@ -77,22 +77,22 @@ namespace ZALRELIN.Device.IOS
 		}
 
 		/// <summary>
-		/// Reads and writes Record.id, the same field as Id. A negative value falls back to the
-		/// thread's Id when there is a thread.
+		/// Reads and writes the owning thread's Id; the record id is read only when there is no
+		/// thread.
 		/// </summary>
 		public Int32 ThreadId
 		{
 			get
 			{
 				int id = this.Record.id;
-				if (id >= 0)
+				if (id >= 0 && thread == null)
 					return id;
 				else if (thread != null)
 					return thread.Id;
 				else
 					return id;
 			}
-			set { this.Record.id = value; }
+			set { thread.Id = value; }
 		}
 
 		public CallType CallType
