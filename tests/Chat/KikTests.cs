@@ -49,6 +49,20 @@ namespace ZALRELIN.Device.IOS.Tests
         }
 
         [Fact]
+        public void SettingAMessagesThreadIdKeepsItsOwnId()
+        {
+            KikManager manager = (KikManager)device.KikManager;
+            Assert.True(manager.Threads.Load(null, null).WaitDone());
+            KikThread grace = manager.Threads.Find(2);
+            Assert.True(grace.Load(null, null).WaitDone());
+            KikMsgItem item = grace.Items.OfType<KikMsgItem>().First();
+            int id = item.Id;
+
+            item.ThreadId = grace.Id;
+            Assert.Same(item, grace.Items.Find(id));
+        }
+
+        [Fact]
         public void AccountWithoutADatabaseIsReadButTheLoadFails()
         {
             string database = Path.Combine(standIn.Folder, AccountFolder, "kik.sqlite");

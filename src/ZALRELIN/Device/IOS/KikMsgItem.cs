@@ -110,8 +110,8 @@ namespace ZALRELIN.Device.IOS
             }
             set
             {
-                // Writes the message id, so setting this also changes Id.
-                this.Record.id = value;
+                // Writes the owning thread's id; the message's own Id is left as it is.
+                this.thread.Id = value;
             }
         }
 
