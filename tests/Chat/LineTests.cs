@@ -60,6 +60,17 @@ namespace ZALRELIN.Device.IOS.Tests
         }
 
         [Fact]
+        public void SettingAMessagesThreadIdKeepsItsOwnId()
+        {
+            LineThread group = LoadThread(2);
+            LineMsgItem item = group.Items.OfType<LineMsgItem>().First();
+            int id = item.Id;
+
+            item.ThreadId = group.Id;
+            Assert.Same(item, group.Items.Find(id));
+        }
+
+        [Fact]
         public void DeleteAndClearChangeTheListButNotThePhone()
         {
             string database = Path.Combine(standIn.Root, AccountFolder, "Messages/Line.sqlite");

@@ -101,14 +101,14 @@ namespace ZALRELIN.Device.IOS
         
         
         /// <summary>
-        /// Writes the same record id field as Id. Reads the owning thread's id; the record id is used
-        /// only when there is no thread.
+        /// Reads and writes the owning thread's id; the record id is read only when there is no
+        /// thread.
         /// </summary>
         public int ThreadId
         {
             set
             {
-                this.Record.id = value;
+                this.thread.Id = value;
             }
             get
             {
