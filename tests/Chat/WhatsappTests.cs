@@ -62,6 +62,17 @@ namespace ZALRELIN.Device.IOS.Tests
         }
 
         [Fact]
+        public void SettingAMessagesThreadIdKeepsItsOwnId()
+        {
+            WhatsappThread family = LoadThread(2);
+            WhatsappMsgItem item = family.Items.OfType<WhatsappMsgItem>().First();
+            int id = item.Id;
+
+            item.ThreadId = family.Id;
+            Assert.Same(item, family.Items.Find(id));
+        }
+
+        [Fact]
         public void DeleteAndClearChangeTheListButNotThePhone()
         {
             string database = Path.Combine(standIn.Folder, Group, "ChatStorage.sqlite");

@@ -106,8 +106,8 @@ namespace ZALRELIN.Device.IOS {
                 }
                 return 0;
             }
-            // The setter writes Record.id, the message id, and not a thread id.
-            set { Record.id = value; }
+            // The setter writes the owning thread's id, not the message id.
+            set { thread.Id = value; }
         }
 
         IAttachmentList IMsgItem.Attachments {
