@@ -423,9 +423,10 @@ namespace A
             "delete from msg_group where ROWID=@chat_id;"
             };
             DeleteChatStatements = text;
-            text = new string[1]
+            text = new string[2]
             {
-            "delete from msg_pieces where message_id=@message_id"
+            "delete from msg_pieces where message_id=@message_id",
+            "delete from message where ROWID=@message_id"
             };
             DeleteMessageStatements = text;
             text = new string[1]
