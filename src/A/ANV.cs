@@ -431,7 +431,7 @@ namespace A
             DeleteMessageStatements = text;
             text = new string[1]
             {
-            "delete from group_member where group_id=@group_id and address=@address"
+            "delete from msg_pieces where ROWID=@attachment_id"
             };
             DeleteAttachmentStatements = text;
             text = new string[4]
@@ -741,7 +741,7 @@ namespace A
         {
             return database.I(DeleteAttachmentStatements, new SQLiteParameter[]
             {
-            new SQLiteParameter("@message_id", attachment.NL)
+            new SQLiteParameter("@attachment_id", attachment.NL)
             });
         }
 
