@@ -1441,9 +1441,7 @@ namespace A
             {
                 return MediaCategoryType.G;
             }
-            // The range test mediaKind >= 2048 && mediaKind < 256 can never be true, so this
-            // branch is never taken and MediaCategoryType.D is never returned here.
-            if (mediaKind >= 2048 && mediaKind < 256)
+            if (mediaKind >= 2048 && mediaKind < 4096)
             {
                 return MediaCategoryType.D;
             }

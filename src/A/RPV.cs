@@ -1405,7 +1405,7 @@ namespace A
             {
                 return ZALRELIN.Device.MediaCategoryType.CAT_AUDIOBOOK;
             }
-            else if (nDeviceClass >= 2048 && nDeviceClass < 256)
+            else if (nDeviceClass >= 2048 && nDeviceClass < 4096)
             {
                 return ZALRELIN.Device.MediaCategoryType.CAT_VIDEO;
             }
