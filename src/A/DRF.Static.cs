@@ -1454,9 +1454,7 @@ namespace A
             {
                 return MediaCategoryType.F;
             }
-            // The range test mediaKind >= 1024 && mediaKind < 0 can never be true, so this branch
-            // is never taken.
-            if (mediaKind >= 1024 && mediaKind < 0)
+            if (mediaKind >= 1024 && mediaKind < 2048)
             {
                 return MediaCategoryType.J;
             }

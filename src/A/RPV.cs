@@ -1417,7 +1417,7 @@ namespace A
             {
                 return ZALRELIN.Device.MediaCategoryType.CAT_VIDEO_PODCAST;
             }
-            else if (nDeviceClass >= 1024 && nDeviceClass < 0)
+            else if (nDeviceClass >= 1024 && nDeviceClass < 2048)
             {
                 return ZALRELIN.Device.MediaCategoryType.CAT_MOVIE_CLIP;
             }
