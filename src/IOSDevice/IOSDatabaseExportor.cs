@@ -122,7 +122,7 @@ namespace IOSDevice
             {
                 using (System.IO.Stream remoteStream = afc.GetFileStream(remotepath))
                 {
-                    AFCExporter adapter = ImageAdapter.Create(remoteStream, size, 524288);
+                    AFCExporter adapter = ImageAdapter.Create(remoteStream, sourceStream, 524288);
                     return this.WaitTask(adapter);
                 }
             }
