@@ -145,7 +145,18 @@ namespace IOSDevice
                 // 3,000,000,000 bytes throws.
                 byte[] buffer = new byte[checked((int)this.mminfo.DataSizeInBytes)];
                 CheckWorkerCancelled(50);
-                int count = mediaDataStream.Read(buffer, 0, (int)buffer.Length);
+                // A single Read call may return fewer bytes than asked, so reading repeats until
+                // the whole buffer is filled.
+                int count = 0;
+                while (count < buffer.Length)
+                {
+                    int read = mediaDataStream.Read(buffer, count, buffer.Length - count);
+                    if (read <= 0)
+                    {
+                        return false;
+                    }
+                    count += read;
+                }
                 sourceStream.Write(buffer, 0, (int)buffer.Length);
                 CheckWorkerCancelled(100);
                 return true;
