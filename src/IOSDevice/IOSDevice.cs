@@ -210,6 +210,8 @@ namespace IOSDevice
                 MessageSet messages = session.Messages;
                 try
                 {
+                    // Albums are cleared once per run, before the request.
+                    library.Albums.ListClear();
                     DeviceServiceExporter.Request request = new DeviceServiceExporter.Request(session, messages.First, new SyncProgressHandler(this.OnProgress), TaskOwner.Default);
                     result = this.WaitTask(request);
                 }
@@ -226,9 +228,6 @@ namespace IOSDevice
 
         private void OnProgress(object sender, SyncProgressEventArgs e)
         {
-            // The albums list is cleared on every callback. Only the albums from the last Data
-            // callback remain, and a non-Data callback leaves the list empty.
-            library.Albums.ListClear();
             PlistNode response = e.Data as PlistNode;
             if (e.Kind == ProgressKind.Data)
             {
