@@ -24,10 +24,9 @@ namespace ZALRELIN.Device.IOS
 			try
 			{
                 // 清除iTunesControl/iTunes/ArtworkCache目录中的文件
-				if(m_device.GetAvailableDisk() <= 0)
+				if(m_device.GetAvailableDisk() > 0)
 				{
-					// Runs only when GetAvailableDisk reports zero or less free space; on any
-					// other value the artwork cache is left alone.
+					// Runs only when GetAvailableDisk reports free space.
 					m_device.FileSystem.DeleteDirectory("iTunesControl/Artwork/Cache",true);
 				}
                 
