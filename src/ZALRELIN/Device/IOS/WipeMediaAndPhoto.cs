@@ -27,7 +27,7 @@ namespace ZALRELIN.Device.IOS
 				if(m_device.GetAvailableDisk() > 0)
 				{
 					// Runs only when GetAvailableDisk reports free space.
-					m_device.FileSystem.DeleteDirectory("iTunesControl/Artwork/Cache",true);
+					m_device.FileSystem.DeleteDirectory("iTunes_Control/Artwork/Cache",true);
 				}
                 
                 // 清除iTunes_Control/iTunes/iTunesCDB
