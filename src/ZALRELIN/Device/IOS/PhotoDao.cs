@@ -28,6 +28,7 @@ namespace ZALRELIN.Device.IOS
         private const string SQL_INSERT_ALBUM_ASSET_V5 = "insert into [Z_6ASSETS] ([Z_6ALBUMS],[Z_11ASSETS]) values (@albumid, @photoid)";
         private const string SQL_INSERT_ALBUM_ASSET_V6 = "insert into [Z_8ASSETS] ([Z_8ALBUMS],[Z_14ASSETS]) values (@albumid, @photoid)";
         private const string SQL_INSERT_ALBUM_ASSET_V7 = "insert into [Z_11ASSETS] ([Z_11ALBUMS],[Z_17ASSETS]) values (@albumid, @photoid)";
+        private const string SQL_INSERT_ALBUM_ASSET_VN = "insert into [Z_{0}ASSETS] ([Z_{0}ALBUMS],[Z_{1}ASSETS]) values (@albumid, @photoid)";
         private const string SQL_DELETE_ASSET = "delete from [ZGENERICASSET] where [Z_PK] = @id";
         private const string SQL_DELETE_ALBUM_ASSETS_V5 = "delete from [Z_6ASSETS] where [Z_6ASSETS].[Z_11ASSETS] = @id";
         private const string SQL_DELETE_ALBUM_ASSETS_V6 = "delete from [Z_8ASSETS] where [Z_8ASSETS].[Z_14ASSETS] = @id";
@@ -617,8 +618,8 @@ namespace ZALRELIN.Device.IOS
         }
 
         /// <summary>
-        /// Versions 7 and later share one insert statement here, while removal uses a separate
-        /// statement for version 8+.
+        /// Like removal, version 8+ writes the link into the table named by the relation numbers
+        /// read at startup.
         /// </summary>
         public bool AddPhotoToAlbum(int photoId, int albumId, SqliteHelper sqliteHelper)
         {
@@ -638,10 +639,15 @@ namespace ZALRELIN.Device.IOS
                 sqls = new string[]{
                     Resource1.ph001_AddAlbumAssetSv7Sql};
             }
-            else
+            else if (os_version_.Major == 7)
             {
                 sqls = new string[]{
                     Resource1.ph001_AddAlbumAssetSv71Sql};
+            }
+            else
+            {
+                sqls = new string[]{
+                    string.Format(SQL_INSERT_ALBUM_ASSET_VN, album_releation_integer_, photo_releation_integer_)};
             }
             SqliteParameter[][] values = new SqliteParameter[][] 
                         {
