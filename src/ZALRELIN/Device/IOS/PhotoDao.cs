@@ -167,8 +167,7 @@ namespace ZALRELIN.Device.IOS
 
                 try
                 {
-                    result = sqliteHelper.ExecuteScalar(
-                        "select SUM(Z_PAGESIZE) as page_size from ZGENERICALBUM join Z_6ASSETS  where Z_PK = 9");
+                    result = sqliteHelper.ExecuteScalar(SQL_ALBUM_SUPER);
                     if (result != null)
                     {
                         album_releation_integer_ = Int32.Parse(result.ToString());
@@ -180,8 +179,7 @@ namespace ZALRELIN.Device.IOS
 
                 try
                 {
-                    result = sqliteHelper.ExecuteScalar(
-                        "SELECT SUM(Z_PAGESIZE) as page_size from Z_6ASSETS");
+                    result = sqliteHelper.ExecuteScalar(SQL_ASSET_SUPER);
                     if (result != null)
                     {
                         photo_releation_integer_ = Int32.Parse(result.ToString());
