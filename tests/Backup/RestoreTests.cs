@@ -78,5 +78,34 @@ namespace ZALRELIN.Device.IOS.Tests
                 Assert.True((bool)buddy["SetupDone"]);
             }
         }
+
+        [Fact]
+        public void AnEditedWeChatDatabaseSavedWithItsDomainIsRestoredToTheDevice()
+        {
+            using (StandInDevice standIn = new StandInDevice())
+            {
+                string account = "var/mobile/Containers/Data/Application/1A2B3C4D-0002-4A5B-8C6D-7E8F9A0B1C02/Documents/34e7c027cd55b3bfe587c416c46ec615";
+                WeChatAppDocDomainList domains = new WeChatAppDocDomainList((WeChatManager)((IOSDevice)standIn.Device).WeChatManager);
+                WeChatAppDocDomain domain = (WeChatAppDocDomain)domains.AddFile("AppDomain-com.tencent.xin");
+                string local = ((AppDocumentDomainFile)domain.Documents.AddFile("AppDomain-com.tencent.xin/Documents/34e7c027cd55b3bfe587c416c46ec615/DB/MM.sqlite")).LocalPath;
+                Directory.CreateDirectory(Path.GetDirectoryName(local));
+                File.Copy(Path.Combine(standIn.Root, account, "DB/MM.sqlite"), local, true);
+                using (SQLiteConnection db = new SQLiteConnection("Data Source=" + local))
+                {
+                    db.Open();
+                    new SQLiteCommand("create table restored (x integer)", db).ExecuteNonQuery();
+                }
+
+                AsyncTask save = domains.GetSaveTask(null, null);
+                Run(save);
+
+                Assert.True(save.IsSuccess);
+                using (SQLiteConnection db = new SQLiteConnection("Data Source=" + Path.Combine(standIn.Root, account, "DB/MM.sqlite")))
+                {
+                    db.Open();
+                    Assert.Equal(1L, new SQLiteCommand("select count(*) from sqlite_master where name = 'restored'", db).ExecuteScalar());
+                }
+            }
+        }
     }
 }

@@ -57,7 +57,7 @@ namespace ZALRELIN.Device.IOS.Protocols
             // its -shm and -wal companions.
             if (ZALRELIN.Common.Data.SqliteHelper.IsEncryptedDB(record.localpath, out IsEncypted))
             {
-                AddSqliteRecord(domain, record.devpath);
+                AddSqliteRecord(domain, record.devpath, record.localpath);
                 return;
             }
             AddFileRecord(domain, record.devpath, localsource.GetFile(record.localpath), MbdbProtectionClass.CompleteUntilFirstUserAuthentication, false);
@@ -66,11 +66,11 @@ namespace ZALRELIN.Device.IOS.Protocols
         /// <summary>
         /// 添加数据库相关文件记录
         /// </summary>
-        private void AddSqliteRecord(string domain, string devpath)
+        private void AddSqliteRecord(string domain, string devpath, string localpath)
         {
-            IMutableFileInfo file = this.localsource.GetFile(devpath);
+            IMutableFileInfo file = this.localsource.GetFile(localpath);
             AddFileRecord(domain, devpath, file, MbdbProtectionClass.CompleteUntilFirstUserAuthentication, true, 0x81a4);
-            file = this.localsource.GetFile(devpath + "-shm");
+            file = this.localsource.GetFile(localpath + "-shm");
             // The companion files are created empty when missing, so the -shm and -wal records
             // always point at an existing file.
             if (!file.Exists)
@@ -81,7 +81,7 @@ namespace ZALRELIN.Device.IOS.Protocols
                 file.Refresh();
             }
             AddFileRecord(domain, devpath + "-shm", file, MbdbProtectionClass.CompleteUntilFirstUserAuthentication, true, 0x81a4);
-            file = this.localsource.GetFile(devpath + "-wal");
+            file = this.localsource.GetFile(localpath + "-wal");
             if (!file.Exists)
             {
                 using (Stream stream = IFileConsumerHelper.Create(file))
