@@ -49,6 +49,17 @@ namespace ZALRELIN.Device.IOS.Tests
         }
 
         [Fact]
+        public void AnAddedAttachmentKeepsItsTitleFileAndTypes()
+        {
+            WeChatMsgItem message = LoadThread("wxid_ada01").Items.OfType<WeChatMsgItem>().First();
+
+            WeChatAttachment added = (WeChatAttachment)message.Attachments.Add("Holiday", "holiday.jpg", "image/jpeg", MediaType.Image);
+
+            Assert.Equal(new[] { "Holiday", "holiday.jpg", "image/jpeg", "jpg" }, new[] { added.Title, added.FileName, added.MimeType, added.Extension });
+            Assert.Equal(MediaType.Image, added.MediaType);
+        }
+
+        [Fact]
         public void ChatRoomMessagesNameTheirSender()
         {
             WeChatThread room = LoadThread("20181203001@chatroom");

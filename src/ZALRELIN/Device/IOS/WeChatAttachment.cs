@@ -25,6 +25,7 @@ namespace ZALRELIN.Device.IOS
                             MediaType mediaType)
                             : this(msgItem)
         {
+            Record.From(title, fileName, mimeType, mediaType);
         }
 
         public WeChatAttachment(WeChatMsgItem msgItem, Base.BaseWeChatAttachmentRecord newRecord)
