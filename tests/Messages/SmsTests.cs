@@ -50,6 +50,19 @@ namespace ZALRELIN.Device.IOS.Tests
         }
 
         [Fact]
+        public void AFileAddedToAReceivedMessageGetsTheLeftSidePreview()
+        {
+            using (StandInDevice standIn = MessagesDevice.Start())
+            {
+                SmsItem received = (SmsItem)Load(standIn).Threads.Find(1).Items.Find(1);
+                Attachment photo = received.Attachments.Add("photo", "photo.jpg", "image/jpeg", MediaType.Image);
+
+                Assert.NotEmpty(photo.LocalPath);
+                Assert.EndsWith("-preview_v2-l@2x~iphone.png", photo.PreviewPath);
+            }
+        }
+
+        [Fact]
         public void TheMessageListFailsWhenThePhoneGivesNoDatabase()
         {
             using (StandInDevice standIn = MessagesDevice.Start(folder => File.Delete(Path.Combine(folder, "fs", SmsDb))))

@@ -134,9 +134,9 @@ namespace ZALRELIN.Device.IOS.SMS
 
                 // 创建附件预览文件名
                 string previewFileName;
-                // Failed messages get the left-side preview name and all others the right-side
+                // Received messages get the left-side preview name and all others the right-side
                 // one.
-                if (smsItem.SendState == SmsSendState.Failed)
+                if (smsItem.SendState == SmsSendState.Received)
                 {
                     previewFileName = fileWithoutExt + preview2xLeft;
                 }
