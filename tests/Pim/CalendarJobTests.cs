@@ -97,6 +97,22 @@ namespace ZALRELIN.Device.IOS.Tests
         }
 
         [Fact]
+        public void AnEndlessRepeatOfAVeryLongEventStopsTenYearsAfterItsStart()
+        {
+            using (StandInDevice standIn = new StandInDevice())
+            {
+                CalendarManager manager = (CalendarManager)((IOSDevice)standIn.Device).CalendarManager;
+                CommitYoga(standIn, manager, yoga =>
+                {
+                    yoga.EndTime = yoga.StartTime.AddYears(11);
+                    yoga.Repeat = CalendarEventRepeatType.Weekly;
+                });
+
+                Assert.Equal(new DateTime(2029, 8, 1, 18, 0, 0), ((NSDictionary)SyncRecords(standIn)["4/2"])["until"]);
+            }
+        }
+
+        [Fact]
         public void ClearAllRemovesEveryCalendarRecordOfTheDevice()
         {
             using (StandInDevice standIn = new StandInDevice())

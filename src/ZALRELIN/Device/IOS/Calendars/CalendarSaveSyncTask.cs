@@ -561,7 +561,7 @@ namespace ZALRELIN.Device.IOS.Calendars
                         }
                         else if (record.until == null && evt.EndTime > evt.StartTime.AddYears(10))
                         {
-                            record.until = evt.StartTime.AddYears(1);
+                            record.until = evt.StartTime.AddYears(10);
                         }
 
                         if (evt.Repeat == CalendarEventRepeatType.Weekday)

@@ -424,10 +424,10 @@ namespace ZALRELIN.Device.IOS.Calendars
                                 else
                                 {
                                     // If there is no end and the event lasts over 10 years, the
-                                    // series is limited to one year from the start.
+                                    // series is limited to ten years from the start.
                                     if (entry.FQ > entry.EQ.AddYears(10))
                                     {
-                                        rto.until = entry.EQ.AddYears(1);
+                                        rto.until = entry.EQ.AddYears(10);
                                     }
                                 }
 
