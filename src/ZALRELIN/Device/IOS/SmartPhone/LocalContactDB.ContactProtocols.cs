@@ -41,7 +41,7 @@ namespace ZALRELIN.Device.IOS.SmartPhone
                 gMQueryCmd.Add("SDMessageGetAllRecordsFromDevice");
                 gMQueryCmd.Add(NAMESPACE);
                 gAckCmd = new NSArray();
-                gAckCmd.Add("SDMessageGetAllRecordsFromDevice");
+                gAckCmd.Add("SDMessageAcknowledgeChangesFromDevice");
                 gAckCmd.Add(NAMESPACE);
                 gFinishCmd = new NSArray();
                 gFinishCmd.Add("SDMessageFinishSessionOnDevice");
