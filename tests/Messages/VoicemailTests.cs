@@ -67,6 +67,22 @@ namespace ZALRELIN.Device.IOS.Tests
         }
 
         [Fact]
+        public void AnAddedVoicemailReachesThePhoneWithTheAudioFileItWasGiven()
+        {
+            using (StandInDevice standIn = MessagesDevice.Start())
+            {
+                VoicemailManager voicemails = Load(standIn);
+                string audio = Path.Combine(standIn.Folder, "new.amr");
+                File.WriteAllText(audio, "#!AMR\n||||");
+                voicemails.BeginTransaction();
+                ((Voicemail)voicemails.Voicemails.Add(audio, "+8613800000003", new DateTime(2019, 8, 6), 4, VoicemailState.Unread)).Save(null, null);
+
+                Assert.True(voicemails.Commit().WaitDone());
+                Assert.Equal("#!AMR\n||||", File.ReadAllText(DevicePath(standIn, "var/mobile/Library/Voicemail/3.amr")));
+            }
+        }
+
+        [Fact]
         public void ADeletedVoicemailLeavesThePhone()
         {
             using (StandInDevice standIn = MessagesDevice.Start())

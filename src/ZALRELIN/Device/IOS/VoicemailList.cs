@@ -26,6 +26,7 @@ namespace ZALRELIN.Device.IOS
         public IVoicemail Add(string fileName, string number, DateTime time, double duration, VoicemailState state)
         {
             Voicemail voicemail = new Voicemail(owner, number, time, duration, state);
+            voicemail.Record.LocalPath = fileName;
             this.Add(voicemail);
             return voicemail;
         }
