@@ -56,7 +56,7 @@ namespace ZALRELIN.Device.IOS.Tests
                 string audio = Path.Combine(standIn.Folder, "new.amr");
                 File.WriteAllText(audio, "#!AMR\n||||");
                 voicemails.BeginTransaction();
-                Voicemail added = (Voicemail)voicemails.Voicemails.Add("3.amr", "+8613800000003", new DateTime(2019, 8, 6, 0, 0, 0, DateTimeKind.Utc), 4, VoicemailState.Unread);
+                Voicemail added = (Voicemail)voicemails.Voicemails.Add(Path.Combine(standIn.Folder, "3.amr"), "+8613800000003", new DateTime(2019, 8, 6, 0, 0, 0, DateTimeKind.Utc), 4, VoicemailState.Unread);
                 Assert.True(added.Put(new MutableFileInfo(audio), null, null).WaitDone());
 
                 Assert.True(voicemails.Commit().WaitDone());
