@@ -674,7 +674,7 @@ namespace A
         /// <returns></returns>
         private int LB(XXF I)
         {
-            return vg.I(vj, new SQLiteParameter[]
+            return vg.I(vh, new SQLiteParameter[]
                         {
                             new SQLiteParameter("id", I.TB)
                         });
