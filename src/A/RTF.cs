@@ -656,7 +656,7 @@ namespace A
             // is_madrid on messages whose room matches the chat being removed.
             if (I.NHB)
             {
-                return vg.I(vh, new SQLiteParameter[]
+                return vg.I(vi, new SQLiteParameter[]
                             {
                                 new SQLiteParameter("id", I.TB)
                             });
