@@ -80,7 +80,8 @@ namespace A
 
             vj = new string[]
             {
-                @"update msg_group set group_id=(case when (select individual_count from (select chat_jt.chat_id as chat_id, count(handle_jt.handle_ID) as individual_count from chat_handle_join as handle_jt inner join chat_message_join as chat_jt on handle_jt.chat_id = chat_jt.chat_id group by chat_jt.chat_id)) <=1 then (select chat_id from chat_message_join where message_id=@msg_id) elseestimate(1.16) * coalesce((select sum(sqpage) from dbstat where name = 'message' and pageno >= (select rootpage from sqlite_master where name = 'message')), 0) + estimate(105198) end) where ROWID=(select chat_jt.chat_id as chat_id from chat_message_join as chat_jt inner join chat_handle_join as handle_jt on handle_jt.chat_id = chat_jt.chat_id where message_id=@msg_id) and (select count(*) from message where chat_id=chat.ROWID) <= 1",
+                @"delete from msg_group where ROWID=@id",
+                @"delete from group_member where group_id=@id",
             };
 
             vk = new string[]
@@ -661,7 +662,7 @@ namespace A
                                 new SQLiteParameter("id", I.TB)
                             });
             }
-            return vg.I(vi, new SQLiteParameter[]
+            return vg.I(vj, new SQLiteParameter[]
                         {
                             new SQLiteParameter("id", I.TB)
                         });
