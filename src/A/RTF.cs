@@ -533,13 +533,13 @@ namespace A
                 case IWH.Replace:
                     {
                         NTF nTF = new NTF(I);
-                        num = LB(vk[0], I, nTF);
+                        num = LB("message", I, nTF);
                     }
                     break;
                 case IWH.Create:
                     {
                         NTF nTF2 = new NTF(I);
-                        num = LB(vk[0], I, nTF2);
+                        num = LB("message", I, nTF2);
                         // For non-CB messages, each attachment's paths are rebuilt from a name
                         // pattern. Example: SP = 0x1A3 and TB = 27 give "A3", then "3D", then "B"
                         // (27 & 0xf), then "HistoryMsg27", then attachment.NHB.
