@@ -417,7 +417,7 @@ namespace A
             int num = 0;
 
             // Delete returns at once. Replace and Create first call OHB, then pick the madrid_chat
-            // or the message write by NHB or NP.
+            // or the msg_group write by NHB or NP.
             switch (I.FAB)
             {
                 case IWH.Delete:
@@ -429,12 +429,12 @@ namespace A
                         if (I.NHB)
                         {
                             ITF iTF = new ITF(I);
-                            num = LB(vl[0], I, iTF);
+                            num = LB("madrid_chat", I, iTF);
                         }
                         else
                         {
                             JTF jTF = new JTF(I);
-                            num = LB(@"update message set subject=@subject, text=@text, date=@date, address=@address, flags=@flags, error=@error, version=@version, country=@country, madrid_attachmentInfo=@madrid_attachmentInfo, madrid_service=@madrid_service, madrid_account=@madrid_account, madrid_handle=@madrid_handle, madrid_error=@madrid_error, madrid_date_read=@madrid_date_read, madrid_date_delivered=@madrid_date_delivered, madrid_flags=@madrid_flags where ROWID=@id", I, jTF);
+                            num = LB("msg_group", I, jTF);
                         }
                     }
                     break;
@@ -455,7 +455,7 @@ namespace A
                         if (gEI == GEI.CB || gEI == (GEI)(-1))
                         {
                             ITF jTF = new ITF(I);
-                            num = YTB.I(vg, vl[0], I.FAB, jTF);
+                            num = YTB.I(vg, "madrid_chat", I.FAB, jTF);
                             num2 = NB();
                             I.TB = num2;
                             I.BT.I.Add(num2);
@@ -471,7 +471,7 @@ namespace A
                         if (gEI == GEI.AB || gEI == GEI.BB || gEI == (GEI)(-1))
                         {
                             JTF jTF2 = new JTF(I);
-                            num = YTB.I(vg, @"update message set subject=@subject, text=@text, date=@date, address=@address, flags=@flags, error=@error, version=@version, country=@country, madrid_attachmentInfo=@madrid_attachmentInfo, madrid_service=@madrid_service, madrid_account=@madrid_account, madrid_handle=@madrid_handle, madrid_error=@madrid_error, madrid_date_read=@madrid_date_read, madrid_date_delivered=@madrid_date_delivered, madrid_flags=@madrid_flags where ROWID=@id", I.FAB, jTF2);
+                            num = YTB.I(vg, "msg_group", I.FAB, jTF2);
                             num3 = NB();
                             I.TB = num3;
                             I.BT.I.Add(num3);
@@ -503,7 +503,7 @@ namespace A
                                     mTF.country = I.IGB.PS.SC.RFB;
                                     // The member row id is taken only when the insert reports at
                                     // least one changed row.
-                                    if (YTB.I(vg, "insert into group_member values(@id, @group_id, @address, @country)", IWH.Create, mTF) > 0)
+                                    if (YTB.I(vg, "group_member", IWH.Create, mTF) > 0)
                                     {
                                         mTF.ROWID = NB();
                                     }
