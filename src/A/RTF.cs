@@ -86,12 +86,12 @@ namespace A
 
             vk = new string[]
             {
-                @"update message set subject=@subject, text=@text, date=@date, address=@number, flags=@flags, error=@error, version=@version, country=@country where ROWID=@id",
+                @"delete from madrid_attachment where ROWID=@id",
             };
 
             vl = new string[]
             {
-                @"update madrid_chat set style=@style, state=@state, account_id=@account_id, properties=@properties, chat_identifier=@chat_identifier, service_name=@service_name, guid=@guid, room_name=@room_name, account_login=@account_login, participants=@participants where ROWID=@id",
+                @"delete from msg_pieces where ROWID=@id",
             };
 
             vm = new string[]
