@@ -594,7 +594,7 @@ namespace A
                         if (I.NHB.NP == GEI.CB)
                         {
                             KTF iTF = new KTF(I);
-                            num = LB(vt, I, iTF);
+                            num = LB("madrid_attachment", I, iTF);
                         }
                         else
                         {
