@@ -599,7 +599,7 @@ namespace A
                         else
                         {
                             LTF lTF2 = new LTF(I);
-                            num = LB(vv, I, lTF2);
+                            num = LB("msg_pieces", I, lTF2);
                         }
                     }
                     break;
