@@ -612,7 +612,7 @@ namespace A
                             if (I.PB != MediaType.Location)
                             {
                                 KTF iTF = new KTF(I);
-                                num = LB(vt, I, iTF);
+                                num = LB("madrid_attachment", I, iTF);
                             }
                             else
                             {
@@ -627,9 +627,9 @@ namespace A
                             if (I.PB != MediaType.Location)
                             {
                                 LTF lTF2 = new LTF(lTF);
-                                num = LB(vv, I, lTF2);
+                                num = LB("msg_pieces", I, lTF2);
                             }
-                            num = LB(vv, I, lTF);
+                            num = LB("msg_pieces", I, lTF);
                         }
                     }
                     break;
