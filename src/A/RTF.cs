@@ -173,7 +173,7 @@ namespace A
         #endregion
 
         /// <summary>
-        /// 获取所有聊天列表。
+        /// 获取所有聊天的消息列表。
         /// </summary>
         /// <returns></returns>
         public IList<ZVB> BB()
@@ -737,7 +737,7 @@ namespace A
 
         private IList<ETF> aoo()
         {
-            return vg.I<ETF>(vo);
+            return vg.I<ETF>(vp);
         }
 
         private IList<ETF> LB(int I)
