@@ -724,7 +724,7 @@ namespace A
 
         private IList<DTF> LB()
         {
-            return vg.I<DTF>(vn);
+            return vg.I<DTF>(vo);
         }
 
         private IList<ETF> LB(string I)
