@@ -268,8 +268,8 @@ namespace A
 
             IList<FTF> r3;
             r3 = aoq(I.TB);
-            // Finding any madrid attachment switches the message's NP to GEI.BB before those
-            // attachments are converted.
+            // Finding any msg_pieces row switches the message's NP to GEI.BB before those pieces
+            // are converted.
             if (r3 != null && r3.Count > 0)
             {
                 I.NP = GEI.BB;
@@ -750,7 +750,7 @@ namespace A
 
         private IList<CTF> aop(string I)
         {
-            return vg.I<CTF>(vv, new SQLiteParameter[]
+            return vg.I<CTF>(vu, new SQLiteParameter[]
                              {
                                  new SQLiteParameter("msg_id", I)
                              });
@@ -758,7 +758,7 @@ namespace A
 
         private IList<FTF> aoq(int I)
         {
-            return vg.I<FTF>(vu, new SQLiteParameter[]
+            return vg.I<FTF>(vv, new SQLiteParameter[]
                              {
                                  new SQLiteParameter("msg_id", I)
                              });
