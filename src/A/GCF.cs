@@ -183,12 +183,13 @@ namespace A
                 JLJ obj = e.WB as JLJ;
                 if (obj != null)
                 {
-                    // Only replies whose obj.I equals KLJ.PB and that have more than two elements
-                    // are read. The third element holds the entry dictionary.
+                    // Only replies whose tag is KLJ.PB and whose payload list has more than two
+                    // elements are read. The third element holds the entry dictionary.
+                    GLJ items = obj.I;
                     if (obj.I == KLJ.PB
-                        && ((System.Collections.ArrayList)obj.I).Count > 2)
+                        && items.Count > 2)
                     {
-                        ILJ body = ((System.Collections.ArrayList)obj.I)[2] as ILJ;
+                        ILJ body = items[2] as ILJ;
                         if (body != null)
                         {
                             NLJ bodyAccess = new NLJ();
