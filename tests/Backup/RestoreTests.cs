@@ -96,7 +96,7 @@ namespace ZALRELIN.Device.IOS.Tests
                     new SQLiteCommand("create table restored (x integer)", db).ExecuteNonQuery();
                 }
 
-                AsyncTask save = domains.GetSaveTask(null, null);
+                AsyncTask save = domains.GetSaveTask(null, null, null);
                 Run(save);
 
                 Assert.True(save.IsSuccess);
@@ -105,6 +105,25 @@ namespace ZALRELIN.Device.IOS.Tests
                     db.Open();
                     Assert.Equal(1L, new SQLiteCommand("select count(*) from sqlite_master where name = 'restored'", db).ExecuteScalar());
                 }
+            }
+        }
+
+        [Fact]
+        public void SavingTheWeChatDomainsInACommitTellsTheCallerWithItsState()
+        {
+            using (StandInDevice standIn = new StandInDevice())
+            {
+                WeChatManager wechat = (WeChatManager)((IOSDevice)standIn.Device).WeChatManager;
+                WeChatAppDocDomainList domains = new WeChatAppDocDomainList(wechat);
+                domains.AddFile("AppDomain-com.tencent.xin");
+                object told = null;
+
+                wechat.BeginTransaction();
+                IAsyncTask save = domains.Save(delegate(object sender, SyncCompletedEventArgs e) { told = e.UserState; }, null, "caller");
+                Assert.True(wechat.Commit().WaitDone());
+
+                Assert.True(save.WaitDone());
+                Assert.Equal("caller", told);
             }
         }
     }

@@ -55,31 +55,26 @@ namespace ZALRELIN.Device.IOS
 
         #region IMobileSync implementation
 
-        /// <summary>
-        /// The completion callback and user state are not passed on, so neither is used by this
-        /// overload.
-        /// </summary>
         public IAsyncTask Save(SyncCompletedHandler callback, object userStat)
         {
-            return Save(callback, null, null);
+            return Save(callback, null, userStat);
         }
 
         /// <summary>
-        /// The task is handed to the owner for delayed commit rather than started here, and the
-        /// completed handler is not passed on.
+        /// The task is handed to the owner for delayed commit rather than started here.
         /// </summary>
         public IAsyncTask Save(SyncCompletedHandler completed, SyncItemCompletedHandler itemCallback, object userState)
         {
-            AsyncTask task = GetSaveTask(itemCallback, userState);
+            AsyncTask task = GetSaveTask(completed, itemCallback, userState);
 
             this.owner.AddTaskDelayCommit(task);
 
             return task;
         }
 
-        internal AsyncTask GetSaveTask(SyncItemCompletedHandler completed, object userState)
+        internal AsyncTask GetSaveTask(SyncCompletedHandler allCompleted, SyncItemCompletedHandler completed, object userState)
         {
-            MultiAsyncTask task = new MultiAsyncTask(null, null);
+            MultiAsyncTask task = new MultiAsyncTask(allCompleted, userState);
             task.Add(new SaveWeChatAppDomainTask(this,
                 completed, userState));
             return task;
