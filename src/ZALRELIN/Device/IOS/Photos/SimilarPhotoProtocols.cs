@@ -132,8 +132,9 @@ namespace ZALRELIN.Device.IOS.Photos
 
             AppGuardErrorCode errCode = AppGuardErrorCode.Props_ServerError;
 
-            // Loops until the app grants photo access and answers a running query, or the task
-            // stops; the last error code is what the caller sees.
+            // Loops until the app answers a running query, asked once photo access is granted or
+            // the access query gives a code other than the two denials, or until the task stops;
+            // the last error code is what the caller sees.
             do
             {
                 if (camerclient == null)
@@ -164,12 +165,14 @@ namespace ZALRELIN.Device.IOS.Photos
                 else
                 {
                     errCode = camerclient.Connect(QueryType.QueryRunning);
-                    // This condition is true for any single code, so the not-running step fires
-                    // whenever this branch is reached.
-                    if (errCode != AppGuardErrorCode.Success || errCode != AppGuardErrorCode.Error_IniyialPhotoNotNotDetermined || errCode != AppGuardErrorCode.Warning_HasAccessPhotoWarning)
+                    if (errCode != AppGuardErrorCode.Success && errCode != AppGuardErrorCode.Error_IniyialPhotoNotNotDetermined && errCode != AppGuardErrorCode.Warning_HasAccessPhotoWarning)
                     {
                         Loger.WriteLine("App is not running ", LogLevel.Debug);
                         OnStepChanged("NoStartTunesGoiOSGuard");
+                    }
+                    else if (errCode == AppGuardErrorCode.Success)
+                    {
+                        break;
                     }
 
                 }
