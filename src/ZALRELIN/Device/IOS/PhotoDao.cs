@@ -849,7 +849,7 @@ namespace ZALRELIN.Device.IOS
                                             new SqliteParameter(Resource1.ph008_AlbumId,albumId)};
 
                         //Update cover and count field of photos' album
-                        if (photo_info.Type == PhotoType.Image)
+                        if (photo_info.Category != MediaCategoryType.Video)
                         {
                             SqliteMethods.ExcuteSql(sqliteHelper, Resource1.ph008_UpdateAlbumCoverAndPhotoCount, new_parameter, true);
                         }
