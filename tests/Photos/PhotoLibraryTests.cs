@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using Xunit;
 using ZALRELIN.Device;
+using ZALRELIN.Device.Base.Photos;
 
 namespace ZALRELIN.Device.IOS.Tests
 {
@@ -104,6 +105,22 @@ namespace ZALRELIN.Device.IOS.Tests
 
             Assert.Equal(File.ReadAllBytes(DeviceFile("DCIM/101APPLE/IMG_0005.HEIC")), File.ReadAllBytes(Path.Combine(outDir, "IMG_0005.HEIC")));
             using (Image jpeg = Image.FromFile(Path.Combine(outDir, "IMG_0005.JPG")))
+            {
+                Assert.Equal(System.Drawing.Imaging.ImageFormat.Jpeg.Guid, jpeg.RawFormat.Guid);
+                Assert.Equal(new Size(16, 16), jpeg.Size);
+            }
+        }
+
+        [Fact]
+        public void OpenOfAHeifPhotoAdjustedReadsItsJpegFromTheStart()
+        {
+            MemoryStream read = new MemoryStream();
+            using (Stream stream = PhotoNamed("IMG_0005.HEIC").Open(IOSPhotoFileType.PhotoAdjOrigin, FileStreamAccess.Read, FileOptions.None))
+            {
+                stream.CopyTo(read);
+            }
+            read.Position = 0;
+            using (Image jpeg = Image.FromStream(read))
             {
                 Assert.Equal(System.Drawing.Imaging.ImageFormat.Jpeg.Guid, jpeg.RawFormat.Guid);
                 Assert.Equal(new Size(16, 16), jpeg.Size);

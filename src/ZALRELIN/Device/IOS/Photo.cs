@@ -458,6 +458,7 @@ namespace ZALRELIN.Device.IOS
                         // when a JPEG was produced.
                         if(HEIF.ConvertTo(stream, newMs, ImageFormat.Jpeg))
                         {
+                            newMs.Position = 0;
                             stream.Close();
                             stream = newMs;
                         }
