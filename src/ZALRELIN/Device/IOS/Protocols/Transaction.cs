@@ -578,8 +578,8 @@ namespace ZALRELIN.Device
             bool removed = false;
             lock (queue.SyncRoot)
             {
-                // The queue is rebuilt rather than edited in place, so the other tasks keep their
-                // order. The lock is held on the old queue's SyncRoot while the field is replaced.
+                // The other tasks are moved out and back in their order, so the queue (and the
+                // SyncRoot the other methods lock) stays the same object.
                 Queue newQueue = new Queue();
                 while (queue.Count > 0)
                 {
@@ -593,7 +593,10 @@ namespace ZALRELIN.Device
                         removed = true;
                     }
                 }
-                queue = newQueue;
+                foreach (object o in newQueue)
+                {
+                    queue.Enqueue(o);
+                }
             }
             return removed;
         }
