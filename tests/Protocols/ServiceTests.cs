@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using Xunit;
 using ZALRELIN.Device.IOS.Protocols;
 using ZALRELIN.Serialization;
@@ -87,6 +88,32 @@ namespace ZALRELIN.Device.IOS.Tests
                 Assert.Equal(unchecked((int)0xE8000022), service.ErrorCode);
                 Assert.False(service.Started);
             }
+        }
+
+        [Fact]
+        public void WaitingForTheCommitWaitsForACommitStartedWhileTheFirstRan()
+        {
+            ManualResetEvent firstIn = new ManualResetEvent(false), secondIn = new ManualResetEvent(false);
+            ManualResetEvent releaseFirst = new ManualResetEvent(false), releaseSecond = new ManualResetEvent(false);
+            int round = 0;
+            Transaction transaction = new Transaction();
+            transaction.Commiting += (t, s) => Interlocked.Increment(ref round) == 1
+                ? firstIn.Set() && releaseFirst.WaitOne(5000)
+                : secondIn.Set() && releaseSecond.WaitOne(5000);
+
+            transaction.AddTask(new AsyncTask((t, s) => true));
+            IAsyncTask first = transaction.Commit(null, null);
+            Assert.True(firstIn.WaitOne(5000));
+            transaction.AddTask(new AsyncTask((t, s) => true));
+            IAsyncTask second = transaction.Commit(null, null);
+            Assert.True(secondIn.WaitOne(5000));
+
+            // The first commit ends while the second is still writing.
+            releaseFirst.Set();
+            Assert.True(first.WaitDone());
+            Assert.Same(second, transaction.WaitCommitTaskDone(null, null));
+            releaseSecond.Set();
+            Assert.True(second.WaitDone());
         }
     }
 }

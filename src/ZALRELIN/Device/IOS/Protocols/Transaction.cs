@@ -394,8 +394,12 @@ namespace ZALRELIN.Device
                 lock (syncRoot)
                 {
                     // Clearing this lets the next DoCommit create a new commit task, and it lets
-                    // cancelled tasks be removed from the queue again.
-                    this.commitTask = null;
+                    // cancelled tasks be removed from the queue again. A commit task created while
+                    // this one ran is still running, so it is kept.
+                    if (this.commitTask == task)
+                    {
+                        this.commitTask = null;
+                    }
                 }
             }
             return r;
