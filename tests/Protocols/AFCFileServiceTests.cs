@@ -79,6 +79,20 @@ namespace ZALRELIN.Device.IOS.Tests
         }
 
         [Fact]
+        public void ASliceSoughtFromItsEndReadsFromThere()
+        {
+            File.WriteAllText(HostPath("/digits.txt"), "0123456789");
+            byte[] buffer = new byte[10];
+            using (Stream slice = new IOSFileStream(Files, "/digits.txt", AFCFileMode.ReadOnly, 2, 6))
+            {
+                Assert.Equal(1, slice.Read(buffer, 0, 1));
+                Assert.Equal(3, slice.Seek(-3, SeekOrigin.End));
+                Assert.Equal(3, slice.Read(buffer, 0, 10));
+                Assert.Equal("567", Encoding.ASCII.GetString(buffer, 0, 3));
+            }
+        }
+
+        [Fact]
         public void AMissingFileIsNotOpenedNorDownloadedAndTheDeviceIsLeftAsItWas()
         {
             Assert.Throws<MobileFileNotFoundException>(() => Files.OpenRead("/Gone/none.txt"));

@@ -151,12 +151,11 @@ namespace ZALRELIN.Device.IOS.Protocols
                         offset += start;
                         break;
                     case SeekOrigin.End:
-                        // Seeking from End in a slice is limited to 0 through length and does not
-                        // move the device file pointer.
+                        // Seeking from End in a slice is limited to 0 through length, and is then
+                        // taken from Begin so the device file pointer moves there too.
                         long off = Math.Min(this.length, this.length + offset);
                         off = Math.Max(0, off);
-                        this.position = off + start;
-                        return off;
+                        return Seek(off, SeekOrigin.Begin);
                     default:
                         break;
                 }
