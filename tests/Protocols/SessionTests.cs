@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Text;
+using System.Threading;
 using Xunit;
 using ZALRELIN.Device.IOS.Protocols;
 using ZALRELIN.Serialization;
@@ -69,6 +71,44 @@ namespace ZALRELIN.Device.IOS.Tests
                 Assert.True(session.Started);
             }
             Assert.True(File.Exists(pairRecord));
+        }
+
+        [Fact]
+        public void ATaskCancelledWhileQueuedIsNotSent()
+        {
+            QueuedSession session = new QueuedSession(new Synchronizer());
+            ManualResetEvent gate = new ManualResetEvent(false);
+            SendTask first = new SendTask(null);
+            first.Sending += (sender, e) => gate.WaitOne();
+            bool sent = false;
+            SendTask cancelled = new SendTask(null);
+            cancelled.Sending += (sender, e) => sent = true;
+            SendTask last = new SendTask(null);
+
+            first.Start(session);
+            cancelled.Start(session);
+            last.Start(session);
+            cancelled.Cancel();
+            gate.Set();
+
+            Assert.True(last.WaitDone(5000));
+            Assert.False(sent);
+        }
+
+        /// <summary>
+        /// A session whose device takes every command and answers it with an empty reply.
+        /// </summary>
+        private class QueuedSession : SessionBase
+        {
+            public QueuedSession(Synchronizer worker) : base(worker) { }
+            public override bool Connected { get { return true; } }
+            public override void Start() { }
+            public override void Stop() { }
+            protected override byte[] OnSendDataCompleted(byte[] data) { return data; }
+            protected override byte[] OnReceiveDataCompleted(byte[] data) { return data; }
+            public override bool Send(byte[] buffer) { return true; }
+            public override bool Receive(out byte[] buffer) { buffer = Encoding.UTF8.GetBytes("<reply/>"); return true; }
+            protected override bool NeedBackConfirm { get { return false; } }
         }
     }
 }

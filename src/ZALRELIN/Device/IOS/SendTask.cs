@@ -305,6 +305,7 @@ namespace ZALRELIN.Device.IOS
 		/// </summary>
 		public void Start( SessionBase session)
 		{
+			this.m_Session = session;
 			session.Send(this);
 		}
 
