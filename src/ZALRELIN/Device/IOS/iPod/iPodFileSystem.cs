@@ -171,7 +171,7 @@ namespace ZALRELIN.Device.IOS.iPod
                 // MapDevPath goes through the resolution again inside Open. An existing local
                 // path, or a rooted one, comes out unchanged.
                 Stream stream = Open(MapDevPath, openMode);
-                if (stream != null)
+                if (stream != Stream.Null)
                 {
                     // The device stream is disposed before returning, so the caller only holds an
                     // in-memory copy of the range.
