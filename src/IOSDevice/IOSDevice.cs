@@ -231,11 +231,16 @@ namespace IOSDevice
             PlistNode response = e.Data as PlistNode;
             if (e.Kind == ProgressKind.Data)
             {
-                if (response != null)
+                if (response != null && ((ArrayList)response.Value).Count > 2)
                 {
-                    // Assumes response.Value is an ArrayList with at least three elements, where
-                    // element 2 holds the records. Non-album records are skipped.
+                    // Assumes response.Value is an ArrayList, where element 2 holds the records. A
+                    // reply of fewer than three elements, or whose element 2 is not a dictionary,
+                    // is skipped. Non-album records are skipped.
                     PlistDict records = ((ArrayList)response.Value)[2] as PlistDict;
+                    if (records == null)
+                    {
+                        return;
+                    }
                     foreach (KeyValuePair<string, object> entry in records)
                     {
                         PhotoRecord record = PhotoRecords.Parse(entry);
