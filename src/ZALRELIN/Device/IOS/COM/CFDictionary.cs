@@ -26,11 +26,9 @@ namespace ZALRELIN.Device.IOS.COM
             IntPtr[] m_keys = new IntPtr[keys.Length];
             for (int i = 0; i < keys.Length; i++)
                 m_keys[i] = new CFString(keys[i]);
-            // Both callback structs are zero-initialised, so every callback pointer passed in is
-            // null.
-            CFDictionaryKeyCallBacks keyCallBacks = new CFDictionaryKeyCallBacks();
-            CFDictionaryValueCallBacks valueCallBacks = new CFDictionaryValueCallBacks();
-            m_handle = CFLibrary.CFDictionaryCreate(IntPtr.Zero, m_keys, values, keys.Length, ref keyCallBacks, ref valueCallBacks);
+            // The kCFType callbacks compare keys by content, so a fresh key string finds its
+            // value, and make the dictionary retain both keys and values.
+            m_handle = Interop.NativeMethods.CFDictionaryCreate(IntPtr.Zero, m_keys, values, keys.Length, Interop.NativeMethods.kCFTypeDictionaryKeyCallBacks, Interop.NativeMethods.kCFTypeDictionaryValueCallBacks);
         }
 
         public int Length
