@@ -186,8 +186,9 @@ namespace ZALRELIN.Device.IOS.Photos
         {
             ZALRELIN.Common.Loger.WriteLine("Start App Run ", ZALRELIN.Common.LogLevel.Debug);
             AppGuardErrorCode result = AppGuardErrorCode.Unknow;
-            // Loops until the app grants photo access and accepts a connection, or the task can no
-            // longer continue; denial steps are re-raised on every pass.
+            // Loops until the app accepts a connection, asked once photo access is granted or the
+            // access query gives a code other than the two denials, or the task can no longer
+            // continue; denial steps are re-raised on every pass.
             do
             {
                 if (camerclient == null)
@@ -225,6 +226,10 @@ namespace ZALRELIN.Device.IOS.Photos
                     {
                         ZALRELIN.Common.Loger.WriteLine("App is not running ", ZALRELIN.Common.LogLevel.Debug);
                         base.OnStepChanged("NoStartTunesGoiOSGuard", TaskStep.Normal, TaskCompletedStatus.Failed);
+                    }
+                    else if (result == AppGuardErrorCode.Successed)
+                    {
+                        break;
                     }
                 }
             } while (this.CanContinue);

@@ -167,6 +167,10 @@ namespace ZALRELIN.Device.IOS.Photos
                         ZALRELIN.Common.Loger.WriteLine("App is not running ", ZALRELIN.Common.LogLevel.Debug);
                         base.OnStepChanged("NoStartTunesGoiOSGuard", TaskStep.Normal, TaskCompletedStatus.Failed);
                     }
+                    else if (result == AppGuardErrorCode.Successed)
+                    {
+                        break;
+                    }
                 }
                 // Waits 100 ms between connection attempts to avoid spinning while the user
                 // answers prompts on the phone.
