@@ -155,7 +155,7 @@ namespace A
                         }
                         else if ((BT.Flags & QXH.WriteComposition) != QXH.WriteComposition)
                         {
-                            folder.IGB.NHB.NHB(this, folder);
+                            folder.IGB.Collections.NHB(this, folder);
 
                             // The flag is set before the task exists so a repeated call before
                             // completion takes no path and returns null.
