@@ -456,7 +456,7 @@ namespace A
         {
             get 
             { 
-                return Folder; 
+                return BT.Name; 
             }
         }
 
