@@ -43,7 +43,7 @@ namespace A {
                 connection.I(ZALRELIN.Device.IOS.Protocols.AMDeviceResKey.MediaSync);
                 RVL fileService = connection.I;
                 JKN.I(DAV.I(17183), MKN.ERROR);
-                YV = 4;
+                base.YV = 4;
                 string walPath = System.IO.Path.Combine(localFolder, DAV.I(17228));
                 string shmPath = System.IO.Path.Combine(localFolder, DAV.I(17279));
                 // The database is copied first. The -wal and -shm files are then copied only if
