@@ -432,7 +432,7 @@ namespace A
 					changes.Add(keyValuePair6.Key, keyValuePair6.Value);
 				}
 			}
-			YBV.QBV[] array7 = contact.JU.GetChanges();
+			YBV.QBV[] array7 = contact.JO.GetChanges();
 			for (int num = 0; num < array7.Length; num++)
 			{
 				YBV.QBV qBV4 = array7[num];
