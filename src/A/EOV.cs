@@ -207,6 +207,7 @@ namespace A
 						contact.SO.AcceptChanges();
 						contact.NO.AcceptChanges();
 						contact.MO.AcceptChanges();
+						contact.JO.AcceptChanges();
 						contact.RO.AcceptChanges();
 						contact.BO.AcceptChanges();
 					}
@@ -286,6 +287,7 @@ namespace A
 				this.ApplyIdMappings(contact.SO, idMap);
 				this.ApplyIdMappings(contact.NO, idMap);
 				this.ApplyIdMappings(contact.MO, idMap);
+				this.ApplyIdMappings(contact.JO, idMap);
 				this.ApplyIdMappings(contact.RO, idMap);
 				this.ApplyIdMappings(contact.BO, idMap);
 			}
