@@ -859,7 +859,7 @@ namespace A
                             else if (kind == PVV.PropertyKind.RelatedName)
                             {
                                 qBV.QT.Z = string.Format(NumberFormatInfo.InvariantInfo, DAV.I(9695), 23, contact.NL, num);
-                                contact.JU.Add(qBV);
+                                contact.JO.Add(qBV);
                             }
                             else if (kind == PVV.PropertyKind.Alias)
                             {
