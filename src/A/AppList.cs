@@ -156,7 +156,7 @@ namespace A
 		public AGK AB(SyncCompletedHandler completed, SyncItemCompletedHandler itemCompleted, object state)
 		{
 			device.TE();
-			device.NHB.Z(AF(null, itemCompleted, state));
+			device.Connection.Z(AF(null, itemCompleted, state));
 			return AQK.I(device, completed, state);
 		}
 
@@ -205,7 +205,7 @@ namespace A
 							if (object.Equals(item.HV, ((VBI)library).TB) && item.FAB != IWH.BB)
 							{
 								item.GF();
-								device.NHB.Z(item.AF(null, WZF.I));
+								device.Connection.Z(item.AF(null, WZF.I));
 							}
 						}
 					}
